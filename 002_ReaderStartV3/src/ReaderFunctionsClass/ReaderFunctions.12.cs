@@ -1,0 +1,168 @@
+using System.Threading.Tasks;
+using RRU4DotNet;
+using RRU4DotNetEventHandlerClass;
+
+namespace ReaderFunctionsClass
+{
+    public static partial class ReaderFunctions
+    {
+        /// <summary>
+        /// Get active antenna parameterset async
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>> GetActiveParameterSetAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>();
+            // The lock and the reply event are both awaited with the same _timeout, so a caller
+            // can wait up to twice that long before a result comes back.
+            if (await _getActiveParameterSetLock.WaitAsync(_timeout))
+            {
+                // The event is reset before the request is sent so that a signal left from an
+                // earlier call is not mistaken for the reply to this one. Resetting after the send
+                // could clear a reply that had already arrived.
+                Reset(RRU4DotNetEventHandler.EventGetActiveParameterSet);
+                // The reader call runs on a worker thread so the caller's thread, often the UI
+                // thread, is not blocked while the request is sent. Its error code is kept even
+                // when no reply data follows.
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetActiveParameterSet);
+                // Only a completed transaction gets a reply event. Any other error code is
+                // returned as it stands, with no data and Timeout left false.
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    // The reply data is read from the handler's shared static field, so it is only
+                    // taken after the event has signalled for this request.
+                    if (await RRU4DotNetEventHandler.EventGetActiveParameterSet.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetActiveParameterSet;
+                    else
+                        retClass.Timeout = true;
+                }
+                // Release is not in a finally block, so an exception from the reader call or the
+                // wait would leave this lock held. Each later call would then fail after _timeout
+                // with Timeout set.
+                _getActiveParameterSetLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            // Timeout is set either when the lock could not be taken or when the reply did not
+            // arrive in time. ResultData stays at its default whenever Timeout is true or the
+            // error code is not completed.
+            return retClass;
+        }
+        /// <summary>
+        /// Get antenna list asnc
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>> GetAntennaListAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetAntennaList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>();
+            if (await _getAntennaListLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetAntennaList);
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetAntennaList);
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetAntennaList.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetAntennaList;
+                    else
+                        retClass.Timeout = true;
+                }
+                _getAntennaListLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            return retClass;
+        }
+        /// <summary>
+        /// Get communication standard list async
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>> GetCommunicationStandardListAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>();
+            if (await _getCommunicationStandardListLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetCommunicationStandardList);
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetCommunicationStandardList);
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetCommunicationStandardList.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetCommunicationStandardList;
+                    else
+                        retClass.Timeout = true;
+                }
+                _getCommunicationStandardListLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            return retClass;
+        }
+        /// <summary>
+        /// Get communication standard async
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>> GetCommunicationStandardAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>();
+            if (await _getCommunicationStandardLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetCommunicationStandard);
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetCommunicationStandard);
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetCommunicationStandard.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetCommunicationStandard;
+                    else
+                        retClass.Timeout = true;
+                }
+                _getCommunicationStandardLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            return retClass;
+        }
+        /// <summary>
+        /// Get default parameterset async
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>> GetDefaultParameterSetAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>();
+            if (await _getDefaultParameterSetLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetDefaultParameterSet);
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetDefaultParameterSet);
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetDefaultParameterSet.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetDefaultParameterSet;
+                    else
+                        retClass.Timeout = true;
+                }
+                _getDefaultParameterSetLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            return retClass;
+        }
+        /// <summary>
+        /// Get Device serial number async
+        /// </summary>
+        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>> GetDeviceSerialNumberAsync()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>();
+            if (await _getDeviceSerialNumberLock.WaitAsync(_timeout))
+            {
+                // This event and data field use the spelling "Serialnumber", unlike the method
+                // name, so both must be renamed together.
+                Reset(RRU4DotNetEventHandler.EventGetDeviceSerialnumber);
+                retClass.ReaderErrorCode = await Task.Run(_reader.GetDeviceSerialNumber);
+                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetDeviceSerialnumber.WaitAsync(_timeout))
+                        retClass.ResultData = RRU4DotNetEventHandler.DataGetDeviceSerialnumber;
+                    else
+                        retClass.Timeout = true;
+                }
+                _getDeviceSerialNumberLock.Release();
+            }
+            else
+                retClass.Timeout = true;
+            return retClass;
+        }
+    }
+}

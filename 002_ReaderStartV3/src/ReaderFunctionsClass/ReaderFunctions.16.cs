@@ -1,0 +1,222 @@
+using System;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using System.Security.Authentication;
+using System.Runtime.Remoting;
+
+using System.Security.Cryptography.X509Certificates;
+
+using RRU4DotNet;
+using NLog;
+using Caliburn.Micro;
+using Glow;
+using BarChart;
+
+using RRU4DotNetEventHandlerClass;
+using COMMON_DEFINES;
+using System.Threading;
+using System.Windows;
+
+
+namespace ReaderFunctionsClass
+{
+    public static partial class ReaderFunctions
+    {
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTemperature>> GetTemperature()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetTemperature> Result = new();
+
+            // The per-function semaphore allows one outstanding request of this kind, because the
+            // answer event and its data slot are shared; a second caller waiting longer than
+            // _timeout gets Timeout set with no request sent.
+            if (await _getTemperatureLock.WaitAsync(_timeout))
+            {
+                // The event is reset before the request is sent, so an earlier or late answer does
+                // not satisfy this wait; resetting after sending could discard the answer to this
+                // request.
+                Reset(RRU4DotNetEventHandler.EventGetTemperature);
+
+                // The reader call runs on a worker thread so the caller's thread, such as the WPF
+                // UI thread, is not blocked while the command is issued.
+                Result.ReaderErrorCode  = await Task.Run(_reader.GetTemperature);
+
+                // On a reader error code other than SUCCESS no answer is awaited; the result
+                // carries only that code, with ResultData left at its default and Timeout false.
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    // Timeout set here means the reader accepted the command but no answer event
+                    // arrived within _timeout; ReaderErrorCode is still SUCCESS.
+                    if (await RRU4DotNetEventHandler.EventGetTemperature.WaitAsync(_timeout))
+                        Result.ResultData   = RRU4DotNetEventHandler.DataGetTemperature;
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                // The release is skipped if the reader call or the wait throws, which would leave
+                // this function's semaphore held for later callers.
+                _getTemperatureLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+
+
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTime>> GetTime()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetTime> Result = new();
+
+            if (await _getTimeLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetTime);
+
+                Result.ReaderErrorCode  = await Task.Run(_reader.GetTime);
+
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetTime.WaitAsync(_timeout))
+                        Result.ResultData   = RRU4DotNetEventHandler.DataGetTime;
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                _getTimeLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+
+
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInMilliseconds>> GetUptimeInMilliseconds()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetUptimeInMilliseconds> Result = new();
+
+            if (await _getUptimeInMillisecondsLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetUptimeInMilliseconds);
+
+                Result.ReaderErrorCode  = await Task.Run(_reader.GetUptimeInMilliseconds);
+
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetUptimeInMilliseconds.WaitAsync(_timeout))
+                        Result.ResultData   = RRU4DotNetEventHandler.DataGetUptimeInMilliseconds;
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                _getUptimeInMillisecondsLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+
+
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInSeconds>> GetUptimeInSeconds()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructGetUptimeInSeconds> Result = new();
+
+            if (await _getUptimeInSecondsLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetUptimeInSeconds);
+
+                Result.ReaderErrorCode  = await Task.Run(_reader.GetUptimeInSeconds);
+
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetUptimeInSeconds.WaitAsync(_timeout))
+                        Result.ResultData   = RRU4DotNetEventHandler.DataGetUptimeInSeconds;
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                _getUptimeInSecondsLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+
+
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge>> HSMGetChallenge()
+        {
+            ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge> Result = new();
+
+            if (await _hsmGetChallengeLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventHSMGetChallenge);
+
+                Result.ReaderErrorCode  = await Task.Run(_reader.HSMGetChallenge);
+
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    if (await RRU4DotNetEventHandler.EventHSMGetChallenge.WaitAsync(_timeout))
+                    {
+                        RRU4DotNetEventHandler.StructHSMGetChallenge _StructHSMGetChallenge                     = RRU4DotNetEventHandler.DataHSMGetChallenge;
+                                                                    // The event handler's shared DataHSMGetChallenge
+                                                                    // array is copied so the returned challenge does not
+                                                                    // share that array with later answers stored by the
+                                                                    // handler.
+                                                                    _StructHSMGetChallenge.Challenge    = CopyArray(RRU4DotNetEventHandler.DataHSMGetChallenge.Challenge);
+                        Result.ResultData                                                                       = _StructHSMGetChallenge;
+                    }
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                _hsmGetChallengeLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+
+
+        /// <summary>
+        /// ModuleID may be null to query without naming a module; the result shape and timeout
+        /// rules match the other reader queries.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion>> KRAIGetSwVersion(byte? ModuleID)
+        {
+            ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion> Result = new();
+
+            if (await _kraiGetSwVersionLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventKRAIGetSwVersion);
+
+                // A null ModuleID selects the parameterless reader overload, and a value selects
+                // the overload for that module.
+                Result.ReaderErrorCode  = await Task.Run(() => ((ModuleID == null) ? _reader.KRAIGetSwVersion() : _reader.KRAIGetSwVersion((byte)ModuleID)));
+
+                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
+                {
+                    if (await RRU4DotNetEventHandler.EventKRAIGetSwVersion.WaitAsync(_timeout))
+                    {
+                        RRU4DotNetEventHandler.StructKRAIGetSwVersion _StructKRAIGetSwVersion = RRU4DotNetEventHandler.DataKRAIGetSwVersion;
+
+                            // Each array field is copied so the returned struct does not share
+                            // arrays with the handler's stored DataKRAIGetSwVersion.
+                            _StructKRAIGetSwVersion.Versioning          =   CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.Versioning);
+                            // Without a ModuleID the APIVersioning value is copied with
+                            // CopyBuilder from the struct's own field, and with one it is copied
+                            // with CopyArray from the handler's data, as the two overloads fill it
+                            // differently.
+                            _StructKRAIGetSwVersion.APIVersioning       =   (ModuleID == null) ? CopyBuilder(_StructKRAIGetSwVersion.APIVersioning)
+                                                                                                : CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.APIVersioning);
+                            _StructKRAIGetSwVersion.PackageVersioning   =   CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.PackageVersioning);
+                        Result.ResultData                               =   _StructKRAIGetSwVersion;
+                    }
+                    else
+                        Result.Timeout      = true;
+                }
+            
+                _kraiGetSwVersionLock.Release();
+            }
+            else
+                Result.Timeout        = true;
+            return Result;
+        }
+    }
+}

@@ -1,0 +1,686 @@
+using RRU4DotNet;
+using RRU4DotNetEventHandlerClass;
+using System;
+using System.Threading.Tasks;
+
+namespace ReaderFunctionsClass
+{
+    public static partial class ReaderFunctions
+    {
+        /// <summary>
+        /// Sends the profile-list request and waits for the reply event. Unlike the setters below,
+        /// this wrapper takes no lock and does not reset the event before sending.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetProfileList>> GetProfileListTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetProfileList>();
+
+            // The reader call runs on the thread pool so the caller's thread, which may be the UI
+            // thread, is not held while the command is sent.
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetProfileList());
+
+            // The reply is awaited only when the command was accepted. On any other code,
+            // ResultData stays at its default and Timeout stays false.
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetProfileList.WaitAsync(_timeout))
+                {
+                    // The reply payload is read from a shared static field that the event handler
+                    // fills before it signals the event.
+                    result.ResultData = RRU4DotNetEventHandler.DataGetProfileList;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Restores factory defaults for one parameter set, or for all of them when
+        /// allParameterSets is true. Returns the error code, the reply data and whether a timeout
+        /// occurred.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructLoadFactoryDefaults>> LoadFactoryDefaultsAsync(bool allParameterSets, byte parameterSet)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructLoadFactoryDefaults>();
+
+            // Only one load-defaults command may be in flight at a time, so a second reply cannot
+            // overwrite the shared reply data before it is read. The same _timeout covers both the
+            // lock wait and the reply wait, so a call can take up to twice that long.
+            if (await _loadFactoryDefaultsLock.WaitAsync(_timeout))
+            {
+                // The event is cleared before sending so that a signal left over from an earlier
+                // reply is not taken as the reply to this command.
+                Reset(RRU4DotNetEventHandler.EventLoadFactoryDefaults);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.LoadFactoryDefaults(allParameterSets, parameterSet));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventLoadFactoryDefaults.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataLoadFactoryDefaults;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                // The lock is released on every path that acquired it, whether the reply arrived,
+                // timed out or the command was refused.
+                _loadFactoryDefaultsLock.Release();
+            }
+            else
+            {
+                // If the lock could not be taken in time, the command is never sent. Timeout is
+                // true and ReaderErrorCode keeps its default value.
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Selects a profile on the reader and waits for the confirmation. It follows the same
+        /// lock, reset, send and wait order as LoadFactoryDefaultsAsync.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetProfile>> SetProfileTask(byte profile)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetProfile>();
+
+            if (await _setProfileLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetProfile);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetProfile(profile));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetProfile.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetProfile;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setProfileLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Writes one configuration value by its tConfigId under a dedicated lock, then waits for
+        /// the reader's confirmation.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetParameterByConfigID>> SetParameterByConfigIDTask(tConfigId configID, uint value)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetParameterByConfigID>();
+
+            if (await _setParameterByConfigIDLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetParameterByConfigID);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetParameterByConfigId(configID, value));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetParameterByConfigID.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetParameterByConfigID;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setParameterByConfigIDLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Chooses which parameter set the reader uses by default, then waits for the confirmation.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetDefaultParameterSet>> SetDefaultParameterSetTask(byte parameterSet)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetDefaultParameterSet>();
+
+            if (await _setDefaultParameterSetLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetDefaultParameterSet);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetDefaultParameterSet(parameterSet));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetDefaultParameterSet.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetDefaultParameterSet;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setDefaultParameterSetLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Reads the extended-result flag. No lock is taken and the event is not reset before
+        /// sending.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>> GetExtendedResultFlagTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetExtendedResultFlag());
+
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetExtendedResultFlag.WaitAsync(_timeout))
+                {
+                    result.ResultData = RRU4DotNetEventHandler.DataGetExtendedResultFlag;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Sets the extended-result flag mask. This is serialised by its own lock, so it does not
+        /// block the other setters.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetExtendedResultFlag>> SetExtendedResultFlagTask(tExtendedResultFlagMask extendedResultFlag)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetExtendedResultFlag>();
+
+            if (await _setExtendedResultFlagLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetExtendedResultFlag);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetExtendedResultFlag(extendedResultFlag));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetExtendedResultFlag.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetExtendedResultFlag;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setExtendedResultFlagLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Only starts the asynchronous EPC read. No reply event is awaited, so ResultData stays at
+        /// its default and Timeout is always false.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>> ASyncGetEPCsTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetEpcs());
+
+            return result;
+        }
+        /// <summary>
+        /// Only starts the asynchronous raw EPC read. Only the reader's error code is returned.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>> ASyncGetRawEPCsTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetRawEpcs());
+
+            return result;
+        }
+        /// <summary>
+        /// Only starts the asynchronous tag-rate measurement. No data is returned here.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>> ASyncGetTagRateTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetTagRate());
+            return result;
+        }
+        /// <summary>
+        /// Sends the stop command for the running asynchronous operation. Only the error code is
+        /// returned, and no reply is awaited.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>> ASyncStopCommandTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncStopCommand());
+            return result;
+        }
+        /// <summary>
+        /// Reads the cable loss and antenna gain for one port. The lock keeps the shared reply data
+        /// for this command from being overwritten by a concurrent call for another port.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCableLossAndAntennaGain>> GetCableLossAndAntennaGainTask(byte port)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetCableLossAndAntennaGain>();
+
+            if (await _getCableLossAndAntennaGainLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetCableLossAndAntennaGain);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.GetCableLossAndAntennaGain(port));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetCableLossAndAntennaGain.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataGetCableLossAndAntennaGain;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _getCableLossAndAntennaGainLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+        }
+        /// <summary>
+        /// Reads the port multiplex sequence and exposure times without a lock and without
+        /// resetting the event first.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>> GetPortMultiplexSequenceAndExposureTimeTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetPortMultiplexSequenceAndExposureTime());
+
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetPortMultiplexSequenceAndExposureTime.WaitAsync(_timeout))
+                {
+                    result.ResultData = RRU4DotNetEventHandler.DataGetPortMultiplexSequenceAndExposureTime;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+        }
+        /// <summary>
+        /// Reads the active profile without a lock and without resetting the event first.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetProfile>> GetProfileTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetProfile>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetProfile());
+
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetProfile.WaitAsync(_timeout))
+                {
+                    result.ResultData = RRU4DotNetEventHandler.DataGetProfile;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+        }
+        /// <summary>
+        /// Reads the ETSI channel list for one port under a lock, and returns its own copy of the
+        /// list.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetETSIPortChannelList>> GetETSIPortChannelListTask(byte port)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetETSIPortChannelList>();
+
+            if (await _getETSIPortChannelListLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventGetETSIPortChannelList);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.GetETSIPortChannelList(port));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventGetETSIPortChannelList.WaitAsync(_timeout))
+                    {
+                        // Copying the struct keeps the same ChannelList array reference as the
+                        // shared reply field.
+                        var TempResult = RRU4DotNetEventHandler.DataGetETSIPortChannelList;
+                        // The array is copied so that a later reply written into the shared field
+                        // cannot change the list already handed to the caller.
+                        TempResult.ChannelList = CopyArray(RRU4DotNetEventHandler.DataGetETSIPortChannelList.ChannelList);
+
+                        result.ResultData = TempResult;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _getETSIPortChannelListLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Reads the initial Q value without a lock and without resetting the event first.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>> GetInitialQTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetInitialQ());
+
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetInitialQ.WaitAsync(_timeout))
+                {
+                    result.ResultData = RRU4DotNetEventHandler.DataGetInitialQ;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Reads the Sel, session and target settings without a lock and without resetting the
+        /// event first.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget>> GetSelSessionAndTargetTask()
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget>();
+
+            result.ReaderErrorCode = await Task.Run(() => _reader.GetSelSessionAndTarget());
+
+            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+            {
+                if (await RRU4DotNetEventHandler.EventGetSelSessionAndTarget.WaitAsync(_timeout))
+                {
+                    result.ResultData = RRU4DotNetEventHandler.DataGetSelSessionAndTarget;
+                }
+                else
+                {
+                    result.Timeout = true;
+                }
+            }
+
+            return result;
+        }
+        /// <summary>
+        /// Writes the cable loss (unsigned) and antenna gain (signed, so it may be negative) for
+        /// one port, then waits for the confirmation.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetCableLossAndAntennaGain>> SetCableLossAndAntennaGainTask(byte port, byte cableLoss, sbyte antennaGain)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetCableLossAndAntennaGain>();
+
+            if (await _setCableLossAndAntennaGainLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetCableLossAndAntennaGain);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetCableLossAndAntennaGain(port, cableLoss, antennaGain));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetCableLossAndAntennaGain.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetCableLossAndAntennaGain;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setCableLossAndAntennaGainLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Sends the whole port multiplex and exposure-time list in one command. The array is
+        /// passed to the reader as given, and its contents are not checked here.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetPortMultiplexSequenceAndExposureTime>> SetPortMultiplexSequenceAndExposureTimeTask(tPortMultiplexAndExposureTimeListEntry[] portMultiplexAndExposureTimeList)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetPortMultiplexSequenceAndExposureTime>();
+
+            if (await _setPortMultiplexSequenceAndExposureTimeLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetPortMultiplexSequenceAndExposureTime);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetPortMultiplexSequenceAndExposureTime(portMultiplexAndExposureTimeList));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetPortMultiplexSequenceAndExposureTime.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetPortMultiplexSequenceAndExposureTime;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setPortMultiplexSequenceAndExposureTimeLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Switches the communication standard and waits for the confirmation under its own lock.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetCommunicationStandard>> SetCommunicationStandardTask(tCommunicationStandard communicationStandard)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetCommunicationStandard>();
+
+            if (await _setCommunicationStandardLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetCommunicationStandard);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetCommunicationStandard(communicationStandard));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetCommunicationStandard.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetCommunicationStandard;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setCommunicationStandardLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Writes the ETSI channel list for one port. channelList is passed to the reader as given,
+        /// and its contents are not checked here.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetETSIPortChannelList>> SetETSIPortChannelListTask(byte port, byte[] channelList)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetETSIPortChannelList>();
+
+            if (await _setETSIPortChannelListLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetETSIPortChannelList);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetETSIPortChannelList(port, channelList));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetETSIPortChannelList.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetETSIPortChannelList;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setETSIPortChannelListLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Sets the initial Q value and waits for the confirmation.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetInitialQ>> SetInitialQTask(byte initialQ)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetInitialQ>();
+
+            if (await _setInitialQLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetInitialQ);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetInitialQ(initialQ));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetInitialQ.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetInitialQ;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setInitialQLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+
+        }
+        /// <summary>
+        /// Sets the Sel, session and target bytes in one command, then waits for the confirmation
+        /// under a dedicated lock.
+        /// </summary>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSetSelSessionAndTarget>> SetSelSessionAndTargetTask(byte sel, byte session, byte target)
+        {
+            var result = new ResultClass<RRU4DotNetEventHandler.StructSetSelSessionAndTarget>();
+
+            if (await _setSelSessionAndTargetLock.WaitAsync(_timeout))
+            {
+                Reset(RRU4DotNetEventHandler.EventSetSelSessionAndTarget);
+
+                result.ReaderErrorCode = await Task.Run(() => _reader.SetSelSessionAndTarget(sel, session, target));
+
+                if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
+                {
+                    if (await RRU4DotNetEventHandler.EventSetSelSessionAndTarget.WaitAsync(_timeout))
+                    {
+                        result.ResultData = RRU4DotNetEventHandler.DataSetSelSessionAndTarget;
+                    }
+                    else
+                    {
+                        result.Timeout = true;
+                    }
+                }
+
+                _setSelSessionAndTargetLock.Release();
+            }
+            else
+            {
+                result.Timeout = true;
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Glow.State;
+using MahApps.Metro.Controls;
+using ReaderFunctionsClass;
+using ReaderStartV3.Caliburn;
+using ReaderStartV3.Classes;
+using ReaderStartV3.Helper;
+using RRU4DotNet;
+using RRU4DotNetEventHandlerClass;
+
+namespace ReaderStartV3.ViewModels;
+
+internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass, IHandle<CaliburnMessageClass>
+{
+    //------------------------------------------------------------------------------
+    public override async Task ReadIdentifyAsync(TagWithDataAndTypeClass tag)
+    {
+        // Reads only two words at offset 0 of the TID bank, which is all that is needed for the
+        // maker and type numbers; the same result layout is unpacked by every method here.
+        var result = await ReaderFunctions.SyncReadDataSpecificTask(tag: tag.EPC, password: _password, memoryBank: tTagMemoryBank.MemoryBankTID, memoryOffset: 0, memoryLength: 2);
+        if (result.ReaderErrorCode == tReaderErrorCode.HR_OK)
+        {
+            if (result.Timeout == true)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
+            }
+            else
+            {
+                if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
+                {
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Successful, type: EnumMessageType.Info));
+                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
+                    for (int i = 0; i < tEPCListEntrys.Length; i++)
+                    {
+                        tEPCListEntry v = tEPCListEntrys[i];
+                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
+                        {
+                            // rguwData is indexed without a length check, so this relies on the
+                            // reader returning both requested words for a tag that reports no
+                            // error.
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {v.rguwData[0]:X4} {v.rguwData[1]:X4}" + $": {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
+
+                            // The first two TID words form one 32-bit value, high word first:
+                            // words 0xE280 and 0x1234 give 0xE2801234.
+                            var tagTypeValue = ((uint)v.rguwData[0] << 16) | v.rguwData[1];
+                            // A top byte of 0xE2 marks a Gen2 chip ID; any other value is reported
+                            // as not a Gen2 tag and the tag's maker and type stay unchanged.
+                            if ((tagTypeValue & 0xFF000000) == 0xE2000000)
+                            {
+                                // Bits 12 to 20 hold the 9-bit maker number and the low 12 bits
+                                // the chip type: 0xE2801234 gives maker 0x001 and type 0x234.
+                                var tagManufacturerValue = tagTypeValue >> 12 & 0x1FF;
+                                var tagTypeValue2 = tagTypeValue & 0xFFF;
+
+                                var tagIdentification = TagIdentificationClass.TagIdentifications.FirstOrDefault(c => c.TagManufacturer.ID == tagManufacturerValue);
+                                _ = tag.TagManufacturer = tagIdentification?.TagManufacturer.Description ?? $"{Properties.Resources.Unknown} (0x{tagManufacturerValue:X3})";
+                                // Each known type carries a mask, so one entry can stand for a
+                                // range of type numbers; the first entry whose ID equals the
+                                // masked value wins, and no match shows Unknown with the hex type.
+                                tag.TagType = tagIdentification?.TagTypes?.FirstOrDefault(c => c.ID == (tagTypeValue2 & c.Mask))?.Description ?? $"{Properties.Resources.Unknown} (0x{tagTypeValue2:X3})";
+                            }
+                            else
+                            {
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Properties.Resources.NotAGen2Tag, type: EnumMessageType.Error));
+                            }
+                        }
+                        else
+                        {
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
+                        }
+                    }
+                }
+                else
+                {
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
+                }
+            }
+        }
+        else
+        {
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
+        }
+    }
+
+    //------------------------------------------------------------------------------
+    public override async Task WriteDataAnyAsync()
+    {
+        // The selected EPC is taken before the list is cleared so the same tag can be selected
+        // again once the list is rebuilt.
+        var tag = this._tag?.EPC;
+
+        // Change notifications stay off while the list is rebuilt; they are switched back on and
+        // refreshed once at the end, on every path that returns normally.
+        Tags.IsNotifying = false;
+
+        Tags.Clear();
+
+        var result = await ReaderFunctions.SyncWriteDataAnyTask(password: this._password, memoryBank: _memoryBankWrite!.Value, memoryOffset: _memoryAddressWrite, bytedatas: _data.ToArray());
+
+        var successful = false;
+
+        if (result.ReaderErrorCode == tReaderErrorCode.HR_OK)
+        {
+            if (result.Timeout == true)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
+            }
+            else
+            {
+                if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
+                {
+                    successful = true;
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Successful, type: EnumMessageType.Info));
+                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
+                    for (int i = 0; i < tEPCListEntrys.Length; i++)
+                    {
+                        tEPCListEntry v = tEPCListEntrys[i];
+                        TagWithDataAndTypeClass newTag = new(v.pEPC, v.ubPort);
+                        // Tags in the list are checked before the new entry is added, so when an
+                        // EPC answers more than once every entry with that EPC, the new one
+                        // included, is marked as a multiple tag.
+                        foreach (TagWithDataAndTypeClass existingTag in Tags.Where(c => c.EPC == newTag.EPC))
+                        {
+                            existingTag.MultipleTag = newTag.MultipleTag = true;
+                        }
+                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
+                        {
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
+                        }
+                        else
+                        {
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
+                        }
+                        // Tags that report an error are listed too, so the list shows every tag
+                        // that answered.
+                        Tags.Add(newTag);
+                    }
+                }
+                else
+                {
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
+                }
+            }
+        }
+        else
+        {
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
+        }
+
+        Tags.IsNotifying = true;
+        Tags.Refresh();
+
+        // If the previous EPC no longer answers, or nothing was selected, the selection becomes
+        // null.
+        this.Tag = Tags.FirstOrDefault(c => c.EPC == tag);
+
+        // Green only needs the overall result flag to be success; errors on single tags do not
+        // turn it red.
+        WriteDataAnyGlowState = successful ? GlowState.Green : GlowState.Red;
+    }
+
+    //------------------------------------------------------------------------------
+    public override async Task WriteDataSpecificAsync(RRU4DotNet.CEPC? epc)
+    {
+        // The reader addresses the write to this EPC only; other tags in the field are not
+        // written.
+        var result = await ReaderFunctions.SyncWriteDataSpecificTask(targetTag: epc!, password: _password, memoryBank: _memoryBankWrite!.Value, memoryOffset: _memoryAddressWrite, memoryData: _data.ToArray());
+        if (result.ReaderErrorCode == tReaderErrorCode.HR_OK)
+        {
+            if (result.Timeout == true)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
+            }
+            else
+            {
+                if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
+                {
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + Properties.Resources.Successful, type: EnumMessageType.Info));
+                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
+                    for (int i = 0; i < tEPCListEntrys.Length; i++)
+                    {
+                        tEPCListEntry v = tEPCListEntrys[i];
+                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
+                        {
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
+                        }
+                        else
+                        {
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
+                        }
+                    }
+                }
+                else
+                {
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
+                }
+            }
+        }
+        else
+        {
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
+        }
+    }
+}
