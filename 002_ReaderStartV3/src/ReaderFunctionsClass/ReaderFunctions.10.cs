@@ -359,40 +359,6 @@ namespace ReaderFunctionsClass
             return result;
         }
 
-        /// <summary>
-        /// Gets the query x y asynchronously.
-        /// </summary>
-        /// <returns>A ResultClass.</returns>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetQueryXY>> GetQueryXYTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetQueryXY>();
-
-            if (await _getQueryXYLock.WaitAsync(_timeout) == true)
-            {
-                // This drains leftover releases so the following wait matches the reply to this
-                // GetQueryXY call.
-                RRU4DotNetEventHandler.EventGetQueryXY.Reset();
-
-                result.ReaderErrorCode = await Task.Run(() => _reader.GetQueryXY());
-                if (result.ReaderErrorCode == tReaderErrorCode.NoError)
-                {
-                    // The QueryXY data is copied from the shared handler field only after its
-                    // event has fired.
-                    if (await RRU4DotNetEventHandler.EventGetQueryXY.WaitAsync(_timeout) == true)
-                        result.ResultData = RRU4DotNetEventHandler.DataGetQueryXY;
-                    else
-                        result.Timeout = true;
-                }
-
-                _getQueryXYLock.Release();
-            }
-            else
-            {
-                result.Timeout = true;
-            }
-
-            return result;
-        }
 
         /// <summary>
         /// Sets the query x y asynchronously.

@@ -1,50 +1,27 @@
 using System;
 using System.CodeDom;
 using System.IO.Ports;
-using System.Runtime.Remoting.Contexts;
 using System.Threading;
 using System.ComponentModel.Design.Serialization;
-using System.Management;
 using System.Threading.Tasks;
 // nlog
 using NLog;
 // rr4api
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
-using ReaderStart.V3.Contracts;
 using System.Windows;
-using System.Windows.Media.Media3D;
 using System.Xml.Serialization;
-using Crc16CCITTClass;
 
 namespace ReaderFunctionsClass
 {
     public static partial class ReaderFunctions
     {
-        // structs need to be accessible to the calling views
-
-        public class ResultClass<TResultData>
-        {
-            /// <summary>
-            /// This holds the code returned when the command was sent. When it is not
-            /// RRU_ReaderSuccess, nothing is waited for, Timeout stays false and ResultData keeps
-            /// its default.
-            /// </summary>
-            public tReaderErrorCode ReaderErrorCode;
-            /// <summary>
-            /// This is true when either the wait for access or the wait for the reply ran out.
-            /// ResultData then keeps its default, so callers must check this flag before reading
-            /// it.
-            /// </summary>
-            public bool Timeout;
-            public TResultData ResultData;
-        }
 
         /// <summary>
         /// Each command has its own lock and reply event. A call waits up to _timeout for access
         /// and up to _timeout again for the reply, so it can take about twice _timeout in total.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>> ASyncGetEPCsSync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>> ASyncGetEPCsTask()
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking
@@ -89,7 +66,7 @@ namespace ReaderFunctionsClass
             return result;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>> ASyncGetRawEPCsSync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>> ASyncGetRawEPCsTask()
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking
@@ -124,7 +101,7 @@ namespace ReaderFunctionsClass
             return result;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>> ASyncGetTagRate()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>> ASyncGetTagRateTask()
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking
@@ -159,7 +136,7 @@ namespace ReaderFunctionsClass
             return result;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>> ASyncStopCommand()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>> ASyncStopCommandTask()
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking
@@ -195,7 +172,7 @@ namespace ReaderFunctionsClass
 
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructClearErrorStatus>> ClearErrorStatus()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructClearErrorStatus>> ClearErrorStatusTask()
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking
@@ -234,7 +211,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// This works like the other commands, except that both waits use flashTimeout.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructFirmwareUpdateFlash>> FirmwareUpdateFlash(int flashTimeout = -1)
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructFirmwareUpdateFlash>> FirmwareUpdateFlashTask(int flashTimeout = -1)
         {
             // use clever lock function that may have a timeout.
             // example: https://stackoverflow.com/questions/31138179/asynchronous-locking

@@ -9,7 +9,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Get active antenna parameterset async
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>> GetActiveParameterSetAsync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>> GetActiveParameterSetTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>();
             // The lock and the reply event are both awaited with the same _timeout, so a caller
@@ -50,7 +50,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Get antenna list asnc
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>> GetAntennaListAsync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>> GetAntennaListTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetAntennaList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>();
             if (await _getAntennaListLock.WaitAsync(_timeout))
@@ -73,7 +73,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Get communication standard list async
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>> GetCommunicationStandardListAsync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>> GetCommunicationStandardListTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>();
             if (await _getCommunicationStandardListLock.WaitAsync(_timeout))
@@ -96,7 +96,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Get communication standard async
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>> GetCommunicationStandardAsync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>> GetCommunicationStandardTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>();
             if (await _getCommunicationStandardLock.WaitAsync(_timeout))
@@ -119,7 +119,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Get default parameterset async
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>> GetDefaultParameterSetAsync()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>> GetDefaultParameterSetTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>();
             if (await _getDefaultParameterSetLock.WaitAsync(_timeout))
@@ -134,31 +134,6 @@ namespace ReaderFunctionsClass
                         retClass.Timeout = true;
                 }
                 _getDefaultParameterSetLock.Release();
-            }
-            else
-                retClass.Timeout = true;
-            return retClass;
-        }
-        /// <summary>
-        /// Get Device serial number async
-        /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>> GetDeviceSerialNumberAsync()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>();
-            if (await _getDeviceSerialNumberLock.WaitAsync(_timeout))
-            {
-                // This event and data field use the spelling "Serialnumber", unlike the method
-                // name, so both must be renamed together.
-                Reset(RRU4DotNetEventHandler.EventGetDeviceSerialnumber);
-                retClass.ReaderErrorCode = await Task.Run(_reader.GetDeviceSerialNumber);
-                if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
-                {
-                    if (await RRU4DotNetEventHandler.EventGetDeviceSerialnumber.WaitAsync(_timeout))
-                        retClass.ResultData = RRU4DotNetEventHandler.DataGetDeviceSerialnumber;
-                    else
-                        retClass.Timeout = true;
-                }
-                _getDeviceSerialNumberLock.Release();
             }
             else
                 retClass.Timeout = true;

@@ -14,7 +14,7 @@ namespace ReaderFunctionsClass
         /// set means either the lock was busy or no answer came. A nonzero ReaderErrorCode with
         /// Timeout false means the reader refused the request.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>>
             GetDeviceSerialNumber()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetDeviceSerialNumber>();
@@ -63,8 +63,8 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Same pattern as GetDeviceSerialNumber, for the device type number.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceTypeNumber>>
-            GetDeviceTypeNumber()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDeviceTypeNumber>>
+            GetDeviceTypeNumberTask()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetDeviceTypeNumber>();
 
@@ -96,8 +96,8 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Same pattern as GetDeviceSerialNumber, for the error status.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetErrorStatus>>
-            GetErrorStatus()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetErrorStatus>>
+            GetErrorStatusTask()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetErrorStatus>();
             if (await _getErrorStatusLock.WaitAsync(_timeout))
@@ -127,8 +127,8 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Same pattern as GetDeviceSerialNumber, for the extended result flag.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>>
-            GetExtendedResultFlag()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>>
+            GetExtendedResultFlagTask()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>();
 
@@ -160,7 +160,7 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Same pattern as GetDeviceSerialNumber, for the hardware version.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetHwVersion>>
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetHwVersion>>
             GetHwVersion()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetHwVersion>();
@@ -193,8 +193,8 @@ namespace ReaderFunctionsClass
         /// <summary>
         /// Same pattern as GetDeviceSerialNumber, for the initial Q value.
         /// </summary>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>>
-            GetInitialQ()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>>
+            GetInitialQTask()
         {
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>();
             if (await _getInitialQLock.WaitAsync(_timeout))

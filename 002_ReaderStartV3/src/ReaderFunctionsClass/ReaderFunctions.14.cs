@@ -4,7 +4,6 @@ using System;
 using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Interop;
 
 namespace ReaderFunctionsClass
 {
@@ -14,7 +13,7 @@ namespace ReaderFunctionsClass
         ///  Get the LED mode of the reader.
         /// </summary>
         /// <returns>A StructGetLEDMode object indicating the result of the operation.</returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetLEDMode>> GetLEDMode()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetLEDMode>> GetLEDMode()
         {
             var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetLEDMode>();
 
@@ -62,7 +61,7 @@ namespace ReaderFunctionsClass
         /// <returns>
         /// A <see cref="ResultClass{T}"/> representing the outcome of the operation.
         /// </returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetLicenseKey>> GetLicenseKey()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetLicenseKey>> GetLicenseKeyTask()
         {
             var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetLicenseKey>();
 
@@ -97,7 +96,7 @@ namespace ReaderFunctionsClass
         /// Gets the current mode of the reader.
         /// </summary>
         /// <returns>A ResultClass object containing the StructGetMode data if successful, or indicating a timeout or error.</returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetMode>> GetMode()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetMode>> GetModeTask()
         {
             var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetMode>();
 
@@ -130,7 +129,7 @@ namespace ReaderFunctionsClass
         /// Get the noise value from the reader.
         /// </summary>
         /// <returns>A ResultClass object containing the noise value data.</returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetNoiseValue>> GetNoiseValue()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetNoiseValue>> GetNoiseValueTask()
         {
             var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetNoiseValue>();
 
@@ -163,7 +162,7 @@ namespace ReaderFunctionsClass
         /// Get the port multiplex sequence and exposure time.
         /// </summary>
         /// <returns>A ResultClass object containing the operation result and the sequence and exposure time data.</returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>> GetPortMultiplexSequenceAndExposureTime()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>> GetPortMultiplexSequenceAndExposureTimeTask()
         {
             var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>();
 
@@ -192,40 +191,5 @@ namespace ReaderFunctionsClass
             return resultClass;
         }
 
-        /// <summary>
-        /// Asynchronously retrieves the profile list from the device.
-        /// </summary>
-        /// <returns>
-        /// A Task representing the asynchronous operation. The Task result contains the ResultClass object with the retrieved profile list data.
-        /// </returns>
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructGetProfileList>> GetProfileList()
-        {
-            var resultClass = new ResultClass<RRU4DotNetEventHandler.StructGetProfileList>();
-
-            if (await _getProfileListLock.WaitAsync(_timeout))
-            {
-                // The event is cleared before sending so that only the answer to this request can
-                // satisfy the wait.
-                Reset(RRU4DotNetEventHandler.EventGetProfileList);
-                resultClass.ReaderErrorCode = await Task.Run(() => _reader.GetProfileList());
-                if (resultClass.ReaderErrorCode == tReaderErrorCode.RREC_Success)
-                {
-                    if (await RRU4DotNetEventHandler.EventGetProfileList.WaitAsync(_timeout))
-                    {
-                        resultClass.ResultData = RRU4DotNetEventHandler.DataGetProfileList;
-                    }
-                    else
-                        resultClass.Timeout = true;
-                }
-
-                _getProfileListLock.Release();
-            }
-            else
-                resultClass.Timeout = true;
-
-            // The result always comes back as an object, never as an exception, for lock timeouts,
-            // reader errors and missing answers.
-            return resultClass;
-        }
     }
 }

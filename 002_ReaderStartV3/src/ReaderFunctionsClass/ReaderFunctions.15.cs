@@ -15,7 +15,7 @@ namespace ReaderFunctionsClass
         /// This function returns the dynamic list of the profiles in reader
         /// </summary>
         /// <returns>a result containing the profile list, the reader error code or the timeout flag</returns>
-        public static async Task<ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructGetProfileList>> GetProfileList()
+        internal static async Task<ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructGetProfileList>> GetProfileListTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetProfileList> result = new ResultClass<RRU4DotNetEventHandler.StructGetProfileList>();
             // Waiting on the lock is bounded by the same _timeout as the reply, so a caller never
@@ -76,7 +76,7 @@ namespace ReaderFunctionsClass
         /// This function returns the details of the current profile in reader.
         /// </summary>
         /// <returns>a result containing the details, the reader error code or the timeout flag</returns>
-        public static async Task<ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructGetProfile>> GetProfile()
+        internal static async Task<ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructGetProfile>> GetProfileTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetProfile> result = new ResultClass<RRU4DotNetEventHandler.StructGetProfile>();
             var semaphoreTaken = await _getProfileLock.WaitAsync(_timeout);
@@ -120,7 +120,7 @@ namespace ReaderFunctionsClass
         /// gets current profile software version
         /// </summary>
         /// <returns></returns>
-        public static async Task<ResultClass<StructGetSwVersion>> GetSwVersion()
+        internal static async Task<ResultClass<StructGetSwVersion>> GetSwVersion()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetSwVersion> result = new ResultClass<RRU4DotNetEventHandler.StructGetSwVersion>();
             var semaphoreTaken = await _getSwVersionLock.WaitAsync(_timeout);
@@ -158,7 +158,7 @@ namespace ReaderFunctionsClass
         /// gets current profile extended software version
         /// </summary>
         /// <returns></returns>
-        public static async Task<ResultClass<StructGetSwVersionEx>> GetSwVersionEx()
+        internal static async Task<ResultClass<StructGetSwVersionEx>> GetSwVersionExTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetSwVersionEx> result = new ResultClass<RRU4DotNetEventHandler.StructGetSwVersionEx>();
             // This uses the same lock as GetSwVersion, so a basic and an extended version request
@@ -198,7 +198,7 @@ namespace ReaderFunctionsClass
         /// gets current query x y parameters
         /// </summary>
         /// <returns></returns>
-        public static async Task<ResultClass<StructGetQueryXY>> GetQueryXY()
+        internal static async Task<ResultClass<StructGetQueryXY>> GetQueryXYTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetQueryXY> result = new ResultClass<RRU4DotNetEventHandler.StructGetQueryXY>();
             var semaphoreTaken = await _getQueryXYLock.WaitAsync(_timeout);
@@ -238,7 +238,7 @@ namespace ReaderFunctionsClass
         /// gets current Session and Target for filter
         /// </summary>
         /// <returns></returns>
-        public static async Task<ResultClass<StructGetSelSessionAndTarget>> GetSelSessionAndTarget()
+        internal static async Task<ResultClass<StructGetSelSessionAndTarget>> GetSelSessionAndTargetTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget> result = new ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget>();
             // Follows the same sequence as the other getters: take the lock, clear the event, send

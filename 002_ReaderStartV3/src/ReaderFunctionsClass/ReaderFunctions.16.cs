@@ -8,12 +8,8 @@ using System.Security.Cryptography.X509Certificates;
 
 using RRU4DotNet;
 using NLog;
-using Caliburn.Micro;
-using Glow;
-using BarChart;
 
 using RRU4DotNetEventHandlerClass;
-using COMMON_DEFINES;
 using System.Threading;
 using System.Windows;
 
@@ -22,7 +18,7 @@ namespace ReaderFunctionsClass
 {
     public static partial class ReaderFunctions
     {
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTemperature>> GetTemperature()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTemperature>> GetTemperatureTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetTemperature> Result = new();
 
@@ -62,7 +58,7 @@ namespace ReaderFunctionsClass
         }
 
 
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTime>> GetTime()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetTime>> GetTimeTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetTime> Result = new();
 
@@ -88,7 +84,7 @@ namespace ReaderFunctionsClass
         }
 
 
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInMilliseconds>> GetUptimeInMilliseconds()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInMilliseconds>> GetUptimeInMillisecondsTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetUptimeInMilliseconds> Result = new();
 
@@ -114,7 +110,7 @@ namespace ReaderFunctionsClass
         }
 
 
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInSeconds>> GetUptimeInSeconds()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetUptimeInSeconds>> GetUptimeInSecondsTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructGetUptimeInSeconds> Result = new();
 
@@ -140,7 +136,7 @@ namespace ReaderFunctionsClass
         }
 
 
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge>> HSMGetChallenge()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge>> HSMGetChallengeTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge> Result = new();
 
@@ -174,49 +170,5 @@ namespace ReaderFunctionsClass
         }
 
 
-        /// <summary>
-        /// ModuleID may be null to query without naming a module; the result shape and timeout
-        /// rules match the other reader queries.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion>> KRAIGetSwVersion(byte? ModuleID)
-        {
-            ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion> Result = new();
-
-            if (await _kraiGetSwVersionLock.WaitAsync(_timeout))
-            {
-                Reset(RRU4DotNetEventHandler.EventKRAIGetSwVersion);
-
-                // A null ModuleID selects the parameterless reader overload, and a value selects
-                // the overload for that module.
-                Result.ReaderErrorCode  = await Task.Run(() => ((ModuleID == null) ? _reader.KRAIGetSwVersion() : _reader.KRAIGetSwVersion((byte)ModuleID)));
-
-                if (Result.ReaderErrorCode == tReaderErrorCode.SUCCESS)
-                {
-                    if (await RRU4DotNetEventHandler.EventKRAIGetSwVersion.WaitAsync(_timeout))
-                    {
-                        RRU4DotNetEventHandler.StructKRAIGetSwVersion _StructKRAIGetSwVersion = RRU4DotNetEventHandler.DataKRAIGetSwVersion;
-
-                            // Each array field is copied so the returned struct does not share
-                            // arrays with the handler's stored DataKRAIGetSwVersion.
-                            _StructKRAIGetSwVersion.Versioning          =   CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.Versioning);
-                            // Without a ModuleID the APIVersioning value is copied with
-                            // CopyBuilder from the struct's own field, and with one it is copied
-                            // with CopyArray from the handler's data, as the two overloads fill it
-                            // differently.
-                            _StructKRAIGetSwVersion.APIVersioning       =   (ModuleID == null) ? CopyBuilder(_StructKRAIGetSwVersion.APIVersioning)
-                                                                                                : CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.APIVersioning);
-                            _StructKRAIGetSwVersion.PackageVersioning   =   CopyArray(RRU4DotNetEventHandler.DataKRAIGetSwVersion.PackageVersioning);
-                        Result.ResultData                               =   _StructKRAIGetSwVersion;
-                    }
-                    else
-                        Result.Timeout      = true;
-                }
-            
-                _kraiGetSwVersionLock.Release();
-            }
-            else
-                Result.Timeout        = true;
-            return Result;
-        }
     }
 }

@@ -8,37 +8,6 @@ namespace ReaderFunctionsClass
     public static partial class ReaderFunctions
     {
         /// <summary>
-        /// Sends the profile-list request and waits for the reply event. Unlike the setters below,
-        /// this wrapper takes no lock and does not reset the event before sending.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetProfileList>> GetProfileListTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetProfileList>();
-
-            // The reader call runs on the thread pool so the caller's thread, which may be the UI
-            // thread, is not held while the command is sent.
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetProfileList());
-
-            // The reply is awaited only when the command was accepted. On any other code,
-            // ResultData stays at its default and Timeout stays false.
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetProfileList.WaitAsync(_timeout))
-                {
-                    // The reply payload is read from a shared static field that the event handler
-                    // fills before it signals the event.
-                    result.ResultData = RRU4DotNetEventHandler.DataGetProfileList;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-
-        }
-        /// <summary>
         /// Restores factory defaults for one parameter set, or for all of them when
         /// allParameterSets is true. Returns the error code, the reply data and whether a timeout
         /// occurred.
@@ -192,31 +161,6 @@ namespace ReaderFunctionsClass
 
         }
         /// <summary>
-        /// Reads the extended-result flag. No lock is taken and the event is not reset before
-        /// sending.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>> GetExtendedResultFlagTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetExtendedResultFlag>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetExtendedResultFlag());
-
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetExtendedResultFlag.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetExtendedResultFlag;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-
-        }
-        /// <summary>
         /// Sets the extended-result flag mask. This is serialised by its own lock, so it does not
         /// block the other setters.
         /// </summary>
@@ -253,50 +197,6 @@ namespace ReaderFunctionsClass
 
         }
         /// <summary>
-        /// Only starts the asynchronous EPC read. No reply event is awaited, so ResultData stays at
-        /// its default and Timeout is always false.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>> ASyncGetEPCsTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetEPCsSync>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetEpcs());
-
-            return result;
-        }
-        /// <summary>
-        /// Only starts the asynchronous raw EPC read. Only the reader's error code is returned.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>> ASyncGetRawEPCsTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetRawEPCsSync>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetRawEpcs());
-
-            return result;
-        }
-        /// <summary>
-        /// Only starts the asynchronous tag-rate measurement. No data is returned here.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>> ASyncGetTagRateTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncGetTagRate>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetTagRate());
-            return result;
-        }
-        /// <summary>
-        /// Sends the stop command for the running asynchronous operation. Only the error code is
-        /// returned, and no reply is awaited.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>> ASyncStopCommandTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructASyncStopCommand>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.ASyncStopCommand());
-            return result;
-        }
-        /// <summary>
         /// Reads the cable loss and antenna gain for one port. The lock keeps the shared reply data
         /// for this command from being overwritten by a concurrent call for another port.
         /// </summary>
@@ -327,53 +227,6 @@ namespace ReaderFunctionsClass
             else
             {
                 result.Timeout = true;
-            }
-
-            return result;
-        }
-        /// <summary>
-        /// Reads the port multiplex sequence and exposure times without a lock and without
-        /// resetting the event first.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>> GetPortMultiplexSequenceAndExposureTimeTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetPortMultiplexSequenceAndExposureTime>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetPortMultiplexSequenceAndExposureTime());
-
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetPortMultiplexSequenceAndExposureTime.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetPortMultiplexSequenceAndExposureTime;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
-        /// <summary>
-        /// Reads the active profile without a lock and without resetting the event first.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetProfile>> GetProfileTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetProfile>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetProfile());
-
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetProfile.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetProfile;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
             }
 
             return result;
@@ -420,54 +273,6 @@ namespace ReaderFunctionsClass
 
             return result;
 
-        }
-        /// <summary>
-        /// Reads the initial Q value without a lock and without resetting the event first.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>> GetInitialQTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetInitialQ());
-
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetInitialQ.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetInitialQ;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-
-        }
-        /// <summary>
-        /// Reads the Sel, session and target settings without a lock and without resetting the
-        /// event first.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget>> GetSelSessionAndTargetTask()
-        {
-            var result = new ResultClass<RRU4DotNetEventHandler.StructGetSelSessionAndTarget>();
-
-            result.ReaderErrorCode = await Task.Run(() => _reader.GetSelSessionAndTarget());
-
-            if (result.ReaderErrorCode == tReaderErrorCode.ReaderSuccess)
-            {
-                if (await RRU4DotNetEventHandler.EventGetSelSessionAndTarget.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetSelSessionAndTarget;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
         }
         /// <summary>
         /// Writes the cable loss (unsigned) and antenna gain (signed, so it may be negative) for

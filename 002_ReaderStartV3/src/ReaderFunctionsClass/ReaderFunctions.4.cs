@@ -3,9 +3,7 @@ using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 using System.Threading;
 using ReaderFunctionsClass;
-using Caliburn.Micro;
 using System;
-using MahApps.Metro.Controls;
 
 namespace ReaderFunctionsClass
 {

@@ -272,41 +272,6 @@ namespace ReaderFunctionsClass
             return result;
         }
 
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge>> HSMGetChallengeTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge> result = new ResultClass<RRU4DotNetEventHandler.StructHSMGetChallenge>();
-
-            // This method takes the random-data lock, not a lock of its own. A challenge request
-            // and a random-data request therefore never run at the same time, while the challenge
-            // still waits on its own event.
-            if (await _hsmGetRandomDataLock.WaitAsync(_timeout))
-            {
-                Reset(RRU4DotNetEventHandler.EventHSMGetChallenge);
-
-                result.ReaderErrorCode = await Task.Run(() => _reader.HSMGetChallenge());
-
-                if (result.ReaderErrorCode == tReaderErrorCode.REC_NoError)
-                {
-                    if (await RRU4DotNetEventHandler.EventHSMGetChallenge.WaitAsync(_timeout))
-                    {
-                        RRU4DotNetEventHandler.StructHSMGetChallenge dataHSMGetChallenge = RRU4DotNetEventHandler.DataHSMGetChallenge;
-
-                        // The challenge bytes are copied so they stay fixed while the caller signs
-                        // them, even if another event arrives.
-                        dataHSMGetChallenge.Challenge = CopyArray(RRU4DotNetEventHandler.DataHSMGetChallenge.Challenge);
-
-                        result.ResultData = dataHSMGetChallenge;
-                    }
-                    else
-                        result.Timeout = true;
-                }
-                _hsmGetRandomDataLock.Release();
-            }
-            else
-                result.Timeout = true;
-
-            return result;
-        }
 
         internal static async Task<ResultClass<RRU4DotNetEventHandler.StructHSMAuthenticate>> HSMAuthenticateTask
             (byte[] signedChallenge)

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 
-using ErrorManagement;
 
 
 namespace ReaderFunctionsClass

@@ -43,42 +43,6 @@ namespace ReaderFunctionsClass
 
         #region Get Function
 
-        /// <summary>
-        /// Not guarded by a lock. Two overlapping calls reset and wait on the same EventGetMode,
-        /// and both read DataGetMode.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetMode>> GetModeTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructGetMode> result = new ResultClass<RRU4DotNetEventHandler.StructGetMode>();
-
-            // Reset happens before the command is sent. A reply can arrive before WaitAsync
-            // starts, and resetting after sending could erase it, or a stale signal from an
-            // earlier call would be taken as this reply.
-            RRU4DotNetEventHandler.EventGetMode.Reset();
-            // The reader call runs on a pool thread so the caller's thread is not held while the
-            // command is sent.
-            result.ReaderErrorCode = await Task.Run(() =>
-            {
-                return _reader.GetMode();
-            });
-            // A non-OK error code returns at once with Timeout false and ResultData left at its
-            // default. Callers must check ReaderErrorCode before ResultData.
-            if (result.ReaderErrorCode == tReaderErrorCode.RCE_OK)
-            {
-                if (await RRU4DotNetEventHandler.EventGetMode.WaitAsync(_timeout))
-                {
-                    // The reply is read from a static field in the handler that the next reply of
-                    // this kind overwrites.
-                    result.ResultData = RRU4DotNetEventHandler.DataGetMode;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
         #endregion
 
         #region Set Function
@@ -127,32 +91,6 @@ namespace ReaderFunctionsClass
 
         #region Get and Set Function
 
-        /// <summary>
-        /// Not serialized; overlapping calls share EventGetActiveParameterSet and its data field.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>> GetActiveParameterSetTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet> result = new ResultClass<RRU4DotNetEventHandler.StructGetActiveParameterSet>();
-
-            RRU4DotNetEventHandler.EventGetActiveParameterSet.Reset();
-            result.ReaderErrorCode = await Task.Run(() =>
-            {
-                return _reader.GetActiveParameterSet();
-            });
-            if (result.ReaderErrorCode == tReaderErrorCode.RCE_OK)
-            {
-                if (await RRU4DotNetEventHandler.EventGetActiveParameterSet.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetActiveParameterSet;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
 
         /// <summary>
         /// Same lock, reset, send and wait order as SetModeTask. The lock keeps a second set from
@@ -194,92 +132,14 @@ namespace ReaderFunctionsClass
 
         #region Set Function
 
-        /// <summary>
-        /// No lock here. Overlapping saves share EventSaveActiveParameterSet.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>> SaveActiveParameterSetTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet> result = new ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>();
-
-            RRU4DotNetEventHandler.EventSaveActiveParameterSet.Reset();
-            result.ReaderErrorCode = await Task.Run(() =>
-            {
-                return _reader.SaveActiveParameterSet();
-            });
-            if (result.ReaderErrorCode == tReaderErrorCode.RCE_OK)
-            {
-                if (await RRU4DotNetEventHandler.EventSaveActiveParameterSet.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataSaveActiveParameterSet;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
         #endregion
 
         #region Get Function
 
-        /// <summary>
-        /// No lock. The result is whatever DataGetDefaultParameterSet holds when the event fires.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>> GetDefaultParameterSetTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet> result = new ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>();
-
-            RRU4DotNetEventHandler.EventGetDefaultParameterSet.Reset();
-            result.ReaderErrorCode = await Task.Run(() =>
-            {
-                return _reader.GetDefaultParameterSet();
-            });
-            if (result.ReaderErrorCode == tReaderErrorCode.RCE_OK)
-            {
-                if (await RRU4DotNetEventHandler.EventGetDefaultParameterSet.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetDefaultParameterSet;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
         #endregion
 
         #region Get Function
 
-        /// <summary>
-        /// No lock. The result is the static DataGetAntennaList at the moment of signalling.
-        /// </summary>
-        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>> GetAntennaListTask()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructGetAntennaList> result = new ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>();
-
-            RRU4DotNetEventHandler.EventGetAntennaList.Reset();
-            result.ReaderErrorCode = await Task.Run(() =>
-            {
-                return _reader.GetAntennaList();
-            });
-            if (result.ReaderErrorCode == tReaderErrorCode.RCE_OK)
-            {
-                if (await RRU4DotNetEventHandler.EventGetAntennaList.WaitAsync(_timeout))
-                {
-                    result.ResultData = RRU4DotNetEventHandler.DataGetAntennaList;
-                }
-                else
-                {
-                    result.Timeout = true;
-                }
-            }
-
-            return result;
-        }
         #endregion
 
         #region Reboot

@@ -14,7 +14,7 @@ namespace ReaderFunctionsClass
 		/// This pattern of lock, reset, send, wait for the event and copy the data repeats in every
 		/// method below. Keep them in step when changing one.
 		/// </summary>
-		public static async Task<ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion>> GetSwVersion()
+		internal static async Task<ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion>> KRAIGetSwVersionTask()
 		{
             ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion> resultObject = new ResultClass<RRU4DotNetEventHandler.StructKRAIGetSwVersion>();
 
@@ -27,7 +27,7 @@ namespace ReaderFunctionsClass
             {
                 // The event is cleared before the command is sent, so a signal left over from an
                 // earlier reply is not taken as the reply to this call.
-                Reset(RRU4DotNetEventHandler.EventGetSwVersion);
+                Reset(RRU4DotNetEventHandler.EventKRAIGetSwVersion);
 
                 // The reader call runs on the thread pool so a blocking driver call does not stall
                 // the caller's thread. The returned code only says whether the command was
@@ -65,7 +65,7 @@ namespace ReaderFunctionsClass
             return resultObject;
 		}
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureRxPower>> MeasureRxPower()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureRxPower>> MeasureRxPowerTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructMeasureRxPower> resultObject = new ResultClass<RRU4DotNetEventHandler.StructMeasureRxPower>();
 
@@ -99,7 +99,7 @@ namespace ReaderFunctionsClass
             return resultObject;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureTxPower>> MeasureTxPower()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureTxPower>> MeasureTxPowerTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructMeasureTxPower> resultObject = new ResultClass<RRU4DotNetEventHandler.StructMeasureTxPower>();
 
@@ -133,7 +133,7 @@ namespace ReaderFunctionsClass
             return resultObject;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureVSWR>> MeasureVSWR()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructMeasureVSWR>> MeasureVSWRTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructMeasureVSWR> resultObject = new ResultClass<RRU4DotNetEventHandler.StructMeasureVSWR>();
 
@@ -167,7 +167,7 @@ namespace ReaderFunctionsClass
             return resultObject;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>> SaveActiveParameterSet()
+        internal static async Task<ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>> SaveActiveParameterSetTask()
         {
             ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet> resultObject = new ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>();
 
@@ -201,38 +201,5 @@ namespace ReaderFunctionsClass
             return resultObject;
         }
 
-        public static async Task<ResultClass<RRU4DotNetEventHandler.StructSelectFrequencyAndSwitchCarrierOn>> SelectFrequencyAndSwitchCarrierOn()
-        {
-            ResultClass<RRU4DotNetEventHandler.StructSelectFrequencyAndSwitchCarrierOn> resultObject = new ResultClass<RRU4DotNetEventHandler.StructSelectFrequencyAndSwitchCarrierOn>();
-
-            bool acquiredLock = await _selectFrequencyAndSwitchCarrierOnLock.WaitAsync(_timeout);
-
-            if (acquiredLock)
-            {
-                // The event is cleared before sending, as in GetSwVersion.
-                Reset(RRU4DotNetEventHandler.EventSelectFrequencyAndSwitchCarrierOn);
-
-                resultObject.ReaderErrorCode = await Task.Run(_reader.SelectFrequencyAndSwitchCarrierOn);
-
-                if (resultObject.ReaderErrorCode == tReaderErrorCode.E_NO_ERROR)
-                {
-                    if (await RRU4DotNetEventHandler.EventSelectFrequencyAndSwitchCarrierOn.WaitAsync(_timeout))
-                    {
-                        resultObject.ResultData = RRU4DotNetEventHandler.DataSelectFrequencyAndSwitchCarrierOn;
-                    }
-                    else
-                    {
-                        resultObject.Timeout = true;
-                    }
-                }
-
-                _selectFrequencyAndSwitchCarrierOnLock.Release();
-            }
-            else
-            {
-                resultObject.Timeout = true;
-            }
-            return resultObject;
-        }
     }
 }
