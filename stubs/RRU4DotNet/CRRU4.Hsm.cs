@@ -20,7 +20,8 @@ namespace RRU4DotNet
 
         public tReaderErrorCode HSMGetRandomData(uint randomDataLength) => Reply(() =>
             randomDataLength is > 0 and <= 4096 ? (Done, RandomNumberGenerator.GetBytes((int)randomDataLength)) : (OutOfRange, Array.Empty<byte>()));
-        public tReaderErrorCode HSMGetChallenge() => Reply(() => { (_challenge, _authenticated) = (RandomNumberGenerator.GetBytes(32), false); return (Done, (byte[])_challenge.Clone()); });
+        public tReaderErrorCode HSMGetChallenge() =>
+            Reply(() => { (_challenge, _authenticated) = (RandomNumberGenerator.GetBytes(32), false); return (Done, (byte[])_challenge.Clone()); });
 
         // a challenge is good for one try
         public tReaderErrorCode HSMAuthenticate(byte[] signedChallenge) => signedChallenge == null ? WrongParameters : Flag(() =>

@@ -33,7 +33,7 @@ namespace RRU4DotNet
 
         readonly object _lock = new();
         readonly ConcurrentDictionary<string, Delegate> _handlers = new();
-        static readonly Random Rnd = new();
+        static Random Rnd => Random.Shared;
         volatile bool _connected;
 
         #region answering
@@ -138,7 +138,7 @@ namespace RRU4DotNet
         #region settings kept per parameter set
         sealed class Settings
         {
-            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().Distinct().ToDictionary(id => id, id => id switch
+            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().ToDictionary(id => id, id => id switch
             {
                 tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q => 4u,
                 tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q => 1u,
@@ -185,7 +185,8 @@ namespace RRU4DotNet
             (_activeSet, S) = (parameterSet, _sets[parameterSet].Clone());
             return Done;
         });
-        public tReaderErrorCode SetDefaultParameterSet(byte parameterSet) => Flag(() => parameterSet >= ParameterSets ? OutOfRange : Set(ref _defaultSet, parameterSet));
+        public tReaderErrorCode SetDefaultParameterSet(byte parameterSet) =>
+            Flag(() => parameterSet >= ParameterSets ? OutOfRange : Set(ref _defaultSet, parameterSet));
         public tReaderErrorCode SaveActiveParameterSet() => Flag(() => { _sets[_activeSet] = S.Clone(); return Done; });
         public tReaderErrorCode LoadFactoryDefaults(bool allParameterSets, byte parameterSet) => Flag(() =>
         {
@@ -198,17 +199,20 @@ namespace RRU4DotNet
 
         static tResultFlag Set<T>(ref T field, T value) { field = value; return Done; }
 
+        // any id of a known group is kept, also one without a name
+        static bool IsConfigId(tConfigId id) => Enum.IsDefined((tConfigIdGroup)((uint)id & 0xF000)) && (uint)id <= 0xFFFF;
         public tReaderErrorCode GetParameterByConfigId(tConfigId configID) => Reply(() =>
-            S.Cfg.TryGetValue(configID, out var v) ? (Done, configID, v) : (OutOfRange, configID, 0u));
+            IsConfigId(configID) ? (Done, configID, S.Cfg.GetValueOrDefault(configID)) : (OutOfRange, configID, 0u));
         public tReaderErrorCode SetParameterByConfigId(tConfigId configID, uint value) => Reply(() =>
         {
-            if (!S.Cfg.ContainsKey(configID)) return (OutOfRange, configID);
+            if (!IsConfigId(configID)) return (OutOfRange, configID);
             S.Cfg[configID] = value;
             return (Done, configID);
         });
 
         static readonly (byte Profile, string Description)[] Profiles = [(0, "Tari 25 us, FM0, BLF 40 kHz"), (1, "Tari 25 us, Miller 4, BLF 250 kHz"), (2, "Tari 12.5 us, Miller 2, BLF 320 kHz"), (3, "Tari 6.25 us, FM0, BLF 640 kHz")];
-        public tReaderErrorCode GetProfileList() => Reply(() => Profiles.Select(p => new tProfileListEntry { ubProfile = p.Profile, sDescription = p.Description }).ToArray());
+        public tReaderErrorCode GetProfileList() =>
+            Reply(() => Profiles.Select(p => new tProfileListEntry { ubProfile = p.Profile, sDescription = p.Description }).ToArray());
         public tReaderErrorCode GetProfile() => Reply(() => (byte)Cfg(tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE));
         public tReaderErrorCode SetProfile(byte profile) => Flag(() =>
         {
@@ -260,7 +264,8 @@ namespace RRU4DotNet
         public tReaderErrorCode GetLEDMode() => Reply(() => (Done, S.LedMode));
         public tReaderErrorCode SetLEDMode(tLEDMode ledMode) => Flag(() => Set(ref S.LedMode, ledMode));
         public tReaderErrorCode GetExtendedResultFlag() => Reply(() => S.ExtendedResultFlag);
-        public tReaderErrorCode SetExtendedResultFlag(tExtendedResultFlagMask extendedResultFlag) => Flag(() => Set(ref S.ExtendedResultFlag, extendedResultFlag));
+        public tReaderErrorCode SetExtendedResultFlag(tExtendedResultFlagMask extendedResultFlag) =>
+            Flag(() => Set(ref S.ExtendedResultFlag, extendedResultFlag));
 
         public tReaderErrorCode GetPortMultiplexSequenceAndExposureTime() => Reply(() => S.Multiplex.ToArray());
         public tReaderErrorCode SetPortMultiplexSequenceAndExposureTime(tPortMultiplexAndExposureTimeListEntry[] portMultiplexAndExposureTimeList) =>
@@ -281,10 +286,12 @@ namespace RRU4DotNet
         public tReaderErrorCode SetETSIPortChannelList(byte port, byte[] channelList) => channelList == null ? WrongParameters : Reply(() =>
             IsPort(port) && channelList.All(c => c is >= 1 and <= 15) ? (Set(ref S.EtsiChannels, new(S.EtsiChannels) { [port] = [.. channelList] }), port) : (OutOfRange, port));
 
-        public tReaderErrorCode GetAntennaList() => Reply(() => (byte)(tAntennaPortMask.ap1 | tAntennaPortMask.ap2 | tAntennaPortMask.ap3 | tAntennaPortMask.ap4));
+        public tReaderErrorCode GetAntennaList() =>
+            Reply(() => (byte)(tAntennaPortMask.ap1 | tAntennaPortMask.ap2 | tAntennaPortMask.ap3 | tAntennaPortMask.ap4));
         // 0: all ports, 1-4: only that port
         public tReaderErrorCode SetAntenna(byte antenna) => Flag(() => antenna <= Ports ? Set(ref S.Antenna, antenna) : OutOfRange);
-        public tReaderErrorCode SetFrequency(uint frequency) => Flag(() => frequency is 0 or (>= 840000 and <= 960000) ? Set(ref S.Frequency, frequency) : tResultFlag.RCP_ERR_NO_FRQ);
+        public tReaderErrorCode SetFrequency(uint frequency) =>
+            Flag(() => frequency is 0 or (>= 840000 and <= 960000) ? Set(ref S.Frequency, frequency) : tResultFlag.RCP_ERR_NO_FRQ);
         uint Frequency => S.Frequency != 0 ? S.Frequency : 865100 + 200u * ((S.EtsiChannels.TryGetValue(1, out var c) && c.Length > 0 ? c[0] : 4u) - 1);
 
         public tReaderErrorCode GPIOSetActionlist(byte actionlist, byte[][] actions) => actions == null || actions.Any(a => a == null) ? WrongParameters
@@ -354,12 +361,15 @@ namespace RRU4DotNet
         public tReaderErrorCode ClearErrorStatus() => Flag(() => Set(ref _errorStatus, 0u));
 
         public tReaderErrorCode GetLicenseKey() => Reply(() => _licenseKey);
-        public tReaderErrorCode SetLicenseKey(string licenseKey) => Flag(() => string.IsNullOrWhiteSpace(licenseKey) ? tResultFlag.RCP_ERR_WRONG_LICENSE_KEY : Set(ref _licenseKey, licenseKey.Trim()));
+        public tReaderErrorCode SetLicenseKey(string licenseKey) =>
+            Flag(() => string.IsNullOrWhiteSpace(licenseKey) ? tResultFlag.RCP_ERR_WRONG_LICENSE_KEY : Set(ref _licenseKey, licenseKey.Trim()));
         public tReaderErrorCode SetConfigPassword(string password, string newPassword) => newPassword == null ? WrongParameters
             : Flag(() => (password ?? "") == _configPassword ? Set(ref _configPassword, newPassword) : tResultFlag.RCP_ERR_ACCESS);
-        public tReaderErrorCode EnterConfigPassword(string password) => Flag(() => (_configUnlocked = (password ?? "") == _configPassword) ? Done : tResultFlag.RCP_ERR_ACCESS);
+        public tReaderErrorCode EnterConfigPassword(string password) =>
+            Flag(() => (_configUnlocked = (password ?? "") == _configPassword) ? Done : tResultFlag.RCP_ERR_ACCESS);
 
-        public tReaderErrorCode FirmwareUpdatePrepare(uint length, ushort crc) => Flag(() => { (_firmwareLength, _firmwareCrc, _firmware) = (length, crc, new List<byte>((int)Math.Min(length, 1u << 24))); return Done; });
+        public tReaderErrorCode FirmwareUpdatePrepare(uint length, ushort crc) =>
+            Flag(() => { (_firmwareLength, _firmwareCrc, _firmware) = (length, crc, new List<byte>((int)Math.Min(length, 1u << 24))); return Done; });
         public tReaderErrorCode FirmwareUpdateTransmitData(byte[] data) => data == null ? WrongParameters : Flag(() =>
         {
             if (_firmware == null) return tResultFlag.RCP_ERR_NON_SPEC;
@@ -408,7 +418,8 @@ namespace RRU4DotNet
         bool _moduleInitialized;
         readonly DateTime[] _moduleLedOnUntil = new DateTime[ModuleAntennas];
 
-        public tReaderErrorCode KRAIInitializePort(byte port) => Reply(() => port == ModulePort ? (Set(ref _moduleInitialized, true), port) : (tResultFlag.RCP_ERR_NO_ANT, port));
+        public tReaderErrorCode KRAIInitializePort(byte port) =>
+            Reply(() => port == ModulePort ? (Set(ref _moduleInitialized, true), port) : (tResultFlag.RCP_ERR_NO_ANT, port));
         public tReaderErrorCode KRAIGetPortInfo(byte port) => Reply(() =>
             port == ModulePort ? (Done, port, (ushort)0x0001, ModuleAntennas) : IsPort(port) ? (Done, port, (ushort)0, (byte)0) : (OutOfRange, port, (ushort)0, (byte)0));
         public tReaderErrorCode KRAISetLED(byte port, byte led, ushort time) => Reply(() =>

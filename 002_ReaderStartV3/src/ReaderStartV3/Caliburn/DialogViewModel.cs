@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using ReaderStartV3.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;
 

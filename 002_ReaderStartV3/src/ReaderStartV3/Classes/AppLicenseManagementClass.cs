@@ -1,4 +1,4 @@
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3LicenseManagement;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ReaderStartV3.Properties;
 
 namespace ReaderStartV3.Classes
 {

@@ -9,12 +9,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Caliburn.Micro;
 using MahApps.Metro.IconPacks;
-using ReaderStartV3.MenueFlyouts;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 using Colors = System.Windows.Media.Colors;
 using Cursors = System.Windows.Input.Cursors;
-using ReaderStart.V3.Contracts;
 
 namespace ReaderStartV3.Classes
 {

@@ -11,7 +11,7 @@ namespace ReaderStartV3.Classes
     /// </summary>
     [Serializable]
     [DebuggerDisplay("{Description}")]
-    public class GPIOInputClass : Caliburn.Micro.PropertyChangedBase
+    public class GPIOInputClass : global::Caliburn.Micro.PropertyChangedBase
     {
         private int _number;
         private string _description;

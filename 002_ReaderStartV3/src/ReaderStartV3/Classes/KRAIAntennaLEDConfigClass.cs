@@ -3,7 +3,7 @@ namespace ReaderStartV3.Classes
     /// <summary>
     /// Configuration der LED einer Antenne
     /// </summary>
-    public class KRAIAntennaLEDConfigClass : Caliburn.Micro.PropertyChangedBase
+    public class KRAIAntennaLEDConfigClass : global::Caliburn.Micro.PropertyChangedBase
     {
         /// <summary>
         /// These are the values a new config starts with. They are also the fallback used when null

@@ -1,11 +1,10 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderStartV3;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
-using ReaderStartV3.Globals.Classes;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
@@ -696,13 +695,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetGeneralConfigurationGlowState = GlowState.OnSuccessful;
+						GetGeneralConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetGeneralConfigurationGlowState = GlowState.OnError;
+						GetGeneralConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -711,7 +710,7 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetGeneralConfigurationGlowState = GlowState.OnError;
+					GetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 				// The reader answered in time but set a result flag. Its translated text is shown.
@@ -719,7 +718,7 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetGeneralConfigurationGlowState = GlowState.OnError;
+					GetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 				// A timeout is reported before the reader error code is looked at, and only while
@@ -728,7 +727,7 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetGeneralConfigurationGlowState = GlowState.OnError;
+					GetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 				// Any reader error code other than NoError ends here, whatever the timeout and the
@@ -737,7 +736,7 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetGeneralConfigurationGlowState = GlowState.OnError;
+					GetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -810,28 +809,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetGeneralConfigurationGlowState = GlowState.OnSuccessful;
+					SetGeneralConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetGeneralConfigurationGlowState = GlowState.OnError;
+					SetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetGeneralConfigurationGlowState = GlowState.OnError;
+					SetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetGeneralConfigurationGlowState = GlowState.OnError;
+					SetGeneralConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -893,13 +892,13 @@ namespace ReaderStartV3.Classes
 							// reply, because only a load error reaches the catch.
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-							GetETHStatusGlowState = GlowState.OnSuccessful;
+							GetETHStatusGlowState = GlowState.OK;
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetETHStatusGlowState = GlowState.OnError;
+							GetETHStatusGlowState = GlowState.Error;
 						}
 					}
 					break;
@@ -907,27 +906,27 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetETHStatusGlowState = GlowState.OnError;
+					GetETHStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetETHStatusGlowState = GlowState.OnError;
+					GetETHStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetETHStatusGlowState = GlowState.OnError;
+					GetETHStatusGlowState = GlowState.Error;
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetETHStatusGlowState = GlowState.OnError;
+					GetETHStatusGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1008,13 +1007,13 @@ namespace ReaderStartV3.Classes
 
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-							GetWLANStatusGlowState = GlowState.OnSuccessful;
+							GetWLANStatusGlowState = GlowState.OK;
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetWLANStatusGlowState = GlowState.OnError;
+							GetWLANStatusGlowState = GlowState.Error;
 						}
 					}
 
@@ -1023,28 +1022,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetWLANStatusGlowState = GlowState.OnError;
+					GetWLANStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetWLANStatusGlowState = GlowState.OnError;
+					GetWLANStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetWLANStatusGlowState = GlowState.OnError;
+					GetWLANStatusGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetWLANStatusGlowState = GlowState.OnError;
+					GetWLANStatusGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1164,13 +1163,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetIPv4ConfigurationGlowState = GlowState.OnSuccessful;
+						GetIPv4ConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetIPv4ConfigurationGlowState = GlowState.OnError;
+						GetIPv4ConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1178,27 +1177,27 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetIPv4ConfigurationGlowState = GlowState.OnError;
+					GetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetIPv4ConfigurationGlowState = GlowState.OnError;
+					GetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetIPv4ConfigurationGlowState = GlowState.OnError;
+					GetIPv4ConfigurationGlowState = GlowState.Error;
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetIPv4ConfigurationGlowState = GlowState.OnError;
+					GetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1249,28 +1248,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetIPv4ConfigurationGlowState = GlowState.OnSuccessful;
+					SetIPv4ConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetIPv4ConfigurationGlowState = GlowState.OnError;
+					SetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetIPv4ConfigurationGlowState = GlowState.OnError;
+					SetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetIPv4ConfigurationGlowState = GlowState.OnError;
+					SetIPv4ConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1374,13 +1373,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetIPv6ConfigurationGlowState = GlowState.OnSuccessful;
+						GetIPv6ConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetIPv6ConfigurationGlowState = GlowState.OnError;
+						GetIPv6ConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1388,27 +1387,27 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetIPv6ConfigurationGlowState = GlowState.OnError;
+					GetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetIPv6ConfigurationGlowState = GlowState.OnError;
+					GetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetIPv6ConfigurationGlowState = GlowState.OnError;
+					GetIPv6ConfigurationGlowState = GlowState.Error;
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetIPv6ConfigurationGlowState = GlowState.OnError;
+					GetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1455,28 +1454,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetIPv6ConfigurationGlowState = GlowState.OnSuccessful;
+					SetIPv6ConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetIPv6ConfigurationGlowState = GlowState.OnError;
+					SetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetIPv6ConfigurationGlowState = GlowState.OnError;
+					SetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetIPv6ConfigurationGlowState = GlowState.OnError;
+					SetIPv6ConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1598,13 +1597,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetWLANConfigurationGlowState = GlowState.OnSuccessful;
+						GetWLANConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetWLANConfigurationGlowState = GlowState.OnError;
+						GetWLANConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1612,28 +1611,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetWLANConfigurationGlowState = GlowState.OnError;
+					GetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetWLANConfigurationGlowState = GlowState.OnError;
+					GetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetWLANConfigurationGlowState = GlowState.OnError;
+					GetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetWLANConfigurationGlowState = GlowState.OnError;
+					GetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1800,28 +1799,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetWLANConfigurationGlowState = GlowState.OnSuccessful;
+					SetWLANConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetWLANConfigurationGlowState = GlowState.OnError;
+					SetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetWLANConfigurationGlowState = GlowState.OnError;
+					SetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetWLANConfigurationGlowState = GlowState.OnError;
+					SetWLANConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -1874,11 +1873,11 @@ namespace ReaderStartV3.Classes
 					// its last state.
 					if (on)
 					{
-						SetWLANOnGlowState = GlowState.OnSuccessful;
+						SetWLANOnGlowState = GlowState.OK;
 					}
 					else
 					{
-						SetWLANOffGlowState = GlowState.OnSuccessful;
+						SetWLANOffGlowState = GlowState.OK;
 					}
 
 					break;
@@ -1888,11 +1887,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetWLANOnGlowState = GlowState.OnError;
+						SetWLANOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetWLANOffGlowState = GlowState.OnError;
+						SetWLANOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1902,11 +1901,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetWLANOnGlowState = GlowState.OnError;
+						SetWLANOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetWLANOffGlowState = GlowState.OnError;
+						SetWLANOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1916,11 +1915,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetWLANOnGlowState = GlowState.OnError;
+						SetWLANOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetWLANOffGlowState = GlowState.OnError;
+						SetWLANOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -1984,7 +1983,7 @@ namespace ReaderStartV3.Classes
 
 					// Every confirmed change is only local. This state marks that the WLAN
 					// configuration has not yet been sent to the reader.
-					SetWLANConfigurationGlowState = GlowState.OnNotSend;
+					SetWLANConfigurationGlowState = GlowState.Hint;
 				}
 			}
 		}
@@ -2010,7 +2009,7 @@ namespace ReaderStartV3.Classes
 					// Move shifts the item one place towards the start. GetValueOrDefault is safe
 					// here because the check above has ruled out null.
 					_linuxConfigurationWiFi.AccessPoints?.Move(index.GetValueOrDefault(), newIndex.GetValueOrDefault());
-					SetWLANConfigurationGlowState = GlowState.OnNotSend;
+					SetWLANConfigurationGlowState = GlowState.Hint;
 					// The selection itself does not change, so the guards have to be raised by
 					// hand.
 					NotifyOfPropertyChange(() => CanWLANAccessPointUp);
@@ -2039,7 +2038,7 @@ namespace ReaderStartV3.Classes
 				if (index >= 0 && index < _linuxConfigurationWiFi.AccessPoints?.Count - 1)
 				{
 					_linuxConfigurationWiFi.AccessPoints?.Move(index.GetValueOrDefault(), newIndex.GetValueOrDefault());
-					SetWLANConfigurationGlowState = GlowState.OnNotSend;
+					SetWLANConfigurationGlowState = GlowState.Hint;
 					NotifyOfPropertyChange(() => CanWLANAccessPointUp);
 					NotifyOfPropertyChange(() => CanWLANAccessPointDown);
 				}
@@ -2219,13 +2218,13 @@ namespace ReaderStartV3.Classes
 
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-							GetGSMStatusGlowState = GlowState.OnSuccessful;
+							GetGSMStatusGlowState = GlowState.OK;
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetGSMStatusGlowState = GlowState.OnError;
+							GetGSMStatusGlowState = GlowState.Error;
 						}
 					}
 
@@ -2234,28 +2233,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetGSMStatusGlowState = GlowState.OnError;
+					GetGSMStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetGSMStatusGlowState = GlowState.OnError;
+					GetGSMStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetGSMStatusGlowState = GlowState.OnError;
+					GetGSMStatusGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetGSMStatusGlowState = GlowState.OnError;
+					GetGSMStatusGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2355,13 +2354,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetGSMConfigurationGlowState = GlowState.OnSuccessful;
+						GetGSMConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetGSMConfigurationGlowState = GlowState.OnError;
+						GetGSMConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2369,28 +2368,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetGSMConfigurationGlowState = GlowState.OnError;
+					GetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetGSMConfigurationGlowState = GlowState.OnError;
+					GetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetGSMConfigurationGlowState = GlowState.OnError;
+					GetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetGSMConfigurationGlowState = GlowState.OnError;
+					GetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2445,28 +2444,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetGSMConfigurationGlowState = GlowState.OnSuccessful;
+					SetGSMConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetGSMConfigurationGlowState = GlowState.OnError;
+					SetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetGSMConfigurationGlowState = GlowState.OnError;
+					SetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetGSMConfigurationGlowState = GlowState.OnError;
+					SetGSMConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2516,11 +2515,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetGSMOnGlowState = GlowState.OnSuccessful;
+						SetGSMOnGlowState = GlowState.OK;
 					}
 					else
 					{
-						SetGSMOffGlowState = GlowState.OnSuccessful;
+						SetGSMOffGlowState = GlowState.OK;
 					}
 
 					break;
@@ -2530,11 +2529,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetGSMOnGlowState = GlowState.OnError;
+						SetGSMOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetGSMOffGlowState = GlowState.OnError;
+						SetGSMOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2544,11 +2543,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetGSMOnGlowState = GlowState.OnError;
+						SetGSMOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetGSMOffGlowState = GlowState.OnError;
+						SetGSMOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2558,11 +2557,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetGSMOnGlowState = GlowState.OnError;
+						SetGSMOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetGSMOffGlowState = GlowState.OnError;
+						SetGSMOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2682,13 +2681,13 @@ namespace ReaderStartV3.Classes
 
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-							GetBluetoothStatusGlowState = GlowState.OnSuccessful;
+							GetBluetoothStatusGlowState = GlowState.OK;
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetBluetoothStatusGlowState = GlowState.OnError;
+							GetBluetoothStatusGlowState = GlowState.Error;
 						}
 					}
 
@@ -2697,28 +2696,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetBluetoothStatusGlowState = GlowState.OnError;
+					GetBluetoothStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetBluetoothStatusGlowState = GlowState.OnError;
+					GetBluetoothStatusGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetBluetoothStatusGlowState = GlowState.OnError;
+					GetBluetoothStatusGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetInterfaceStatus) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetBluetoothStatusGlowState = GlowState.OnError;
+					GetBluetoothStatusGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2813,13 +2812,13 @@ namespace ReaderStartV3.Classes
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-						GetBluetoothConfigurationGlowState = GlowState.OnSuccessful;
+						GetBluetoothConfigurationGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + errorMessage, EnumMessageType.Error));
 
-						GetBluetoothConfigurationGlowState = GlowState.OnError;
+						GetBluetoothConfigurationGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2827,28 +2826,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetBluetoothConfigurationGlowState = GlowState.OnError;
+					GetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetBluetoothConfigurationGlowState = GlowState.OnError;
+					GetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetBluetoothConfigurationGlowState = GlowState.OnError;
+					GetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetBluetoothConfigurationGlowState = GlowState.OnError;
+					GetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2897,28 +2896,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetBluetoothConfigurationGlowState = GlowState.OnSuccessful;
+					SetBluetoothConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetBluetoothConfigurationGlowState = GlowState.OnError;
+					SetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetBluetoothConfigurationGlowState = GlowState.OnError;
+					SetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetBluetoothConfigurationGlowState = GlowState.OnError;
+					SetBluetoothConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -2968,11 +2967,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetBluetoothOnGlowState = GlowState.OnSuccessful;
+						SetBluetoothOnGlowState = GlowState.OK;
 					}
 					else
 					{
-						SetBluetoothOffGlowState = GlowState.OnSuccessful;
+						SetBluetoothOffGlowState = GlowState.OK;
 					}
 
 					break;
@@ -2982,11 +2981,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetBluetoothOnGlowState = GlowState.OnError;
+						SetBluetoothOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetBluetoothOffGlowState = GlowState.OnError;
+						SetBluetoothOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -2996,11 +2995,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetBluetoothOnGlowState = GlowState.OnError;
+						SetBluetoothOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetBluetoothOffGlowState = GlowState.OnError;
+						SetBluetoothOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -3010,11 +3009,11 @@ namespace ReaderStartV3.Classes
 
 					if (on)
 					{
-						SetBluetoothOnGlowState = GlowState.OnError;
+						SetBluetoothOnGlowState = GlowState.Error;
 					}
 					else
 					{
-						SetBluetoothOffGlowState = GlowState.OnError;
+						SetBluetoothOffGlowState = GlowState.Error;
 					}
 
 					break;
@@ -3146,18 +3145,18 @@ namespace ReaderStartV3.Classes
 							{
 								await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-								GetUSBConfigurationGlowState = GlowState.OnSuccessful;
+								GetUSBConfigurationGlowState = GlowState.OK;
 							}
 							else
 							{
-								GetUSBConfigurationGlowState = GlowState.OnError;
+								GetUSBConfigurationGlowState = GlowState.Error;
 							}
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetUSBConfigurationGlowState = GlowState.OnError;
+							GetUSBConfigurationGlowState = GlowState.Error;
 						}
 					}
 
@@ -3166,28 +3165,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetUSBConfigurationGlowState = GlowState.OnError;
+					GetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetUSBConfigurationGlowState = GlowState.OnError;
+					GetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetUSBConfigurationGlowState = GlowState.OnError;
+					GetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetUSBConfigurationGlowState = GlowState.OnError;
+					GetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -3228,28 +3227,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetUSBConfigurationGlowState = GlowState.OnSuccessful;
+					SetUSBConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetUSBConfigurationGlowState = GlowState.OnError;
+					SetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetUSBConfigurationGlowState = GlowState.OnError;
+					SetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetUSBConfigurationGlowState = GlowState.OnError;
+					SetUSBConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -3381,18 +3380,18 @@ namespace ReaderStartV3.Classes
 							{
 								await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-								GetMPIConfigurationGlowState = GlowState.OnSuccessful;
+								GetMPIConfigurationGlowState = GlowState.OK;
 							}
 							else
 							{
-								GetMPIConfigurationGlowState = GlowState.OnError;
+								GetMPIConfigurationGlowState = GlowState.Error;
 							}
 						}
 						catch (Exception exception)
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + exception.Message, EnumMessageType.Error));
 
-							GetMPIConfigurationGlowState = GlowState.OnError;
+							GetMPIConfigurationGlowState = GlowState.Error;
 						}
 					}
 
@@ -3401,28 +3400,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.NoData, EnumMessageType.Error));
 
-					GetMPIConfigurationGlowState = GlowState.OnError;
+					GetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					GetMPIConfigurationGlowState = GlowState.OnError;
+					GetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					GetMPIConfigurationGlowState = GlowState.OnError;
+					GetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.GetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					GetMPIConfigurationGlowState = GlowState.OnError;
+					GetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 			}
@@ -3466,28 +3465,28 @@ namespace ReaderStartV3.Classes
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Successful, EnumMessageType.Info));
 
-					SetMPIConfigurationGlowState = GlowState.OnSuccessful;
+					SetMPIConfigurationGlowState = GlowState.OK;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, false, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateResultFlag.Translate(result.ResultFlag), EnumMessageType.Error));
 
-					SetMPIConfigurationGlowState = GlowState.OnError;
+					SetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 				case (RRU4DotNet.tReaderErrorCode.g0_NoError, true, _):
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + Resources.Timeout, EnumMessageType.Error));
 
-					SetMPIConfigurationGlowState = GlowState.OnError;
+					SetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 				default:
 
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: " + nameof(RRU4DotNet.eRRU4Configurator.SetConfig) + "(" + InterfaceName + "): " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
 
-					SetMPIConfigurationGlowState = GlowState.OnError;
+					SetMPIConfigurationGlowState = GlowState.Error;
 
 					break;
 			}

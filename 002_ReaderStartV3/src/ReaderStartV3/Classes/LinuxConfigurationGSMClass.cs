@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 namespace ReaderStartV3.Classes
 {
-    using Caliburn.Micro;
+    using global::Caliburn.Micro;
 
     [Serializable]
     public class LinuxConfigurationGSMClass : PropertyChangedBase

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using ReaderStartV3.Converters;
 
 namespace ReaderStartV3.Classes
 {

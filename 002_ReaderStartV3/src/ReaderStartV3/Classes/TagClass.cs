@@ -173,7 +173,7 @@ namespace ReaderStartV3.Classes
       // error.
       EPCAsUTF8 = Encoding.UTF8.GetString(reversedEpcByteList.ToArray());
       // The ISO17367 form uses the same reversed word order as the UTF-8 form.
-      EPCAsISO17367 = Convert(reversedEpcWordList.ToArray());
+      EPCAsISO17367 = ConvertToISO17367Class.Convert(reversedEpcWordList.ToArray());
 
       PortAndProperty = portAndProperty;
       // The low nibble holds the antenna port and the high nibble holds the property. For example,

@@ -40,7 +40,7 @@ namespace ReaderStartV3.Classes
       // reversed.
       DataAsUTF8 = Encoding.UTF8.GetString(data.SelectMany(c => BitConverter.GetBytes(c).Reverse()).ToArray());
       // The words are passed in read order, with no reversal.
-      DataAsISO17367 = Convert(data);
+      DataAsISO17367 = ConvertToISO17367Class.Convert(data);
       DataMemoryBank = memoryBank;
     }
   }

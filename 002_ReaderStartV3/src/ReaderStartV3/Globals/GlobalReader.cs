@@ -4,6 +4,7 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Helper;
+using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using System;
 using System.Collections.Generic;
@@ -11,8 +12,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using static ReaderStartV3.ReaderFunctionsClass.ReaderFunctions;
-using static ReaderStartV3.RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
+using static ReaderFunctionsClass.ReaderFunctions;
+using static RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
 
 namespace ReaderStartV3.Globals
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using ReaderStartV3.Caliburn;
-using ReaderStartV3.Models.AppServices;
 
 namespace ReaderStartV3.ViewModels
 {

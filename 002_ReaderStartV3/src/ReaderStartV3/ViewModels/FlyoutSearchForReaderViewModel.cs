@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
@@ -504,7 +504,7 @@ namespace ReaderStartV3.ViewModels
 				_readersWithoutIPAddress.Clear();
 			}
 
-			SearchGlowState = CRRU4.StartSearchReaderIP() == tReaderErrorCode.READERERR_SUCCESS ? GlowState.On : GlowState.Error;
+			SearchGlowState = CRRU4.StartSearchReaderIP() == tReaderErrorCode.READERERR_SUCCESS ? GlowState.OK : GlowState.Error;
 		}
 
 		/// <summary>

@@ -1,4 +1,3 @@
-using ReaderStartV3.Models.AppServices;
 
 namespace ReaderStartV3.ViewModels
 {

@@ -23,7 +23,7 @@ using ReaderStartV3.ViewModels.Apps.MoBiLEGarrino;
 using ReaderStartV3.ViewModels.Apps.JalteviaApp;
 using ReaderStartV3.ViewModels.Apps.Unknown;
 using ReaderStartV3.OEM;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3Contracts;
 using ReaderFunctionsClass;
 using Microsoft.Win32;
@@ -490,7 +490,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: GetAllApps: " + Properties.Resources.Successful, EnumMessageType.Info));
 
-                        GetAllAppsGlowState = GlowState.Ready;
+                        GetAllAppsGlowState = GlowState.OK;
                     }
                     else
                     {
@@ -639,7 +639,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(info, error ? EnumMessageType.Error : EnumMessageType.Info));
 
-                InstallAppGlowState = error ? GlowState.Error : GlowState.Ready;
+                InstallAppGlowState = error ? GlowState.Error : GlowState.OK;
             }
             else
             {
@@ -693,7 +693,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: InstallApp: " + info, error ? EnumMessageType.Error : EnumMessageType.Info));
 
-                InstallAppGlowState = error ? GlowState.Error : GlowState.Ready;
+                InstallAppGlowState = error ? GlowState.Error : GlowState.OK;
             }
         }
         catch (Exception exception)
@@ -732,7 +732,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: StartApp: " + appContract.Name + ": " + Properties.Resources.Successful, EnumMessageType.Info));
 
-                    StartAppGlowState = GlowState.Ready;
+                    StartAppGlowState = GlowState.OK;
                 }
                 else
                 {
@@ -787,7 +787,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("RRU4Configurator: StopApp: " + appContract.Name + ": " + Properties.Resources.Successful, EnumMessageType.Info));
 
-                    StopAppGlowState = GlowState.Ready;
+                    StopAppGlowState = GlowState.OK;
                 }
                 else
                 {
@@ -864,7 +864,7 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(info, error ? EnumMessageType.Error : EnumMessageType.Info));
 
-        UninstallAppGlowState = error ? GlowState.Error : GlowState.Ready;
+        UninstallAppGlowState = error ? GlowState.Error : GlowState.OK;
     }
 
     async Task GetAutoStartAppTask(IAppContract appContract)

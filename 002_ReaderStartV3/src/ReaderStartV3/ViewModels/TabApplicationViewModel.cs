@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
@@ -528,7 +528,7 @@ namespace ReaderStartV3.ViewModels
 
             // The glow on the Apply button shows the combined outcome of all steps, including the
             // save.
-            ApplyGlowState = anyError ? GlowState.Fail : GlowState.Success;
+            ApplyGlowState = anyError ? GlowState.Error : GlowState.OK;
             // One summary entry follows any individual error entries. It is posted as an error
             // when any step failed and as info otherwise.
             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.ApplySettings + ": " + (anyError ? Resources.Error : Resources.Successful), anyError ? EnumMessageType.Error : EnumMessageType.Info));

@@ -569,7 +569,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult.ResultData.ResultFlag == ResultFlag.Success)
                     {
-                        UntraceableSpecificGlowState = Glow.State.GlowState.Ready;
+                        UntraceableSpecificGlowState = Glow.State.GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncUntraceableSpecific: " + Properties.Resources.Successful, EnumMessageType.Info));
                         // A successful command can still carry per-tag errors. Each tag is
                         // reported on its own, and the glow state stays Ready.
@@ -701,7 +701,7 @@ namespace ReaderStartV3.ViewModels
                                             {
                                                 await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(Properties.Resources.Authentication, Properties.Resources.Successful, MahApps.Metro.IconPacks.PackIconMaterialKind.CommentCheck));
                                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Properties.Resources.Tag + ": " + EPCToString.FormatNullEPC(epcListEntry.pEPC) + ": " + Properties.Resources.Authentication + ": " + Properties.Resources.Successful, EnumMessageType.Info));
-                                                AuthenticateSpecificTAM1GlowState = Glow.State.GlowState.Ready;
+                                                AuthenticateSpecificTAM1GlowState = Glow.State.GlowState.OK;
                                             }
                                             else
                                             {
@@ -905,7 +905,7 @@ namespace ReaderStartV3.ViewModels
                                                     }
 
                                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Properties.Resources.Tag + ": " + EPCToString.FormatNullEPC(readEPCListEntry.pEPC) + ": " + Properties.Resources.Authentication + ": " + Properties.Resources.Successful, EnumMessageType.Info));
-                                                    AuthenticateSpecificTAM2GlowState = Glow.State.GlowState.Ready;
+                                                    AuthenticateSpecificTAM2GlowState = Glow.State.GlowState.OK;
                                                 }
                                                 else
                                                 {
@@ -986,7 +986,7 @@ namespace ReaderStartV3.ViewModels
                             tags.Where(c => c == newTag).Apply(c => { c.MultipleTag = true; newTag.MultipleTag = true; });
                             tags.Add(newTag);
                         }
-                        ReadDataUntilEndOfBankGlowState = Glow.State.GlowState.Ready;
+                        ReadDataUntilEndOfBankGlowState = Glow.State.GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncReadDataUntilEndOfBankAny: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
@@ -1043,7 +1043,7 @@ namespace ReaderStartV3.ViewModels
                     if (taskResult.ResultData.ResultFlag == ResultFlag.Success)
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncReadDataSpecific: " + Properties.Resources.Successful, EnumMessageType.Info));
-                        GetNXPUCODEAESKeyGlowState = Glow.State.GlowState.Ready;
+                        GetNXPUCODEAESKeyGlowState = Glow.State.GlowState.OK;
                         foreach (tEPCListEntry epcListEntry in taskResult.ResultData.EPCList)
                         {
                             if (epcListEntry.enTagErrorCode == tTagErrorCode.TagBackscatterNoErrorcode)
@@ -1112,7 +1112,7 @@ namespace ReaderStartV3.ViewModels
                     if (taskResult.ResultData.ResultFlag == ResultFlag.Success)
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncWriteDataSpecific: " + Properties.Resources.Successful, EnumMessageType.Info));
-                        SetNXPUCODEAESKeyGlowState = Glow.State.GlowState.Ready;
+                        SetNXPUCODEAESKeyGlowState = Glow.State.GlowState.OK;
                         foreach (tEPCListEntry epcListEntry in taskResult.ResultData.EPCList)
                         {
                             if (epcListEntry.enTagErrorCode == tTagErrorCode.TagBackscatterNoErrorcode)
@@ -1203,7 +1203,7 @@ namespace ReaderStartV3.ViewModels
                                                         if (taskResultSyncWriteDataSpecific.ResultData.ResultFlag == ResultFlag.Success)
                                                         {
                                                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncWriteDataSpecific: " + Properties.Resources.Successful, EnumMessageType.Info));
-                                                            ActivateNXPUCODEAESKeyGlowState = Glow.State.GlowState.Ready;
+                                                            ActivateNXPUCODEAESKeyGlowState = Glow.State.GlowState.OK;
                                                             foreach (tEPCListEntry epcListEntrySyncWriteDataSpecific in taskResultSyncWriteDataSpecific.ResultData.EPCList)
                                                             {
                                                                 switch (epcListEntrySyncWriteDataSpecific.enTagErrorCode)
@@ -1320,7 +1320,7 @@ namespace ReaderStartV3.ViewModels
                                 // Words are joined as 4 hex digits each with no separator. For
                                 // example, words 0xE280 and 0x1160 give "E2801160".
                                 DiversificationDataAsString = string.Join(null, taskResult.ResultData.EPCList[0].rguwData.Select(c => c.ToString("X4")));
-                                GetTIDAsDiversificationDataGlowState = Glow.State.GlowState.Ready;
+                                GetTIDAsDiversificationDataGlowState = Glow.State.GlowState.OK;
                             }
                             else
                             {
@@ -1375,7 +1375,7 @@ namespace ReaderStartV3.ViewModels
                             if (taskResult.ResultData.EPCList[0].enTagErrorCode == tTagErrorCode.TagBackscatterNoErrorcode)
                             {
                                 DiversificationDataAsString = string.Join(null, taskResult.ResultData.EPCList[0].rguwData.Select(c => c.ToString("X4")));
-                                GetEPCAsDiversificationDataGlowState = Glow.State.GlowState.Ready;
+                                GetEPCAsDiversificationDataGlowState = Glow.State.GlowState.OK;
                             }
                             else
                             {
@@ -1413,7 +1413,7 @@ namespace ReaderStartV3.ViewModels
         public void MasterKeyStatic()
         {
             MasterKeyAsString = _applicationSettings.MasterKey;
-            MasterKeyStaticGlowState = Glow.State.GlowState.Ready;
+            MasterKeyStaticGlowState = Glow.State.GlowState.OK;
         }
         #endregion MasterKeyStaticCommand
         #region SaveMasterKeyCommand
@@ -1445,7 +1445,7 @@ namespace ReaderStartV3.ViewModels
             }
             // 16 bytes become 32 hex characters, the same length the AES key field accepts.
             MasterKeyAsString = string.Join(null, randomData.Select(c => c.ToString("X2")));
-            MasterKeyRandomGlowState = Glow.State.GlowState.Ready;
+            MasterKeyRandomGlowState = Glow.State.GlowState.OK;
         }
         #endregion MasterKeyRandomCommand
         #region CalculateDiversifiedKeyCommand
@@ -1460,7 +1460,7 @@ namespace ReaderStartV3.ViewModels
             if (resultFlag == ResultFlag.Success)
             {
                 DiversifiedKeyAsString = string.Join(null, diversifiedKey.Select(c => c.ToString("X2")));
-                CalculateDiversifiedKeyGlowState = Glow.State.GlowState.Ready;
+                CalculateDiversifiedKeyGlowState = Glow.State.GlowState.OK;
             }
             else
             {
@@ -1475,7 +1475,7 @@ namespace ReaderStartV3.ViewModels
             // Going through the property setter runs the 32-character check and refreshes the
             // key-dependent commands.
             AESKeyAsString = DiversifiedKeyAsString;
-            CopyDiversifiedKeyGlowState = Glow.State.GlowState.Ready;
+            CopyDiversifiedKeyGlowState = Glow.State.GlowState.OK;
         }
         #endregion CopyDiversifiedKeyCommand
         #endregion public

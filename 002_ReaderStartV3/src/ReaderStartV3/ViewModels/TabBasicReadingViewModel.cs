@@ -15,7 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
@@ -720,7 +720,7 @@ namespace ReaderStartV3.ViewModels
             // Cleared before the loop starts; a flag left over from the last stop would otherwise
             // end the new loop at once.
             TaskCancelled = false;
-            StartReadingGlowState = GlowState.PositiveGlow;
+            StartReadingGlowState = GlowState.OK;
             if (_readSynchronous)
             {
                 if (_listenForEvent)
@@ -758,7 +758,7 @@ namespace ReaderStartV3.ViewModels
             if (_readSynchronous || _listenForEvent)
             {
                 TaskCancelled = true;
-                StopReadingGlowState = GlowState.PositiveGlow;
+                StopReadingGlowState = GlowState.OK;
             }
             else
             {
@@ -772,7 +772,7 @@ namespace ReaderStartV3.ViewModels
                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                 new StatusDataClass($"{nameof(GlobalReader.Reader.ASyncStopCommand)}: {Resources.Successful}",
                                     EnumMessageType.Info));
-                            StopReadingGlowState = GlowState.PositiveGlow;
+                            StopReadingGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -780,7 +780,7 @@ namespace ReaderStartV3.ViewModels
                                 new StatusDataClass(
                                     $"{nameof(GlobalReader.Reader.ASyncStopCommand)}: {r.ResultData.ResultFlag.Translate()}",
                                     EnumMessageType.Error));
-                            StopReadingGlowState = GlowState.NegativeGlow;
+                            StopReadingGlowState = GlowState.Error;
                         }
                     }
                     else
@@ -788,14 +788,14 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(
                             new StatusDataClass($"{nameof(GlobalReader.Reader.ASyncStopCommand)}: {Resources.Timeout}",
                                 EnumMessageType.Error));
-                        StopReadingGlowState = GlowState.NegativeGlow;
+                        StopReadingGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{nameof(GlobalReader.Reader.ASyncStopCommand)}: {r.ReaderErrorCode.Translate()}",
                         EnumMessageType.Error));
-                    StopReadingGlowState = GlowState.NegativeGlow;
+                    StopReadingGlowState = GlowState.Error;
                 }
             }
         }
@@ -824,7 +824,7 @@ namespace ReaderStartV3.ViewModels
             TagRate = 0;
             MaxTagRate = 0;
             NumberOfUniqueTags = 0;
-            ClearGlowState = GlowState.PositiveGlow;
+            ClearGlowState = GlowState.OK;
         }
 
         /// <summary>

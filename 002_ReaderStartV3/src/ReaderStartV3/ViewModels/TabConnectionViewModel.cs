@@ -18,7 +18,7 @@ using System.Windows;
 using System.Xml;
 using Caliburn.Micro;
 using Glow;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
 using RRU4DotNetEventHandlerClass;
@@ -601,7 +601,7 @@ namespace ReaderStartV3.ViewModels
 
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Connected} via {Resources.COM}", EnumMessageType.Info));
 
-                    ConnectCOMGlowState = GlowState.Glowing;
+                    ConnectCOMGlowState = GlowState.OK;
 
                     await DoAfterConnectTask();
                 }
@@ -645,7 +645,7 @@ namespace ReaderStartV3.ViewModels
         {
             var result = await Disconnect();
 
-            DisconnectCOMGlowState = (result ? GlowState.Glowing: GlowState.Warning);
+            DisconnectCOMGlowState = (result ? GlowState.OK: GlowState.Warning);
         }
 
         #endregion
@@ -769,7 +769,7 @@ namespace ReaderStartV3.ViewModels
                     // and the user name.
                     GlobalReader.IsSecureConnected = doSecureConnection;
                     GlobalReader.SecureConnectedUsername = sshUser;
-                    ConnectETHGlowState = GlowState.Glowing;
+                    ConnectETHGlowState = GlowState.OK;
                     // The title tag uses the requested option (_secureConnection) rather than
                     // whether credentials were actually used.
                     await _eventAggregator.PublishOnBackgroundThreadAsync(new CaliburnMessageClass(Caliburn.EnumMessageType.UpdateWindowTitle, $"{Resources.Ethernet} {(_connectWithIPAddress ? ApplicationSettings.IPAddr : ApplicationSettings.Hostname)}{(_secureConnection ? $" ({Resources.SecureConnection})" : null)}"));
@@ -821,7 +821,7 @@ namespace ReaderStartV3.ViewModels
             var result = await Disconnect();
 
             // Success lights the button; failure leaves the link open and shows a warning state.
-            DisconnectETHGlowState = result ? GlowState.Glowing : GlowState.Warning;
+            DisconnectETHGlowState = result ? GlowState.OK : GlowState.Warning;
         }
 
         #endregion
@@ -1020,7 +1020,7 @@ namespace ReaderStartV3.ViewModels
 
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"RRU4Configurator: GetConfig: {Resources.Successful}", EnumMessageType.Info));
 
-                                RefreshLinuxModuleCommunicationConfigurationGlowState = GlowState.Glowing;
+                                RefreshLinuxModuleCommunicationConfigurationGlowState = GlowState.OK;
 
                             }
                             catch (Exception ex) 
@@ -1450,7 +1450,7 @@ namespace ReaderStartV3.ViewModels
                 if (GlobalReader.IsConnected)
                 {
                     // A count of 0 is logged as Successful, i.e. no filter is limiting reads.
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.ActiveSelectFilter}: {count}", count == 0 ? EnumMessageType.Successful : EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.ActiveSelectFilter}: {count}", count == 0 ? EnumMessageType.Success : EnumMessageType.Info));
                 }
             }
 
@@ -1462,7 +1462,7 @@ namespace ReaderStartV3.ViewModels
                     var count = taskResultGetQueryXY.ResultData.QueryXY.Length;
 
                     if (GlobalReader.IsConnected) {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.ActiveQueryXY}: {count}", count == 0 ? EnumMessageType.Successful : EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.ActiveQueryXY}: {count}", count == 0 ? EnumMessageType.Success : EnumMessageType.Info));
                     }
                 }
             }
@@ -1694,7 +1694,7 @@ namespace ReaderStartV3.ViewModels
             IPAddressAsString = searchForReaderResult.IPAddress;
             Hostname = searchForReaderResult.Name;
 
-            SearchForReaderGlowState = GlowState.Glowing;
+            SearchForReaderGlowState = GlowState.OK;
 
             // Connects directly only when asked, when idle, and when the found address passed the
             // check. The connection is always unsecured because no credentials can be asked for

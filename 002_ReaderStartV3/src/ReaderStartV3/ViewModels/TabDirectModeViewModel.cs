@@ -4,7 +4,7 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
 using RRU4DotNet;
-using Glow.State;
+using static Glow.State;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -233,7 +233,7 @@ namespace ReaderStartV3.ViewModels
 			{
 				if (Set(ref _measurementValue, value))
 				{
-					MeasurementValueGlowState = GlowState.StartOneCycle;
+					MeasurementValueGlowState = GlowState.SingleHint;
 				}
 			}
 		}
@@ -263,7 +263,7 @@ namespace ReaderStartV3.ViewModels
 			{
 				if (Set(ref _powerAntennaPort, value))
 				{
-					PowerAntennaPortGlowState = GlowState.StartOneCycle;
+					PowerAntennaPortGlowState = GlowState.SingleHint;
 				}
 			}
 		}
@@ -565,13 +565,13 @@ namespace ReaderStartV3.ViewModels
 		public void StopTagReading()
 		{
 			TagReadingIsCancelled = true;
-			StopTagReadingGlowState = GlowState.StartOneCycle;
+			StopTagReadingGlowState = GlowState.OK;
 		}
 
 		public void ClearTagReading()
 		{
 			_readTags.Clear();
-			ClearTagReadingGlowState = GlowState.StartOneCycle;
+			ClearTagReadingGlowState = GlowState.OK;
 		}
 
 		public bool CanStartBulkTagReading => _carrierOn && !_tagReadingIsBusy && !_tagReadingAutoIsBusy && !_authenticateOBUAutoIsBusy;
@@ -610,7 +610,7 @@ namespace ReaderStartV3.ViewModels
 				}
 				if (ok)
 				{
-					StartTagReadingAutoGlowState = GlowState.StartOneCycle;
+					StartTagReadingAutoGlowState = GlowState.OK;
 					// Each pass switches the carrier on, reads and switches it off. A failure
 					// inside the pass sets the cancel field, so this loop also ends on reader
 					// errors.
@@ -655,7 +655,7 @@ namespace ReaderStartV3.ViewModels
 				}
 				if (ok)
 				{
-					SingleTagReadingAutoGlowState = GlowState.StartOneCycle;
+					SingleTagReadingAutoGlowState = GlowState.OK;
 					await CarrierOnReadCarrierOffTask();
 					if (extendedResultFlag != null)
 					{
@@ -672,13 +672,13 @@ namespace ReaderStartV3.ViewModels
 		public void StopTagReadingAuto()
 		{
 			TagReadingAutoIsCancelled = true;
-			StopTagReadingAutoGlowState = GlowState.StartOneCycle;
+			StopTagReadingAutoGlowState = GlowState.OK;
 		}
 
 		public void ClearTagReadingAuto()
 		{
 			_readTagsAuto.Clear();
-			ClearTagReadingAutoGlowState = GlowState.StartOneCycle;
+			ClearTagReadingAutoGlowState = GlowState.OK;
 		}
 
 		public bool CanStartAuthenticateOBUAuto => !_carrierOn && !_tagReadingIsBusy && !_tagReadingAutoIsBusy && !_authenticateOBUAutoIsBusy;
@@ -720,7 +720,7 @@ namespace ReaderStartV3.ViewModels
 					// the 12-byte buffer is reused for every call.
 					var random = RandomNumberGenerator.Create();
 					byte[] u8RxUidComplete = new byte[12];
-					StartAuthenticateOBUAutoGlowState = GlowState.StartOneCycle;
+					StartAuthenticateOBUAutoGlowState = GlowState.OK;
 					long startTime = Stopwatch.GetTimestamp();
 					do
 					{
@@ -895,7 +895,7 @@ namespace ReaderStartV3.ViewModels
 				}
 				if (ok)
 				{
-					SingleAuthenticateOBUAutoGlowState = GlowState.StartOneCycle;
+					SingleAuthenticateOBUAutoGlowState = GlowState.OK;
 					// The result of carrier-on is not checked; authentication and carrier-off
 					// always follow it.
 					await SetAntennaFrequencyCarrierOnTask();
@@ -915,13 +915,13 @@ namespace ReaderStartV3.ViewModels
 		public void StopAuthenticateOBUAuto()
 		{
 			AuthenticateOBUAutoIsCancelled = true;
-			StopAuthenticateOBUAutoGlowState = GlowState.StartOneCycle;
+			StopAuthenticateOBUAutoGlowState = GlowState.OK;
 		}
 
 		public void ClearAuthenticateOBUAuto()
 		{
 			_authenticateOBUAuto.Clear();
-			ClearAuthenticateOBUAutoGlowState = GlowState.StartOneCycle;
+			ClearAuthenticateOBUAutoGlowState = GlowState.OK;
 		}
 		#endregion
 
@@ -951,11 +951,11 @@ namespace ReaderStartV3.ViewModels
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetNoiseValue: " + _measurementValue, EnumMessageType.Info));
 						if (loop)
 						{
-							MeasureNoiseValueLoopGlowState = GlowState.StartOneCycle;
+							MeasureNoiseValueLoopGlowState = GlowState.OK;
 						}
 						else
 						{
-							MeasureNoiseValueGlowState = GlowState.StartOneCycle;
+							MeasureNoiseValueGlowState = GlowState.OK;
 						}
 						ok = true;
 					}
@@ -964,11 +964,11 @@ namespace ReaderStartV3.ViewModels
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetNoiseValue: " + Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), EnumMessageType.Error));
 						if (loop)
 						{
-							MeasureNoiseValueLoopGlowState = GlowState.StartTwoCycles;
+							MeasureNoiseValueLoopGlowState = GlowState.Error;
 						}
 						else
 						{
-							MeasureNoiseValueGlowState = GlowState.StartTwoCycles;
+							MeasureNoiseValueGlowState = GlowState.Error;
 						}
 					}
 				}
@@ -977,11 +977,11 @@ namespace ReaderStartV3.ViewModels
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetNoiseValue: " + Properties.Resources.Timeout, EnumMessageType.Error));
 					if (loop)
 					{
-						MeasureNoiseValueLoopGlowState = GlowState.StartTwoCycles;
+						MeasureNoiseValueLoopGlowState = GlowState.Error;
 					}
 					else
 					{
-						MeasureNoiseValueGlowState = GlowState.StartTwoCycles;
+						MeasureNoiseValueGlowState = GlowState.Error;
 					}
 				}
 			}
@@ -990,11 +990,11 @@ namespace ReaderStartV3.ViewModels
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetNoiseValue: " + Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
 				if (loop)
 				{
-					MeasureNoiseValueLoopGlowState = GlowState.StartTwoCycles;
+					MeasureNoiseValueLoopGlowState = GlowState.Error;
 				}
 				else
 				{
-					MeasureNoiseValueGlowState = GlowState.StartTwoCycles;
+					MeasureNoiseValueGlowState = GlowState.Error;
 				}
 			}
 			return ok;
@@ -1010,18 +1010,18 @@ namespace ReaderStartV3.ViewModels
 					MeasurementValue = string.Format("{0:0.00} dBm", taskResult.ResultData.Value);
 					PowerAntennaPort = MeasurementValue;
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureTxPower: " + _measurementValue, EnumMessageType.Info));
-					MeasureTxPowerGlowState = GlowState.StartOneCycle;
+					MeasureTxPowerGlowState = GlowState.OK;
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureTxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureTxPowerGlowState = GlowState.StartTwoCycles;
+					MeasureTxPowerGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureTxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
-				MeasureTxPowerGlowState = GlowState.StartTwoCycles;
+				MeasureTxPowerGlowState = GlowState.Error;
 			}
 		}
 
@@ -1034,18 +1034,18 @@ namespace ReaderStartV3.ViewModels
 				{
 					MeasurementValue = string.Format("{0:0.00} dBm", taskResult.ResultData.Value);
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureRxPower: " + _measurementValue, EnumMessageType.Info));
-					MeasureRxPowerGlowState = GlowState.StartOneCycle;
+					MeasureRxPowerGlowState = GlowState.OK;
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureRxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureRxPowerGlowState = GlowState.StartTwoCycles;
+					MeasureRxPowerGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureRxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
-				MeasureRxPowerGlowState = GlowState.StartTwoCycles;
+				MeasureRxPowerGlowState = GlowState.Error;
 			}
 		}
 
@@ -1058,18 +1058,18 @@ namespace ReaderStartV3.ViewModels
 				{
 					MeasurementValue = $"{taskResult.ResultData.Value}";
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureVSWR: " + _measurementValue, EnumMessageType.Info));
-					MeasureVSWRGlowState = GlowState.StartOneCycle;
+					MeasureVSWRGlowState = GlowState.OK;
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureVSWR: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureVSWRGlowState = GlowState.StartTwoCycles;
+					MeasureVSWRGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureVSWR: " + Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
-				MeasureVSWRGlowState = GlowState.StartTwoCycles;
+				MeasureVSWRGlowState = GlowState.Error;
 			}
 		}
 
@@ -1089,30 +1089,30 @@ namespace ReaderStartV3.ViewModels
 							// reader gives; for example 27.5 - (-12.0) = 39.5.
 							MeasurementValue = string.Format("{0}", taskResultTx.ResultData.Value - taskResultRx.ResultData.Value);
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation: " + _measurementValue, EnumMessageType.Info));
-							MeasureIsolationGlowState = GlowState.StartOneCycle;
+							MeasureIsolationGlowState = GlowState.OK;
 						}
 						else
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation: MeasureRxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-							MeasureIsolationGlowState = GlowState.StartTwoCycles;
+							MeasureIsolationGlowState = GlowState.Error;
 						}
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation: MeasureRxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResultRx.ReaderErrorCode), EnumMessageType.Error));
-						MeasureIsolationGlowState = GlowState.StartTwoCycles;
+						MeasureIsolationGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation: MeasureTxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureIsolationGlowState = GlowState.StartTwoCycles;
+					MeasureIsolationGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation: MeasureTxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResultTx.ReaderErrorCode), EnumMessageType.Error));
-				MeasureIsolationGlowState = GlowState.StartTwoCycles;
+				MeasureIsolationGlowState = GlowState.Error;
 			}
 		}
 
@@ -1146,31 +1146,31 @@ namespace ReaderStartV3.ViewModels
 								}
 								MeasurementValue = $"{taskResultMeasureTxPower.ResultData.Value - result}";
 								await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation2: " + _measurementValue, EnumMessageType.Info));
-								MeasureIsolation2GlowState = GlowState.StartOneCycle;
+								MeasureIsolation2GlowState = GlowState.OK;
 							}
 						}
 						else
 						{
 							await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation2: MeasureRxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-							MeasureIsolation2GlowState = GlowState.StartTwoCycles;
+							MeasureIsolation2GlowState = GlowState.Error;
 						}
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation2: MeasureRxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResultReaderCustomCommand.ReaderErrorCode), EnumMessageType.Error));
-						MeasureIsolation2GlowState = GlowState.StartTwoCycles;
+						MeasureIsolation2GlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation2: MeasureTxPower: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureIsolation2GlowState = GlowState.StartTwoCycles;
+					MeasureIsolation2GlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("MeasureIsolation2: MeasureTxPower: " + Helper.TranslateReaderErrorCode.Translate(taskResultMeasureTxPower.ReaderErrorCode), EnumMessageType.Error));
-				MeasureIsolation2GlowState = GlowState.StartTwoCycles;
+				MeasureIsolation2GlowState = GlowState.Error;
 			}
 		}
 
@@ -1183,18 +1183,18 @@ namespace ReaderStartV3.ViewModels
 				{
 					MeasurementValue = $"{taskResult.ResultData.Temperature / 100.0} °C";
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetTemperature: " + _measurementValue, EnumMessageType.Info));
-					MeasureTemperatureGlowState = GlowState.StartOneCycle;
+					MeasureTemperatureGlowState = GlowState.OK;
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetTemperature: " + Properties.Resources.Timeout, EnumMessageType.Error));
-					MeasureTemperatureGlowState = GlowState.StartTwoCycles;
+					MeasureTemperatureGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetTemperature: " + Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
-				MeasureTemperatureGlowState = GlowState.StartTwoCycles;
+				MeasureTemperatureGlowState = GlowState.Error;
 			}
 		}
 
@@ -1219,24 +1219,24 @@ namespace ReaderStartV3.ViewModels
 					if (taskResult.ResultData.ResultFlag == tResultFlag.RF_SUCCESS)
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetFrequency({frequency}): {Properties.Resources.Successful}", EnumMessageType.Info));
-						SetFrequencyGlowState = GlowState.StartOneCycle;
+						SetFrequencyGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetFrequency({frequency}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-						SetFrequencyGlowState = GlowState.StartTwoCycles;
+						SetFrequencyGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetFrequency({frequency}): {Properties.Resources.Timeout}", EnumMessageType.Error));
-					SetFrequencyGlowState = GlowState.StartTwoCycles;
+					SetFrequencyGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetFrequency({frequency}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-				SetFrequencyGlowState = GlowState.StartTwoCycles;
+				SetFrequencyGlowState = GlowState.Error;
 			}
 		}
 
@@ -1250,24 +1250,24 @@ namespace ReaderStartV3.ViewModels
 					if (taskResult.ResultData.ResultFlag == tResultFlag.RF_SUCCESS)
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetAntenna({antennaPort}): {Properties.Resources.Successful}", EnumMessageType.Info));
-						SetAntennaGlowState = GlowState.StartOneCycle;
+						SetAntennaGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetAntenna({antennaPort}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-						SetAntennaGlowState = GlowState.StartTwoCycles;
+						SetAntennaGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetAntenna({antennaPort}): {Properties.Resources.Timeout}", EnumMessageType.Error));
-					SetAntennaGlowState = GlowState.StartTwoCycles;
+					SetAntennaGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetAntenna({antennaPort}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-				SetAntennaGlowState = GlowState.StartTwoCycles;
+				SetAntennaGlowState = GlowState.Error;
 			}
 		}
 
@@ -1282,7 +1282,7 @@ namespace ReaderStartV3.ViewModels
 					{
 						CarrierOn = true;
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_ON}): {Properties.Resources.Successful}", EnumMessageType.Info));
-						CarrierOnGlowState = GlowState.StartOneCycle;
+						CarrierOnGlowState = GlowState.OK;
 						// After a successful carrier-on, the TX power is read once more for the
 						// antenna-port field. If that read fails, the field keeps its placeholder
 						// text.
@@ -1295,19 +1295,19 @@ namespace ReaderStartV3.ViewModels
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_ON}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-						CarrierOnGlowState = GlowState.StartTwoCycles;
+						CarrierOnGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_ON}): {Properties.Resources.Timeout}", EnumMessageType.Error));
-					CarrierOnGlowState = GlowState.StartTwoCycles;
+					CarrierOnGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_ON}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-				CarrierOnGlowState = GlowState.StartTwoCycles;
+				CarrierOnGlowState = GlowState.Error;
 			}
 		}
 
@@ -1325,24 +1325,24 @@ namespace ReaderStartV3.ViewModels
 						PowerAntennaPort = Properties.Resources.AvailableAfterCarrierOn;
 						CarrierOn = false;
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_OFF}): {Properties.Resources.Successful}", EnumMessageType.Info));
-						CarrierOffGlowState = GlowState.StartOneCycle;
+						CarrierOffGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_OFF}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-						CarrierOffGlowState = GlowState.StartTwoCycles;
+						CarrierOffGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_OFF}): {Properties.Resources.Timeout}", EnumMessageType.Error));
-					CarrierOffGlowState = GlowState.StartTwoCycles;
+					CarrierOffGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"CarrierOnOff({tOnOffFlag.OOF_OFF}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-				CarrierOffGlowState = GlowState.StartTwoCycles;
+				CarrierOffGlowState = GlowState.Error;
 			}
 		}
 
@@ -1361,31 +1361,31 @@ namespace ReaderStartV3.ViewModels
 						channelTime = taskResult.ResultData.ChannelTime;
 						CarrierOn = true;
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SelectFrequencyAndSwitchCarrierOn({tOnOffFlag.OOF_ON}): {Properties.Resources.Successful}", EnumMessageType.Info));
-						CarrierOnGlowState = GlowState.StartOneCycle;
+						CarrierOnGlowState = GlowState.OK;
 					}
 					else
 					{
 						await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SelectFrequencyAndSwitchCarrierOn({tOnOffFlag.OOF_ON}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-						CarrierOnGlowState = GlowState.StartTwoCycles;
+						CarrierOnGlowState = GlowState.Error;
 					}
 				}
 				else
 				{
 					await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SelectFrequencyAndSwitchCarrierOn({tOnOffFlag.OOF_ON}): {Properties.Resources.Timeout}", EnumMessageType.Error));
-					CarrierOnGlowState = GlowState.StartTwoCycles;
+					CarrierOnGlowState = GlowState.Error;
 				}
 			}
 			else
 			{
 				await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SelectFrequencyAndSwitchCarrierOn({tOnOffFlag.OOF_ON}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-				CarrierOnGlowState = GlowState.StartTwoCycles;
+				CarrierOnGlowState = GlowState.Error;
 			}
 			return (ok, channelTime);
 		}
 
 		private async Task SyncGetEPCsTask()
 		{
-			StartTagReadingGlowState = GlowState.StartOneCycle;
+			StartTagReadingGlowState = GlowState.OK;
 			(bool ok, RRU4DotNet.tExtendedResultFlagMask? extendedResultFlag, string s) = await GetExtendedResultFlag();
 			await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(s, ok ? EnumMessageType.Info : EnumMessageType.Error));
 			if (ok)
@@ -1478,7 +1478,7 @@ namespace ReaderStartV3.ViewModels
 
 		private async Task SyncBulkGetEPCsTask()
 		{
-			StartBulkTagReadingGlowState = GlowState.StartOneCycle;
+			StartBulkTagReadingGlowState = GlowState.OK;
 			(bool ok, RRU4DotNet.tExtendedResultFlagMask? extendedResultFlag, string s) = await GetExtendedResultFlag();
 			await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(s, ok ? EnumMessageType.Info : EnumMessageType.Error));
 			if (ok)

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.ComponentModel;
 using ReaderStartV3.Helper;
 using System.Windows;
-using Glow.State;
+using static Glow.State;
 using RRU4DotNetEventHandlerClass;
 using ReaderStartV3.Caliburn;
 using ReaderFunctionsClass;
@@ -743,7 +743,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             case tResultFlag.ResultFlagOk:
                                 {
-                                    CurrentParameterSetGlowState = GlowState.Ok;
+                                    CurrentParameterSetGlowState = GlowState.OK;
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetActiveParameterSet({_currentParameterSet.Value}): {Resources.Successful}", Classes.EnumMessageType.Info));
                                     // The configuration is reloaded only after a successful
                                     // switch, as the values belong to the new set.

@@ -751,7 +751,7 @@ namespace ReaderStartV3.ViewModels
 
             // The glow is on only when no counted step failed or timed out. A single failure
             // anywhere turns it off.
-            GetConfigurationGlowState = (!timeoutOrErrorOccurred) ? Glow.State.GlowState.On : Glow.State.GlowState.Off;
+            GetConfigurationGlowState = (!timeoutOrErrorOccurred) ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
             #endregion
         }
         #endregion

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using ReaderConfig.Library;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;

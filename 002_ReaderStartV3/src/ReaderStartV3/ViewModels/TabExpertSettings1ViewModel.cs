@@ -4,11 +4,8 @@ namespace ReaderStartV3.ViewModels
 
     using Caliburn.Micro;
     using Glow;
-    using Glow.Commands;
-    using Glow.Events;
-    using Glow.State;
+    using static Glow.State;
     using MahApps.Metro.IconPacks;
-    using NLog.Fluent;
     using ReaderStartV3.Caliburn;
     using ReaderStartV3.Classes;
     using ReaderStartV3.Globals;

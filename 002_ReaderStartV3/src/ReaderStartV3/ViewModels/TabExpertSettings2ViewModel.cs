@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using ReaderFunctionsClass;
@@ -569,7 +569,7 @@ namespace ReaderStartV3.ViewModels
                                     await writer.WriteEndElementAsync();
                                     await writer.FlushAsync();
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Properties.Resources.SaveSelectFilterDataToFile + ": " + Properties.Resources.Successful, EnumMessageType.Info));
-                                    SaveSelectFilterDataGlowState = GlowState.DONE_HIDE;
+                                    SaveSelectFilterDataGlowState = GlowState.OK;
                                 }
                                 catch (Exception exception)
                                 {
@@ -578,7 +578,7 @@ namespace ReaderStartV3.ViewModels
                                     IsBusy = false;
                                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(exception));
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(exception.Message, EnumMessageType.Error));
-                                    SaveSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                                    SaveSelectFilterDataGlowState = GlowState.Error;
                                 }
                                 IsBusy = false;
                             }
@@ -692,7 +692,7 @@ namespace ReaderStartV3.ViewModels
                                         SelectMaskDataAsString = innerText;
 
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Properties.Resources.LoadSelectFilterDataFromFile + ": " + Properties.Resources.Successful, EnumMessageType.Info));
-                        LoadSelectFilterDataGlowState = GlowState.DONE_HIDE;
+                        LoadSelectFilterDataGlowState = GlowState.OK;
                     }
                     else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Properties.Resources.LoadSelectFilterDataFromFile + ": " + Properties.Resources.NoValidFile, EnumMessageType.Error));
                 }
@@ -701,7 +701,7 @@ namespace ReaderStartV3.ViewModels
                     IsBusy = false;
                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(exception));
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(exception.Message, EnumMessageType.Error));
-                    LoadSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                    LoadSelectFilterDataGlowState = GlowState.Error;
                 }
                 IsBusy = false;
             }
@@ -844,12 +844,12 @@ namespace ReaderStartV3.ViewModels
                     DefaultParameterSet = ParameterSets0To7.SingleOrDefault(c =>
                         c.Value == taskResultGetDefaultParameterSet.ResultData.ParameterSet);
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetDefaultParameterSet: " + Properties.Resources.Successful, EnumMessageType.Info));
-                    DefaultParameterSetGlowState = GlowState.DONE_HIDE;
+                    DefaultParameterSetGlowState = GlowState.OK;
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("GetDefaultParameterSet: " + Properties.Resources.Timeout, EnumMessageType.Error));
-                    DefaultParameterSetGlowState=GlowState.ERROR_HIDE;
+                    DefaultParameterSetGlowState=GlowState.Error;
                 }
             }
             else
@@ -874,14 +874,14 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"SetDefaultParameterSet({parameterSet}): {Properties.Resources.Successful}",
                             EnumMessageType.Info));
-                        SetDefaultParameterSetGlowState = GlowState.DONE_HIDE;
+                        SetDefaultParameterSetGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"SetDefaultParameterSet({parameterSet}): {TranslateResultFlag.Translate(taskResultSetDefaultParameterSet.ResultData.ResultFlag)}",
                             EnumMessageType.Error));
-                        SetDefaultParameterSetGlowState = GlowState.ERROR_HIDE;
+                        SetDefaultParameterSetGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -889,7 +889,7 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                         $"SetDefaultParameterSet({parameterSet}): {Properties.Resources.Timeout}",
                         EnumMessageType.Error));
-                    SetDefaultParameterSetGlowState = GlowState.ERROR_HIDE;
+                    SetDefaultParameterSetGlowState = GlowState.Error;
                 }
             }
             else
@@ -897,7 +897,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"SetDefaultParameterSet({parameterSet}): {TranslateReaderErrorCode.Translate(taskResultSetDefaultParameterSet.ReaderErrorCode)}",
                     EnumMessageType.Error));
-                SetDefaultParameterSetGlowState = GlowState.ERROR_HIDE;
+                SetDefaultParameterSetGlowState = GlowState.Error;
             }
         }
 
@@ -1137,7 +1137,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"{Properties.Resources.CopyParameterSet}: {Properties.Resources.CanceledByUser}",
                     EnumMessageType.Info));
-                CopyParameterSetGlowState = GlowState.ERROR_HIDE;
+                CopyParameterSetGlowState = GlowState.Error;
             }
             else if (error)
             {
@@ -1146,7 +1146,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"{Properties.Resources.CopyParameterSet}: {info}",
                     EnumMessageType.Error));
-                CopyParameterSetGlowState = GlowState.ERROR_HIDE;
+                CopyParameterSetGlowState = GlowState.Error;
             }
             else
             {
@@ -1155,7 +1155,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"{Properties.Resources.CopyParameterSet}: {Properties.Resources.Successful}",
                     EnumMessageType.Info));
-                CopyParameterSetGlowState = GlowState.DONE_HIDE;
+                CopyParameterSetGlowState = GlowState.OK;
             }
         }
 
@@ -1223,14 +1223,14 @@ namespace ReaderStartV3.ViewModels
                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                 new StatusDataClass(statusText + ": " + Properties.Resources.Successful,
                                 EnumMessageType.Info));
-                            GetParameterByConfigIDGlowState = GlowState.DONE_HIDE;
+                            GetParameterByConfigIDGlowState = GlowState.OK;
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                 new StatusDataClass(statusText + ": " + TranslateResultFlag.Translate(taskResultGetParameterByConfigID.ResultData.ResultFlag),
                                 EnumMessageType.Error));
-                            GetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                            GetParameterByConfigIDGlowState = GlowState.Error;
                         }
                     }
                     else
@@ -1238,7 +1238,7 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(
                             new StatusDataClass(statusText + ": " + Properties.Resources.Timeout,
                             EnumMessageType.Error));
-                        GetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                        GetParameterByConfigIDGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -1246,10 +1246,10 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(
                         new StatusDataClass(statusText + ": " + TranslateReaderErrorCode.Translate(taskResultGetParameterByConfigID.ReaderErrorCode),
                         EnumMessageType.Error));
-                    GetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                    GetParameterByConfigIDGlowState = GlowState.Error;
                 }
             }
-            else GetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+            else GetParameterByConfigIDGlowState = GlowState.Error;
         }
 
         private async Task SetParameterByConfigIDTask()
@@ -1304,7 +1304,7 @@ namespace ReaderStartV3.ViewModels
                                     EnumMessageType.Info));
                             // The saved result of the write is reported separately. A failed save
                             // does not change the glow, which already shows success for the write.
-                            SetParameterByConfigIDGlowState = GlowState.DONE_HIDE;
+                            SetParameterByConfigIDGlowState = GlowState.OK;
 
                             // Save all parameters in the non-volatile memory
                             ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>
@@ -1348,7 +1348,7 @@ namespace ReaderStartV3.ViewModels
                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                 new StatusDataClass(statusText + ": " + TranslateResultFlag.Translate(taskResultSetParameterByConfigID.ResultData.ResultFlag),
                                 EnumMessageType.Error));
-                            SetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                            SetParameterByConfigIDGlowState = GlowState.Error;
                         }
                     }
                     else
@@ -1356,7 +1356,7 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(
                             new StatusDataClass(statusText + ": " + Properties.Resources.Timeout,
                             EnumMessageType.Error));
-                        SetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                        SetParameterByConfigIDGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -1364,7 +1364,7 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(
                         new StatusDataClass(statusText + ": " + TranslateReaderErrorCode.Translate(taskResultSetParameterByConfigID.ReaderErrorCode),
                         EnumMessageType.Error));
-                    SetParameterByConfigIDGlowState = GlowState.ERROR_HIDE;
+                    SetParameterByConfigIDGlowState = GlowState.Error;
                 }
             }
         }
@@ -1404,14 +1404,14 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"GetSelectFilterData({selectFilter}): {Properties.Resources.Successful}",
                             EnumMessageType.Info));
-                        GetSelectFilterDataGlowState = GlowState.DONE_HIDE;
+                        GetSelectFilterDataGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"GetSelectFilterData({selectFilter}): {TranslateResultFlag.Translate(taskResultGetSelectFilterData.ResultData.ResultFlag)}",
                             EnumMessageType.Error));
-                        GetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                        GetSelectFilterDataGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -1419,7 +1419,7 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                         $"GetSelectFilterData({selectFilter}): {Properties.Resources.Timeout}",
                         EnumMessageType.Error));
-                    GetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                    GetSelectFilterDataGlowState = GlowState.Error;
                 }
             }
             else
@@ -1427,7 +1427,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"GetSelectFilterData({selectFilter}): {TranslateReaderErrorCode.Translate(taskResultGetSelectFilterData.ReaderErrorCode)}",
                     EnumMessageType.Error));
-                GetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                GetSelectFilterDataGlowState = GlowState.Error;
             }
         }
 
@@ -1446,7 +1446,7 @@ namespace ReaderStartV3.ViewModels
                             new StatusDataClass(
                                 $"SetSelectFilterData({filter}): {Properties.Resources.Successful}",
                                 EnumMessageType.Info));
-                        SetSelectFilterDataGlowState = GlowState.DONE_HIDE;
+                        SetSelectFilterDataGlowState = GlowState.OK;
 
                         // Save all parameters in the non-volatile memory
                         ResultClass<RRU4DotNetEventHandler.StructSaveActiveParameterSet>
@@ -1485,7 +1485,7 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"SetSelectFilterData({filter}): {TranslateResultFlag.Translate(taskResultSetSelectFilterData.ResultData.ResultFlag)}",
                             EnumMessageType.Error));
-                        SetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                        SetSelectFilterDataGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -1493,7 +1493,7 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                         $"SetSelectFilterData({filter}): {Properties.Resources.Timeout}",
                         EnumMessageType.Error));
-                    SetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                    SetSelectFilterDataGlowState = GlowState.Error;
                 }
             }
             else
@@ -1501,7 +1501,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     $"SetSelectFilterData({filter}): {TranslateReaderErrorCode.Translate(taskResultSetSelectFilterData.ReaderErrorCode)}",
                     EnumMessageType.Error));
-                SetSelectFilterDataGlowState = GlowState.ERROR_HIDE;
+                SetSelectFilterDataGlowState = GlowState.Error;
             }
         }
 
@@ -1515,14 +1515,14 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResultEnterConfigPassword.ResultData.ResultFlag == tResultFlag.OK)
                     {
-                        EnterConfigPasswordGlowState = GlowState.DONE_HIDE;
+                        EnterConfigPasswordGlowState = GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(
                             new StatusDataClass("EnterConfigPassword: " + Properties.Resources.Successful,
                             EnumMessageType.Info));
                     }
                     else
                     {
-                        EnterConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                        EnterConfigPasswordGlowState = GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(
                             new StatusDataClass("EnterConfigPassword: " + TranslateResultFlag.Translate(taskResultEnterConfigPassword.ResultData.ResultFlag),
                             EnumMessageType.Error));
@@ -1530,7 +1530,7 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    EnterConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                    EnterConfigPasswordGlowState = GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(
                         new StatusDataClass("EnterConfigPassword: " + Properties.Resources.Timeout,
                         EnumMessageType.Error));
@@ -1538,7 +1538,7 @@ namespace ReaderStartV3.ViewModels
             }
             else
             {
-                EnterConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                EnterConfigPasswordGlowState = GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(
                     new StatusDataClass("EnterConfigPassword: " + TranslateReaderErrorCode.Translate(taskResultEnterConfigPassword.ReaderErrorCode),
                     EnumMessageType.Error));
@@ -1555,13 +1555,13 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResultSetConfigPassword.ResultData.ResultFlag == tResultFlag.OK)
                     {
-                        SetConfigPasswordGlowState = GlowState.DONE_HIDE;
+                        SetConfigPasswordGlowState = GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             "SetConfigPassword: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        SetConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                        SetConfigPasswordGlowState = GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             "SetConfigPassword: " + TranslateResultFlag.Translate(taskResultSetConfigPassword.ResultData.ResultFlag),
                             EnumMessageType.Error));
@@ -1569,14 +1569,14 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    SetConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                    SetConfigPasswordGlowState = GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                         "SetConfigPassword: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                SetConfigPasswordGlowState = GlowState.ERROR_HIDE;
+                SetConfigPasswordGlowState = GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                     "SetConfigPassword: " + TranslateReaderErrorCode.Translate(taskResultSetConfigPassword.ReaderErrorCode),
                     EnumMessageType.Error));

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls.Dialogs;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
@@ -628,7 +628,7 @@ namespace ReaderStartV3.ViewModels
             }
             // Every parameter is still attempted after a failure. A single failed read, timeout or
             // error flag turns the glow to Alert, even if everything else succeeded.
-            GetIOConfigurationGlowState = ok ? GlowState.On : GlowState.Alert;
+            GetIOConfigurationGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         private async Task SetIOConfigurationTask()
@@ -956,7 +956,7 @@ namespace ReaderStartV3.ViewModels
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SaveActiveParameterSet: {TranslateReaderErrorCode.Translate(taskResult1.ReaderErrorCode)}", EnumMessageType.Error));
             }
-            SetIOConfigurationGlowState = ok ? GlowState.On : GlowState.Alert;
+            SetIOConfigurationGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         /// <summary>
@@ -1134,7 +1134,7 @@ namespace ReaderStartV3.ViewModels
         {
             IsBusy = true;
             var result = await GPIOGetIODataTask();
-            GetInputOutputStatesOnceGlowState = result ? GlowState.On : GlowState.Alert;
+            GetInputOutputStatesOnceGlowState = result ? GlowState.OK : GlowState.Error;
             IsBusy = false;
         }
 
@@ -1150,7 +1150,7 @@ namespace ReaderStartV3.ViewModels
             while (GPIOGetIODataCyclicCancel == false)
             {
                 var result = await GPIOGetIODataTask();
-                GetInputOutputStatesCyclicGlowState = result ? GlowState.On : GlowState.Alert;
+                GetInputOutputStatesCyclicGlowState = result ? GlowState.OK : GlowState.Error;
                 // The flag is checked again after each poll, so a stop request made during a poll
                 // skips the final 500 ms delay.
                 if (GPIOGetIODataCyclicCancel == false)
@@ -1350,24 +1350,24 @@ namespace ReaderStartV3.ViewModels
                         if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                         {
                             actions.AddRange(taskResult.ResultData.Actions.Select(c => new ActionListActionClass(c)));
-                            GetActionListGlowState = GlowState.On;
+                            GetActionListGlowState = GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
-                            GetActionListGlowState = GlowState.Alert;
+                            GetActionListGlowState = GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        GetActionListGlowState = GlowState.Alert;
+                        GetActionListGlowState = GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    GetActionListGlowState = GlowState.Alert;
+                    GetActionListGlowState = GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
                 }
                 // ActionsDetail is replaced even when the read fails, so a failed read shows an
@@ -1398,24 +1398,24 @@ namespace ReaderStartV3.ViewModels
                     {
                         if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                         {
-                            SetActionListGlowState = GlowState.On;
+                            SetActionListGlowState = GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
-                            SetActionListGlowState = GlowState.Alert;
+                            SetActionListGlowState = GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        SetActionListGlowState = GlowState.Alert;
+                        SetActionListGlowState = GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    SetActionListGlowState = GlowState.Alert;
+                    SetActionListGlowState = GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
                 }
             }
@@ -1437,11 +1437,11 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
                         if (on)
                         {
-                            SetOutputOnGlowState = GlowState.On;
+                            SetOutputOnGlowState = GlowState.OK;
                         }
                         else
                         {
-                            SetOutputOffGlowState = GlowState.On;
+                            SetOutputOffGlowState = GlowState.OK;
                         }
                     }
                     else
@@ -1458,11 +1458,11 @@ namespace ReaderStartV3.ViewModels
                         }
                         if (on)
                         {
-                            SetOutputOnGlowState = GlowState.Alert;
+                            SetOutputOnGlowState = GlowState.Error;
                         }
                         else
                         {
-                            SetOutputOffGlowState = GlowState.Alert;
+                            SetOutputOffGlowState = GlowState.Error;
                         }
                     }
                 }
@@ -1471,11 +1471,11 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
                     if (on)
                     {
-                        SetOutputOnGlowState = GlowState.Alert;
+                        SetOutputOnGlowState = GlowState.Error;
                     }
                     else
                     {
-                        SetOutputOffGlowState = GlowState.Alert;
+                        SetOutputOffGlowState = GlowState.Error;
                     }
                 }
             }
@@ -1484,11 +1484,11 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
                 if (on)
                 {
-                    SetOutputOnGlowState = GlowState.Alert;
+                    SetOutputOnGlowState = GlowState.Error;
                 }
                 else
                 {
-                    SetOutputOffGlowState = GlowState.Alert;
+                    SetOutputOffGlowState = GlowState.Error;
                 }
             }
         }
@@ -1505,11 +1505,11 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
                         if (on)
                         {
-                            SetOutputOnGlowState = GlowState.On;
+                            SetOutputOnGlowState = GlowState.OK;
                         }
                         else
                         {
-                            SetOutputOffGlowState = GlowState.On;
+                            SetOutputOffGlowState = GlowState.OK;
                         }
                     }
                     else
@@ -1517,11 +1517,11 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                         if (on)
                         {
-                            SetOutputOnGlowState = GlowState.Alert;
+                            SetOutputOnGlowState = GlowState.Error;
                         }
                         else
                         {
-                            SetOutputOffGlowState = GlowState.Alert;
+                            SetOutputOffGlowState = GlowState.Error;
                         }
                     }
                 }
@@ -1530,11 +1530,11 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
                     if (on)
                     {
-                        SetOutputOnGlowState = GlowState.Alert;
+                        SetOutputOnGlowState = GlowState.Error;
                     }
                     else
                     {
-                        SetOutputOffGlowState = GlowState.Alert;
+                        SetOutputOffGlowState = GlowState.Error;
                     }
                 }
             }
@@ -1543,11 +1543,11 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
                 if (on)
                 {
-                    SetOutputOnGlowState = GlowState.Alert;
+                    SetOutputOnGlowState = GlowState.Error;
                 }
                 else
                 {
-                    SetOutputOffGlowState = GlowState.Alert;
+                    SetOutputOffGlowState = GlowState.Error;
                 }
             }
         }
@@ -1564,28 +1564,28 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
                         // Any edge value other than 0 is treated as rising for the status glow.
                         // With the callers shown, only 0 and 255 are ever passed.
-                        if (edge == 0) AssignToFallingEdgeGlowState = GlowState.On;
-                        else AssignToRisingEdgeGlowState = GlowState.On;
+                        if (edge == 0) AssignToFallingEdgeGlowState = GlowState.OK;
+                        else AssignToRisingEdgeGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
-                        if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Alert;
-                        else AssignToRisingEdgeGlowState = GlowState.Alert;
+                        if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Error;
+                        else AssignToRisingEdgeGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
-                    if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Alert;
-                    else AssignToRisingEdgeGlowState = GlowState.Alert;
+                    if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Error;
+                    else AssignToRisingEdgeGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
-                if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Alert;
-                else AssignToRisingEdgeGlowState = GlowState.Alert;
+                if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Error;
+                else AssignToRisingEdgeGlowState = GlowState.Error;
             }
         }
 

@@ -1,7 +1,7 @@
 namespace ReaderStartV3.ViewModels
 {
   using global::Caliburn.Micro;
-  using Glow.State;
+  using static Glow.State;
   using MahApps.Metro.Controls.Dialogs;
   using Microsoft.Win32;
   using ReaderFunctionsClass;
@@ -31,7 +31,7 @@ namespace ReaderStartV3.ViewModels
     private readonly IDialogManager dialogManager;
 
     [ImportingConstructor]
-    public TabGen2V3ViewModel(global::Caliburn.Micro.IEventAggregator eventAggregator, IDialogManager dialogManager, Globals.IGlobalReader globalReader)
+    public TabGen2V3ViewModel(global::Caliburn.Micro.IEventAggregator eventAggregator, IDialogManager dialogManager, IGlobalReader globalReader)
     {
       this.eventAggregator = eventAggregator;
       // Subscribing on the UI thread means messages handled here can touch bound properties
@@ -46,7 +46,7 @@ namespace ReaderStartV3.ViewModels
 
     #region Observable properties
 
-    public Globals.IGlobalReader GlobalReader { get; }
+    public IGlobalReader GlobalReader { get; }
 
     private bool _isBusy;
     public override bool IsBusy
@@ -187,27 +187,27 @@ namespace ReaderStartV3.ViewModels
               });
             }
 
-            this.GetQueryXYGlowState = GlowState.Success;
+            this.GetQueryXYGlowState = GlowState.OK;
 
             await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetQueryXY: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Info));
           }
           else
           {
-            this.GetQueryXYGlowState = GlowState.Fail;
+            this.GetQueryXYGlowState = GlowState.Error;
 
             await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetQueryXY: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Error));
           }
         }
         else
         {
-          this.GetQueryXYGlowState = GlowState.Fail;
+          this.GetQueryXYGlowState = GlowState.Error;
 
           await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetQueryXY: {Resources.Timeout}", EnumMessageType.Error));
         }
       }
       else
       {
-        this.GetQueryXYGlowState = GlowState.Fail;
+        this.GetQueryXYGlowState = GlowState.Error;
 
         await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetQueryXY: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
       }
@@ -253,7 +253,7 @@ namespace ReaderStartV3.ViewModels
         {
           if (result.ResultData.ResultFlag == tResultFlag.RRU_SUCCESS)
           {
-            this.SetQueryXYGlowState = GlowState.Success;
+            this.SetQueryXYGlowState = GlowState.OK;
 
             await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetQueryXY: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Info));
 
@@ -287,21 +287,21 @@ namespace ReaderStartV3.ViewModels
           }
           else
           {
-            this.SetQueryXYGlowState = GlowState.Fail;
+            this.SetQueryXYGlowState = GlowState.Error;
 
             await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetQueryXY: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Error));
           }
         }
         else
         {
-          this.SetQueryXYGlowState = GlowState.Fail;
+          this.SetQueryXYGlowState = GlowState.Error;
 
           await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetQueryXY: {Resources.Timeout}", EnumMessageType.Error));
         }
       }
       else
       {
-        this.SetQueryXYGlowState = GlowState.Fail;
+        this.SetQueryXYGlowState = GlowState.Error;
 
         await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetQueryXY: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
       }
@@ -328,7 +328,7 @@ namespace ReaderStartV3.ViewModels
 
         // Pulsating marks the list as changed locally and not yet written to the reader; Add,
         // Edit, Delete and Load all set it.
-        this.SetQueryXYGlowState = GlowState.Pulsating;
+        this.SetQueryXYGlowState = GlowState.Hint;
       }
     }
 
@@ -370,7 +370,7 @@ namespace ReaderStartV3.ViewModels
         this._queryXY.FlxTruncate = queryXY.FlxTruncate;
         this._queryXY.AckData = queryXY.AckData;
 
-        this.SetQueryXYGlowState = GlowState.Pulsating;
+        this.SetQueryXYGlowState = GlowState.Hint;
       }
     }
 
@@ -388,7 +388,7 @@ namespace ReaderStartV3.ViewModels
         // Clearing the selection also refreshes every Can* guard through the QueryXY setter.
         this.QueryXY = null;
 
-        this.SetQueryXYGlowState = GlowState.Pulsating;
+        this.SetQueryXYGlowState = GlowState.Hint;
       }
     }
 
@@ -491,7 +491,7 @@ namespace ReaderStartV3.ViewModels
 
           await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Save}: {Resources.Successful}", EnumMessageType.Info));
 
-          this.SaveQueryXYsGlowState = GlowState.Success;
+          this.SaveQueryXYsGlowState = GlowState.OK;
         }
         catch (Exception ex)
         {
@@ -503,7 +503,7 @@ namespace ReaderStartV3.ViewModels
 
           await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(ex.Message, EnumMessageType.Error));
 
-          this.SaveQueryXYsGlowState = GlowState.Fail;
+          this.SaveQueryXYsGlowState = GlowState.Error;
         }
 
         this.IsBusy = false;
@@ -711,7 +711,7 @@ namespace ReaderStartV3.ViewModels
 
             await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Load}: {Resources.Successful}", EnumMessageType.Info));
 
-            this.LoadQueryXYsGlowState = GlowState.Success;
+            this.LoadQueryXYsGlowState = GlowState.OK;
           }
           else
           {
@@ -726,7 +726,7 @@ namespace ReaderStartV3.ViewModels
 
           await this.eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(ex.Message, EnumMessageType.Error));
 
-          this.LoadQueryXYsGlowState = GlowState.Fail;
+          this.LoadQueryXYsGlowState = GlowState.Error;
         }
 
         // Runs after success and after failure, so the list always ends with notifications on and
@@ -737,7 +737,7 @@ namespace ReaderStartV3.ViewModels
         this.IsBusy = false;
 
         // A loaded list is treated as not yet written to the reader, even when loading failed.
-        this.SetQueryXYGlowState = GlowState.Pulsating;
+        this.SetQueryXYGlowState = GlowState.Hint;
       }
     }
 

@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using Glow;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using ReaderFunctionsClass;
 using ReaderHelperClass;
@@ -614,26 +614,26 @@ namespace ReaderStartV3.ViewModels
                         // spaces. For example, bytes 0x0A and 0xFF give "0A FF".
                         plaintext = string.Join(" ", rhsmd.ResultData.Plaintext.Select(c => c.ToString("X2")));
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMDecrypt: {TranslateResultFlag.Translate(rhsmd.ResultData.ResultFlag)}", EnumMessageType.Info));
-                        HSMDecryptGlowState = GlowState.On;
+                        HSMDecryptGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMDecrypt: {TranslateResultFlag.Translate(rhsmd.ResultData.ResultFlag)}", EnumMessageType.Error));
-                        // GlowState.Off marks a failed attempt, so the indicator shows only the
+                        // GlowState.Error marks a failed attempt, so the indicator shows only the
                         // result of the last run.
-                        HSMDecryptGlowState = GlowState.Off;
+                        HSMDecryptGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMDecrypt: {Resources.Timeout}", EnumMessageType.Error));
-                    HSMDecryptGlowState = GlowState.Off;
+                    HSMDecryptGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMDecrypt: {TranslateReaderErrorCode.Translate(rhsmd.ReaderErrorCode)}", EnumMessageType.Error));
-                HSMDecryptGlowState = GlowState.Off;
+                HSMDecryptGlowState = GlowState.Error;
             }
 
             // This runs on every path. After a failure the plaintext field is set to null, so
@@ -678,24 +678,24 @@ namespace ReaderStartV3.ViewModels
                     {
                         ciphertext = string.Join(" ", rh.ResultData.Ciphertext.Select(c => c.ToString("X2")));
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMEncrypt: {TranslateResultFlag.Translate(rh.ResultData.ResultFlag)}", EnumMessageType.Info));
-                        HSMEncryptGlowState = GlowState.On;
+                        HSMEncryptGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMEncrypt: {TranslateResultFlag.Translate(rh.ResultData.ResultFlag)}", EnumMessageType.Error));
-                        HSMEncryptGlowState = GlowState.Off;
+                        HSMEncryptGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMEncrypt: {Resources.Timeout}", EnumMessageType.Error));
-                    HSMEncryptGlowState = GlowState.Off;
+                    HSMEncryptGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMEncrypt: {TranslateReaderErrorCode.Translate(rh.ReaderErrorCode)}", EnumMessageType.Error));
-                HSMEncryptGlowState = GlowState.Off;
+                HSMEncryptGlowState = GlowState.Error;
             }
 
             // After a failure the ciphertext field is set to null, which also marks it as an error
@@ -729,24 +729,24 @@ namespace ReaderStartV3.ViewModels
                     {
                         randomData = string.Join(" ", grrd.ResultData.RandomData.Select(c => c.ToString("X2")));
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetRandomData: {TranslateResultFlag.Translate(grrd.ResultData.ResultFlag)}", EnumMessageType.Info));
-                        HSMGetRandomDataGlowState = GlowState.On;
+                        HSMGetRandomDataGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetRandomData: {TranslateResultFlag.Translate(grrd.ResultData.ResultFlag)}", EnumMessageType.Error));
-                        HSMGetRandomDataGlowState = GlowState.Off;
+                        HSMGetRandomDataGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetRandomData: {Resources.Timeout}", EnumMessageType.Error));
-                    HSMGetRandomDataGlowState = GlowState.Off;
+                    HSMGetRandomDataGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetRandomData: {TranslateReaderErrorCode.Translate(grrd.ReaderErrorCode)}", EnumMessageType.Error));
-                HSMGetRandomDataGlowState = GlowState.Off;
+                HSMGetRandomDataGlowState = GlowState.Error;
             }
 
             // After a failure the field is cleared to null, so only output from a successful run
@@ -806,24 +806,24 @@ namespace ReaderStartV3.ViewModels
                         if (rhsmsak.ResultData.ResultFlag == tResultFlag.SUCCESS)
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetAESKey: {TranslateResultFlag.Translate(rhsmsak.ResultData.ResultFlag)}", EnumMessageType.Info));
-                            HSMSetAESKeyGlowState = GlowState.On;
+                            HSMSetAESKeyGlowState = GlowState.OK;
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetAESKey: {TranslateResultFlag.Translate(rhsmsak.ResultData.ResultFlag)}", EnumMessageType.Error));
-                            HSMSetAESKeyGlowState = GlowState.Off;
+                            HSMSetAESKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetAESKey: {Resources.Timeout}", EnumMessageType.Error));
-                        HSMSetAESKeyGlowState = GlowState.Off;
+                        HSMSetAESKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetAESKey: {TranslateReaderErrorCode.Translate(rhsmsak.ReaderErrorCode)}", EnumMessageType.Error));
-                    HSMSetAESKeyGlowState = GlowState.Off;
+                    HSMSetAESKeyGlowState = GlowState.Error;
                 }
             }
             else
@@ -831,7 +831,7 @@ namespace ReaderStartV3.ViewModels
                 // A failed local wrap is reported under HSMWrapAESKey so it can be told apart from
                 // a reader-side HSMSetAESKey failure.
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMWrapAESKey: {Resources.Error}", EnumMessageType.Error));
-                HSMSetAESKeyGlowState = GlowState.Off;
+                HSMSetAESKeyGlowState = GlowState.Error;
             }
         }
 
@@ -910,24 +910,24 @@ namespace ReaderStartV3.ViewModels
                             if (rhsmswk.ResultData.ResultFlag == tResultFlag.SUCCESS)
                             {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateResultFlag.Translate(rhsmswk.ResultData.ResultFlag)}", EnumMessageType.Info));
-                                HSMSetWrappingKeyGlowState = GlowState.On;
+                                HSMSetWrappingKeyGlowState = GlowState.OK;
                             }
                             else
                             {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateResultFlag.Translate(rhsmswk.ResultData.ResultFlag)}", EnumMessageType.Error));
-                                HSMSetWrappingKeyGlowState = GlowState.Off;
+                                HSMSetWrappingKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {Resources.Timeout}", EnumMessageType.Error));
-                            HSMSetWrappingKeyGlowState = GlowState.Off;
+                            HSMSetWrappingKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateReaderErrorCode.Translate(rhsmswk.ReaderErrorCode)}", EnumMessageType.Error));
-                        HSMSetWrappingKeyGlowState = GlowState.Off;
+                        HSMSetWrappingKeyGlowState = GlowState.Error;
                     }
                 }
                 else
@@ -935,7 +935,7 @@ namespace ReaderStartV3.ViewModels
                     // The wrap failure is reported under its own step name, so it is not confused
                     // with a reader error.
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMWrapWrappingKey: {Resources.Error}", EnumMessageType.Error));
-                    HSMSetWrappingKeyGlowState = GlowState.Off;
+                    HSMSetWrappingKeyGlowState = GlowState.Error;
                 }
             }
             else
@@ -994,54 +994,54 @@ namespace ReaderStartV3.ViewModels
                                                             if (rhsmswk.ResultData.ResultFlag == tResultFlag.SUCCESS)
                                                             {
                                                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateResultFlag.Translate(rhsmswk.ResultData.ResultFlag)}", EnumMessageType.Info));
-                                                                HSMSetWrappingKeyGlowState = GlowState.On;
+                                                                HSMSetWrappingKeyGlowState = GlowState.OK;
                                                             }
                                                             else
                                                             {
                                                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateResultFlag.Translate(rhsmswk.ResultData.ResultFlag)}", EnumMessageType.Error));
-                                                                HSMSetWrappingKeyGlowState = GlowState.Off;
+                                                                HSMSetWrappingKeyGlowState = GlowState.Error;
                                                             }
                                                         }
                                                         else
                                                         {
                                                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {Resources.Timeout}", EnumMessageType.Error));
-                                                            HSMSetWrappingKeyGlowState = GlowState.Off;
+                                                            HSMSetWrappingKeyGlowState = GlowState.Error;
                                                         }
                                                     }
                                                     else
                                                     {
                                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {TranslateReaderErrorCode.Translate(rhsmswk.ReaderErrorCode)}", EnumMessageType.Error));
-                                                        HSMSetWrappingKeyGlowState = GlowState.Off;
+                                                        HSMSetWrappingKeyGlowState = GlowState.Error;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMWrapWrappingKey: {Resources.Error}", EnumMessageType.Error));
-                                                    HSMSetWrappingKeyGlowState = GlowState.Off;
+                                                    HSMSetWrappingKeyGlowState = GlowState.Error;
                                                 }
                                             }
                                             else
                                             {
                                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {TranslateResultFlag.Translate(rhsmauth.ResultData.ResultFlag)}", EnumMessageType.Error));
-                                                HSMSetWrappingKeyGlowState = GlowState.Off;
+                                                HSMSetWrappingKeyGlowState = GlowState.Error;
                                             }
                                         }
                                         else
                                         {
                                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {Resources.Timeout}", EnumMessageType.Error));
-                                            HSMSetWrappingKeyGlowState = GlowState.Off;
+                                            HSMSetWrappingKeyGlowState = GlowState.Error;
                                         }
                                     }
                                     else
                                     {
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {TranslateReaderErrorCode.Translate(rhsmauth.ReaderErrorCode)}", EnumMessageType.Error));
-                                        HSMSetWrappingKeyGlowState = GlowState.Off;
+                                        HSMSetWrappingKeyGlowState = GlowState.Error;
                                     }
                                 }
                                 else
                                 {
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSignChallenge: {Resources.Error}", EnumMessageType.Error));
-                                    HSMSetWrappingKeyGlowState = GlowState.Off;
+                                    HSMSetWrappingKeyGlowState = GlowState.Error;
                                 }
                             }
                             catch (Exception ex)
@@ -1049,25 +1049,25 @@ namespace ReaderStartV3.ViewModels
                                 // The exception text is shown under the operation name, and the
                                 // indicator is set to Off.
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetWrappingKey: {ex.Message}", EnumMessageType.Error));
-                                HSMSetWrappingKeyGlowState = GlowState.Off;
+                                HSMSetWrappingKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {TranslateResultFlag.Translate(rhsmgc.ResultData.ResultFlag)}", EnumMessageType.Error));
-                            HSMSetWrappingKeyGlowState = GlowState.Off;
+                            HSMSetWrappingKeyGlowState = GlowState.Error;
                         }
                     } 
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {Resources.Timeout}", EnumMessageType.Error));
-                        HSMSetWrappingKeyGlowState = GlowState.Off;
+                        HSMSetWrappingKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {TranslateReaderErrorCode.Translate(rhsmgc.ReaderErrorCode)}", EnumMessageType.Error));
-                    HSMSetWrappingKeyGlowState = GlowState.Off;
+                    HSMSetWrappingKeyGlowState = GlowState.Error;
                 }
             }
         }
@@ -1183,72 +1183,72 @@ namespace ReaderStartV3.ViewModels
                                                     if (rhsmspc.ResultData.ResultFlag == tResultFlag.SUCCESS)
                                                     {
                                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetPublicCertificate: {TranslateResultFlag.Translate(rhsmspc.ResultData.ResultFlag)}", EnumMessageType.Info));
-                                                        HSMSetPublicCertificateGlowState = GlowState.On;
+                                                        HSMSetPublicCertificateGlowState = GlowState.OK;
                                                     }
                                                     else
                                                     {
                                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetPublicCertificate: {TranslateResultFlag.Translate(rhsmspc.ResultData.ResultFlag)}", EnumMessageType.Error));
-                                                        HSMSetPublicCertificateGlowState = GlowState.Off;
+                                                        HSMSetPublicCertificateGlowState = GlowState.Error;
                                                     }
                                                 }
                                                 else
                                                 {
                                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetPublicCertificate: {Resources.Timeout}", EnumMessageType.Error));
-                                                    HSMSetPublicCertificateGlowState = GlowState.Off;
+                                                    HSMSetPublicCertificateGlowState = GlowState.Error;
                                                 }
                                             }
                                             else
                                             {
                                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetPublicCertificate: {TranslateReaderErrorCode.Translate(rhsmspc.ReaderErrorCode)}", EnumMessageType.Error));
-                                                HSMSetPublicCertificateGlowState = GlowState.Off;
+                                                HSMSetPublicCertificateGlowState = GlowState.Error;
                                             }
                                         }
                                         else
                                         {
                                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {TranslateResultFlag.Translate(rhsmauth.ResultData.ResultFlag)}", EnumMessageType.Error));
-                                            HSMSetPublicCertificateGlowState = GlowState.Off;
+                                            HSMSetPublicCertificateGlowState = GlowState.Error;
                                         }
                                     }
                                     else
                                     {
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {Resources.Timeout}", EnumMessageType.Error));
-                                        HSMSetPublicCertificateGlowState = GlowState.Off;
+                                        HSMSetPublicCertificateGlowState = GlowState.Error;
                                     }
                                 }
                                 else
                                 {
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMAuthenticate: {TranslateReaderErrorCode.Translate(rhsmauth.ReaderErrorCode)}", EnumMessageType.Error));
-                                    HSMSetPublicCertificateGlowState = GlowState.Off;
+                                    HSMSetPublicCertificateGlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSignChallenge: {Resources.Error}", EnumMessageType.Error));
-                                HSMSetPublicCertificateGlowState = GlowState.Off;
+                                HSMSetPublicCertificateGlowState = GlowState.Error;
                             }
                         }
                         catch (Exception ex)
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMSetPublicCertificate: {ex.Message}", EnumMessageType.Error));
-                            HSMSetPublicCertificateGlowState = GlowState.Off;
+                            HSMSetPublicCertificateGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {TranslateResultFlag.Translate(rhsmgc.ResultData.ResultFlag)}", EnumMessageType.Error));
-                        HSMSetPublicCertificateGlowState = GlowState.Off;
+                        HSMSetPublicCertificateGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {Resources.Timeout}", EnumMessageType.Error));
-                    HSMSetPublicCertificateGlowState = GlowState.Off;
+                    HSMSetPublicCertificateGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMGetChallenge: {TranslateReaderErrorCode.Translate(rhsmgc.ReaderErrorCode)}", EnumMessageType.Error));
-                HSMSetPublicCertificateGlowState = GlowState.Off;
+                HSMSetPublicCertificateGlowState = GlowState.Error;
             }
         }
         #endregion

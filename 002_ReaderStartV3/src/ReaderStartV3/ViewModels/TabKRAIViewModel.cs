@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
@@ -187,35 +187,35 @@ namespace ReaderStartV3.ViewModels
         /// </summary>
         private ushort _timeToSwitchOff = 0;
 
-        private GlowState _initializePortGlowState = GlowState.Off;
+        private GlowState _initializePortGlowState = GlowState.None;
 
-        private GlowState _getPortInfoGlowState = GlowState.Off;
+        private GlowState _getPortInfoGlowState = GlowState.None;
 
-        private GlowState _getKRAIAntennaPolarizationGlowState = GlowState.Off;
+        private GlowState _getKRAIAntennaPolarizationGlowState = GlowState.None;
 
-        private GlowState _setKRAIAntennaPolarizationGlowState = GlowState.Off;
+        private GlowState _setKRAIAntennaPolarizationGlowState = GlowState.None;
 
-        private GlowState _getKRAIAntennaLEDConfigGlowState = GlowState.Off;
+        private GlowState _getKRAIAntennaLEDConfigGlowState = GlowState.None;
 
-        private GlowState _setKRAIAntennaLEDConfigGlowState = GlowState.Off;
+        private GlowState _setKRAIAntennaLEDConfigGlowState = GlowState.None;
 
-        private GlowState _getKRAIAntenna3WayDirectionGlowState = GlowState.Off;
+        private GlowState _getKRAIAntenna3WayDirectionGlowState = GlowState.None;
 
-        private GlowState _setKRAIAntenna3WayDirectionGlowState = GlowState.Off;
+        private GlowState _setKRAIAntenna3WayDirectionGlowState = GlowState.None;
 
-        private GlowState _getKRAIAntenna4WayDirectionGlowState = GlowState.Off;
+        private GlowState _getKRAIAntenna4WayDirectionGlowState = GlowState.None;
 
-        private GlowState _setKRAIAntenna4WayDirectionGlowState = GlowState.Off;
+        private GlowState _setKRAIAntenna4WayDirectionGlowState = GlowState.None;
 
-        private GlowState _setLEDOnGlowState = GlowState.Off;
+        private GlowState _setLEDOnGlowState = GlowState.None;
 
-        private GlowState _setLEDOffGlowState = GlowState.Off;
+        private GlowState _setLEDOffGlowState = GlowState.None;
 
-        private GlowState _getJumperCableAttenuationGlowState = GlowState.Off;
+        private GlowState _getJumperCableAttenuationGlowState = GlowState.None;
 
-        private GlowState _setJumperCableAttenuationGlowState = GlowState.Off;
+        private GlowState _setJumperCableAttenuationGlowState = GlowState.None;
 
-        private GlowState _protocolAccessLEDsGlowState = GlowState.Off;
+        private GlowState _protocolAccessLEDsGlowState = GlowState.None;
         #endregion
 
         #region Public Properties
@@ -702,7 +702,7 @@ namespace ReaderStartV3.ViewModels
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAIInitializePort({portAndKRAIAntenna.AntennaPort.Port}): {Resources.Successful}", EnumMessageType.Info));
 
-                            InitializePortGlowState = GlowState.On;
+                            InitializePortGlowState = GlowState.OK;
                             result = true;
                         }
                         else
@@ -820,7 +820,7 @@ namespace ReaderStartV3.ViewModels
 
                 // Set to On once all reads have run, even if some of them failed. Each read sets
                 // its own status light.
-                GetPortInfoGlowState = GlowState.On;
+                GetPortInfoGlowState = GlowState.OK;
             }
         }
 
@@ -859,7 +859,7 @@ namespace ReaderStartV3.ViewModels
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configID}): {Resources.Successful}", EnumMessageType.Info));
 
-                            GetKRAIAntennaPolarizationGlowState = GlowState.On;
+                            GetKRAIAntennaPolarizationGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -930,7 +930,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configID}, {value}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetKRAIAntennaPolarizationGlowState = GlowState.On;
+                            SetKRAIAntennaPolarizationGlowState = GlowState.OK;
 
                             // Saved only when the write succeeded. A failed write is neither saved
                             // nor retried.
@@ -1069,7 +1069,7 @@ namespace ReaderStartV3.ViewModels
             // The first protocol-access LED is preselected, or null when there is none.
             ProtocolAccessLED = ProtocolAccessLEDs.FirstOrDefault();
             
-            GetKRAIAntennaLEDConfigGlowState = ok ? GlowState.On : GlowState.Error;
+            GetKRAIAntennaLEDConfigGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         /// <summary>
@@ -1155,7 +1155,7 @@ namespace ReaderStartV3.ViewModels
 
                 // A single failed write, for function or time on any LED, turns this status light
                 // to Error.
-                SetKRAIAntennaLEDConfigGlowState = ok ? GlowState.On : GlowState.Error;
+                SetKRAIAntennaLEDConfigGlowState = ok ? GlowState.OK : GlowState.Error;
 
                 if (ok)
                 {
@@ -1194,7 +1194,7 @@ namespace ReaderStartV3.ViewModels
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configID}): {Resources.Successful}", EnumMessageType.Info));
 
-                            GetKRAIAntenna3WayDirectionGlowState = GlowState.On;
+                            GetKRAIAntenna3WayDirectionGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -1256,7 +1256,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configID}, {value}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetKRAIAntenna3WayDirectionGlowState = GlowState.On;
+                            SetKRAIAntenna3WayDirectionGlowState = GlowState.OK;
 
                             await SaveActiveParameterSetTask();
                         }
@@ -1313,7 +1313,7 @@ namespace ReaderStartV3.ViewModels
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configID}): {Resources.Successful}", EnumMessageType.Info));
 
-                            GetKRAIAntenna4WayDirectionGlowState = GlowState.On;
+                            GetKRAIAntenna4WayDirectionGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -1380,7 +1380,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configID}, {value}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetKRAIAntenna4WayDirectionGlowState = GlowState.On;
+                            SetKRAIAntenna4WayDirectionGlowState = GlowState.OK;
 
                             await SaveActiveParameterSetTask();
                         }
@@ -1431,7 +1431,7 @@ namespace ReaderStartV3.ViewModels
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configID}): {Resources.Successful}", EnumMessageType.Info));
 
-                            GetJumperCableAttenuationGlowState = GlowState.On;
+                            GetJumperCableAttenuationGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -1477,7 +1477,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configID}, {value}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetJumperCableAttenuationGlowState = GlowState.On;
+                            SetJumperCableAttenuationGlowState = GlowState.OK;
 
                             // Saved only after a successful write.
                             await SaveActiveParameterSetTask();
@@ -1560,7 +1560,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAISetLED({portAndKRAIAntenna.AntennaPort.Port}, {(byte)_protocolAccessLED.Value}, {time}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetLEDOnGlowState = GlowState.On;
+                            SetLEDOnGlowState = GlowState.OK;
                         }
                         else
                         {

@@ -481,7 +481,7 @@ namespace ReaderStartV3.ViewModels
             SelectedLED = LEDs.FirstOrDefault(c => c.Value == oldSelectedLED) ?? LEDs.FirstOrDefault();
             // ok turns false if any single read failed, even when the other values were read
             // correctly.
-            GetLEDConfigurationGlowState = ok ? Glow.State.GlowState.Good : Glow.State.GlowState.Bad;
+            GetLEDConfigurationGlowState = ok ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
         private async Task SetLEDConfigurationTask()
         {
@@ -725,7 +725,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SaveActiveParameterSet: " + TranslateReaderErrorCode.Translate(taskResult3.ReaderErrorCode), EnumMessageType.Error));
             }
             // ok is false if any write or the save failed.
-            SetLEDConfigurationGlowState = ok ? Glow.State.GlowState.Good : Glow.State.GlowState.Bad;
+            SetLEDConfigurationGlowState = ok ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
         private async Task SetLEDTestOnTask(byte ledNumber, ushort duration)
         {
@@ -737,30 +737,30 @@ namespace ReaderStartV3.ViewModels
                     switch (taskResult.ResultData.ResultFlag)
                     {
                         case tResultFlag.SUCCESS:
-                            SetLEDTestOnGlowState = Glow.State.GlowState.Good;
+                            SetLEDTestOnGlowState = Glow.State.GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {Resources.Successful}"));
                             break;
                         case tResultFlag.ERROR_ACTION:
-                            SetLEDTestOnGlowState = Glow.State.GlowState.Bad;
+                            SetLEDTestOnGlowState = Glow.State.GlowState.Error;
                             // ERROR_ACTION is reported with a hint asking whether the LED function
                             // is set to protocol access.
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)} ({Resources.IsTheFunctionSetToProtocolAccess})", EnumMessageType.Error));
                             break;
                         default:
-                            SetLEDTestOnGlowState = Glow.State.GlowState.Bad;
+                            SetLEDTestOnGlowState = Glow.State.GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                             break;
                     }
                 }
                 else
                 {
-                    SetLEDTestOnGlowState = Glow.State.GlowState.Bad;
+                    SetLEDTestOnGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
-                SetLEDTestOnGlowState = Glow.State.GlowState.Bad;
+                SetLEDTestOnGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
@@ -773,24 +773,24 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult.ResultData.ResultFlag == tResultFlag.SUCCESS)
                     {
-                        SetLEDTestOffGlowState = Glow.State.GlowState.Good;
+                        SetLEDTestOffGlowState = Glow.State.GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {Resources.Successful}"));
                     }
                     else
                     {
-                        SetLEDTestOffGlowState = Glow.State.GlowState.Bad;
+                        SetLEDTestOffGlowState = Glow.State.GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    SetLEDTestOffGlowState = Glow.State.GlowState.Bad;
+                    SetLEDTestOffGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
-                SetLEDTestOffGlowState = Glow.State.GlowState.Bad;
+                SetLEDTestOffGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetLED({ledNumber}, {duration}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }

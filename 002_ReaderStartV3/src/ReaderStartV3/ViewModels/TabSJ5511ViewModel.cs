@@ -1,9 +1,8 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderHelperClass;
 using ReaderStartV3.Caliburn;
-using ReaderStartV3.CaliburnException;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
@@ -451,7 +450,7 @@ namespace ReaderStartV3.ViewModels
                             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)));
                             // Busy is the glow state used here, and in the other commands, to mark
                             // success.
-                            this.RefreshTagsGlowState = GlowState.Busy;
+                            this.RefreshTagsGlowState = GlowState.OK;
                             break;
 
                         case tResultFlag.RESULT_TAG_SEARCH_PARTIAL_RESPONSE:
@@ -529,7 +528,7 @@ namespace ReaderStartV3.ViewModels
                                     rfu24 = string.Format("{0:X4}{1:X2}", tag.rguwData[0], (tag.rguwData[1] & 0xFF00) >>8);
 
                                     await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                    this.GetRFU24GlowState = GlowState.Busy;
+                                    this.GetRFU24GlowState = GlowState.OK;
                                 }
                                 else
                                 {
@@ -614,7 +613,7 @@ namespace ReaderStartV3.ViewModels
                             if (tag.enTagErrorCode == tTagErrorCode.SUCCESS)
                             {
                                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                this.SetRFU24GlowState = GlowState.Busy;
+                                this.SetRFU24GlowState = GlowState.OK;
                             }
                             else
                             {
@@ -687,7 +686,7 @@ namespace ReaderStartV3.ViewModels
                                     // give "ABCDEF0102".
                                     obuID40 = string.Format("{0:X2}{1:X4}{2:X4}", tag.rguwData[0] & 0xFF, tag.rguwData[1], tag.rguwData[2]);
                                     await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                    this.GetOBUID40GlowState = GlowState.Busy;
+                                    this.GetOBUID40GlowState = GlowState.OK;
                                 }
                                 else
                                 {
@@ -762,7 +761,7 @@ namespace ReaderStartV3.ViewModels
                             if (tag.enTagErrorCode == tTagErrorCode.SUCCESS)
                             {
                                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                this.SetOBUID40GlowState = GlowState.Busy;
+                                this.SetOBUID40GlowState = GlowState.OK;
                             }
                             else
                             {
@@ -832,7 +831,7 @@ namespace ReaderStartV3.ViewModels
                                 {
                                     data64 = string.Join(null, tag.rguwData.Take(4).Select(c => c.ToString("X4")));
                                     await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                    this.GetDATA64GlowState = GlowState.Busy;
+                                    this.GetDATA64GlowState = GlowState.OK;
                                 }
                                 else
                                 {
@@ -905,7 +904,7 @@ namespace ReaderStartV3.ViewModels
                             if (tag.enTagErrorCode == tTagErrorCode.SUCCESS)
                             {
                                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                this.SetDATA64GlowState = GlowState.Busy;
+                                this.SetDATA64GlowState = GlowState.OK;
                             }
                             else
                             {
@@ -977,7 +976,7 @@ namespace ReaderStartV3.ViewModels
                                     // expects.
                                     key = string.Join(null, tag.rguwData.Take(8).Select(c => c.ToString("X4")));
                                     await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                    this.GetKeyGlowState = GlowState.Busy;
+                                    this.GetKeyGlowState = GlowState.OK;
                                 }
                                 else
                                 {
@@ -1052,7 +1051,7 @@ namespace ReaderStartV3.ViewModels
                             if (tag.enTagErrorCode == tTagErrorCode.SUCCESS)
                             {
                                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                this.SetKeyGlowState = GlowState.Busy;
+                                this.SetKeyGlowState = GlowState.OK;
                             }
                             else
                             {
@@ -1195,7 +1194,7 @@ namespace ReaderStartV3.ViewModels
                                 if (tag.enTagErrorCode == tTagErrorCode.SUCCESS)
                                 {
                                     await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode)));
-                                    this.ActivateKeyGlowState = GlowState.Busy;
+                                    this.ActivateKeyGlowState = GlowState.OK;
                                 }
                                 else
                                 {
@@ -1241,7 +1240,7 @@ namespace ReaderStartV3.ViewModels
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())
                 random.GetBytes(buffer);
             this.R96AsString = string.Join(null, buffer.Select(c => c.ToString("X2")));
-            this.R96RandomGlowState = GlowState.Busy;
+            this.R96RandomGlowState = GlowState.OK;
         }
 
         public bool CanAuthenticateOBU => (this._tag != null) && !this._keyAsStringHasError && !this._r96AsStringHasError;
@@ -1348,7 +1347,7 @@ namespace ReaderStartV3.ViewModels
                                                 validTag = true;
 
                                                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.Authentication + ": " + Resources.Successful));
-                                                this.AuthenticateOBUGlowState = GlowState.Busy;
+                                                this.AuthenticateOBUGlowState = GlowState.OK;
                                             }
                                             else
                                             {

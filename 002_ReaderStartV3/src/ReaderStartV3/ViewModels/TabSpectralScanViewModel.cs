@@ -1,6 +1,6 @@
 using BarChart;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
@@ -278,7 +278,7 @@ namespace ReaderStartV3.ViewModels
                 // The port value is sent to the reader as a single byte.
                 byte antennaPort = (byte)_antennaPort.Value;
                 UIEnabled = false;
-                StartGlowState = GlowState.On;
+                StartGlowState = GlowState.OK;
                 // The cancel flag is cleared before the busy flag is set, so CanStop evaluates to
                 // true as soon as the scan is marked busy.
                 SpectralScanCancel = false;
@@ -468,7 +468,7 @@ namespace ReaderStartV3.ViewModels
         public void Stop()
         {
             SpectralScanCancel = true;
-            StopGlowState = GlowState.On;
+            StopGlowState = GlowState.OK;
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace ReaderStartV3.ViewModels
         {
             MaxY = _gen3MaxY;
             Values.Apply((c) => c.MaxY = c.Y);
-            ResetMaximaGlowState = GlowState.On;
+            ResetMaximaGlowState = GlowState.OK;
         }
 
         #endregion

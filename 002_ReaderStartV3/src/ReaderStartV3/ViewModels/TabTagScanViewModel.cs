@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
@@ -111,7 +111,7 @@ namespace ReaderStartV3.ViewModels
                 // The cancel flag is reset before each scan; a leftover true value would end the
                 // new loop at once.
                 TagScanCancel = false;
-                StartGlowState = GlowState.Info;
+                StartGlowState = GlowState.OK;
                 await TagScanTask(Tag);
                 TagScanIsBusy = false;
             }
@@ -126,7 +126,7 @@ namespace ReaderStartV3.ViewModels
         public void Stop()
         {
             TagScanCancel = true;
-            StopGlowState = GlowState.Info;
+            StopGlowState = GlowState.OK;
         }
 
         public GlowState RefreshTagsGlowState { get => _refreshTagsGlowState; set => Set(ref _refreshTagsGlowState, value); }
@@ -159,7 +159,7 @@ namespace ReaderStartV3.ViewModels
                     if (taskResult.ResultData.ResultFlag == tResultFlag.eResultFlag_NoError)
                     {
                         Tags.AddRange(taskResult.ResultData.EPCList.Select(c => new TagClass(c.pEPC, c.ubPort)));
-                        RefreshTagsGlowState = GlowState.Info;
+                        RefreshTagsGlowState = GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncGetEPCs: " + Resources.Successful, EnumMessageType.Info));
                     }
                     else

@@ -7,10 +7,10 @@ using RRU4DotNet;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Helper;
-using ReaderStartV3.ReaderFunctionsClass;
+using ReaderFunctionsClass;
 
 using RRU4DotNetEventHandlerClass;
-using Glow.State;
+using static Glow.State;
 
 namespace ReaderStartV3.ViewModels
 {
@@ -76,7 +76,7 @@ namespace ReaderStartV3.ViewModels
 
             // The lamp turns green only when the command itself reported success. Failures on
             // single tags in the list show up only in the messages and do not turn it red.
-            WriteEPCSpecificGlowState = ok ? GlowState.Green : GlowState.Red;
+            WriteEPCSpecificGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace ReaderStartV3.ViewModels
 
             // As with the specific write, the lamp reflects only the command's overall result
             // flag, not the error codes of single tags.
-            WriteEPCGlowState = ok ? GlowState.Green : GlowState.Red;
+            WriteEPCGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         #region Set Password Specific
@@ -220,7 +220,7 @@ namespace ReaderStartV3.ViewModels
 
             // Every path through the method ends here, so the lamp is set on each run, to red on
             // any failure.
-            SetPasswordSpecificGlowState = ok ? GlowState.Green : GlowState.Red;
+            SetPasswordSpecificGlowState = ok ? GlowState.OK : GlowState.Error;
         }
         #endregion
 
@@ -288,7 +288,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncWriteDataSpecific: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error));
             }
 
-            SetKillPasswordSpecificGlowState = ok ? GlowState.Green : GlowState.Red;
+            SetKillPasswordSpecificGlowState = ok ? GlowState.OK : GlowState.Error;
         }
         #endregion
 
@@ -469,7 +469,7 @@ namespace ReaderStartV3.ViewModels
             }
 
             // Only the overall result flag decides the lamp colour here as well.
-            LockSpecificGlowState = ok ? GlowState.Green : GlowState.Red;
+            LockSpecificGlowState = ok ? GlowState.OK : GlowState.Error;
         }
         #endregion
 

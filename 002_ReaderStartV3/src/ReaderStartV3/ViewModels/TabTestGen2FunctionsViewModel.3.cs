@@ -4,7 +4,6 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Popups.ViewModels;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 using System;
@@ -91,7 +90,7 @@ namespace ReaderStartV3.ViewModels
             #endregion
             // The glow reflects only the overall result flag; individual tag errors do not lower
             // it.
-            LockAnyGlowState = ok ? Glow.State.GlowState.Glowed: Glow.State.GlowState.LoweredError;
+            LockAnyGlowState = ok ? Glow.State.GlowState.OK: Glow.State.GlowState.Error;
         }
         /// <summary>
         /// The guard matches the check inside KillSpecific, so the action is disabled while no tag
@@ -151,7 +150,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass("SyncKillSpecific: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), EnumMessageType.Error)).ConfigureAwait(true);
             #endregion
             #endregion
-            KillSpecificGlowState = ok ? Glow.State.GlowState.Glowed : Glow.State.GlowState.LoweredError;
+            KillSpecificGlowState = ok ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
         private async Task KillAnyTask()
         {
@@ -203,7 +202,7 @@ namespace ReaderStartV3.ViewModels
             //set selected tag
             Tag = Tags.FirstOrDefault(c => c.EPC.Compare(tag));
             #endregion
-            KillAnyGlowState = ok ? Glow.State.GlowState.Glowed: Glow.State.GlowState.LoweredError;
+            KillAnyGlowState = ok ? Glow.State.GlowState.OK: Glow.State.GlowState.Error;
         }
         #endregion
         /// <summary>

@@ -6,9 +6,8 @@ using System.Threading.Tasks;
 using System.Threading;
 using Caliburn.Micro;
 using Glow;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3.Caliburn;
-using ReaderStartV3.Model;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Properties;
 using ReaderStartV3.Helper;
@@ -120,7 +119,7 @@ namespace ReaderStartV3.ViewModels
             Tag = Tags.FirstOrDefault(x => x.EPC == tag);
             // The glow shows whether the last call as a whole succeeded, even if single tags in it
             // reported errors.
-            ReadDataAnyGlowState = successfull ? GlowState.On : GlowState.Off;
+            ReadDataAnyGlowState = successfull ? GlowState.OK : GlowState.Error;
         }
 
         /// <summary>
@@ -192,7 +191,7 @@ namespace ReaderStartV3.ViewModels
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataSpecific: { TranslateReaderErrorCode.Translate(resultClass.ReaderErrorCode) }", EnumMessageType.Error));
             }
-            ReadDataSpecificGlowState = successfull ? GlowState.On : GlowState.Off;
+            ReadDataSpecificGlowState = successfull ? GlowState.OK : GlowState.Error;
         }
 
         /// <summary>
@@ -271,7 +270,7 @@ namespace ReaderStartV3.ViewModels
             Tags.IsNotifying = true;
             Tags.Refresh();
             Tag = Tags.FirstOrDefault(x => x.EPC == tag);
-            ReadDataUntilEndOfBankAnyGlowState = successfull ? GlowState.On : GlowState.Off;
+            ReadDataUntilEndOfBankAnyGlowState = successfull ? GlowState.OK : GlowState.Error;
         }
     }
 }

@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using NLog;
 using RRU4DotNet;
 using ReaderStartV3.Caliburn;
@@ -101,7 +101,7 @@ namespace ReaderStartV3.ViewModels
 
                 // Error covers every non-success branch above. Success means the call succeeded,
                 // even if single tags failed.
-                ReadDataUntilEndOfBankAnyGlowState = success ? GlowState.Success : GlowState.Error;
+                ReadDataUntilEndOfBankAnyGlowState = success ? GlowState.OK : GlowState.Error;
             }
         }
 
@@ -159,7 +159,7 @@ namespace ReaderStartV3.ViewModels
                 }
 
                 // The glow state is set after the optional reselection of the current tag.
-                ReadDataUntilEndOfBankSpecificGlowState = success ? GlowState.Success : GlowState.Error;
+                ReadDataUntilEndOfBankSpecificGlowState = success ? GlowState.OK : GlowState.Error;
             }
         }
 
@@ -183,7 +183,7 @@ namespace ReaderStartV3.ViewModels
                     else
                     {
                         // The success glow state is set here, before the entries are processed.
-                        ReadVarAnyGlowState = GlowState.Success;
+                        ReadVarAnyGlowState = GlowState.OK;
 
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Enum.GetName(typeof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList), ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadVarAny)}: {Properties.Resources.Successful}", EnumMessageType.Info));
                         // Entries are appended to the current Tags content. Duplicates are checked

@@ -126,7 +126,7 @@ namespace ReaderStartV3.ViewModels
           // becomes null.
           Tag = Tags.FirstOrDefault(x => x.EPC == tag);
 
-          ReadVarAnyGlowState = glow == true ? Glow.State.GlowState.On : Glow.State.GlowState.Off;
+          ReadVarAnyGlowState = glow == true ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
 
         }
 
@@ -221,7 +221,7 @@ namespace ReaderStartV3.ViewModels
             
             // The indicator follows the overall result only, so it can light while every tag in
             // the reply reported an error.
-            ReadVarSpecificGlowState = glow == true ? Glow.State.GlowState.On : Glow.State.GlowState.Off;
+            ReadVarSpecificGlowState = glow == true ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
 
 
         }

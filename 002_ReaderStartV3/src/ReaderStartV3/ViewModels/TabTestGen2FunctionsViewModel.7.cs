@@ -3,7 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
@@ -160,7 +160,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
 
         // Green only needs the overall result flag to be success; errors on single tags do not
         // turn it red.
-        WriteDataAnyGlowState = successful ? GlowState.Green : GlowState.Red;
+        WriteDataAnyGlowState = successful ? GlowState.OK : GlowState.Error;
     }
 
     //------------------------------------------------------------------------------

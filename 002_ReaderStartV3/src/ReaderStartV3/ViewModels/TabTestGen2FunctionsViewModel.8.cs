@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
-using ReaderStartV3.Classes.Gen2FunctionsClasses;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
@@ -54,7 +53,7 @@ namespace ReaderStartV3.ViewModels
             // Ok only when the reader call succeeded, did not time out and returned RF_Success.
             // Errors on single tags are reported as Error messages but still leave the indicator
             // Ok.
-            WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.Ok : Glow.State.GlowState.NOk;
+            WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
 
         private async Task WriteMaskedDataSpecificFunctionAsync(CEPC epc)
@@ -81,7 +80,7 @@ namespace ReaderStartV3.ViewModels
             }
             else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataSpecific: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
 
-            WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.Ok : Glow.State.GlowState.NOk;
+            WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
 
         private async Task WriteMaskedDataAnyFunctionAsync()
@@ -157,7 +156,7 @@ namespace ReaderStartV3.ViewModels
 
             // The short-circuit means ResultData is read only after a reader success without
             // timeout. Errors on single tags do not turn the indicator to NOk.
-            WriteMaskedDataAnyGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.Ok : Glow.State.GlowState.NOk;
+            WriteMaskedDataAnyGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
         #endregion
     }

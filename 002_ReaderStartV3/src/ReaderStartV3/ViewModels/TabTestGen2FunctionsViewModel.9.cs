@@ -11,7 +11,6 @@ using ReaderFunctionsClass;
 using System.Windows.Media.TextFormatting;
 using ReaderStartV3.Helper;
 using System.Reflection.Emit;
-using ReaderStartV3.Properties;
 
 namespace ReaderStartV3.ViewModels
 {
@@ -72,7 +71,7 @@ namespace ReaderStartV3.ViewModels
 
             // Set after all messages are published, so the glow reflects the overall command
             // result and not any single tag.
-            WriteMaskedDataSpecificGlowState = successful ? Glow.State.GlowState.On : Glow.State.GlowState.Off;
+            WriteMaskedDataSpecificGlowState = successful ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
         #endregion
     }

@@ -10,10 +10,9 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using Auxiliary;
 using global::Caliburn.Micro;
 using Classes;
-using Glow.State;
+using static Glow.State;
 using Globals;
 using Helper;
 using Interfaces;
@@ -356,7 +355,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
         {
             // Goes through the property setter so the parsed EPC is rebuilt along with the text.
             NewEPCAsString = _tag.EPCAsString;
-            ApplySelectedEPCGlowState = GlowState.Done;
+            ApplySelectedEPCGlowState = GlowState.OK;
         }
     }
 
@@ -721,7 +720,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                         Tags.Add(newTag);
                     }
 
-                    SyncGetEPCsGlowState = GlowState.Done;
+                    SyncGetEPCsGlowState = GlowState.OK;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass($"SyncGetEPCs: {Resources.Successful}", Classes.EnumMessageType.Info));
                 }
                 else
@@ -737,19 +736,19 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                     // Every other failure shows red.
                     SyncGetEPCsGlowState =
                         taskResult.ResultData.ResultFlag == tResultFlag.RESULT_NO_TAG_FOUND && _applicationSettings.ShowNoTagAsWarning ?
-                            GlowState.Warning : GlowState.OnRedAlert;
+                            GlowState.Warning : GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass($"SyncGetEPCs: {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", Classes.EnumMessageType.Error));
                 }
             }
             else
             {
-                SyncGetEPCsGlowState = GlowState.OnRedAlert;
+                SyncGetEPCsGlowState = GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass($"SyncGetEPCs: {Resources.Timeout}", Classes.EnumMessageType.Error));
             }
         }
         else
         {
-            SyncGetEPCsGlowState = GlowState.OnRedAlert;
+            SyncGetEPCsGlowState = GlowState.Error;
             await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass($"SyncGetEPCs: {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", Classes.EnumMessageType.Error));
         }
 

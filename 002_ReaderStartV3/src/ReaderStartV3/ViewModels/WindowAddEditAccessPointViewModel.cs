@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using ReaderFunctionsClass;
 using System.Xml;
 using System.IO;
-using ReaderStartV3.Properties;
 using ReaderStartV3.Globals;
 using System.Threading.Tasks;
 using RRU4DotNet;
@@ -337,18 +336,18 @@ namespace ReaderStartV3.ViewModels
                         catch
                         {
                             // Schlucken
-                            RefreshAccessPointsGlowState = Glow.State.GlowState.Off;
+                            RefreshAccessPointsGlowState = Glow.State.GlowState.Error;
                         }
                     }
                 }
                 else
                 {
-                    RefreshAccessPointsGlowState = Glow.State.GlowState.Off;
+                    RefreshAccessPointsGlowState = Glow.State.GlowState.Error;
                 }
             }
             else
             {
-                RefreshAccessPointsGlowState = Glow.State.GlowState.Off;
+                RefreshAccessPointsGlowState = Glow.State.GlowState.Error;
             }
 
             // Always published, even after a failure, as an empty list; entries are sorted by SSID

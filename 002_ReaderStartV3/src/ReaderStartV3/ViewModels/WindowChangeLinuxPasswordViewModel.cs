@@ -10,7 +10,7 @@ using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 using ReaderFunctionsClass;
-using Glow.State;
+using static Glow.State;
 using System.Windows;
 using ReaderStartV3.Helper;
 
@@ -61,7 +61,7 @@ namespace ReaderStartV3.ViewModels {
 			(bool ok, string reply) = await ChangeLinuxPasswordTask();
 			IsBusy = false;
 			await _dialogManager.ShowDialogAsync<MessageBoxResult>(new WindowMessageBoxViewModel(Resources.ChangeLinuxPassword + ": " + reply, null, ok ? MessageBoxImage.Information : MessageBoxImage.Error, MessageBoxButton.OK));
-			OkGlowState = ok ? GlowState.On : GlowState.Off;
+			OkGlowState = ok ? GlowState.OK : GlowState.Error;
 		}
 
 		public void Cancel() {

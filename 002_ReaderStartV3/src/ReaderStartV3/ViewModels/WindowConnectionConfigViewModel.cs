@@ -1,4 +1,4 @@
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderStartV3.Globals;
 using RRU4DotNet;
@@ -79,14 +79,14 @@ namespace ReaderStartV3.ViewModels {
 									if (int.TryParse(resultDataDocument.SelectSingleNode("RRU4Configuration/KBRPT/SocketListenMode")?.InnerText, out int socketListenMode)) secureConnectionOn = (socketListenMode & 1) != 1;
 									if (int.TryParse(resultDataDocument.SelectSingleNode("RRU4Configuration/KBRPT/BackwardCompatibility")?.InnerText, out socketListenMode)) backwardCompatibility = socketListenMode > 0;
 								}
-								GetConfigurationGlowState = GlowState.On;
+								GetConfigurationGlowState = GlowState.OK;
 							} catch (Exception) {
-								GetConfigurationGlowState = GlowState.Off;
+								GetConfigurationGlowState = GlowState.Error;
 							}
-						else GetConfigurationGlowState = GlowState.Off;
-					else GetConfigurationGlowState = GlowState.Off;
-				else GetConfigurationGlowState = GlowState.Off;
-			else GetConfigurationGlowState = GlowState.Off;
+						else GetConfigurationGlowState = GlowState.Error;
+					else GetConfigurationGlowState = GlowState.Error;
+				else GetConfigurationGlowState = GlowState.Error;
+			else GetConfigurationGlowState = GlowState.Error;
 			SecureConnectionOn = secureConnectionOn;
 			BackwardCompatibility = backwardCompatibility;
 		}
@@ -113,10 +113,10 @@ namespace ReaderStartV3.ViewModels {
 			if (res.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
 				if (!res.Timeout)
 					if (res.ResultFlag == tResultFlag.FLAG_SUCCESS)
-						SetConfigurationGlowState = GlowState.On;
-					else SetConfigurationGlowState = GlowState.Off;
-				else SetConfigurationGlowState = GlowState.Off;
-			else SetConfigurationGlowState = GlowState.Off;
+						SetConfigurationGlowState = GlowState.OK;
+					else SetConfigurationGlowState = GlowState.Error;
+				else SetConfigurationGlowState = GlowState.Error;
+			else SetConfigurationGlowState = GlowState.Error;
 		}
 
 		public void CloseDialog() {

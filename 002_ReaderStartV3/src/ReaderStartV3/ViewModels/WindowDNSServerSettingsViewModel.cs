@@ -2,7 +2,6 @@ using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Interfaces;
 using RRU4DotNet;
 using System;
 using System.Collections.Generic;
@@ -215,7 +214,7 @@ namespace ReaderStartV3.ViewModels
                                         search = dns.SelectSingleNode("Search")?.InnerText;
 
                                         Status = $"RRU4Configurator: GetDNSServer: {ReaderStartV3.Properties.Resources.Successful}";
-                                        GetDNSServerGlowState = Glow.State.GlowState.Success;
+                                        GetDNSServerGlowState = Glow.State.GlowState.OK;
                                     }
                                 }
                             }
@@ -302,7 +301,7 @@ namespace ReaderStartV3.ViewModels
                     if (result.ResultFlag == tResultFlag.RRU4DOTNET_NO_ERROR)
                     {
                         Status = $"RRU4Configurator: SetDNSServer: {ReaderStartV3.Properties.Resources.Successful}";
-                        SetDNSServerGlowState = Glow.State.GlowState.Success;
+                        SetDNSServerGlowState = Glow.State.GlowState.OK;
                     }
                     else
                     {

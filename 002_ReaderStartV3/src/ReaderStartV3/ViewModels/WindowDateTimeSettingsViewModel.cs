@@ -8,8 +8,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Data;
 using System.Xml;
-using Glow.State;
-using Glow.Validation;
+using static Glow.State;
 using Helper;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
@@ -242,11 +241,11 @@ namespace ReaderStartV3.ViewModels
                 ReaderDate = dateTimeLocal.Date;
                 ReaderTime = dateTimeLocal.TimeOfDay;
 
-                GetReaderDateTimeGlowState = GlowState.Passed;
+                GetReaderDateTimeGlowState = GlowState.OK;
             }
             else
             {
-                GetReaderDateTimeGlowState = GlowState.Failed;
+                GetReaderDateTimeGlowState = GlowState.Error;
             }
             Status = statusText;
         }
@@ -382,36 +381,36 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 
                                 Status = $"RRU4Configurator: GetTimeZone: {Resources.Successful}";
-                                GetTimeZoneGlowState = GlowState.Passed;
+                                GetTimeZoneGlowState = GlowState.OK;
                             }
                             catch (Exception exception)
                             {
                                 Status = $"RRU4Configurator: GetTimeZone: { exception.Message }";
-                                GetTimeZoneGlowState = GlowState.Failed;
+                                GetTimeZoneGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             Status = $"RRU4Configurator: GetTimeZone: {Resources.NoData}";
-                            GetTimeZoneGlowState = GlowState.Failed;
+                            GetTimeZoneGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         Status = $"RRU4Configurator: GetTimeZone: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        GetTimeZoneGlowState = GlowState.Failed;
+                        GetTimeZoneGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: GetTimeZone: {Resources.Timeout}";
-                    GetTimeZoneGlowState = GlowState.Failed;
+                    GetTimeZoneGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: GetTimeZone: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                GetTimeZoneGlowState = GlowState.Failed;
+                GetTimeZoneGlowState = GlowState.Error;
             }
 
             // Runs on every path, so any failure, or a reply without a TimeZone node, clears the
@@ -453,24 +452,24 @@ namespace ReaderStartV3.ViewModels
                     if (appResult.ResultFlag == tResultFlag.RRU_SUCCESS)
                     {
                         Status = $"RRU4Configurator: SetTimeZone: {Resources.Successful}";
-                        SetTimeZoneGlowState = GlowState.Passed;
+                        SetTimeZoneGlowState = GlowState.OK;
                     }
                     else
                     {
                         Status = $"RRU4Configurator: SetTimeZone: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        SetTimeZoneGlowState = GlowState.Failed;
+                        SetTimeZoneGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: SetTimeZone: {Resources.Timeout}";
-                    SetTimeZoneGlowState = GlowState.Failed;
+                    SetTimeZoneGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: SetTimeZone: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                SetTimeZoneGlowState = GlowState.Failed;
+                SetTimeZoneGlowState = GlowState.Error;
             }
         }
 
@@ -499,11 +498,11 @@ namespace ReaderStartV3.ViewModels
                             Status = $"RRU4Configurator: SetTime: {Resources.Successful}";
                             if (systemTime)
                             {
-                                SetComputerDateTimeGlowState = GlowState.Passed;
+                                SetComputerDateTimeGlowState = GlowState.OK;
                             }
                             else
                             {
-                                SetAdjustedDateTimeGlowState = GlowState.Passed;
+                                SetAdjustedDateTimeGlowState = GlowState.OK;
                             }
                             
                             // On success the Linux-module path reads the clock back here, and the
@@ -516,11 +515,11 @@ namespace ReaderStartV3.ViewModels
                             Status = $"RRU4Configurator: SetTime: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
                             if (systemTime)
                             {
-                                SetComputerDateTimeGlowState = GlowState.Failed;
+                                SetComputerDateTimeGlowState = GlowState.Error;
                             }
                             else
                             {
-                                SetAdjustedDateTimeGlowState = GlowState.Failed;
+                                SetAdjustedDateTimeGlowState = GlowState.Error;
                             }
                         }
                     }
@@ -529,11 +528,11 @@ namespace ReaderStartV3.ViewModels
                         Status = $"RRU4Configurator: SetTime: {Resources.Timeout}";
                         if (systemTime)
                         {
-                            SetComputerDateTimeGlowState = GlowState.Failed;
+                            SetComputerDateTimeGlowState = GlowState.Error;
                         }
                         else
                         {
-                            SetAdjustedDateTimeGlowState = GlowState.Failed;
+                            SetAdjustedDateTimeGlowState = GlowState.Error;
                         }
                     }
                 }
@@ -542,11 +541,11 @@ namespace ReaderStartV3.ViewModels
                     Status = $"RRU4Configurator: SetTime: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
                     if (systemTime)
                     {
-                        SetComputerDateTimeGlowState = GlowState.Failed;
+                        SetComputerDateTimeGlowState = GlowState.Error;
                     }
                     else
                     {
-                        SetAdjustedDateTimeGlowState = GlowState.Failed;
+                        SetAdjustedDateTimeGlowState = GlowState.Error;
                     }
                 }
             }
@@ -565,11 +564,11 @@ namespace ReaderStartV3.ViewModels
                             Status = $"SetTime: {Resources.Successful}";
                             if (systemTime)
                             {
-                                SetComputerDateTimeGlowState = GlowState.Passed;
+                                SetComputerDateTimeGlowState = GlowState.OK;
                             }
                             else
                             {
-                                SetAdjustedDateTimeGlowState = GlowState.Passed;
+                                SetAdjustedDateTimeGlowState = GlowState.OK;
                             }
                         }
                         else
@@ -577,11 +576,11 @@ namespace ReaderStartV3.ViewModels
                             Status = $"SetTime: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}";
                             if (systemTime)
                             {
-                                SetComputerDateTimeGlowState = GlowState.Failed;
+                                SetComputerDateTimeGlowState = GlowState.Error;
                             }
                             else
                             {
-                                SetAdjustedDateTimeGlowState = GlowState.Failed;
+                                SetAdjustedDateTimeGlowState = GlowState.Error;
                             }
                         }
                     }
@@ -590,11 +589,11 @@ namespace ReaderStartV3.ViewModels
                         Status = $"SetTime: {Resources.Timeout}";
                         if (systemTime)
                         {
-                            SetComputerDateTimeGlowState = GlowState.Failed;
+                            SetComputerDateTimeGlowState = GlowState.Error;
                         }
                         else
                         {
-                            SetAdjustedDateTimeGlowState = GlowState.Failed;
+                            SetAdjustedDateTimeGlowState = GlowState.Error;
                         }
                     }
                 }
@@ -603,11 +602,11 @@ namespace ReaderStartV3.ViewModels
                     Status = $"SetTime: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}";
                     if (systemTime)
                     {
-                        SetComputerDateTimeGlowState = GlowState.Failed;
+                        SetComputerDateTimeGlowState = GlowState.Error;
                     }
                     else
                     {
-                        SetAdjustedDateTimeGlowState = GlowState.Failed;
+                        SetAdjustedDateTimeGlowState = GlowState.Error;
                     }
                 }
             }

@@ -6,8 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
-using Glow.State;
-using Helper;
+using static Glow.State;
 using Microsoft.Win32;
 using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;
@@ -507,7 +506,7 @@ namespace ReaderStartV3.ViewModels
                         await _dialogManager.ShowDialogAsync(dialog);
                     }
 
-                    UpdateGlowState = GlowState.Red;
+                    UpdateGlowState = GlowState.Error;
                 }
                 else
                 {
@@ -521,7 +520,7 @@ namespace ReaderStartV3.ViewModels
                             await _dialogManager.ShowDialogAsync(dialog);
                         }
 
-                        UpdateGlowState = GlowState.Red;
+                        UpdateGlowState = GlowState.Error;
                     }
                     else
                     {
@@ -534,8 +533,8 @@ namespace ReaderStartV3.ViewModels
                         }
 
                         UpdateStatus = Properties.Resources.PleaseRebootTheReaderToApplyChanges;
-                        UpdateGlowState = GlowState.Green;
-                        RebootGlowState = GlowState.Yellow;
+                        UpdateGlowState = GlowState.OK;
+                        RebootGlowState = GlowState.Hint;
                     }
                 }
 
@@ -578,7 +577,7 @@ namespace ReaderStartV3.ViewModels
             switch (result)
             {
                 case MessageBoxResult.Yes:
-                    CancelGlowState = GlowState.Green;
+                    CancelGlowState = GlowState.OK;
                     CancelUpdate = true;
                     break;
             }
@@ -627,7 +626,7 @@ namespace ReaderStartV3.ViewModels
                     // The result is published to the rest of the application and also shown in
                     // this dialog's status and glow.
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(info, ok ? Classes.EnumMessageType.Success : Classes.EnumMessageType.Error));
-                    RebootGlowState = ok ? GlowState.Green : GlowState.Red;
+                    RebootGlowState = ok ? GlowState.OK : GlowState.Error;
                     UpdateStatus = info;
                     break;
             }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Helper;
 using MahApps.Metro.IconPacks;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;

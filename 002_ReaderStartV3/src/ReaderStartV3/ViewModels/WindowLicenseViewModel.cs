@@ -1,4 +1,3 @@
-using BarChart;
 using Caliburn.Micro;
 using Microsoft.Win32;
 using ReaderFunctionsClass;
@@ -282,7 +281,7 @@ namespace ReaderStartV3.ViewModels
                             }
 
                             Status = $"{ReaderStartV3.Properties.Resources.SaveLicenseToFile}: {ReaderStartV3.Properties.Resources.Successful}";
-                            SaveLicenseToFileGlowState = Glow.State.GlowState.Success;
+                            SaveLicenseToFileGlowState = Glow.State.GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Status, messageType: EnumMessageType.Info));
                         }
                         catch (Exception ex)
@@ -360,7 +359,7 @@ namespace ReaderStartV3.ViewModels
                             if (result.ResultData.ResultFlag == tResultFlag.RRU4DOTNET_NO_ERROR)
                             {
                                 Status = $"{ReaderStartV3.Properties.Resources.LoadLicenseFromFile}: {ReaderStartV3.Properties.Resources.Successful}";
-                                LoadLicenseFromFileGlowState = Glow.State.GlowState.Success;
+                                LoadLicenseFromFileGlowState = Glow.State.GlowState.OK;
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Status, messageType: EnumMessageType.Info));
 
                                 // The displayed key is refreshed only when it is being shown, so
@@ -425,7 +424,7 @@ namespace ReaderStartV3.ViewModels
                     }
 
                     Status = $"GetLicense: {ReaderStartV3.Properties.Resources.Successful}";
-                    GetLicenseGlowState = Glow.State.GlowState.Success;
+                    GetLicenseGlowState = Glow.State.GlowState.OK;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Status, messageType: EnumMessageType.Info));
                 }
                 else

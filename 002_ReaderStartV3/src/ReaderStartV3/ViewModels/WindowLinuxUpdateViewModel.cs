@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Helper;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
@@ -521,7 +521,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(Resources.LinuxUpdate, Resources.CanceledByUser, MessageBoxImage.Exclamation, MessageBoxButton.OK));
                 }
-                UpdateGlowState = GlowState.Red;
+                UpdateGlowState = GlowState.Error;
             }
             else if (error)
             {
@@ -529,7 +529,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(Resources.LinuxUpdate, lastStatus, MessageBoxImage.Hand, MessageBoxButton.OK));
                 }
-                UpdateGlowState = GlowState.Red;
+                UpdateGlowState = GlowState.Error;
             }
             else
             {
@@ -540,8 +540,8 @@ namespace ReaderStartV3.ViewModels
                 // After a successful update the module still has to be rebooted. The yellow Reboot
                 // glow points the user to that step.
                 AddStatus(lastStatus = Resources.PleaseRebootTheReaderToApplyChanges);
-                UpdateGlowState = GlowState.Green;
-                RebootGlowState = GlowState.Yellow;
+                UpdateGlowState = GlowState.OK;
+                RebootGlowState = GlowState.Hint;
             }
             UpdateProgress = 0;
             UIEnabled = true;
@@ -584,7 +584,7 @@ namespace ReaderStartV3.ViewModels
             if (mbr == MessageBoxResult.Yes)
             {
                 _cancelUpdate = true;
-                CancelGlowState = GlowState.Green;
+                CancelGlowState = GlowState.OK;
             }
             PauseUpdate = false;
         }
@@ -604,24 +604,24 @@ namespace ReaderStartV3.ViewModels
                     {
                         if (areab.ResultFlag == tResultFlag.flgSUCCESS)
                         {
-                            RebootGlowState = GlowState.Green;
+                            RebootGlowState = GlowState.OK;
                             AddStatus("RRU4Configurator: Reboot: " + Resources.Successful);
                         }
                         else
                         {
-                            RebootGlowState = GlowState.Red;
+                            RebootGlowState = GlowState.Error;
                             AddStatus("RRU4Configurator: Reboot: " + TranslateResultFlag.Translate(areab.ResultFlag));
                         }
                     }
                     else
                     {
-                        RebootGlowState = GlowState.Red;
+                        RebootGlowState = GlowState.Error;
                         AddStatus("RRU4Configurator: Reboot: " + Resources.Timeout);
                     }
                 }
                 else
                 {
-                    RebootGlowState = GlowState.Red;
+                    RebootGlowState = GlowState.Error;
                     AddStatus("RRU4Configurator: Reboot: " + TranslateReaderErrorCode.Translate(areab.ReaderErrorCode));
                 }
             }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Helper;
@@ -17,8 +17,8 @@ using Caliburn.Micro;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
-using static ReaderStartV3.ReaderFunctionsClass.ReaderFunctions;
-using static ReaderStartV3.RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
+using static ReaderFunctionsClass.ReaderFunctions;
+using static RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
 using MahApps.Metro.Controls;
 
 namespace ReaderStartV3.ViewModels
@@ -297,7 +297,7 @@ namespace ReaderStartV3.ViewModels
             Cancel = true;
 
             // Pause is reset after the dialog either way. A No answer simply resumes loading.
-            CancelLoadGlowState = GlowState.Blinking;
+            CancelLoadGlowState = GlowState.OK;
          }
 
          Pause = false;
@@ -319,7 +319,7 @@ namespace ReaderStartV3.ViewModels
       {
          ParameterSets.Where(c => c.Available).Apply(c => c.Selected = true);
 
-         SelectAllGlowState = GlowState.Blinking;
+         SelectAllGlowState = GlowState.OK;
       }
 
       public bool CanSelectNone
@@ -338,7 +338,7 @@ namespace ReaderStartV3.ViewModels
       {
          ParameterSets.Where(c => c.Available).Apply(c => { c.Selected = false; });
 
-         SelectNoneGlowState = GlowState.Blinking;
+         SelectNoneGlowState = GlowState.OK;
       }
 
       public bool CanCloseDialog
@@ -872,7 +872,7 @@ namespace ReaderStartV3.ViewModels
 
             await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel, null, true);
 
-            LoadGlowState = GlowState.Automatic;
+            LoadGlowState = GlowState.Error;
          }
          else if (error)
          {
@@ -882,7 +882,7 @@ namespace ReaderStartV3.ViewModels
 
             await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel, null, true);
 
-            LoadGlowState = GlowState.Automatic;
+            LoadGlowState = GlowState.Error;
          }
          else
          {
@@ -892,7 +892,7 @@ namespace ReaderStartV3.ViewModels
 
             await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel, null, true);
 
-            LoadGlowState = GlowState.Blinking;
+            LoadGlowState = GlowState.OK;
          }
 
          // Sent after any successful parameter write, even if the load later failed or was

@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
@@ -198,7 +198,7 @@ namespace ReaderStartV3.ViewModels
                                 // false.
                                 bool.TryParse(xDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("Network")?.SelectSingleNode("gsm0")?.SelectSingleNode("Log")?.SelectSingleNode("Enable")?.InnerText, out var rs2);
                                 GSMLogEnable = rs2;
-                                GetLogEnableGlowState = GlowState.Ok;
+                                GetLogEnableGlowState = GlowState.OK;
                                 Status = "RRU4Configurator(GetConfig): " + TranslateResultFlag.Translate(r.ResultFlag);
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Info));
                             }
@@ -316,7 +316,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (r.ResultFlag == tResultFlag.OK)
                     {
-                        SetLogEnableGlowState = GlowState.Ok;
+                        SetLogEnableGlowState = GlowState.OK;
                         Status = "RRU4Configurator(SetConfig): " + TranslateResultFlag.Translate(r.ResultFlag);
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Info));
                     }
@@ -408,7 +408,7 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 if (et == null)
                                 {
-                                    GetLogsGlowState = GlowState.Ok;
+                                    GetLogsGlowState = GlowState.OK;
                                     Status = "RRU4Configurator: GetLogs: " + TranslateResultFlag.Translate(r.ResultFlag);
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Info));
                                 }
@@ -424,7 +424,7 @@ namespace ReaderStartV3.ViewModels
                                 // A cancelled save resets the glow to Idle rather than Error and
                                 // is published as a warning, even though the download itself
                                 // succeeded.
-                                GetLogsGlowState = GlowState.Idle;
+                                GetLogsGlowState = GlowState.None;
                                 Status = "RRU4Configurator: GetLogs: " + Resources.CanceledByUser;
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Warning));
                             }
@@ -484,7 +484,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (r.ResultFlag == tResultFlag.OK)
                     {
-                        ClearOldLogsGlowState = GlowState.Ok;
+                        ClearOldLogsGlowState = GlowState.OK;
                         Status = "RRU4Configurator: ClearOldLogs: " + TranslateResultFlag.Translate(r.ResultFlag);
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Info));
                     }

@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Globals;
@@ -192,7 +192,7 @@ namespace ReaderStartV3.ViewModels
                         if (appResult.ResultData?.Length > 3)
                         {
                             Status = $"RRU4Configurator: GetTime: {Resources.Successful}";
-                            GetTimeGlowState = GlowState.Ok;
+                            GetTimeGlowState = GlowState.OK;
 
                             // The first four bytes of the result are a little-endian count of
                             // seconds since 1970-01-01; the length check above guarantees they
@@ -209,25 +209,25 @@ namespace ReaderStartV3.ViewModels
                         else
                         {
                             Status = $"RRU4Configurator: GetTime: {Resources.NoData}";
-                            GetTimeGlowState = GlowState.Failed;
+                            GetTimeGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         Status = $"RRU4Configurator: GetTime: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        GetTimeGlowState = GlowState.Failed;
+                        GetTimeGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: GetTime: {Resources.Timeout}";
-                    GetTimeGlowState = GlowState.Failed;
+                    GetTimeGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: GetTime: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                GetTimeGlowState = GlowState.Failed;
+                GetTimeGlowState = GlowState.Error;
             }
 
             // Set on every path, so a failed read clears the shown time instead of leaving a stale
@@ -312,26 +312,26 @@ namespace ReaderStartV3.ViewModels
                             Status = $"RRU4Configurator: SetTimeViaNTP: {Resources.Successful}";
                         }
 
-                        SetTimeViaNTPGlowState = GlowState.Ok;
+                        SetTimeViaNTPGlowState = GlowState.OK;
                         // Reads the clock again so the displayed time reflects the sync just made.
                         await GetTimeAsync().ConfigureAwait(true);
                     }
                     else
                     {
                         Status = $"RRU4Configurator: SetTimeViaNTP: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        SetTimeViaNTPGlowState = GlowState.Failed;
+                        SetTimeViaNTPGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: SetTimeViaNTP: {Resources.Timeout}";
-                    SetTimeViaNTPGlowState = GlowState.Failed;
+                    SetTimeViaNTPGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: SetTimeViaNTP: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                SetTimeViaNTPGlowState = GlowState.Failed;
+                SetTimeViaNTPGlowState = GlowState.Error;
             }
 
             // Runs after every branch above, so any failure of the sync command replaces the nulls
@@ -403,36 +403,36 @@ namespace ReaderStartV3.ViewModels
                                 }
 
                                 Status = $"RRU4Configurator: GetNTPServer: {Resources.Successful}";
-                                GetNTPServersGlowState = GlowState.Ok;
+                                GetNTPServersGlowState = GlowState.OK;
                             }
                             catch (Exception ex)
                             {
                                 Status = $"RRU4Configurator: GetNTPServer: {ex.Message}";
-                                GetNTPServersGlowState = GlowState.Failed;
+                                GetNTPServersGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             Status = $"RRU4Configurator: GetNTPServer: {Resources.NoData}";
-                            GetNTPServersGlowState = GlowState.Failed;
+                            GetNTPServersGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         Status = $"RRU4Configurator: GetNTPServer: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        GetNTPServersGlowState = GlowState.Failed;
+                        GetNTPServersGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: GetNTPServer: {Resources.Timeout}";
-                    GetNTPServersGlowState = GlowState.Failed;
+                    GetNTPServersGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: GetNTPServer: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                GetNTPServersGlowState = GlowState.Failed;
+                GetNTPServersGlowState = GlowState.Error;
             }
 
             // Missing and blank entries are removed before the fields are filled, so the fields
@@ -488,24 +488,24 @@ namespace ReaderStartV3.ViewModels
                     if (appResult.ResultFlag == tResultFlag.RESULTFLAG_SUCCESS)
                     {
                         Status = $"RRU4Configurator: SetNTPServer: {Resources.Successful}";
-                        SetNTPServersGlowState = GlowState.Ok;
+                        SetNTPServersGlowState = GlowState.OK;
                     }
                     else
                     {
                         Status = $"RRU4Configurator: SetNTPServer: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        SetNTPServersGlowState = GlowState.Failed;
+                        SetNTPServersGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: SetNTPServer: {Resources.Timeout}";
-                    SetNTPServersGlowState = GlowState.Failed;
+                    SetNTPServersGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: SetNTPServer: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                SetNTPServersGlowState = GlowState.Failed;
+                SetNTPServersGlowState = GlowState.Error;
             }
         }
 
@@ -556,43 +556,43 @@ namespace ReaderStartV3.ViewModels
                                     if (uint.TryParse(resultDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("NTP")?.SelectSingleNode("Interval")?.InnerText, out interval))
                                     {
                                         Status = $"RRU4Configurator: GetNTPInterval: {Resources.Successful}";
-                                        GetNTPIntervalGlowState = GlowState.Ok;
+                                        GetNTPIntervalGlowState = GlowState.OK;
                                     }
                                     else
                                     {
                                         Status = $"RRU4Configurator: GetNTPInterval: {Resources.InvalidData}";
-                                        GetNTPIntervalGlowState = GlowState.Failed;
+                                        GetNTPIntervalGlowState = GlowState.Error;
                                     }
                                 }
                             }
                             catch (Exception ex)
                             {
                                 Status = $"RRU4Configurator: GetNTPInterval: {ex.Message}";
-                                GetNTPIntervalGlowState = GlowState.Failed;
+                                GetNTPIntervalGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             Status = $"RRU4Configurator: GetNTPInterval: {Resources.NoData}";
-                            GetNTPIntervalGlowState = GlowState.Failed;
+                            GetNTPIntervalGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         Status = $"RRU4Configurator: GetNTPInterval: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        GetNTPIntervalGlowState = GlowState.Failed;
+                        GetNTPIntervalGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: GetNTPInterval: {Resources.Timeout}";
-                    GetNTPIntervalGlowState = GlowState.Failed;
+                    GetNTPIntervalGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: GetNTPInterval: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                GetNTPIntervalGlowState = GlowState.Failed;
+                GetNTPIntervalGlowState = GlowState.Error;
             }
 
             Interval = interval;
@@ -628,7 +628,7 @@ namespace ReaderStartV3.ViewModels
                     if (appResult.ResultFlag == tResultFlag.RESULTFLAG_SUCCESS)
                     {
                         Status = $"RRU4Configurator: SetNTPInterval: {Resources.Successful}";
-                        SetNTPIntervalGlowState = GlowState.Ok;
+                        SetNTPIntervalGlowState = GlowState.OK;
                         // Reads the value back only after a successful write, so the field shows
                         // what the device kept.
                         await GetNTPIntervalAsync().ConfigureAwait(true);
@@ -636,19 +636,19 @@ namespace ReaderStartV3.ViewModels
                     else
                     {
                         Status = $"RRU4Configurator: SetNTPInterval: {TranslateResultFlag.Translate(appResult.ResultFlag)}";
-                        SetNTPIntervalGlowState = GlowState.Failed;
+                        SetNTPIntervalGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = $"RRU4Configurator: SetNTPInterval: {Resources.Timeout}";
-                    SetNTPIntervalGlowState = GlowState.Failed;
+                    SetNTPIntervalGlowState = GlowState.Error;
                 }
             }
             else
             {
                 Status = $"RRU4Configurator: SetNTPInterval: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}";
-                SetNTPIntervalGlowState = GlowState.Failed;
+                SetNTPIntervalGlowState = GlowState.Error;
             }
         }
 

@@ -3,7 +3,6 @@ using ReaderStartV3.Enums;
 using ReaderStartV3.Caliburn;
 using System.Windows;
 using System;
-using ToolsLibrary;
 using System.Globalization;
 
 namespace ReaderStartV3.ViewModels

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
@@ -18,7 +18,6 @@ using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
-using WPFCustomControlLibrary.Helper;
 
 namespace ReaderStartV3.ViewModels
 {
@@ -150,7 +149,7 @@ namespace ReaderStartV3.ViewModels
             // The non-short-circuit & makes all three queries run even after one fails, so every
             // field and glow state is updated. They run in sequence, not in parallel.
             bool ok = await GetFirmwareUptimeTask() & await GetLinuxUptimeTask() & await GetLinuxInformationTask();
-            RefreshDetailsGlowState = ok ? GlowState.Ok : GlowState.NOk;
+            RefreshDetailsGlowState = ok ? GlowState.OK : GlowState.Error;
         }
 
         public async void SaveDetails()
@@ -261,7 +260,7 @@ namespace ReaderStartV3.ViewModels
                         await xmlWriter.WriteEndElementAsync(); // Firmware status
                         await xmlWriter.FlushAsync();
                     }
-                    SaveDetailsGlowState = GlowState.Ok;
+                    SaveDetailsGlowState = GlowState.OK;
                 }
                 catch (Exception e)
                 {
@@ -270,7 +269,7 @@ namespace ReaderStartV3.ViewModels
                     IsBusy = false;
                     WindowMessageBoxViewModel dialog = new WindowMessageBoxViewModel(e);
                     await _dialogManager.ShowDialogAsync(dialog);
-                    SaveDetailsGlowState = GlowState.NOk;
+                    SaveDetailsGlowState = GlowState.Error;
                 }
                 finally
                 {
@@ -304,7 +303,7 @@ namespace ReaderStartV3.ViewModels
                         // "01.01:01:01". The dd specifier pads to two digits, and days above 99
                         // widen the field.
                         ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromSeconds(x1.ResultData.Seconds));
-                        ReaderUptimeGlowState = GlowState.Ok;
+                        ReaderUptimeGlowState = GlowState.OK;
                     }
                     else
                     {
@@ -317,19 +316,19 @@ namespace ReaderStartV3.ViewModels
 #pragma warning disable 618
                                 ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromMilliseconds(x2.ResultData.MilliSeconds));
 #pragma warning restore 618
-                                ReaderUptimeGlowState = GlowState.Ok;
+                                ReaderUptimeGlowState = GlowState.OK;
                             }
                             else
                             {
                                 ReaderUptime = Resources.Timeout;
-                                ReaderUptimeGlowState = GlowState.NOk;
+                                ReaderUptimeGlowState = GlowState.Error;
                                 ok = false;
                             }
                         }
                         else
                         {
                             ReaderUptime = TranslateReaderErrorCode.Translate(x2.ReaderErrorCode);
-                            ReaderUptimeGlowState = GlowState.NOk;
+                            ReaderUptimeGlowState = GlowState.Error;
                             ok = false;
                         }
                     }
@@ -337,14 +336,14 @@ namespace ReaderStartV3.ViewModels
                 else
                 {
                     ReaderUptime = Resources.Timeout;
-                    ReaderUptimeGlowState = GlowState.NOk;
+                    ReaderUptimeGlowState = GlowState.Error;
                     ok = false;
                 }
             }
             else
             {
                 ReaderUptime = TranslateReaderErrorCode.Translate(x1.ReaderErrorCode);
-                ReaderUptimeGlowState = GlowState.NOk;
+                ReaderUptimeGlowState = GlowState.Error;
                 ok = false;
             }
 
@@ -376,40 +375,40 @@ namespace ReaderStartV3.ViewModels
                                 // 3600 s, shown as "00.01:00:00". A top byte of 0x80 or higher
                                 // makes the shift result negative.
                                 LinuxUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromSeconds(x.ResultData[0] + (x.ResultData[1] << 8) + (x.ResultData[2] << 16) + (x.ResultData[3] << 24)));
-                                LinuxUptimeGlowState = GlowState.Ok;
+                                LinuxUptimeGlowState = GlowState.OK;
                             }
                             else
                             {
                                 LinuxUptime = Resources.NoData;
-                                LinuxUptimeGlowState = GlowState.NOk;
+                                LinuxUptimeGlowState = GlowState.Error;
                                 ok = false;
                             }
                         }
                         else
                         {
                             LinuxUptime = TranslateResultFlag.Translate(x.ResultFlag);
-                            LinuxUptimeGlowState = GlowState.NOk;
+                            LinuxUptimeGlowState = GlowState.Error;
                             ok = false;
                         }
                     }
                     else
                     {
                         LinuxUptime = Resources.Timeout;
-                        LinuxUptimeGlowState = GlowState.NOk;
+                        LinuxUptimeGlowState = GlowState.Error;
                         ok = false;
                     }
                 }
                 else
                 {
                     LinuxUptime = TranslateReaderErrorCode.Translate(x.ReaderErrorCode);
-                    LinuxUptimeGlowState = GlowState.NOk;
+                    LinuxUptimeGlowState = GlowState.Error;
                     ok = false;
                 }
             }
             else
             {
                 LinuxUptime = Resources.NoLinuxModuleFound;
-                LinuxUptimeGlowState = GlowState.NOk;
+                LinuxUptimeGlowState = GlowState.Error;
                 ok = false;
             }
 
@@ -443,49 +442,49 @@ namespace ReaderStartV3.ViewModels
                                         using (StreamReader streamReader = new StreamReader(memoryStream, Encoding.UTF8))
                                         {
                                             Details = await streamReader.ReadToEndAsync();
-                                            LinuxStatusGlowState = GlowState.Ok;
+                                            LinuxStatusGlowState = GlowState.OK;
                                         }
                                     }
                                 }
                                 catch (Exception e)
                                 {
                                     Details = e.Message;
-                                    LinuxStatusGlowState = GlowState.NOk;
+                                    LinuxStatusGlowState = GlowState.Error;
                                     ok = false;
                                 }
                             }
                             else
                             {
                                 Details = Resources.NoData;
-                                LinuxStatusGlowState = GlowState.NOk;
+                                LinuxStatusGlowState = GlowState.Error;
                                 ok = false;
                             }
                         }
                         else
                         {
                             Details = TranslateResultFlag.Translate(x.ResultFlag);
-                            LinuxStatusGlowState = GlowState.NOk;
+                            LinuxStatusGlowState = GlowState.Error;
                             ok = false;
                         }
                     }
                     else
                     {
                         Details = Resources.Timeout;
-                        LinuxStatusGlowState = GlowState.NOk;
+                        LinuxStatusGlowState = GlowState.Error;
                         ok = false;
                     }
                 }
                 else
                 {
                     Details = TranslateReaderErrorCode.Translate(x.ReaderErrorCode);
-                    LinuxStatusGlowState = GlowState.NOk;
+                    LinuxStatusGlowState = GlowState.Error;
                     ok = false;
                 }
             }
             else
             {
                 Details = Resources.NoLinuxModuleFound;
-                LinuxStatusGlowState = GlowState.NOk;
+                LinuxStatusGlowState = GlowState.Error;
                 ok = false;
             }
 

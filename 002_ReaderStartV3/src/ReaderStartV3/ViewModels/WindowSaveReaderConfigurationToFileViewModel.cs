@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Globals;
@@ -182,7 +182,7 @@ namespace ReaderStartV3.ViewModels
         {
             ParameterSets.Apply(c => c.Selected = true);
 
-            SelectAllGlowState = GlowState.Once;
+            SelectAllGlowState = GlowState.OK;
         }
 
         public bool CanSelectNone => !_isBusy;
@@ -190,7 +190,7 @@ namespace ReaderStartV3.ViewModels
         {
             ParameterSets.Apply(c => c.Selected = false);
 
-            SelectNoneGlowState = GlowState.Once;
+            SelectNoneGlowState = GlowState.OK;
         }
 
         public bool CanSave => !_isBusy
@@ -242,7 +242,7 @@ namespace ReaderStartV3.ViewModels
             {
                 Cancel = true;
 
-                CancelGlowState = GlowState.Once;
+                CancelGlowState = GlowState.OK;
             }
 
             Pause = false;
@@ -519,7 +519,7 @@ namespace ReaderStartV3.ViewModels
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, Resources.CanceledByUser, MessageBoxImage.Error, MessageBoxButton.OK);
                 _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
 
-                SaveGlowState = GlowState.Repeating;
+                SaveGlowState = GlowState.Error;
             }
             else
             if (error)
@@ -531,7 +531,7 @@ namespace ReaderStartV3.ViewModels
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, _status, MessageBoxImage.Error, MessageBoxButton.OK);
                 _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
 
-                SaveGlowState = GlowState.Repeating;
+                SaveGlowState = GlowState.Error;
             }
             else
             {
@@ -540,7 +540,7 @@ namespace ReaderStartV3.ViewModels
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, Resources.SavingDone);
                 _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
 
-                SaveGlowState = GlowState.Once;
+                SaveGlowState = GlowState.OK;
             }
 
             EnableGui = true;

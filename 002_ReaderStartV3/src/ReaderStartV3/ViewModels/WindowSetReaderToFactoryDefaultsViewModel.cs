@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using ReaderStartV3.Caliburn;
 using RRU4DotNet;
 using ReaderStartV3.Properties;
@@ -233,36 +233,36 @@ namespace ReaderStartV3.ViewModels
                             if (!readerAway)
                             {
                                 AddStatus(Resources.ReaderDefaultsShouldBeSet);
-                                StartGlowState = GlowState.Success;
+                                StartGlowState = GlowState.OK;
                             }
                             else
                             {
                                 AddStatus(Resources.SomethingWentWrongReaderIsntStarting);
-                                StartGlowState = GlowState.Fail;
+                                StartGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             AddStatus(Resources.ReaderIsntRebooting);
-                            StartGlowState = GlowState.Fail;
+                            StartGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         AddStatus($"{Resources.ReaderCommandAnswer}: {_result}: {_info}");
-                        StartGlowState = GlowState.Fail;
+                        StartGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     AddStatus(Resources.ReaderDoesntRecognizeCommand);
-                    StartGlowState = GlowState.Fail;
+                    StartGlowState = GlowState.Error;
                 }
             }
             else
             {
                 AddStatus(Resources.NoReaderFound);
-                StartGlowState = GlowState.Fail;
+                StartGlowState = GlowState.Error;
             }
             IsIndeterminate = false;
         }

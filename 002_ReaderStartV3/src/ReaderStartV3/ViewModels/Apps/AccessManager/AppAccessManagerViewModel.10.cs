@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using ReaderFunctionsClass;
@@ -14,10 +14,7 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Interfaces;
-using ReaderStartV3.LogManager;
 using ReaderStartV3.Properties;
-using ReaderStartV3.Tools;
 using ReaderStartV3.ViewModels.Apps.LicenseManagement;
 using ReaderStartV3LicenseManagement;
 using RRU4DotNet;
@@ -61,7 +58,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								new StatusDataClass(Name + @": " + "GetHeartbeat" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
-							GetHeartbeatGlowState = GlowState.On;
+							GetHeartbeatGlowState = GlowState.OK;
 						}
 						else
 						{
@@ -131,7 +128,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							new StatusDataClass(Name + @": " + "SetHeartbeat" + @": " + Resources.Successful,
 								EnumMessageType.Info));
 
-						SetHeartbeatGlowState = GlowState.On;
+						SetHeartbeatGlowState = GlowState.OK;
 					}
 					else
 					{
@@ -201,7 +198,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							// the key.
 							hardwareKey = Encoding.ASCII.GetString(readerFunctionResult.ResultData).TrimEnd('\0');
 
-							GetHardwareKeyGlowState = GlowState.On;
+							GetHardwareKeyGlowState = GlowState.OK;
 
 							await this.axq.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetHardwareKey" + @": " + Resources.Successful,
@@ -378,7 +375,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								new StatusDataClass(Name + @": " + "GetLicenseKey" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
-							GetLicenseKeyGlowState = GlowState.On;
+							GetLicenseKeyGlowState = GlowState.OK;
 						}
 						else
 						{
@@ -476,7 +473,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							new StatusDataClass(Name + @": " + "SetLicenseKey" + @": " + Resources.Successful,
 								EnumMessageType.Info));
 
-						SetLicenseKeyGlowState = GlowState.On;
+						SetLicenseKeyGlowState = GlowState.OK;
 					}
 					else
 					{
@@ -587,7 +584,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								new StatusDataClass(Name + @": " + "GetReleaseKey" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
-							GetReleaseKeyGlowState = GlowState.On;
+							GetReleaseKeyGlowState = GlowState.OK;
 						}
 						else
 						{

@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Glow;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
@@ -10,7 +10,6 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using System;
 using System.Collections.Generic;
@@ -198,7 +197,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 {
                                     if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
-                                        ImportTagUserGroupFromCSVGlowState = GlowState.Success;
+                                        ImportTagUserGroupFromCSVGlowState = GlowState.OK;
                                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Successful, EnumMessageType.Info));
                                     }
                                     else
@@ -393,7 +392,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 {
                                     if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
-                                        ImportTagUserGroupFromXMLGlowState = GlowState.Success;
+                                        ImportTagUserGroupFromXMLGlowState = GlowState.OK;
                                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Successful, EnumMessageType.Info));
                                     }
                                     else
@@ -460,7 +459,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         await filestream.FlushAsync();
                     }
 
-                    ExportTagUserGroupToCSVGlowState = GlowState.Success;
+                    ExportTagUserGroupToCSVGlowState = GlowState.OK;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToCSV: " + Resources.Successful, EnumMessageType.Info));
                 }
                 catch (Exception exception)

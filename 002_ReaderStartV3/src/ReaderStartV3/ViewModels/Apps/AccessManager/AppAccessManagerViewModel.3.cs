@@ -1,16 +1,12 @@
 using Caliburn.Micro;
 using Glow;
-using Glow.Helpers;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
-using ReaderStartV3.Common;
 using ReaderStartV3.Enums;
-using ReaderStartV3.Interfaces;
-using ReaderStartV3.RuleAdapter;
 using ReaderStartV3.Views.Apps.AccessManager;
 using System;
 using System.Windows;
@@ -81,7 +77,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             await xmlWriter.FlushAsync();
                             await writer.FlushAsync();
 
-                            ExportTagUserGroupToXMLGlowState = GlowState.Glow;
+                            ExportTagUserGroupToXMLGlowState = GlowState.OK;
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToXML: " + Properties.Resources.Successful, EnumMessageType.Info));
                         }
@@ -94,7 +90,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     // state and the error status message set.
                     var viewModel = new WindowMessageBoxViewModel(ex);
                     await _windowManager.ShowDialogAsync(viewModel);
-                    ExportTagUserGroupToXMLGlowState = GlowState.GlowConnectionLost;
+                    ExportTagUserGroupToXMLGlowState = GlowState.Error;
 
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToXML: " + ex.Message, EnumMessageType.Error));
                 }

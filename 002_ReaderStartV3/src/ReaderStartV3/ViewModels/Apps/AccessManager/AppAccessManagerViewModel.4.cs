@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using ReaderStartV3.Caliburn;
@@ -16,7 +16,6 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Properties;
-using ReaderStartV3.ViewModels.MessageBox;
 using ReaderStartV3.Views.Apps.AccessManager;
 using RRU4DotNet;
 using static ReaderFunctionsClass.ReaderFunctions;
@@ -323,7 +322,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 // dialog first, and then the button turns red.
                                 File.WriteAllBytes(fileName, result.ResultData);
 
-                                BackupDBGlowState = GlowState.BackgroundColorGreen;
+                                BackupDBGlowState = GlowState.OK;
                                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Successful}", EnumMessageType.Info));
                             }
                             catch (Exception exception)
@@ -331,7 +330,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
                                 await DialogManager.ShowDialogAsync(windowMessageBoxViewModel);
 
-                                BackupDBGlowState = GlowState.BackgroundColorRed;
+                                BackupDBGlowState = GlowState.Error;
                                 // Failures in this method are posted as Info, unlike RestoreDB and
                                 // the tag commands, which post them as Error.
                                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {exception.Message}", EnumMessageType.Info));
@@ -339,25 +338,25 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         }
                         else
                         {
-                            BackupDBGlowState = GlowState.BackgroundColorRed;
+                            BackupDBGlowState = GlowState.Error;
                             await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.NoData}", EnumMessageType.Info));
                         }
                     }
                     else
                     {
-                        BackupDBGlowState = GlowState.BackgroundColorRed;
+                        BackupDBGlowState = GlowState.Error;
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Info));
                     }
                 }
                 else
                 {
-                    BackupDBGlowState = GlowState.BackgroundColorRed;
+                    BackupDBGlowState = GlowState.Error;
                     await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Timeout}", EnumMessageType.Info));
                 }
             }
             else
             {
-                BackupDBGlowState = GlowState.BackgroundColorRed;
+                BackupDBGlowState = GlowState.Error;
                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Info));
             }
         }
@@ -382,24 +381,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     {
                         if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                         {
-                            RestoreDBGlowState = GlowState.BackgroundColorGreen;
+                            RestoreDBGlowState = GlowState.OK;
                             await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
-                            RestoreDBGlowState = GlowState.BackgroundColorRed;
+                            RestoreDBGlowState = GlowState.Error;
                             await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RestoreDBGlowState = GlowState.BackgroundColorRed;
+                        RestoreDBGlowState = GlowState.Error;
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RestoreDBGlowState = GlowState.BackgroundColorRed;
+                    RestoreDBGlowState = GlowState.Error;
                     await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
                 }
             }
@@ -408,7 +407,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
                 await DialogManager.ShowDialogAsync(windowMessageBoxViewModel);
 
-                RestoreDBGlowState = GlowState.BackgroundColorRed;
+                RestoreDBGlowState = GlowState.Error;
                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {exception.Message}", EnumMessageType.Error));
             }
         }
@@ -425,12 +424,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                     {
-                        AddTagUserGroupGlowState = GlowState.BackgroundColorGreen;
+                        AddTagUserGroupGlowState = GlowState.OK;
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
-                        AddTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                        AddTagUserGroupGlowState = GlowState.Error;
                         // When the reader returns text with a failed result, it is appended after
                         // the translated flag, with trailing NULs removed so the terminator does
                         // not end up in the status line.
@@ -439,13 +438,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 else
                 {
-                    AddTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                    AddTagUserGroupGlowState = GlowState.Error;
                     await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
-                AddTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                AddTagUserGroupGlowState = GlowState.Error;
                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
@@ -462,12 +461,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                     {
-                        DeleteTagUserGroupGlowState = GlowState.BackgroundColorGreen;
+                        DeleteTagUserGroupGlowState = GlowState.OK;
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
-                        DeleteTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                        DeleteTagUserGroupGlowState = GlowState.Error;
                         // As with add, any reader message is appended to the failure status
                         // without its trailing NULs.
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
@@ -475,13 +474,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 else
                 {
-                    DeleteTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                    DeleteTagUserGroupGlowState = GlowState.Error;
                     await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
-                DeleteTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                DeleteTagUserGroupGlowState = GlowState.Error;
                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
@@ -563,38 +562,38 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshTagUserGroupGlowState = GlowState.BackgroundColorGreen;
+                                RefreshTagUserGroupGlowState = GlowState.OK;
                                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Successful}", EnumMessageType.Info));
                             }
                             else
                             {
                                 // A non-empty result whose header row does not match the expected
                                 // columns is reported as no data rather than as a format error.
-                                RefreshTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                                RefreshTagUserGroupGlowState = GlowState.Error;
                                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            RefreshTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                            RefreshTagUserGroupGlowState = GlowState.Error;
                             await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RefreshTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                        RefreshTagUserGroupGlowState = GlowState.Error;
                         await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RefreshTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                    RefreshTagUserGroupGlowState = GlowState.Error;
                     await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
-                RefreshTagUserGroupGlowState = GlowState.BackgroundColorRed;
+                RefreshTagUserGroupGlowState = GlowState.Error;
                 await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
 

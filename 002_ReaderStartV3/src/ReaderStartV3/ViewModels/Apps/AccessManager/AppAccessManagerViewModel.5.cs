@@ -1,6 +1,6 @@
 using Caliburn.Micro;
 using Glow;
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
@@ -37,7 +37,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        EditTagUserGroupGlowState = GlowState.On;
+                        EditTagUserGroupGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -77,7 +77,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        AddUserGroupGlowState = GlowState.On;
+                        AddUserGroupGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -114,7 +114,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        DeleteUserGroupGlowState = GlowState.On;
+                        DeleteUserGroupGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -199,7 +199,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshUserGroupGlowState = GlowState.On;
+                                RefreshUserGroupGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.Successful}", EnumMessageType.Info));
                             }
                             else
@@ -250,7 +250,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        EditUserGroupGlowState = GlowState.On;
+                        EditUserGroupGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -287,7 +287,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        AddOutputGlowState = GlowState.On;
+                        AddOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -324,7 +324,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
-                        DeleteOutputGlowState = GlowState.On;
+                        DeleteOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
@@ -479,7 +479,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshOutputGlowState = GlowState.On;
+                                RefreshOutputGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.Successful}", EnumMessageType.Info));
                             }
                             else

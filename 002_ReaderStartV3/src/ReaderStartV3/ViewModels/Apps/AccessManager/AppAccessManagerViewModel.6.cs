@@ -1,17 +1,14 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using ReaderFunctionsClass;
-using ReaderStart.V3.LicenseManagement.Models;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
-using ReaderStartV3.ViewModels.Controls;
-using ReaderStartV3.ViewModels.Dialogs;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -40,12 +37,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        EditOutputGlowState = GlowState.Success;
+                        EditOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        EditOutputGlowState = GlowState.Fail;
+                        EditOutputGlowState = GlowState.Error;
                         // When the reader sends detail text with a failing result flag, trailing
                         // '\0' bytes are trimmed and the text is appended after the translated
                         // flag. A null ResultData adds nothing, because concatenating null gives
@@ -55,13 +52,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 else
                 {
-                    EditOutputGlowState = GlowState.Fail;
+                    EditOutputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                EditOutputGlowState = GlowState.Fail;
+                EditOutputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -78,24 +75,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        AddReadPointUserGroupOutputGlowState = GlowState.Success;
+                        AddReadPointUserGroupOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        AddReadPointUserGroupOutputGlowState = GlowState.Fail;
+                        AddReadPointUserGroupOutputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    AddReadPointUserGroupOutputGlowState = GlowState.Fail;
+                    AddReadPointUserGroupOutputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                AddReadPointUserGroupOutputGlowState = GlowState.Fail;
+                AddReadPointUserGroupOutputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -111,24 +108,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        DeleteReadPointUserGroupOutputGlowState = GlowState.Success;
+                        DeleteReadPointUserGroupOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        DeleteReadPointUserGroupOutputGlowState = GlowState.Fail;
+                        DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    DeleteReadPointUserGroupOutputGlowState = GlowState.Fail;
+                    DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                DeleteReadPointUserGroupOutputGlowState = GlowState.Fail;
+                DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -208,36 +205,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                         }
                                     }
                                 }
-                                RefreshReadPointUserGroupOutputGlowState = GlowState.Success;
+                                RefreshReadPointUserGroupOutputGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
-                                RefreshReadPointUserGroupOutputGlowState = GlowState.Fail;
+                                RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            RefreshReadPointUserGroupOutputGlowState = GlowState.Fail;
+                            RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RefreshReadPointUserGroupOutputGlowState = GlowState.Fail;
+                        RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RefreshReadPointUserGroupOutputGlowState = GlowState.Fail;
+                    RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                RefreshReadPointUserGroupOutputGlowState = GlowState.Fail;
+                RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
             // This list has entries only when the reader reply was parsed. Callers cannot tell an
@@ -256,24 +253,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        EditReadPointUserGroupOutputGlowState = GlowState.Success;
+                        EditReadPointUserGroupOutputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        EditReadPointUserGroupOutputGlowState = GlowState.Fail;
+                        EditReadPointUserGroupOutputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    EditReadPointUserGroupOutputGlowState = GlowState.Fail;
+                    EditReadPointUserGroupOutputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                EditReadPointUserGroupOutputGlowState = GlowState.Fail;
+                EditReadPointUserGroupOutputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -289,24 +286,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        AddInputGlowState = GlowState.Success;
+                        AddInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        AddInputGlowState = GlowState.Fail;
+                        AddInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    AddInputGlowState = GlowState.Fail;
+                    AddInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                AddInputGlowState = GlowState.Fail;
+                AddInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -322,24 +319,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
-                        DeleteInputGlowState = GlowState.Success;
+                        DeleteInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        DeleteInputGlowState = GlowState.Fail;
+                        DeleteInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    DeleteInputGlowState = GlowState.Fail;
+                    DeleteInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                DeleteInputGlowState = GlowState.Fail;
+                DeleteInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -402,36 +399,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                         }
                                     }
                                 }
-                                RefreshInputGlowState = GlowState.Success;
+                                RefreshInputGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
-                                RefreshInputGlowState = GlowState.Fail;
+                                RefreshInputGlowState = GlowState.Error;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            RefreshInputGlowState = GlowState.Fail;
+                            RefreshInputGlowState = GlowState.Error;
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RefreshInputGlowState = GlowState.Fail;
+                        RefreshInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RefreshInputGlowState = GlowState.Fail;
+                    RefreshInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                RefreshInputGlowState = GlowState.Fail;
+                RefreshInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
             return inputs;

@@ -5,13 +5,12 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Properties;
 using System.Buffers.Binary;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Glow.State;
+using static Glow.State;
 using static ReaderFunctionsClass.ReaderFunctions;
 using RRU4DotNet;
 
@@ -45,12 +44,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        EditInputGlowState = GlowState.Gleamy;
+                        EditInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        EditInputGlowState = GlowState.Glowy;
+                        EditInputGlowState = GlowState.Error;
                         // When the reader returns a non-success flag, any payload it sends is
                         // decoded as UTF-8 text and added to the message. Trailing NULs are
                         // trimmed so the terminator does not appear in the status text.
@@ -59,13 +58,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 else
                 {
-                    EditInputGlowState = GlowState.Glowy;
+                    EditInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                EditInputGlowState = GlowState.Glowy;
+                EditInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -84,24 +83,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        AddReadPointInputGlowState = GlowState.Gleamy;
+                        AddReadPointInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        AddReadPointInputGlowState = GlowState.Glowy;
+                        AddReadPointInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    AddReadPointInputGlowState = GlowState.Glowy;
+                    AddReadPointInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                AddReadPointInputGlowState = GlowState.Glowy;
+                AddReadPointInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -120,24 +119,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        DeleteReadPointInputGlowState = GlowState.Gleamy;
+                        DeleteReadPointInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        DeleteReadPointInputGlowState = GlowState.Glowy;
+                        DeleteReadPointInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    DeleteReadPointInputGlowState = GlowState.Glowy;
+                    DeleteReadPointInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                DeleteReadPointInputGlowState = GlowState.Glowy;
+                DeleteReadPointInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -219,37 +218,37 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshReadPointInputGlowState = GlowState.Gleamy;
+                                RefreshReadPointInputGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
-                                RefreshReadPointInputGlowState = GlowState.Glowy;
+                                RefreshReadPointInputGlowState = GlowState.Error;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            RefreshReadPointInputGlowState = GlowState.Glowy;
+                            RefreshReadPointInputGlowState = GlowState.Error;
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RefreshReadPointInputGlowState = GlowState.Glowy;
+                        RefreshReadPointInputGlowState = GlowState.Error;
 
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RefreshReadPointInputGlowState = GlowState.Glowy;
+                    RefreshReadPointInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                RefreshReadPointInputGlowState = GlowState.Glowy;
+                RefreshReadPointInputGlowState = GlowState.Error;
 
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
@@ -270,24 +269,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        EditReadPointInputGlowState = GlowState.Gleamy;
+                        EditReadPointInputGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        EditReadPointInputGlowState = GlowState.Glowy;
+                        EditReadPointInputGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    EditReadPointInputGlowState = GlowState.Glowy;
+                    EditReadPointInputGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                EditReadPointInputGlowState = GlowState.Glowy;
+                EditReadPointInputGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -305,24 +304,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        AddReadPointGlowState = GlowState.Gleamy;
+                        AddReadPointGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        AddReadPointGlowState = GlowState.Glowy;
+                        AddReadPointGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    AddReadPointGlowState = GlowState.Glowy;
+                    AddReadPointGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                AddReadPointGlowState = GlowState.Glowy;
+                AddReadPointGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -340,24 +339,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        DeleteReadPointGlowState = GlowState.Gleamy;
+                        DeleteReadPointGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        DeleteReadPointGlowState = GlowState.Glowy;
+                        DeleteReadPointGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    DeleteReadPointGlowState = GlowState.Glowy;
+                    DeleteReadPointGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                DeleteReadPointGlowState = GlowState.Glowy;
+                DeleteReadPointGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
@@ -409,37 +408,37 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshReadPointGlowState = GlowState.Gleamy;
+                                RefreshReadPointGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
-                                RefreshReadPointGlowState = GlowState.Glowy;
+                                RefreshReadPointGlowState = GlowState.Error;
                                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            RefreshReadPointGlowState = GlowState.Glowy;
+                            RefreshReadPointGlowState = GlowState.Error;
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        RefreshReadPointGlowState = GlowState.Glowy;
+                        RefreshReadPointGlowState = GlowState.Error;
 
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    RefreshReadPointGlowState = GlowState.Glowy;
+                    RefreshReadPointGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                RefreshReadPointGlowState = GlowState.Glowy;
+                RefreshReadPointGlowState = GlowState.Error;
 
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
@@ -460,24 +459,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
-                        EditReadPointGlowState = GlowState.Gleamy;
+                        EditReadPointGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        EditReadPointGlowState = GlowState.Glowy;
+                        EditReadPointGlowState = GlowState.Error;
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    EditReadPointGlowState = GlowState.Glowy;
+                    EditReadPointGlowState = GlowState.Error;
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                EditReadPointGlowState = GlowState.Glowy;
+                EditReadPointGlowState = GlowState.Error;
                 await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }

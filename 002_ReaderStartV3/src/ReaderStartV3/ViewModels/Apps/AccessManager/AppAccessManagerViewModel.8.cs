@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Helper;
 using RRU4DotNet;
 using System;
@@ -29,7 +29,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
-                        AddReadPointAntennaGlowState = GlowState.On;
+                        AddReadPointAntennaGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
@@ -66,7 +66,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
-                        DeleteReadPointAntennaGlowState = GlowState.On;
+                        DeleteReadPointAntennaGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
@@ -160,7 +160,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
 
-                                RefreshReadPointAntennaGlowState = GlowState.On;
+                                RefreshReadPointAntennaGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                             }
                             else
@@ -205,7 +205,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
-                        EditReadPointAntennaGlowState = GlowState.On;
+                        EditReadPointAntennaGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
@@ -393,7 +393,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                         }
                                     }
                                 }
-                                GetLogByDateTimeGlowState = GlowState.On;
+                                GetLogByDateTimeGlowState = GlowState.OK;
                                 await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                             }
                             else
@@ -457,7 +457,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
-                        DeleteLogByDateTimeGlowState = GlowState.On;
+                        DeleteLogByDateTimeGlowState = GlowState.OK;
                         await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else

@@ -1,12 +1,11 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using MahApps.Metro.Controls.Dialogs;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 using System;
@@ -53,7 +52,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                 if (exception == null)
                 {
-                    LogSaveToCSVGlowState = GlowState.Success;
+                    LogSaveToCSVGlowState = GlowState.OK;
 
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
 
@@ -106,7 +105,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         }
                     }
 
-                    LogSaveToXMLGlowState = GlowState.Success;
+                    LogSaveToXMLGlowState = GlowState.OK;
 
                     await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
 
@@ -144,7 +143,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                            GetLogEnabledGlowState = GlowState.Success;
+                            GetLogEnabledGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -196,7 +195,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         {
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                            SetLogEnabledGlowState = GlowState.Success;
+                            SetLogEnabledGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -302,7 +301,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                            GetLogDelayGlowState = GlowState.Success;
+                            GetLogDelayGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -355,7 +354,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     {
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                        SetLogDelayGlowState = GlowState.Success;
+                        SetLogDelayGlowState = GlowState.OK;
                     }
                     else
                     {
@@ -405,7 +404,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                            GetLogDelayModeGlowState = GlowState.Success;
+                            GetLogDelayModeGlowState = GlowState.OK;
                         }
                         else
                         {
@@ -458,7 +457,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     {
                         await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
 
-                        SetLogDelayModeGlowState = GlowState.Success;
+                        SetLogDelayModeGlowState = GlowState.OK;
                     }
                     else
                     {

@@ -1,13 +1,9 @@
 using MahApps.Metro.IconPacks;
 using Microsoft.Win32;
-using ReaderStart.V3.Contracts;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
-using ReaderStartV3.Collections;
-using ReaderStartV3.ContractManager;
 using ReaderStartV3.Enums;
-using ReaderStartV3.Properties;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -119,7 +115,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         private ICollectionView? _tagUserGroupsView = null;
 
         [ImportingConstructor]
-        public AppAccessManagerViewModel(Caliburn.Micro.IEventAggregator eventAggregator, Interfaces.IDialogManager dialogManager, Globals.ApplicationSettings applicationSettings, Globals.IGlobalReader globalReader)
+        public AppAccessManagerViewModel(Caliburn.Micro.IEventAggregator eventAggregator, Interfaces.IDialogManager dialogManager, Globals.ApplicationSettings applicationSettings, Interfaces.IGlobalReader globalReader)
         {
             _eventAggregator = eventAggregator;
             _dialogManager = dialogManager;
@@ -128,7 +124,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             AppVersion = new();
         }
 
-        public Globals.IGlobalReader GlobalReader { get; }
+        public Interfaces.IGlobalReader GlobalReader { get; }
         public string? SQLiteVersion
         {
             get => _sqliteVersion;

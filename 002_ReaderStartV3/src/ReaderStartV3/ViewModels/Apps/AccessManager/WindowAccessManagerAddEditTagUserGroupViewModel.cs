@@ -14,7 +14,7 @@ using ReaderStartV3.Utilities;
 using ReaderFunctionsClass;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
-using Glow.State;
+using static Glow.State;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {
@@ -238,16 +238,16 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     }
 
                     // Lit on any successful read, even if no tag answered.
-                    RefreshTagsGlowState = GlowState.On;
+                    RefreshTagsGlowState = GlowState.OK;
                 }
                 else
                 {
-                    RefreshTagsGlowState = GlowState.Off;
+                    RefreshTagsGlowState = GlowState.Error;
                 }
             }
             else
             {
-                RefreshTagsGlowState = GlowState.Off;
+                RefreshTagsGlowState = GlowState.Error;
             }
 
             // The list is replaced, not appended, so a failed read clears earlier results.

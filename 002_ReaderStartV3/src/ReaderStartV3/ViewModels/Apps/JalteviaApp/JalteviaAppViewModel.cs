@@ -1,4 +1,4 @@
-using Glow.State;
+using static Glow.State;
 using ReaderFunctionsClass;
 using RRU4DotNet;
 using System.IO;
@@ -107,7 +107,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
             var trigger = new TriggerClass() { Input = 1, Antenna = 1, InventoryTime = 0, Output1 = 1, Output2 = 1 };
             Triggers.Add(trigger);
             Trigger = trigger;
-            AddGlowState = GlowState.Green;
+            AddGlowState = GlowState.OK;
         }
 
         public bool CanDelete
@@ -124,7 +124,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
             {
                 Triggers.Remove(Trigger);
                 Trigger = null;
-                DeleteGlowState = GlowState.Green;
+                DeleteGlowState = GlowState.OK;
             }
         }
 
@@ -322,43 +322,43 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                     if (wrongParameter)
                                     {
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Properties.Resources.WrongParameters, EnumMessageType.Error)).ConfigureAwait(false);
-                                        GetConfigGlowState = GlowState.Red;
+                                        GetConfigGlowState = GlowState.Error;
                                     }
                                     else
                                     {
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Properties.Resources.Successful, EnumMessageType.Info)).ConfigureAwait(false);
-                                        GetConfigGlowState = GlowState.Green;
+                                        GetConfigGlowState = GlowState.OK;
                                     }
                                 }
                             }
                             catch (System.Exception ex)
                             {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + ex.Message, EnumMessageType.Error)).ConfigureAwait(false);
-                                GetConfigGlowState = GlowState.Red;
+                                GetConfigGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Properties.Resources.NoData, EnumMessageType.Error)).ConfigureAwait(false);
-                            GetConfigGlowState = GlowState.Red;
+                            GetConfigGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Helper.TranslateResultFlag.Translate(readerFunctionsResult.ResultFlag), EnumMessageType.Error)).ConfigureAwait(false);
-                        GetConfigGlowState = GlowState.Red;
+                        GetConfigGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Properties.Resources.Timeout, EnumMessageType.Error)).ConfigureAwait(false);
-                    GetConfigGlowState = GlowState.Red;
+                    GetConfigGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetConfig: " + Helper.TranslateReaderErrorCode.Translate(readerFunctionsResult.ReaderErrorCode), EnumMessageType.Error)).ConfigureAwait(false);
-                GetConfigGlowState = GlowState.Red;
+                GetConfigGlowState = GlowState.Error;
             }
             // Replacing the collection instead of changing it in place raises a single property
             // change, and the selected Trigger may then no longer be part of the list.
@@ -410,24 +410,24 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                     if (readerFunctionsResult.ResultFlag == tResultFlag.OPERATION_SUCCESSFUL)
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": SetConfig: " + Properties.Resources.Successful, EnumMessageType.Info));
-                        SetConfigGlowState = GlowState.Green;
+                        SetConfigGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": SetConfig: " + Helper.TranslateResultFlag.Translate(readerFunctionsResult.ResultFlag), EnumMessageType.Error));
-                        SetConfigGlowState = GlowState.Red;
+                        SetConfigGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": SetConfig: " + Properties.Resources.Timeout, EnumMessageType.Error));
-                    SetConfigGlowState = GlowState.Red;
+                    SetConfigGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": SetConfig: " + Helper.TranslateReaderErrorCode.Translate(readerFunctionsResult.ReaderErrorCode), EnumMessageType.Error));
-                SetConfigGlowState = GlowState.Red;
+                SetConfigGlowState = GlowState.Error;
             }
         }
 
@@ -447,36 +447,36 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                 // The log is decoded as ASCII, so any byte above 127 shows as '?'.
                                 Log = System.Text.Encoding.ASCII.GetString(readerFunctionsResult.ResultData);
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + Properties.Resources.Successful, EnumMessageType.Info)).ConfigureAwait(false);
-                                GetLogGlowState = GlowState.Green;
+                                GetLogGlowState = GlowState.OK;
                             }
                             catch (System.Exception ex)
                             {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + ex.Message, EnumMessageType.Error)).ConfigureAwait(false);
-                                GetLogGlowState = GlowState.Red;
+                                GetLogGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + Properties.Resources.NoData, EnumMessageType.Error)).ConfigureAwait(false);
-                            GetLogGlowState = GlowState.Red;
+                            GetLogGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + Helper.TranslateResultFlag.Translate(readerFunctionsResult.ResultFlag), EnumMessageType.Error)).ConfigureAwait(false);
-                        GetLogGlowState = GlowState.Red;
+                        GetLogGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + Properties.Resources.Timeout, EnumMessageType.Error)).ConfigureAwait(false);
-                    GetLogGlowState = GlowState.Red;
+                    GetLogGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": GetLog: " + Helper.TranslateReaderErrorCode.Translate(readerFunctionsResult.ReaderErrorCode), EnumMessageType.Error)).ConfigureAwait(false);
-                GetLogGlowState = GlowState.Red;
+                GetLogGlowState = GlowState.Error;
             }
         }
         private async Task ClearLogTask()
@@ -489,24 +489,24 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                     if (readerFunctionsResult.ResultFlag == tResultFlag.OPERATION_SUCCESSFUL)
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": ClearLog: " + Properties.Resources.Successful, EnumMessageType.Info)).ConfigureAwait(false);
-                        ClearLogGlowState = GlowState.Green;
+                        ClearLogGlowState = GlowState.OK;
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": ClearLog: " + Helper.TranslateResultFlag.Translate(readerFunctionsResult.ResultFlag), EnumMessageType.Error)).ConfigureAwait(false);
-                        ClearLogGlowState = GlowState.Red;
+                        ClearLogGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": ClearLog: " + Properties.Resources.Timeout, EnumMessageType.Error)).ConfigureAwait(false);
-                    ClearLogGlowState = GlowState.Red;
+                    ClearLogGlowState = GlowState.Error;
                 }
             }
             else
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + @": ClearLog: " + Helper.TranslateReaderErrorCode.Translate(readerFunctionsResult.ReaderErrorCode), EnumMessageType.Error)).ConfigureAwait(false);
-                ClearLogGlowState = GlowState.Red;
+                ClearLogGlowState = GlowState.Error;
             }
         }
 

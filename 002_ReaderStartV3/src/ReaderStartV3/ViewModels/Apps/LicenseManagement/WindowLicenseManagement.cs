@@ -4,7 +4,6 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using ReaderStartV3.ViewModels.Apps.LicenseManagement;
-using ReaderStartV3.ViewModels.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -354,19 +353,19 @@ namespace ReaderStartV3.ViewModels.Apps.LicenseManagement
                     {
                         Status = Resources.Successful;
 
-                        ActivateLicenseGlowState = Glow.State.Success;
+                        ActivateLicenseGlowState = Glow.State.GlowState.OK;
                     }
                     else
                     {
                         Status = licenseManagementJSON.Error;
 
-                        ActivateLicenseGlowState = Glow.State.Error;
+                        ActivateLicenseGlowState = Glow.State.GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = licenseManagementJSON.Error;
-                    ActivateLicenseGlowState = Glow.State.Error;
+                    ActivateLicenseGlowState = Glow.State.GlowState.Error;
                 }
             }
 
@@ -807,32 +806,32 @@ namespace ReaderStartV3.ViewModels.Apps.LicenseManagement
                     {
                         Status = Resources.Successful;
 
-                        ReleaseLicenseGlowState = Glow.State.Success;
+                        ReleaseLicenseGlowState = Glow.State.GlowState.OK;
                     }
                     else
                     {
                         Status = licenseManagementJSON.Error;
 
-                        ReleaseLicenseGlowState = Glow.State.Error;
+                        ReleaseLicenseGlowState = Glow.State.GlowState.Error;
                     }
                 }
                 else
                 {
                     Status = Resources.UnknownError;
-                    ReleaseLicenseGlowState = Glow.State.Error;
+                    ReleaseLicenseGlowState = Glow.State.GlowState.Error;
                 }
             }
             catch (HttpRequestException httpRequestException)
             {
                 Status = _showException ? httpRequestException.Message : Resources.CanceledByUser;
 
-                ReleaseLicenseGlowState = Glow.State.Error;
+                ReleaseLicenseGlowState = Glow.State.GlowState.Error;
             }
             catch (Exception exception)
             {
                 Status = exception.Message;
 
-                ReleaseLicenseGlowState = Glow.State.Error;
+                ReleaseLicenseGlowState = Glow.State.GlowState.Error;
             }
         }
 
@@ -855,7 +854,7 @@ namespace ReaderStartV3.ViewModels.Apps.LicenseManagement
 
             Status = Resources.PleaseReleaseLicenseOnline;
 
-            ReleaseLicenseGlowState = Glow.State.Attention;
+            ReleaseLicenseGlowState = Glow.State.GlowState.Hint;
         }
     }
 }

@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml;
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using Microsoft.Win32;
 using RRU4DotNet;
 using ReaderStartV3.Classes;
@@ -213,70 +213,70 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
         /// </summary>
         public bool CanStopListener { get { return _taskBusy && !_taskCancelled; } }
         
-        private GlowState _getConfigGlowState = GlowState.NoGlow;
+        private GlowState _getConfigGlowState = GlowState.None;
         public GlowState GetConfigGlowState
         {
             get { return _getConfigGlowState; }
             set { Set(ref _getConfigGlowState, value); }
         }
 
-        private GlowState _setConfigGlowState = GlowState.NoGlow;
+        private GlowState _setConfigGlowState = GlowState.None;
         public GlowState SetConfigGlowState
         {
             get { return _setConfigGlowState; }
             set { Set(ref _setConfigGlowState, value); }
         }
 
-        private GlowState _addDeviceGlowState = GlowState.NoGlow;
+        private GlowState _addDeviceGlowState = GlowState.None;
         public GlowState AddDeviceGlowState
         {
             get { return _addDeviceGlowState; }
             set { Set(ref _addDeviceGlowState, value); }
         }
 
-        private GlowState _editDeviceGlowState = GlowState.NoGlow;
+        private GlowState _editDeviceGlowState = GlowState.None;
         public GlowState EditDeviceGlowState
         {
             get { return _editDeviceGlowState; }
             set { Set(ref _editDeviceGlowState, value); }
         }
 
-        private GlowState _deleteDeviceGlowState = GlowState.NoGlow;
+        private GlowState _deleteDeviceGlowState = GlowState.None;
         public GlowState DeleteDeviceGlowState
         {
             get { return _deleteDeviceGlowState; }
             set { Set(ref _deleteDeviceGlowState, value); }
         }
 
-        private GlowState _importConfigGlowState = GlowState.NoGlow;
+        private GlowState _importConfigGlowState = GlowState.None;
         public GlowState ImportConfigGlowState
         {
             get { return _importConfigGlowState; }
             set { Set(ref _importConfigGlowState, value); }
         }
 
-        private GlowState _exportConfigGlowState = GlowState.NoGlow;
+        private GlowState _exportConfigGlowState = GlowState.None;
         public GlowState ExportConfigGlowState
         {
             get { return _exportConfigGlowState; }
             set { Set(ref _exportConfigGlowState, value); }
         }
 
-        private GlowState _startListenerGlowState = GlowState.NoGlow;
+        private GlowState _startListenerGlowState = GlowState.None;
         public GlowState StartListenerGlowState
         {
             get { return _startListenerGlowState; }
             set { Set(ref _startListenerGlowState, value); }
         }
 
-        private GlowState _stopListenerGlowState = GlowState.NoGlow;
+        private GlowState _stopListenerGlowState = GlowState.None;
         public GlowState StopListenerGlowState
         {
             get { return _stopListenerGlowState; }
             set { Set(ref _stopListenerGlowState, value); }
         }
 
-        private GlowState _clearListenerGlowState = GlowState.NoGlow;
+        private GlowState _clearListenerGlowState = GlowState.None;
         public GlowState ClearListenerGlowState
         {
             get { return _clearListenerGlowState; }
@@ -337,8 +337,8 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
             if (await _dialogManager.ShowDialogAsync<bool>(viewModel))
             {
                 Devices.Add(device);
-                AddDeviceGlowState = GlowState.Set;
-                SetConfigGlowState = GlowState.Changed;
+                AddDeviceGlowState = GlowState.OK;
+                SetConfigGlowState = GlowState.Hint;
             }
         }
 
@@ -367,8 +367,8 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                     _device.ID = device.ID;
                 _device.Time = device.Time;
                 _device.ColorValue = device.ColorValue;
-                EditDeviceGlowState = GlowState.Set;
-                SetConfigGlowState = GlowState.Changed;
+                EditDeviceGlowState = GlowState.OK;
+                SetConfigGlowState = GlowState.Hint;
             }
         }
 
@@ -393,8 +393,8 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
             if (await _dialogManager.ShowDialogAsync<bool>(viewModel))
             {
                 Devices.Remove(_device);
-                DeleteDeviceGlowState = GlowState.Set;
-                SetConfigGlowState = GlowState.Changed;
+                DeleteDeviceGlowState = GlowState.OK;
+                SetConfigGlowState = GlowState.Hint;
             }
         }
 
@@ -428,10 +428,10 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
             // TaskBusy stays true until that thread returns.
             await Task.Run((Action)(() =>
             {
-                StartListenerGlowState = GlowState.Set;
+                StartListenerGlowState = GlowState.OK;
                 _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.Listener + ": " + Properties.Resources.Start, EnumMessageType.Info));
                 StartListenerTask();
-                StopListenerGlowState = GlowState.Set;
+                StopListenerGlowState = GlowState.OK;
                 _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.Listener + ": " + Properties.Resources.Stop, EnumMessageType.Info));
             }));
 
@@ -450,7 +450,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
         public void ClearListener()
         {
             ListenerData.Clear();
-            ClearListenerGlowState = GlowState.Set;
+            ClearListenerGlowState = GlowState.OK;
         }
 
         // ReSharper disable once UnusedMember.Global
@@ -567,7 +567,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                             }
 
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetConfig) + ": " + Properties.Resources.Successful, EnumMessageType.Info));
-                            GetConfigGlowState = GlowState.Set;
+                            GetConfigGlowState = GlowState.OK;
                         }
                         catch (Exception exception)
                         {
@@ -656,7 +656,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                     if (result.ResultFlag == tResultFlag.Ok)
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + $"{nameof(SetConfig)}: " + Properties.Resources.Successful, EnumMessageType.Info));
-                        SetConfigGlowState = GlowState.Set;
+                        SetConfigGlowState = GlowState.OK;
                     }
                     else
                     {
@@ -727,10 +727,10 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                         }
                     }
 
-                    ImportConfigGlowState = GlowState.Set;
+                    ImportConfigGlowState = GlowState.OK;
                     // An import changes only the local list. The Changed state signals that it has
                     // not yet been written to the reader.
-                    SetConfigGlowState = GlowState.Changed;
+                    SetConfigGlowState = GlowState.Hint;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.ImportFromXML + ": " + Properties.Resources.Successful, EnumMessageType.Info));
                 }
                 catch (Exception exception)
@@ -787,7 +787,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                         await doc.FlushAsync();
                         await stream.FlushAsync();
 
-                        ExportConfigGlowState = GlowState.Set;
+                        ExportConfigGlowState = GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.ExportToXML + ": " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                 }

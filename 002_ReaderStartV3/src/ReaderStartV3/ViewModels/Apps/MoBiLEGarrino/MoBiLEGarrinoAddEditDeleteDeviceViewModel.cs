@@ -2,7 +2,6 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Properties;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows;

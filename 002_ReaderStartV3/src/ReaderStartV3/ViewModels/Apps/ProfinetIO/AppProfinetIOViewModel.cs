@@ -2,7 +2,6 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;
-using ReaderStartV3.Models;
 using ReaderStartV3.Properties;
 using ReaderStartV3LicenseManagement;
 using System;
@@ -146,18 +145,18 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                         if (result.ResultData != null && result.ResultData.Length > 0)
                         {
                             hardwareKey = (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0);
-                            GetHardwareKeyGlowState = Glow.State.GlowState.Second;
+                            GetHardwareKeyGlowState = Glow.State.GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetHardwareKey: " + Resources.Successful, EnumMessageType.Info));
                         }
                         else
                         {
-                            GetHardwareKeyGlowState = Glow.State.GlowState.Third;
+                            GetHardwareKeyGlowState = Glow.State.GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetHardwareKey: " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        GetHardwareKeyGlowState = Glow.State.GlowState.Third;
+                        GetHardwareKeyGlowState = Glow.State.GlowState.Error;
                         // A non-OK flag may still carry a text message in ResultData, which is
                         // shown in preference to the translated flag.
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetHardwareKey: " + ((result.ResultData != null && result.ResultData.Length > 0) ? (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0) : TranslateResultFlag.Translate(result.ResultFlag)), EnumMessageType.Error));
@@ -165,13 +164,13 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                 }
                 else
                 {
-                    GetHardwareKeyGlowState = Glow.State.GlowState.Third;
+                    GetHardwareKeyGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetHardwareKey: " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                GetHardwareKeyGlowState = Glow.State.GlowState.Third;
+                GetHardwareKeyGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetHardwareKey: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
             }
             // Always assigned, so any failure leaves HardwareKey null rather than showing an
@@ -262,30 +261,30 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                             {
                                 LicenseType = (LicenseType)result.ResultData[index];
                             }
-                            GetLicenseKeyGlowState = Glow.State.GlowState.Second;
+                            GetLicenseKeyGlowState = Glow.State.GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetLicenseKey: " + Resources.Successful, EnumMessageType.Info));
                         }
                         else
                         {
-                            GetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                            GetLicenseKeyGlowState = Glow.State.GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetLicenseKey: " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        GetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                        GetLicenseKeyGlowState = Glow.State.GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetLicenseKey: " + ((result.ResultData != null && result.ResultData.Length > 0) ? (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0) : TranslateResultFlag.Translate(result.ResultFlag)), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    GetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                    GetLicenseKeyGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetLicenseKey: " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                GetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                GetLicenseKeyGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetLicenseKey: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
             }
             // Fields are assigned even on failure, so a failed read clears the shown license to
@@ -311,24 +310,24 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                 {
                     if (result.ResultFlag == RRU4DotNet.tResultFlag.OK)
                     {
-                        SetLicenseKeyGlowState = Glow.State.GlowState.Second;
+                        SetLicenseKeyGlowState = Glow.State.GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": SetLicenseKey: " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
-                        SetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                        SetLicenseKeyGlowState = Glow.State.GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": SetLicenseKey: " + ((result.ResultData != null && result.ResultData.Length > 0) ? (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0) : TranslateResultFlag.Translate(result.ResultFlag)), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    SetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                    SetLicenseKeyGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": SetLicenseKey: " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                SetLicenseKeyGlowState = Glow.State.GlowState.Third;
+                SetLicenseKeyGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": SetLicenseKey: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
             }
         }
@@ -349,7 +348,7 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                         if (result.ResultData != null && result.ResultData.Length > 0)
                         {
                             releaseKey = (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0);
-                            GetReleaseKeyGlowState = Glow.State.GlowState.Second;
+                            GetReleaseKeyGlowState = Glow.State.GlowState.OK;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetReleaseKey: " + Resources.Successful, EnumMessageType.Info));
                             // A successful release changes the reader's license state, so both
                             // keys are read again to refresh the view.
@@ -358,25 +357,25 @@ namespace ReaderStartV3.ViewModels.Apps.ProfinetIO
                         }
                         else
                         {
-                            GetReleaseKeyGlowState = Glow.State.GlowState.Third;
+                            GetReleaseKeyGlowState = Glow.State.GlowState.Error;
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetReleaseKey: " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        GetReleaseKeyGlowState = Glow.State.GlowState.Third;
+                        GetReleaseKeyGlowState = Glow.State.GlowState.Error;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetReleaseKey: " + ((result.ResultData != null && result.ResultData.Length > 0) ? (Encoding.ASCII.GetString(result.ResultData)).TrimEnd((Char)0) : TranslateResultFlag.Translate(result.ResultFlag)), EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    GetReleaseKeyGlowState = Glow.State.GlowState.Third;
+                    GetReleaseKeyGlowState = Glow.State.GlowState.Error;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetReleaseKey: " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
-                GetReleaseKeyGlowState = Glow.State.GlowState.Third;
+                GetReleaseKeyGlowState = Glow.State.GlowState.Error;
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": GetReleaseKey: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), EnumMessageType.Error));
             }
             // Always assigned; a failed release leaves ReleaseKey null.

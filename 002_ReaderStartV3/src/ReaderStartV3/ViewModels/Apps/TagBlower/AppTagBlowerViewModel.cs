@@ -1,5 +1,5 @@
 using Caliburn.Micro;
-using Glow.State;
+using static Glow.State;
 using MahApps.Metro.Controls;
 using ReaderFunctionsClass;
 using ReaderStartV3;
@@ -520,12 +520,12 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             if (appResult.ResultData?.Length > 0)
             {
               hardwareKey = Encoding.ASCII.GetString(appResult.ResultData).TrimEnd('\0');
-              this.GetHardwareKeyGlowState = GlowState.On;
+              this.GetHardwareKeyGlowState = GlowState.OK;
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetHardwareKey: {Resources.Successful}"));
             }
             else
             {
-              this.GetHardwareKeyGlowState = GlowState.Off;
+              this.GetHardwareKeyGlowState = GlowState.Error;
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetHardwareKey: {Resources.NoData}", EnumMessageType.Error));
             }
           }
@@ -539,19 +539,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetHardwareKey: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetHardwareKeyGlowState = GlowState.Off;
+            this.GetHardwareKeyGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetHardwareKey: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetHardwareKeyGlowState = GlowState.Off;
+          this.GetHardwareKeyGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetHardwareKey: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetHardwareKeyGlowState = GlowState.Off;
+        this.GetHardwareKeyGlowState = GlowState.Error;
       }
 
       this.HardwareKey = hardwareKey;
@@ -560,7 +560,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
     private async Task GetLicenseKeyTask()
     {
       string           licenseKey        = null;
-      LicenseKeyType   licenseKeyType    = LicenseKeyType.NA;
+      LicenseKeyType   licenseKeyType    = LicenseKeyType.RLKT_EMPTY;
       uint             licenseData       = 0;
       uint             licenseDataDemo   = 0;
       LicenseType      licenseType       = LicenseType.Runtime;
@@ -650,12 +650,12 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
               }
 
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetLicenseKey: {Resources.Successful}"));
-              this.GetLicenseKeyGlowState = GlowState.On;
+              this.GetLicenseKeyGlowState = GlowState.OK;
             }
             else
             {
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetLicenseKey: {Resources.NoData}", EnumMessageType.Error));
-              this.GetLicenseKeyGlowState = GlowState.Off;
+              this.GetLicenseKeyGlowState = GlowState.Error;
             }
           }
           else
@@ -668,19 +668,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetLicenseKey: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetLicenseKeyGlowState = GlowState.Off;
+            this.GetLicenseKeyGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetLicenseKey: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetLicenseKeyGlowState = GlowState.Off;
+          this.GetLicenseKeyGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetLicenseKey: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetLicenseKeyGlowState = GlowState.Off;
+        this.GetLicenseKeyGlowState = GlowState.Error;
       }
 
       // These are assigned on every path, so a failed read also resets the shown licence fields to
@@ -703,7 +703,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
           if (appResult.ResultFlag == tResultFlag.OK)
           {
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetLicenseKey: {Resources.Successful}"));
-            this.SetLicenseKeyGlowState = GlowState.On;
+            this.SetLicenseKeyGlowState = GlowState.OK;
           }
           else
           {
@@ -715,19 +715,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetLicenseKey: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.SetLicenseKeyGlowState = GlowState.Off;
+            this.SetLicenseKeyGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetLicenseKey: {Resources.Timeout}", EnumMessageType.Error));
-          this.SetLicenseKeyGlowState = GlowState.Off;
+          this.SetLicenseKeyGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetLicenseKey: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.SetLicenseKeyGlowState = GlowState.Off;
+        this.SetLicenseKeyGlowState = GlowState.Error;
       }
     }
 
@@ -752,13 +752,13 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
               await this.GetHardwareKeyTask();
               await this.GetLicenseKeyTask();
 
-              this.GetReleaseKeyGlowState = GlowState.On;
+              this.GetReleaseKeyGlowState = GlowState.OK;
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetReleaseKey: {Resources.Successful}"));
             }
             else
             {
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetReleaseKey: {Resources.NoData}", EnumMessageType.Error));
-              this.GetReleaseKeyGlowState = GlowState.Off;
+              this.GetReleaseKeyGlowState = GlowState.Error;
             }
           }
           else
@@ -771,19 +771,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetReleaseKey: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetReleaseKeyGlowState = GlowState.Off;
+            this.GetReleaseKeyGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetReleaseKey: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetReleaseKeyGlowState = GlowState.Off;
+          this.GetReleaseKeyGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetReleaseKey: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetReleaseKeyGlowState = GlowState.Off;
+        this.GetReleaseKeyGlowState = GlowState.Error;
       }
 
       this.ReleaseKey = releaseKey;
@@ -820,12 +820,12 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                     {
                       this.Port = port;
                       await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {Resources.Successful}"));
-                      this.GetPortGlowState = GlowState.On;
+                      this.GetPortGlowState = GlowState.OK;
                     }
                     else
                     {
                       await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {Resources.WrongParameters}", EnumMessageType.Error));
-                      this.GetPortGlowState = GlowState.Off;
+                      this.GetPortGlowState = GlowState.Error;
                     }
                   }
                 }
@@ -833,13 +833,13 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
               catch (Exception exc)
               {
                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {exc.Message}", EnumMessageType.Error));
-                this.GetPortGlowState = GlowState.Off;
+                this.GetPortGlowState = GlowState.Error;
               }
             }
             else
             {
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {Resources.NoData}", EnumMessageType.Error));
-              this.GetPortGlowState = GlowState.Off;
+              this.GetPortGlowState = GlowState.Error;
             }
           }
           else
@@ -852,19 +852,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetPortGlowState = GlowState.Off;
+            this.GetPortGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetPortGlowState = GlowState.Off;
+          this.GetPortGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetPort: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetPortGlowState = GlowState.Off;
+        this.GetPortGlowState = GlowState.Error;
       }
     }
 
@@ -897,7 +897,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
           if (appResult.ResultFlag == tResultFlag.OK)
           {
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetPort: {Resources.Successful}"));
-            this.SetPortGlowState = GlowState.On;
+            this.SetPortGlowState = GlowState.OK;
           }
           else
           {
@@ -909,19 +909,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetPort: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.SetPortGlowState = GlowState.Off;
+            this.SetPortGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetPort: {Resources.Timeout}", EnumMessageType.Error));
-          this.SetPortGlowState = GlowState.Off;
+          this.SetPortGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetPort: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.SetPortGlowState = GlowState.Off;
+        this.SetPortGlowState = GlowState.Error;
       }
     }
 
@@ -1024,18 +1024,18 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                 }
 
                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {Resources.Successful}"));
-                this.GetMagicWordsGlowState = GlowState.On;
+                this.GetMagicWordsGlowState = GlowState.OK;
               }
               catch (Exception exc)
               {
                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {exc.Message}", EnumMessageType.Error));
-                this.GetMagicWordsGlowState = GlowState.Off;
+                this.GetMagicWordsGlowState = GlowState.Error;
               }
             }
             else
             {
               await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {Resources.NoData}", EnumMessageType.Error));
-              this.GetMagicWordsGlowState = GlowState.Off;
+              this.GetMagicWordsGlowState = GlowState.Error;
             }
           }
           else
@@ -1048,19 +1048,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetMagicWordsGlowState = GlowState.Off;
+            this.GetMagicWordsGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetMagicWordsGlowState = GlowState.Off;
+          this.GetMagicWordsGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetMagicWords: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetMagicWordsGlowState = GlowState.Off;
+        this.GetMagicWordsGlowState = GlowState.Error;
       }
 
       // Assigned on every path, so on any failure the list is replaced by an empty one, or by the
@@ -1145,12 +1145,12 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                 }
 
                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetDatagrams: {Resources.Successful}"));
-                this.GetDatagramsGlowState = GlowState.On;
+                this.GetDatagramsGlowState = GlowState.OK;
               }
               catch (Exception exc)
               {
                 await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetDatagrams: {exc.Message}", EnumMessageType.Error));
-                this.GetDatagramsGlowState = GlowState.Off;
+                this.GetDatagramsGlowState = GlowState.Error;
               }
             }
           }
@@ -1164,19 +1164,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetDatagrams: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.GetDatagramsGlowState = GlowState.Off;
+            this.GetDatagramsGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetDatagrams: {Resources.Timeout}", EnumMessageType.Error));
-          this.GetDatagramsGlowState = GlowState.Off;
+          this.GetDatagramsGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: GetDatagrams: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.GetDatagramsGlowState = GlowState.Off;
+        this.GetDatagramsGlowState = GlowState.Error;
       }
 
       // The backup is the baseline that OnDeactivateByIndexTask compares against to detect unsaved
@@ -1261,7 +1261,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
           if (appResult.ResultFlag == tResultFlag.OK)
           {
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetDatagrams: {Resources.Successful}"));
-            this.SetDatagramsGlowState = GlowState.On;
+            this.SetDatagramsGlowState = GlowState.OK;
 
             // The baseline moves only after the reader has accepted the write. A failed save
             // therefore still counts as unsaved when the user leaves the tab.
@@ -1286,19 +1286,19 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
             }
 
             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetDatagrams: {TranslateResultFlag.Translate(appResult.ResultFlag)}{message}", EnumMessageType.Error));
-            this.SetDatagramsGlowState = GlowState.Off;
+            this.SetDatagramsGlowState = GlowState.Error;
           }
         }
         else
         {
           await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetDatagrams: {Resources.Timeout}", EnumMessageType.Error));
-          this.SetDatagramsGlowState = GlowState.Off;
+          this.SetDatagramsGlowState = GlowState.Error;
         }
       }
       else
       {
         await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: SetDatagrams: {TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)}", EnumMessageType.Error));
-        this.SetDatagramsGlowState = GlowState.Off;
+        this.SetDatagramsGlowState = GlowState.Error;
       }
     }
 
@@ -1323,7 +1323,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
       await Task.Run(() =>
       {
-        this.StartListenerGlowState = GlowState.On;
+        this.StartListenerGlowState = GlowState.OK;
 
         this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: {Resources.Listener}: {Resources.Start}"));
 
@@ -1331,7 +1331,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
         // StopListenerGlowState lights when Do returns, whether it stopped by cancel, by
         // disconnect or by a socket error.
-        this.StopListenerGlowState = GlowState.On; // shows that task cancel finished
+        this.StopListenerGlowState = GlowState.OK; // shows that task cancel finished
 
         this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: {Resources.Listener}: {Resources.Stop}"));
       });
@@ -1352,7 +1352,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
     public void ClearListener()
     {
       this.ListenerData.Clear();
-      this.ClearListenerGlowState = GlowState.On;
+      this.ClearListenerGlowState = GlowState.OK;
     }
 
     #endregion

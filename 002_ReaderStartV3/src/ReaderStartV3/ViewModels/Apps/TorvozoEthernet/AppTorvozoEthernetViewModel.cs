@@ -5,7 +5,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
     using Enums;
     using global::ReaderStartV3LicenseManagement;
     using RRU4DotNet;
-    using Glow.State;
+    using static Glow.State;
     using Helper;
     using Interfaces;
     using MahApps.Metro.Controls;
@@ -139,7 +139,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
             AppTorvozoEthernetAddEditPriorityViewModel dialogViewModel = new AppTorvozoEthernetAddEditPriorityViewModel(prioTag, PrioTags.Where(c => c != _prioTag).Select(c => c.Priority), EnumAddEditDelete.Add);
             if (await _dialogManager.ShowDialogAsync<bool>(dialogViewModel)) {
                 PrioTags.Add(prioTag);
-                SetConfigurationGlowState = GlowState.Highlight;
+                SetConfigurationGlowState = GlowState.Hint;
             }
         }
 
@@ -154,7 +154,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                 // The copy takes the original's slot, so the list order stays the same.
                 PrioTags[PrioTags.IndexOf(_prioTag)] = prioTag;
                 PrioTag = prioTag;
-                SetConfigurationGlowState = GlowState.Highlight;
+                SetConfigurationGlowState = GlowState.Hint;
             }
         }
 
@@ -165,7 +165,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
             if (await _dialogManager.ShowDialogAsync<bool>(dialogViewModel)) {
                 PrioTags.Remove(_prioTag);
                 PrioTag = null;
-                SetConfigurationGlowState = GlowState.Highlight;
+                SetConfigurationGlowState = GlowState.Hint;
             }
         }
 
@@ -295,7 +295,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                                     }
                                 }
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetConfiguration)}: {Resources.Successful}"));
-                                GetConfigurationGlowState = GlowState.Find;
+                                GetConfigurationGlowState = GlowState.OK;
                             } catch (Exception ex) {
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetConfiguration)}: {ex.Message}", EnumMessageType.Error));
                                 GetConfigurationGlowState = GlowState.Error;
@@ -363,7 +363,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                 if (!appResult.Timeout) {
                     if (appResult.ResultFlag == tResultFlag.RCU_RESULT_OK) {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(SetConfiguration)}: {Resources.Successful}"));
-                        SetConfigurationGlowState = GlowState.Find;
+                        SetConfigurationGlowState = GlowState.OK;
                     } else {
                         string data = null;
                         if (appResult.ResultData?.Length > 0) {
@@ -465,7 +465,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                         if (appResult.ResultData?.Length > 0) {
                             hardwareKey = Encoding.ASCII.GetString(appResult.ResultData).TrimEnd('\0');
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetHardwareKey)}: {Resources.Successful}"));
-                            GetHardwareKeyGlowState = GlowState.Find;
+                            GetHardwareKeyGlowState = GlowState.OK;
                         } else {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetHardwareKey)}: {Resources.NoData}", EnumMessageType.Error));
                             GetHardwareKeyGlowState = GlowState.Error;
@@ -494,7 +494,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
             LicenseKeyType licenseKeyType = default;
             uint licenseData = default;
             uint licenseDataDemo = default;
-            LicenseType licenseType = LicenseType.NONE;
+            LicenseType licenseType = LicenseType.None;
             ReaderFunctions.AppResultClass appResult = await ReaderFunctions.TorvozoEthernetTask(EnumTorvozoEthernet.GetLicenseKey);
             if (appResult.ReaderErrorCode == tReaderErrorCode.RRU_OK) {
                 if (!appResult.Timeout) {
@@ -551,7 +551,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                                 licenseType = (LicenseType)appResult.ResultData[offset];
                             }
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetLicenseKey)}: {Resources.Successful}"));
-                            GetLicenseKeyGlowState = GlowState.Find;
+                            GetLicenseKeyGlowState = GlowState.OK;
                         } else {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetLicenseKey)}: {Resources.NoData}", EnumMessageType.Error));
                             GetLicenseKeyGlowState = GlowState.Error;
@@ -589,7 +589,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                 if (!appResult.Timeout) {
                     if (appResult.ResultFlag == tResultFlag.RCU_RESULT_OK) {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(SetLicenseKey)}: {Resources.Successful}"));
-                        SetLicenseKeyGlowState = GlowState.Find;
+                        SetLicenseKeyGlowState = GlowState.OK;
                     } else {
                         string data = null;
                         if (appResult.ResultData?.Length > 0) {
@@ -621,7 +621,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                             await GetHardwareKeyTask();
                             await GetLicenseKeyTask();
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetReleaseKey)}: {Resources.Successful}"));
-                            GetReleaseKeyGlowState = GlowState.Find;
+                            GetReleaseKeyGlowState = GlowState.OK;
                         } else {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: {nameof(GetReleaseKey)}: {Resources.NoData}", EnumMessageType.Error));
                             GetReleaseKeyGlowState = GlowState.Error;
@@ -654,7 +654,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
             if (await _dialogManager.ShowDialogAsync<bool>(dialogViewModel)) {
                 PrioTags[PrioTags.IndexOf(prioTag)] = editPrioTag;
                 PrioTag = editPrioTag;
-                SetConfigurationGlowState = GlowState.Highlight;
+                SetConfigurationGlowState = GlowState.Hint;
             }
         }
 

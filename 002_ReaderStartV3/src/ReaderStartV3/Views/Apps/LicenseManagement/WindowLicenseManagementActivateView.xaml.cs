@@ -2,8 +2,6 @@ using System.Windows;
 using ReaderStartV3.Classes;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.IconPacks;
-using ReaderStartV3.Contracts.Interfaces;
-using ReaderStartV3.LicenseManagement;
 
 namespace ReaderStartV3.Views.Apps.LicenseManagement
 {

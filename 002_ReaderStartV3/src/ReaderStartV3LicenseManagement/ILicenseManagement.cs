@@ -1,0 +1,35 @@
+using System.Threading.Tasks;
+
+namespace ReaderStartV3LicenseManagement
+{
+    /// <summary>
+    /// The licence of an app on the reader; AppLicenseManagementClass implements it.
+    /// </summary>
+    public interface ILicenseManagement
+    {
+        string LicenseKey { get; set; }
+        uint LicenseData { get; set; }
+        string LicenseDataText { get; set; }
+        string ReleaseKey { get; set; }
+        Task SetLicenseKey();
+        Task GetReleaseKey();
+    }
+
+    /// <summary>
+    /// Key type byte of an app's licence reply.
+    /// </summary>
+    public enum LicenseKeyType : byte
+    {
+        RLKT_EMPTY,
+    }
+
+    /// <summary>
+    /// Licence type byte of an app's licence reply.
+    /// </summary>
+    public enum LicenseType : byte
+    {
+        None,
+        Runtime,
+        RLT_INVALID,
+    }
+}
