@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
+using ReaderStartV3.Enums;
 
 namespace ReaderStartV3.Classes
 {

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Caliburn.Micro;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 

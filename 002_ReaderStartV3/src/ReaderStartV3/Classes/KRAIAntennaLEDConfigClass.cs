@@ -1,3 +1,5 @@
+using ReaderStartV3.Enums;
+
 namespace ReaderStartV3.Classes
 {
     /// <summary>

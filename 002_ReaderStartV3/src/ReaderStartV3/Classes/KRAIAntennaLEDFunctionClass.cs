@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ReaderStartV3.Enums;
 
 
 namespace ReaderStartV3.Classes

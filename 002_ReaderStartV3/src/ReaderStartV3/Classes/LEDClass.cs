@@ -4,6 +4,7 @@ using static System.Environment;
 
 using Caliburn.Micro;
 
+using ReaderStartV3.Enums;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 

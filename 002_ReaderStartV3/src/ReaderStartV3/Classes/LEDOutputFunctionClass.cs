@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using ReaderStartV3.Enums;
 using ReaderStartV3.Properties;
 
 namespace ReaderStartV3.Classes

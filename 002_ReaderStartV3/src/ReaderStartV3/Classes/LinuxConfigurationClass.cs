@@ -241,7 +241,7 @@ namespace ReaderStartV3.Classes
 		#region Glow States
 
 		/// <summary>
-		/// Each glow property shows the result of the last get or set action. OnNotSend marks WLAN
+		/// Each glow property shows the result of the last get or set action. Hint marks WLAN
 		/// list edits that have not been sent.
 		/// </summary>
 		private GlowState _getGeneralConfigurationGlowState;

@@ -1,4 +1,5 @@
 using System;
+using ReaderStartV3.Enums;
 
 namespace ReaderStartV3.Classes
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Properties;
 using ReaderStartV3.Views;
 

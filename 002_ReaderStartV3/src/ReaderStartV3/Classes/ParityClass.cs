@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ReaderStartV3.Enums;
 
 namespace ReaderStartV3.Classes
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using ReaderStartV3.Enums;
 
 namespace ReaderStartV3.Classes
 {

@@ -7,6 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using ReaderStartV3.Enums;
 
 // ReSharper disable InconsistentNaming
 

@@ -1,3 +1,4 @@
+using ReaderStartV3.Enums;
 using ReaderStartV3.Properties;
 using System;
 using System.Collections.Generic;

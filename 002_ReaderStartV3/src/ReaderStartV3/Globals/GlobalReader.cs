@@ -4,7 +4,6 @@ using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Enums;
 using ReaderStartV3.Helper;
-using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using System;
 using System.Collections.Generic;
@@ -14,6 +13,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using static ReaderFunctionsClass.ReaderFunctions;
 using static RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
+using EnumMessageType = ReaderStartV3.Caliburn.EnumMessageType;
+using Tag = RRU4DotNet.tConfigId;
 
 namespace ReaderStartV3.Globals
 {

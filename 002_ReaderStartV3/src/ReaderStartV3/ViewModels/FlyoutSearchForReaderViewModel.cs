@@ -18,6 +18,7 @@ using ReaderStartV3.Globals;
 using ReaderStartV3.Interfaces;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

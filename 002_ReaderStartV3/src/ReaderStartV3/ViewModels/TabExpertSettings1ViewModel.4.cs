@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
@@ -10,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

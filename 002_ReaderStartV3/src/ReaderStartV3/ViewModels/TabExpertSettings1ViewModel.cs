@@ -2,7 +2,7 @@ namespace ReaderStartV3.ViewModels
 {
     #region Using Directives
 
-    using Caliburn.Micro;
+    using global::Caliburn.Micro;
     using Glow;
     using static Glow.State;
     using MahApps.Metro.IconPacks;

@@ -6,6 +6,7 @@ using ReaderFunctionsClass;
 using ReaderHelperClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;

@@ -16,6 +16,7 @@ using MahApps.Metro.Controls.Dialogs;
 using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Helper;
 using ReaderStartV3.Interfaces;

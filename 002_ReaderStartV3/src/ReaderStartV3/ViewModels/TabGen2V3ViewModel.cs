@@ -23,6 +23,7 @@ namespace ReaderStartV3.ViewModels
   using System.Threading.Tasks;
   using System.Windows;
   using System.Xml;
+  using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
   [Export(typeof(TabViewModelClass))]
   internal class TabGen2V3ViewModel : TabViewModelClass
@@ -31,7 +32,7 @@ namespace ReaderStartV3.ViewModels
     private readonly IDialogManager dialogManager;
 
     [ImportingConstructor]
-    public TabGen2V3ViewModel(global::Caliburn.Micro.IEventAggregator eventAggregator, IDialogManager dialogManager, IGlobalReader globalReader)
+    public TabGen2V3ViewModel(global::Caliburn.Micro.IEventAggregator eventAggregator, IDialogManager dialogManager, Globals.IGlobalReader globalReader)
     {
       this.eventAggregator = eventAggregator;
       // Subscribing on the UI thread means messages handled here can touch bound properties
@@ -46,7 +47,7 @@ namespace ReaderStartV3.ViewModels
 
     #region Observable properties
 
-    public IGlobalReader GlobalReader { get; }
+    public Globals.IGlobalReader GlobalReader { get; }
 
     private bool _isBusy;
     public override bool IsBusy
@@ -326,7 +327,7 @@ namespace ReaderStartV3.ViewModels
 
         this.QueryXY = queryXY;
 
-        // Pulsating marks the list as changed locally and not yet written to the reader; Add,
+        // Hint marks the list as changed locally and not yet written to the reader; Add,
         // Edit, Delete and Load all set it.
         this.SetQueryXYGlowState = GlowState.Hint;
       }

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using static Glow.State;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Globals;
 using ReaderStartV3.Properties;
 using RRU4DotNet;

@@ -448,7 +448,7 @@ namespace ReaderStartV3.ViewModels
                             this.Tags.AddRange(taskResult.ResultData.EPCList.Select((c) => new TagClass(c.pEPC)));
 
                             await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)));
-                            // Busy is the glow state used here, and in the other commands, to mark
+                            // OK is the glow state used here, and in the other commands, to mark
                             // success.
                             this.RefreshTagsGlowState = GlowState.OK;
                             break;

@@ -11,6 +11,7 @@ using ReaderFunctionsClass;
 
 using RRU4DotNetEventHandlerClass;
 using static Glow.State;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

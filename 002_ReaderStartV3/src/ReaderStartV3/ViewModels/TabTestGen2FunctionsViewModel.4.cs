@@ -16,6 +16,7 @@ using RRU4DotNetEventHandlerClass;
 using ReaderFunctionsClass;
 using static ReaderFunctionsClass.ReaderFunctions;
 using static RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

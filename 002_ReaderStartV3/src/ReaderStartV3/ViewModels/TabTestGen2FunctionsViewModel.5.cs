@@ -8,6 +8,7 @@ using NLog;
 using RRU4DotNet;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 // ReSharper disable UnusedMember.Global
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable UnusedAutoPropertyAccessor.Global
@@ -18,7 +19,7 @@ namespace ReaderStartV3.ViewModels
     internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass, IHandle<CaliburnMessageClass>
     {
         #region ReadData
-        public async Task ReadDataUntilEndOfBankAny()
+        private async Task ReadDataUntilEndOfBankAnyTask()
         {
             TagWithDataAndTypeClass tagWithData;
             { // separating memory and logic

@@ -11,6 +11,7 @@ using ReaderStartV3.Helper;
 using ReaderStartV3.Properties;
 using RRU4DotNet;
 using Application = System.Windows.Application;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 #endregion
 

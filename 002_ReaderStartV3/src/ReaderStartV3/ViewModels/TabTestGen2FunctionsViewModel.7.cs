@@ -11,13 +11,14 @@ using ReaderStartV3.Classes;
 using ReaderStartV3.Helper;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels;
 
 internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass, IHandle<CaliburnMessageClass>
 {
     //------------------------------------------------------------------------------
-    public override async Task ReadIdentifyAsync(TagWithDataAndTypeClass tag)
+    private async Task TagInfoTask(TagWithDataAndTypeClass tag)
     {
         // Reads only two words at offset 0 of the TID bank, which is all that is needed for the
         // maker and type numbers; the same result layout is unpacked by every method here.
@@ -87,7 +88,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
     }
 
     //------------------------------------------------------------------------------
-    public override async Task WriteDataAnyAsync()
+    private async Task WriteDataAnyTask()
     {
         // The selected EPC is taken before the list is cleared so the same tag can be selected
         // again once the list is rebuilt.
@@ -161,48 +162,5 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
         // Green only needs the overall result flag to be success; errors on single tags do not
         // turn it red.
         WriteDataAnyGlowState = successful ? GlowState.OK : GlowState.Error;
-    }
-
-    //------------------------------------------------------------------------------
-    public override async Task WriteDataSpecificAsync(RRU4DotNet.CEPC? epc)
-    {
-        // The reader addresses the write to this EPC only; other tags in the field are not
-        // written.
-        var result = await ReaderFunctions.SyncWriteDataSpecificTask(targetTag: epc!, password: _password, memoryBank: _memoryBankWrite!.Value, memoryOffset: _memoryAddressWrite, memoryData: _data.ToArray());
-        if (result.ReaderErrorCode == tReaderErrorCode.HR_OK)
-        {
-            if (result.Timeout == true)
-            {
-                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
-            }
-            else
-            {
-                if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
-                {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + Properties.Resources.Successful, type: EnumMessageType.Info));
-                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
-                    for (int i = 0; i < tEPCListEntrys.Length; i++)
-                    {
-                        tEPCListEntry v = tEPCListEntrys[i];
-                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
-                        {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
-                        }
-                        else
-                        {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
-                        }
-                    }
-                }
-                else
-                {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
-                }
-            }
-        }
-        else
-        {
-            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataSpecific: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
-        }
     }
 }

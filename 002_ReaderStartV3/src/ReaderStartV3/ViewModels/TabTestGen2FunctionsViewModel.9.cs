@@ -11,6 +11,7 @@ using ReaderFunctionsClass;
 using System.Windows.Media.TextFormatting;
 using ReaderStartV3.Helper;
 using System.Reflection.Emit;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

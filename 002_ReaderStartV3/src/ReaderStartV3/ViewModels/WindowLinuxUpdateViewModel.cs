@@ -537,7 +537,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(Resources.LinuxUpdate, Resources.Successful + Environment.NewLine + Environment.NewLine + Resources.PleaseRebootTheReaderToApplyChanges));
                 }
-                // After a successful update the module still has to be rebooted. The yellow Reboot
+                // After a successful update the module still has to be rebooted. The Reboot hint
                 // glow points the user to that step.
                 AddStatus(lastStatus = Resources.PleaseRebootTheReaderToApplyChanges);
                 UpdateGlowState = GlowState.OK;

@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
 using static ReaderFunctionsClass.ReaderFunctions;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {

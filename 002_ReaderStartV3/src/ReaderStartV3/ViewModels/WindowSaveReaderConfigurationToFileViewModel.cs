@@ -510,7 +510,7 @@ namespace ReaderStartV3.ViewModels
             }
 
             SavingProgress = 0;
-            // Cancel takes precedence over error when choosing the final message. The repeating
+            // Cancel takes precedence over error when choosing the final message. The error
             // glow invites another save attempt.
             if (_cancel)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Media;
 using Caliburn.Micro;
+using ReaderStartV3.Enums;
 using ReaderStartV3.Interfaces;
 
 namespace ReaderStartV3.Classes.Apps.AccessManager

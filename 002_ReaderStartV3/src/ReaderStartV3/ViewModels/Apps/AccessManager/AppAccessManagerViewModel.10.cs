@@ -18,7 +18,6 @@ using ReaderStartV3.Properties;
 using ReaderStartV3.ViewModels.Apps.LicenseManagement;
 using ReaderStartV3LicenseManagement;
 using RRU4DotNet;
-using DateTime = ReaderStartV3.LogManager.DateTime;
 using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager

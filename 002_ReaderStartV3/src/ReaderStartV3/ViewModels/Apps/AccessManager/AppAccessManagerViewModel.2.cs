@@ -21,6 +21,7 @@ using System.Windows;
 using System.Xml;
 using RRU4DotNet;
 using ReaderStartV3.Globals;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {

@@ -12,6 +12,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {

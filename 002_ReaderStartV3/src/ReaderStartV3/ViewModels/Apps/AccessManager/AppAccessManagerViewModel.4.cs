@@ -19,6 +19,7 @@ using ReaderStartV3.Properties;
 using ReaderStartV3.Views.Apps.AccessManager;
 using RRU4DotNet;
 using static ReaderFunctionsClass.ReaderFunctions;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {

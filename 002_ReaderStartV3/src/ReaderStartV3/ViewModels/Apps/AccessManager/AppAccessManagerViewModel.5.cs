@@ -5,6 +5,7 @@ using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using ReaderStartV3.Classes;
 using ReaderStartV3.Classes.Apps.AccessManager;
+using ReaderStartV3.Enums;
 using RRU4DotNet;
 using System;
 using System.Buffers.Binary;
@@ -12,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using static Glow.State;
 using static ReaderFunctionsClass.ReaderFunctions;
 using RRU4DotNet;
+using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {

@@ -22,10 +22,10 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 {
     [Export(typeof(AppAccessManagerViewModel))]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    internal partial class AppAccessManagerViewModel : AppLicenseManagementClass, Caliburn.Micro.IHandle<CaliburnMessageClass>
+    internal partial class AppAccessManagerViewModel : AppLicenseManagementClass, global::Caliburn.Micro.IHandle<CaliburnMessageClass>
     {
 
-        private Caliburn.Micro.IEventAggregator _eventAggregator;
+        private global::Caliburn.Micro.IEventAggregator _eventAggregator;
         private Interfaces.IDialogManager _dialogManager;
         private Globals.ApplicationSettings _applicationSettings;
         private string? _sqliteVersion = null;
@@ -115,7 +115,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         private ICollectionView? _tagUserGroupsView = null;
 
         [ImportingConstructor]
-        public AppAccessManagerViewModel(Caliburn.Micro.IEventAggregator eventAggregator, Interfaces.IDialogManager dialogManager, Globals.ApplicationSettings applicationSettings, Interfaces.IGlobalReader globalReader)
+        public AppAccessManagerViewModel(global::Caliburn.Micro.IEventAggregator eventAggregator, Interfaces.IDialogManager dialogManager, Globals.ApplicationSettings applicationSettings, Globals.IGlobalReader globalReader)
         {
             _eventAggregator = eventAggregator;
             _dialogManager = dialogManager;
@@ -124,7 +124,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             AppVersion = new();
         }
 
-        public Interfaces.IGlobalReader GlobalReader { get; }
+        public Globals.IGlobalReader GlobalReader { get; }
         public string? SQLiteVersion
         {
             get => _sqliteVersion;

@@ -728,7 +728,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                     }
 
                     ImportConfigGlowState = GlowState.OK;
-                    // An import changes only the local list. The Changed state signals that it has
+                    // An import changes only the local list. The Hint state signals that it has
                     // not yet been written to the reader.
                     SetConfigGlowState = GlowState.Hint;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.ImportFromXML + ": " + Properties.Resources.Successful, EnumMessageType.Info));

@@ -24,6 +24,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
     using ReaderFunctionsClass;
     using static ReaderFunctionsClass.ReaderFunctions;
     using System.Xml;
+    using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
     [Export(typeof(AppTorvozoEthernetViewModel))]
     [PartCreationPolicy(CreationPolicy.NonShared)]

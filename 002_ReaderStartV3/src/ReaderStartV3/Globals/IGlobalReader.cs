@@ -4,7 +4,7 @@ using ReaderStartV3.Enums;
 using RRU4DotNet;
 using System.Threading.Tasks;
 
-namespace ReaderStartV3.Interfaces
+namespace ReaderStartV3.Globals
 {
     /// <summary>
     /// The one connected reader and what is known about it; GlobalReader implements it.

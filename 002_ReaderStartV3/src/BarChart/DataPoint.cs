@@ -1,0 +1,6 @@
+namespace BarChart
+{
+    public class DataPoint
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Helper
+{
+    public class TimeZoneClass
+    {
+    }
+}

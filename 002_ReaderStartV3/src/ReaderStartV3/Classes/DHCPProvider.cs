@@ -1,0 +1,6 @@
+namespace ReaderStartV3.Classes
+{
+    public class DHCPProvider
+    {
+    }
+}

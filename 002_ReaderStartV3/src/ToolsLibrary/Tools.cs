@@ -1,0 +1,6 @@
+namespace ToolsLibrary
+{
+    public static class Tools
+    {
+    }
+}

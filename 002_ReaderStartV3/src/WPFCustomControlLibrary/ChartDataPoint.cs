@@ -1,0 +1,6 @@
+namespace WPFCustomControlLibrary
+{
+    public class ChartDataPoint
+    {
+    }
+}
