@@ -185,7 +185,12 @@ namespace RRU4DotNet
 
     public class tProfileListEntry { public byte ubProfile; public string sDescription; }
     public struct tPortMultiplexAndExposureTimeListEntry { public tAntennaPortMask eAntennaPort; public ushort uwExposureTime; }
-    public class tFoundReaderIP { public byte[] rgubMACAddress; }
+    public class tFoundReaderIP
+    {
+        public byte[] rgubMACAddress, rgubIPAddr, rgubIPv6Addr1, rgubIPv6Addr2;
+        public tConnectable enConnectable, enIPv6Connectable1, enIPv6Connectable2;
+        public string sHostname, sSerialNumber, sInterface;
+    }
 
     public class tCommunicationConfigData
     {

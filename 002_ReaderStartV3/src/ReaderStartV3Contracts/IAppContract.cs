@@ -14,6 +14,7 @@ namespace ReaderStartV3Contracts
         bool? IsAlive { get; set; }
         bool? AutoStart { get; set; }
         bool ForceEnableView { get; set; }
+        bool IsBusy { get; set; }
         Task DoAfterStart();
         Task DoBeforeStop();
         Task DoAfterStop();

@@ -7,6 +7,7 @@ namespace ReaderStartV3LicenseManagement
     /// </summary>
     public interface ILicenseManagement
     {
+        string HardwareKey { get; set; }
         string LicenseKey { get; set; }
         uint LicenseData { get; set; }
         string LicenseDataText { get; set; }
@@ -21,6 +22,7 @@ namespace ReaderStartV3LicenseManagement
     public enum LicenseKeyType : byte
     {
         RLKT_EMPTY,
+        Farm, // the Access Manager offers its log export (CSV/XML) only with this key type
     }
 
     /// <summary>

@@ -57,5 +57,13 @@ namespace ReaderStartV3.Caliburn
         {
             _taskCompletionSource.TrySetResult(result);
         }
+
+        /// <summary>
+        /// Closes without a choice (cancel): ShowDialogAsync&lt;T&gt; returns default(T).
+        /// </summary>
+        protected void TryClose()
+        {
+            TryClose(default(T));
+        }
     }
 }

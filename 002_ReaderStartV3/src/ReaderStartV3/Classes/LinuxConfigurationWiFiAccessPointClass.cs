@@ -88,5 +88,13 @@ namespace ReaderStartV3.Classes
             get => _frequency;
             set => Set(ref _frequency, value);
         }
+
+        /// <summary>
+        /// A new instance with the same values, so an edit can be cancelled without touching this one.
+        /// </summary>
+        public LinuxConfigurationWiFiAccessPointClass Copy() => new LinuxConfigurationWiFiAccessPointClass
+        {
+            SSID = SSID, MAC = MAC, Password = Password, Encrypted = Encrypted, Quality = Quality, Channel = Channel, Frequency = Frequency
+        };
     }
 }

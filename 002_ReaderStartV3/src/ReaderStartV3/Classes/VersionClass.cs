@@ -330,7 +330,7 @@ namespace ReaderStartV3.Classes
         /// <param name="patch">The 'Patch' part of the version number.</param>
         /// <param name="build">The 'build' part of the version number.</param>
         /// <param name="hash">The 'hash' part of the version number.</param>
-        public VersionClass(ushort major, ushort minor, ushort patch, uint? build, string hash) => Set(major, minor, patch, build, hash);
+        public VersionClass(ushort major, ushort minor, ushort patch, uint? build = null, string hash = null) => Set(major, minor, patch, build, hash);
 
         #endregion
 

@@ -300,11 +300,15 @@ namespace ReaderStartV3.Enums
     }
 
     /// <summary>
-    /// DHCP option code of a packet from a reader without an IP address.
+    /// DHCP option code (RFC 2132) of a packet from or to a reader without an IP address.
     /// </summary>
     public enum EnumDHCPOption : byte
     {
+        SubnetMask = 1,
         Hostname = 12,
+        LeaseTime = 51,
+        MessageType = 53,
+        ServerIdentifier = 54,
         FQDN = 81,
         EndOption = 255
     }

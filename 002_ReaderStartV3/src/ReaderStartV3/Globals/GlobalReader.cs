@@ -434,11 +434,10 @@ namespace ReaderStartV3.Globals
 
             Reader = new CRRU4();
 
-            // Both tasks are started and not awaited, so the constructor returns before the result
-            // handler and the reader instance are registered. Any code that assumes they are ready
-            // right after construction depends on those tasks having run first.
-            _ = InitializeResultHandler(Reader);
-            _ = SetReaderInstance(Reader);
+            // The result handler and the reader instance are registered before the constructor
+            // returns, so any command may be sent right after construction.
+            InitializeResultHandler(Reader);
+            SetReaderInstance(Reader);
         }
         #endregion
 

@@ -54,7 +54,7 @@ namespace ReaderStartV3.Helper
         /// Opens the file in Notepad when asked and Notepad exists, otherwise with the program the
         /// shell associates with it.
         /// </summary>
-        public static Exception ExecuteFile(string file, bool createIfNotExists, bool openInEditor)
+        public static Exception ExecuteFile(string file, bool createIfNotExists = false, bool openInEditor = false)
         {
             Exception result = null;
             try

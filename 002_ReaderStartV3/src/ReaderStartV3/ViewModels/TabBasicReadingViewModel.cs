@@ -838,7 +838,7 @@ namespace ReaderStartV3.ViewModels
             var fileName = $"LogTagRead{(string.IsNullOrWhiteSpace(GlobalReader.SerialNumber) ? string.Empty : "_" + GlobalReader.SerialNumber)}.csv".ReplaceInvalidChars('_');
             // Uses the configured log folder, or the application root when none is set.
             var completeFileName = Path.Combine(ApplicationSettings.PathToLogFile ?? GlobalStrings.Paths.Root!, fileName);
-            var e = FileHandling.ExecuteFile(completeFileName);
+            var e = FileHandling.ExecuteFile(completeFileName, false, false);
             if (e != null)
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(e.Message, EnumMessageType.Error));
@@ -917,12 +917,12 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (_memoryBankCheckedReadExactly)
                     {
-                        readerErrorCode = await Task.Run(() => GlobalReader.Reader.SyncReadDataAny(0, _memoryBank!.Value, _memoryAddressRead, _wordCount));
+                        readerErrorCode = await Task.Run(() => GlobalReader.Reader.SyncReadDataAny(0, (tTagMemoryBank)_memoryBank!.Value, _memoryAddressRead, _wordCount));
                         info = $"{nameof(GlobalReader.Reader.SyncReadDataAny)}: {readerErrorCode.Translate()}";
                     }
                     else
                     {
-                        readerErrorCode = await Task.Run(() => GlobalReader.Reader.SyncReadDataUntilEndOfBankAny(0, _memoryBank!.Value, _memoryAddressRead, _wordCount));
+                        readerErrorCode = await Task.Run(() => GlobalReader.Reader.SyncReadDataUntilEndOfBankAny(0, (tTagMemoryBank)_memoryBank!.Value, _memoryAddressRead, _wordCount));
                         info = $"{nameof(GlobalReader.Reader.SyncReadDataUntilEndOfBankAny)}: {readerErrorCode.Translate()}";
                     }
                 }
@@ -1442,14 +1442,14 @@ namespace ReaderStartV3.ViewModels
                 if (_memoryBankCheckedReadExactly)
                 {
                     readerErrorCode =
-                        await Task.Run(() => GlobalReader.Reader.ASyncReadDataAny(0, _memoryBank!.Value,
+                        await Task.Run(() => GlobalReader.Reader.ASyncReadDataAny(0, (tTagMemoryBank)_memoryBank!.Value,
                             _memoryAddressRead, _wordCount));
                     info = $"{nameof(GlobalReader.Reader.ASyncReadDataAny)}: {readerErrorCode.Translate()}";
                 }
                 else
                 {
                     readerErrorCode = await Task.Run(() => GlobalReader.Reader.ASyncReadDataUntilEndOfBankAny(0,
-                        _memoryBank!.Value, _memoryAddressRead, _wordCount));
+                        (tTagMemoryBank)_memoryBank!.Value, _memoryAddressRead, _wordCount));
                     info =
                         $"{nameof(GlobalReader.Reader.ASyncReadDataUntilEndOfBankAny)}: {readerErrorCode.Translate()}";
                 }
@@ -2336,7 +2336,7 @@ namespace ReaderStartV3.ViewModels
                 // The query is sent for all four ports, even those above NumberOfAntennaPorts;
                 // those answers are discarded.
                 var r = await ReaderFunctionsClass.ReaderFunctions.KRAIGetPortInfoTask((byte)(port + 1));
-                if (port < (GlobalReader.NumberOfAntennaPorts ?? 0) && r != null && r.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !r.Timeout &&
+                if (port < GlobalReader.NumberOfAntennaPorts && r != null && r.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !r.Timeout &&
                     r.ResultData.ResultFlag == tResultFlag.RESULT_SUCCESS)
                 {
                     _kraiAntennas[port] = new KRAIAntennaClass(r.ResultData.AntennaID, r.ResultData.AntennaCount);

@@ -584,7 +584,7 @@ namespace ReaderStartV3.ViewModels
                         enUartStopBits = RRU4DotNet.tUartStopBits.Bit1,
                         enUartParity = RRU4DotNet.tUartParity.No,
                         ubPort = (byte)ApplicationSettings.ComPort.Value,
-                        enUartFlowControl = ApplicationSettings.FlowControl.Value,
+                        enUartFlowControl = (RRU4DotNet.tUartFlowControl)ApplicationSettings.FlowControl.Value,
                         udwBaudRate = (uint)ApplicationSettings.BaudRate.Value
                     }
                 };
@@ -1112,7 +1112,7 @@ namespace ReaderStartV3.ViewModels
 
             // A readable name is used when the id is in the known message table, else the enum
             // name.
-            ReaderMessageClass readerMessage = ReaderMessageClass.ReaderMessages.FirstOrDefault(c => ((int)c.Value) == (int)errorMessageID);
+            Classes.ReaderMessageClass readerMessage = Classes.ReaderMessageClass.ReaderMessages.FirstOrDefault(c => ((int)c.Value) == (int)errorMessageID);
 
             var errorMessageIDAsString = readerMessage?.Key ?? errorMessageID.ToString();
 
@@ -1552,7 +1552,7 @@ namespace ReaderStartV3.ViewModels
                             // unknown errors.
                             if (Enum.IsDefined(typeof(EnumReaderMessage), errorBit))
                             {
-                                var readerMessage = ReaderMessageClass.ReaderMessages.FirstOrDefault(c => (int)c.Value == errorBit);
+                                var readerMessage = Classes.ReaderMessageClass.ReaderMessages.FirstOrDefault(c => (int)c.Value == errorBit);
 
                                 if (readerMessage != null)
                                 {

@@ -25,7 +25,7 @@ namespace ReaderStartV3.ViewModels
         /// stops the steps after it. The method sets only a single overall flag, which drives the
         /// glow state at the end.
         /// </summary>
-        public async Task GetConfigurationAsync()
+        public async Task GetConfigurationTask()
         {
             // Set by any failed step that counts toward the overall result. The KRAI port info
             // query and the custom command 0x31 never set it, so their failures leave the glow
@@ -55,7 +55,7 @@ namespace ReaderStartV3.ViewModels
             {
                 // Gives null when the reported set is not in ParameterSets0To7. That null then
                 // reaches CurrentParameterSet the same way a failed query does.
-                currentParameterSet = ParameterSetClass.ParameterSets0To7.FirstOrDefault(paramterSet => paramterSet.ParameterSet == taskResultGetActiveParameterSet.ResultData.ActiveParameterSet);
+                currentParameterSet = ParameterSetClass.ParameterSets0To7.FirstOrDefault(paramterSet => paramterSet.Value == taskResultGetActiveParameterSet.ResultData.ParameterSet);
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetActiveParameterSet: {ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
             }
 

@@ -137,8 +137,8 @@ namespace ReaderStartV3.ViewModels
         /// <summary>
         /// Shared reader and OEM settings instances, read-only for this tab.
         /// </summary>
-        public IGlobalReader GlobalReader { get; } = GlobalReaderClass.Instance;
-        public OEM.OEMSettings OEMSettings { get; } = OEM.OEMSettings.Instance;
+        public IGlobalReader GlobalReader { get; }
+        public OEM.OEMSettings OEMSettings { get; }
 
         /// <summary>
         /// Overrides the base busy flag so that a change to it also updates the Get and Set command

@@ -380,7 +380,7 @@ namespace ReaderStartV3.ViewModels
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
                                     input.DebounceTime = (ushort)taskResult.ResultData.Value;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDDebounceTime}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDDebounceTime}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -391,7 +391,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDDebounceTime}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDDebounceTime}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -413,7 +413,7 @@ namespace ReaderStartV3.ViewModels
                                     // Any non-zero value read back means inverted, which matches
                                     // the 0xFF written by SetIOConfigurationTask.
                                     input.LogicalInputInvert = taskResult.ResultData.Value != 0;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalInputInvert}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalInputInvert}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -424,7 +424,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalInputInvert}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalInputInvert}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -457,7 +457,7 @@ namespace ReaderStartV3.ViewModels
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
                                     output.LogicalOutputInvert = taskResult.ResultData.Value != 0;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalOutputInvert}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalOutputInvert}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -468,7 +468,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalOutputInvert}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLogicalOutputInvert}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -494,11 +494,11 @@ namespace ReaderStartV3.ViewModels
                                     var entry = output.FirstAntennaPorts.FirstOrDefault(c => c.Port == taskResult.ResultData.Value);
                                     if (entry == null)
                                     {
-                                        entry = new AntennaPortClass($"{global::ReaderStartV3.Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (AntennaPortClass.EnumAntennaPort)(int)taskResult.ResultData.Value);
+                                        entry = new AntennaPortClass($"{Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (AntennaPortClass.EnumAntennaPort)(int)taskResult.ResultData.Value);
                                         output.FirstAntennaPorts.Add(entry);
                                     }
                                     output.FirstAntennaPort = entry;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFirstAntennaPort}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFirstAntennaPort}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -509,7 +509,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFirstAntennaPort}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFirstAntennaPort}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -533,11 +533,11 @@ namespace ReaderStartV3.ViewModels
                                     var entry = output.Functions.FirstOrDefault(c => (byte)c.Value == (byte)taskResult.ResultData.Value);
                                     if (entry == null)
                                     {
-                                        entry = new OutputFunctionClass($"{global::ReaderStartV3.Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (EnumOutputFunction)(byte)taskResult.ResultData.Value);
+                                        entry = new OutputFunctionClass($"{Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (EnumOutputFunction)(byte)taskResult.ResultData.Value);
                                         output.Functions.Add(entry);
                                     }
                                     output.Function = entry;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFunction}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFunction}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -548,7 +548,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFunction}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDFunction}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -570,11 +570,11 @@ namespace ReaderStartV3.ViewModels
                                     var entry = output.LastAntennaPorts.FirstOrDefault(c => c.Port == taskResult.ResultData.Value);
                                     if (entry == null)
                                     {
-                                        entry = new AntennaPortClass($"{global::ReaderStartV3.Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (AntennaPortClass.EnumAntennaPort)(int)taskResult.ResultData.Value);
+                                        entry = new AntennaPortClass($"{Properties.Resources.Unknown} ({taskResult.ResultData.Value})", (AntennaPortClass.EnumAntennaPort)(int)taskResult.ResultData.Value);
                                         output.LastAntennaPorts.Add(entry);
                                     }
                                     output.LastAntennaPort = entry;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLastAntennaPort}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLastAntennaPort}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -585,7 +585,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLastAntennaPort}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDLastAntennaPort}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -605,7 +605,7 @@ namespace ReaderStartV3.ViewModels
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
                                     output.TimeToSwitchOff = (ushort)taskResult.ResultData.Value;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDTimeToSwitchOff}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDTimeToSwitchOff}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -616,7 +616,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDTimeToSwitchOff}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetParameterByConfigID({configIDTimeToSwitchOff}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -652,7 +652,7 @@ namespace ReaderStartV3.ViewModels
                             {
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDDebounceTime}, {value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDDebounceTime}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -663,7 +663,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDDebounceTime}, {value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDDebounceTime}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -685,7 +685,7 @@ namespace ReaderStartV3.ViewModels
                             {
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -696,7 +696,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -725,7 +725,7 @@ namespace ReaderStartV3.ViewModels
                             {
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -736,7 +736,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -765,7 +765,7 @@ namespace ReaderStartV3.ViewModels
                                         {
                                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                                 new StatusDataClass(
-                                                    $"SetParameterByConfigID({configIDFirstAntennaPort}, {valueFirstAntennaPort}): {global::ReaderStartV3.Properties.Resources.Successful}",
+                                                    $"SetParameterByConfigID({configIDFirstAntennaPort}, {valueFirstAntennaPort}): {Properties.Resources.Successful}",
                                                     EnumMessageType.Info));
                                         }
                                         else
@@ -782,7 +782,7 @@ namespace ReaderStartV3.ViewModels
                                         ok = false;
                                         await _eventAggregator.PublishOnCurrentThreadAsync(
                                             new StatusDataClass(
-                                                $"SetParameterByConfigID({configIDFirstAntennaPort}, {valueFirstAntennaPort}): {global::ReaderStartV3.Properties.Resources.Timeout}",
+                                                $"SetParameterByConfigID({configIDFirstAntennaPort}, {valueFirstAntennaPort}): {Properties.Resources.Timeout}",
                                                 EnumMessageType.Error));
                                     }
                                 }
@@ -816,7 +816,7 @@ namespace ReaderStartV3.ViewModels
                                         {
                                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                                 new StatusDataClass(
-                                                    $"SetParameterByConfigID({configIDFunction}, {functionValue}): {global::ReaderStartV3.Properties.Resources.Successful}",
+                                                    $"SetParameterByConfigID({configIDFunction}, {functionValue}): {Properties.Resources.Successful}",
                                                     EnumMessageType.Info));
                                         }
                                         else
@@ -833,7 +833,7 @@ namespace ReaderStartV3.ViewModels
                                         ok = false;
                                         await _eventAggregator.PublishOnCurrentThreadAsync(
                                             new StatusDataClass(
-                                                $"SetParameterByConfigID({configIDFunction}, {functionValue}): {global::ReaderStartV3.Properties.Resources.Timeout}",
+                                                $"SetParameterByConfigID({configIDFunction}, {functionValue}): {Properties.Resources.Timeout}",
                                                 EnumMessageType.Error));
                                     }
                                 }
@@ -866,7 +866,7 @@ namespace ReaderStartV3.ViewModels
                                         {
                                             await _eventAggregator.PublishOnCurrentThreadAsync(
                                                 new StatusDataClass(
-                                                    $"SetParameterByConfigID({configIDLastAntennaPort}, {valueLastAntennaPort}): {global::ReaderStartV3.Properties.Resources.Successful}",
+                                                    $"SetParameterByConfigID({configIDLastAntennaPort}, {valueLastAntennaPort}): {Properties.Resources.Successful}",
                                                     EnumMessageType.Info));
                                         }
                                         else
@@ -883,7 +883,7 @@ namespace ReaderStartV3.ViewModels
                                         ok = false;
                                         await _eventAggregator.PublishOnCurrentThreadAsync(
                                             new StatusDataClass(
-                                                $"SetParameterByConfigID({configIDLastAntennaPort}, {valueLastAntennaPort}): {global::ReaderStartV3.Properties.Resources.Timeout}",
+                                                $"SetParameterByConfigID({configIDLastAntennaPort}, {valueLastAntennaPort}): {Properties.Resources.Timeout}",
                                                 EnumMessageType.Error));
                                     }
                                 }
@@ -910,7 +910,7 @@ namespace ReaderStartV3.ViewModels
                             {
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDTimeToSwitchOff}, {value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDTimeToSwitchOff}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
@@ -921,7 +921,7 @@ namespace ReaderStartV3.ViewModels
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDTimeToSwitchOff}, {value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDTimeToSwitchOff}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
@@ -941,7 +941,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult1.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                     {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SaveActiveParameterSet: {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SaveActiveParameterSet: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
@@ -950,7 +950,7 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SaveActiveParameterSet: {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SaveActiveParameterSet: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
@@ -1352,7 +1352,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             actions.AddRange(taskResult.ResultData.Actions.Select(c => new ActionListActionClass(c)));
                             GetActionListGlowState = GlowState.OK;
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
@@ -1363,7 +1363,7 @@ namespace ReaderStartV3.ViewModels
                     else
                     {
                         GetActionListGlowState = GlowState.Error;
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetActionList({(byte)actionList.Value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
@@ -1400,7 +1400,7 @@ namespace ReaderStartV3.ViewModels
                         if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                         {
                             SetActionListGlowState = GlowState.OK;
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
@@ -1411,7 +1411,7 @@ namespace ReaderStartV3.ViewModels
                     else
                     {
                         SetActionListGlowState = GlowState.Error;
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetActionList({(byte)actionList.Value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
@@ -1435,7 +1435,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                     {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {Properties.Resources.Successful}", EnumMessageType.Info));
                         if (on)
                         {
                             SetOutputOnGlowState = GlowState.OK;
@@ -1451,7 +1451,7 @@ namespace ReaderStartV3.ViewModels
                         {
                             // A rejected write for an invalid IO configuration gets an extra hint
                             // asking whether the output's function is set to protocol access.
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)} ({global::ReaderStartV3.Properties.Resources.IsTheFunctionSetToProtocolAccess})", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)} ({Properties.Resources.IsTheFunctionSetToProtocolAccess})", EnumMessageType.Error));
                         }
                         else
                         {
@@ -1469,7 +1469,7 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOSetOutput({ioCard}, {output}, {duration}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                     if (on)
                     {
                         SetOutputOnGlowState = GlowState.Error;
@@ -1503,7 +1503,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                     {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {Properties.Resources.Successful}", EnumMessageType.Info));
                         if (on)
                         {
                             SetOutputOnGlowState = GlowState.OK;
@@ -1528,7 +1528,7 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"ActivateBuzzer({duration}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                     if (on)
                     {
                         SetOutputOnGlowState = GlowState.Error;
@@ -1562,7 +1562,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                     {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {Properties.Resources.Successful}", EnumMessageType.Info));
                         // Any edge value other than 0 is treated as rising for the status glow.
                         // With the callers shown, only 0 and 255 are ever passed.
                         if (edge == 0) AssignToFallingEdgeGlowState = GlowState.OK;
@@ -1577,7 +1577,7 @@ namespace ReaderStartV3.ViewModels
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOAssignInputToActionList({ioCard}, {input}, {edge}, {actionList}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                     if (edge == 0) AssignToFallingEdgeGlowState = GlowState.Error;
                     else AssignToRisingEdgeGlowState = GlowState.Error;
                 }
@@ -1623,7 +1623,7 @@ namespace ReaderStartV3.ViewModels
                             }
                         }
                         result = true;
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetIOData(0): {global::ReaderStartV3.Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetIOData(0): {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
@@ -1636,7 +1636,7 @@ namespace ReaderStartV3.ViewModels
                 else
                 {
                     GlobalReader.Inputs?.Apply(c => c.SignalHigh = null);
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetIOData(0): {global::ReaderStartV3.Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GPIOGetIOData(0): {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else

@@ -454,25 +454,25 @@ namespace ReaderStartV3.ViewModels
                             break;
 
                         case tResultFlag.RESULT_TAG_SEARCH_PARTIAL_RESPONSE:
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Warning));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Warning));
                             this.RefreshTagsGlowState = GlowState.Warning;
                             break;
 
                         default:
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                             this.RefreshTagsGlowState = GlowState.Error;
                             break;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.RefreshTagsGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncGetEPCs: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.RefreshTagsGlowState = GlowState.Error;
             }
 
@@ -532,37 +532,37 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, messageType: EnumMessageType.Error));
                                     this.GetRFU24GlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.GetRFU24GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.GetRFU24GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.GetRFU24GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.GetRFU24GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetRFU24: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.GetRFU24GlowState = GlowState.Error;
             }
 
@@ -617,31 +617,31 @@ namespace ReaderStartV3.ViewModels
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.SetRFU24GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.SetRFU24GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.SetRFU24GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.SetRFU24GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetRFU24: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.SetRFU24GlowState = GlowState.Error;
             }
         }
@@ -690,37 +690,37 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, messageType: EnumMessageType.Error));
                                     this.GetOBUID40GlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.GetOBUID40GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.GetOBUID40GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.GetOBUID40GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.GetOBUID40GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetOBUID40: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.GetOBUID40GlowState = GlowState.Error;
             }
             this.OBUID40AsString = obuID40;
@@ -765,31 +765,31 @@ namespace ReaderStartV3.ViewModels
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.SetOBUID40GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.SetOBUID40GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.SetOBUID40GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.SetOBUID40GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetOBUID40: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.SetOBUID40GlowState = GlowState.Error;
             }
         }
@@ -835,37 +835,37 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, messageType: EnumMessageType.Error));
                                     this.GetDATA64GlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.GetDATA64GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.GetDATA64GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.GetDATA64GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.GetDATA64GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetDATA64: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.GetDATA64GlowState = GlowState.Error;
             }
             this.DATA64AsString = data64;
@@ -908,31 +908,31 @@ namespace ReaderStartV3.ViewModels
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.SetDATA64GlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.SetDATA64GlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.SetDATA64GlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.SetDATA64GlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetDATA64: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.SetDATA64GlowState = GlowState.Error;
             }
         }
@@ -980,37 +980,37 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, messageType: EnumMessageType.Error));
                                     this.GetKeyGlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.GetKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.GetKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.GetKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.GetKeyGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.GetKeyGlowState = GlowState.Error;
             }
             // A failed read clears KeyAsString. That disables SetKey, ActivateKey and
@@ -1055,31 +1055,31 @@ namespace ReaderStartV3.ViewModels
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.SetKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.SetKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.SetKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.SetKeyGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.SetKeyGlowState = GlowState.Error;
             }
         }
@@ -1134,43 +1134,43 @@ namespace ReaderStartV3.ViewModels
                                         ok = true;
                                     else
                                     {
-                                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "ActivateSecureMode: " + Resources.CannotActivateDifferentKeys, enumMessageType: EnumMessageType.Error));
+                                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "ActivateSecureMode: " + Resources.CannotActivateDifferentKeys, messageType: EnumMessageType.Error));
                                         this.ActivateKeyGlowState = GlowState.Error;
                                     }
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.NoData, messageType: EnumMessageType.Error));
                                     this.ActivateKeyGlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.ActivateKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.NoData, messageType: EnumMessageType.Error));
                             this.ActivateKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.ActivateKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.ActivateKeyGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "GetKey: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.ActivateKeyGlowState = GlowState.Error;
             }
 
@@ -1198,31 +1198,31 @@ namespace ReaderStartV3.ViewModels
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                     this.ActivateKeyGlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.NoData, enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.NoData, messageType: EnumMessageType.Error));
                                 this.ActivateKeyGlowState = GlowState.Error;
                             }
                         }
                         else
                         {
-                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + TranslateResultFlag.Translate(taskSJ5511.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + TranslateResultFlag.Translate(taskSJ5511.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                             this.ActivateKeyGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + Resources.Timeout, messageType: EnumMessageType.Error));
                         this.ActivateKeyGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + TranslateReaderErrorCode.Translate(taskSJ5511.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511ActivateSecureModeSpecific: " + TranslateReaderErrorCode.Translate(taskSJ5511.ReaderErrorCode), messageType: EnumMessageType.Error));
                     this.ActivateKeyGlowState = GlowState.Error;
                 }
             }
@@ -1353,45 +1353,45 @@ namespace ReaderStartV3.ViewModels
                                             {
                                                 validTag = false;
 
-                                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.Authentication + ": " + Resources.Failed, enumMessageType: EnumMessageType.Error));
+                                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.Authentication + ": " + Resources.Failed, messageType: EnumMessageType.Error));
                                                 this.AuthenticateOBUGlowState = GlowState.Error;
                                             }
                                         }
                                         else
                                         {
-                                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.Authentication + ": " + Resources.Failed, enumMessageType: EnumMessageType.Error));
+                                            await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + Resources.Authentication + ": " + Resources.Failed, messageType: EnumMessageType.Error));
                                             this.AuthenticateOBUGlowState = GlowState.Error;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": No SJ5511 data available", enumMessageType: EnumMessageType.Error));
+                                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": No SJ5511 data available", messageType: EnumMessageType.Error));
                                     this.AuthenticateOBUGlowState = GlowState.Error;
                                 }
                             }
                             else
                             {
-                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), enumMessageType: EnumMessageType.Error));
+                                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Resources.Tag + ": " + EPCToString.FormatNullEPC(tag.pEPC) + ": " + TranslateTagErrorCode.Translate(tag.enTagErrorCode), messageType: EnumMessageType.Error));
                                 this.AuthenticateOBUGlowState = GlowState.Error;
                             }
                         }
                     }
                     else 
                     {
-                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), enumMessageType: EnumMessageType.Error));
+                        await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                         this.AuthenticateOBUGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + Resources.Timeout, enumMessageType: EnumMessageType.Error));
+                    await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + Resources.Timeout, messageType: EnumMessageType.Error));
                     this.AuthenticateOBUGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), enumMessageType: EnumMessageType.Error));
+                await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncSJ5511AuthenticateOBUSpecific: " + TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode), messageType: EnumMessageType.Error));
                 this.AuthenticateOBUGlowState = GlowState.Error;
             }
 

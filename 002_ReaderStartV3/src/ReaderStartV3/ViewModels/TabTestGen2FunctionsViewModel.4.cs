@@ -29,7 +29,7 @@ namespace ReaderStartV3.ViewModels
         /// list. The three nested checks go in order: reader error, then timeout, then result flag.
         /// Only when all three pass is the list filled and the glow turned on.
         /// </summary>
-        public async Task SyncReadDataAnyAsync()
+        private async Task ReadDataAnyTask()
         {
             tEPCListEntry[] a;
             tEPCListEntry structSyncReadDataAny;
@@ -46,7 +46,7 @@ namespace ReaderStartV3.ViewModels
             Tags.IsNotifying = false;
             Tags.Clear();
 
-            resultClass = await ReaderFunctions.SyncReadDataAnyTask(_password, _memoryBankRead.Value, _memoryAddressRead, _wordCount);
+            resultClass = await ReaderFunctions.SyncReadDataAnyTask(_password, (tTagMemoryBank)_memoryBankRead.Value, _memoryAddressRead, _wordCount);
 
             if (resultClass.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
             {
@@ -128,13 +128,13 @@ namespace ReaderStartV3.ViewModels
         /// EPC. It never adds or removes rows, so if the tag is not listed nothing visible changes
         /// apart from the status messages.
         /// </summary>
-        public async Task SyncReadDataSpecificAsync(CEPC epc)
+        private async Task ReadDataSpecificTask(CEPC epc)
         {
             ResultClass<StructSyncReadDataSpecific> resultClass;
             tEPCListEntry structSyncReadDataSpecific;
             bool successfull = false;
 
-            resultClass = await ReaderFunctions.SyncReadDataSpecificTask(epc, _password, _memoryBankRead.Value, _memoryAddressRead, _wordCount);
+            resultClass = await ReaderFunctions.SyncReadDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankRead.Value, _memoryAddressRead, _wordCount);
 
             if (resultClass.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
             {
@@ -193,85 +193,6 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataSpecific: { TranslateReaderErrorCode.Translate(resultClass.ReaderErrorCode) }", EnumMessageType.Error));
             }
             ReadDataSpecificGlowState = successfull ? GlowState.OK : GlowState.Error;
-        }
-
-        /// <summary>
-        /// Same flow as SyncReadDataAnyAsync, but without a word count: the reader returns words
-        /// from the start address to the end of the bank, so the number of words can differ from
-        /// tag to tag.
-        /// </summary>
-        public async Task SyncReadDataUntilEndOfBankAnyAsync()
-        {
-            tEPCListEntry[] a;
-            tEPCListEntry structSyncReadDataUntilEndOfBankAny;
-            TagWithDataAndTypeClass tagWithDataAndType;
-            bool successfull = false;
-            ResultClass<StructSyncReadDataUntilEndOfBankAny> resultClass;
-            var tag = _tag?.EPC;
-
-            // As in SyncReadDataAnyAsync, notifications stay off during the rebuild and are always
-            // turned back on below.
-            Tags.IsNotifying = false;
-            Tags.Clear();
-
-            resultClass = await ReaderFunctions.SyncReadDataUntilEndOfBankAnyTask(_password, _memoryBankRead.Value, _memoryAddressRead);
-
-            if (resultClass.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
-            {
-                if (!resultClass.Timeout)
-                {
-                    if (resultClass.ResultData.ResultFlag == tResultFlag.RRU_OPERATION_SUCCESS)
-                    {
-                        successfull = true;
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataUntilEndOfBankAny: { Resources.Successful }", EnumMessageType.Info));
-                        a = resultClass.ResultData.EPCList;
-                        for (int i = 0; i < a.Length; i++)
-                        {
-                            structSyncReadDataUntilEndOfBankAny = a[i];
-                            tagWithDataAndType = new TagWithDataAndTypeClass(structSyncReadDataUntilEndOfBankAny.pEPC, structSyncReadDataUntilEndOfBankAny.ubPort);
-                            foreach (TagWithDataAndTypeClass i1 in Tags.Where(x => x.EPC == tagWithDataAndType.EPC))
-                            {
-                                tagWithDataAndType.MultipleTag = true;
-                                i1.MultipleTag = true;
-                            }
-                            if (structSyncReadDataUntilEndOfBankAny.enTagErrorCode == tTagErrorCode.RRU_TAG_SUCCESS)
-                            {
-                                tagWithDataAndType.DataMemoryBank = $"{ Resources.Data } ({ Resources.ResourceManager.GetString($"{ _memoryBankRead.Value }", Resources.Culture) })";
-                                // Addresses start at the requested start address. Example: start 4
-                                // with a returned length of 6 gives addresses 4 through 9.
-                                for (uint j = 0; j < structSyncReadDataUntilEndOfBankAny.rguwData?.Length; j++)
-                                {
-                                    tagWithDataAndType.Data.Add(new TagDataClass(_memoryAddressRead + j, structSyncReadDataUntilEndOfBankAny.rguwData[j]));
-                                }
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataUntilEndOfBankAny.enTagErrorCode) }", EnumMessageType.Info));
-                            }
-                            else
-                            {
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataUntilEndOfBankAny.enTagErrorCode) }", EnumMessageType.Error));
-                            }
-
-                            Tags.Add(tagWithDataAndType);
-                        }
-                    }
-                    else
-                    {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataUntilEndOfBankAny: { TranslateResultFlag.Translate(resultClass.ResultData.ResultFlag) }", EnumMessageType.Error));
-                    }
-                }
-                else
-                {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataUntilEndOfBankAny: { Resources.Timeout }", EnumMessageType.Error));
-                }
-            }
-            else
-            {
-                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataUntilEndOfBankAny: { TranslateReaderErrorCode.Translate(resultClass.ReaderErrorCode) }", EnumMessageType.Error));
-            }
-
-            Tags.IsNotifying = true;
-            Tags.Refresh();
-            Tag = Tags.FirstOrDefault(x => x.EPC == tag);
-            ReadDataUntilEndOfBankAnyGlowState = successfull ? GlowState.OK : GlowState.Error;
         }
     }
 }

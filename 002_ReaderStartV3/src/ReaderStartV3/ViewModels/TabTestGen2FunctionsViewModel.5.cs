@@ -15,7 +15,6 @@ using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {
-    [Export(typeof(TabViewModelClass))]
     internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass, IHandle<CaliburnMessageClass>
     {
         #region ReadData
@@ -36,7 +35,7 @@ namespace ReaderStartV3.ViewModels
                     // Reads from word address 0, with 255 passed as the upper count, in the memory
                     // bank chosen for reading. The bank must be set, or .Value throws before the
                     // reader is called.
-                    var result = await ReaderFunctionsClass.ReaderFunctions.SyncReadDataUntilEndOfBankAnyTask(_password, _memoryBankRead!.Value, 0u, 255);
+                    var result = await ReaderFunctionsClass.ReaderFunctions.SyncReadDataUntilEndOfBankAnyTask(_password, (tTagMemoryBank)_memoryBankRead!.Value, 0u, 255);
                     // The checks run in order: reader error, then timeout, then result flag.
                     // ResultData is only read after the first two pass, and EPCList only in the
                     // success branch.
@@ -106,7 +105,7 @@ namespace ReaderStartV3.ViewModels
             }
         }
 
-        public async Task ReadDataUntilEndOfBankSpecific(RRU4DotNet.CEPC epc)
+        private async Task ReadDataUntilEndOfBankSpecificTask(RRU4DotNet.CEPC epc)
         {
             { // separating memory and logic
                 var success = false;
@@ -114,7 +113,7 @@ namespace ReaderStartV3.ViewModels
                 { // run the function
                     // Reads only the tag with the given EPC. It does not rebuild the list, it
                     // updates entries that are already there.
-                    var result = await ReaderFunctionsClass.ReaderFunctions.SyncReadDataUntilEndOfBankSpecificTask(epc, _password, _memoryBankRead!.Value, 0u, 255);
+                    var result = await ReaderFunctionsClass.ReaderFunctions.SyncReadDataUntilEndOfBankSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankRead!.Value, 0u, 255);
 
                     if (result.ReaderErrorCode != tReaderErrorCode.UHF_READER_RSP_OK)
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{nameof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadDataUntilEndOfBankSpecific)}: {Helper.TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
@@ -161,68 +160,6 @@ namespace ReaderStartV3.ViewModels
 
                 // The glow state is set after the optional reselection of the current tag.
                 ReadDataUntilEndOfBankSpecificGlowState = success ? GlowState.OK : GlowState.Error;
-            }
-        }
-
-
-        /// <summary>
-        /// Variable-length read from any tag. It uses the public properties, and DataLength comes
-        /// from VarDataLength, which must have a value.
-        /// </summary>
-        public async Task SyncReadVarAny()
-        {
-            TagWithDataAndTypeClass tagWithData;
-            { // separating memory and logic
-                { // run the function
-                    var result = await ReaderFunctionsClass.ReaderFunctions.SyncReadVarAnyTask(Password, MemoryBankRead!.Value, VarCodePassword: VarMemoryBankWritePasswordCode, DataLength: VarDataLength!.Value);
-                    if (result.ReaderErrorCode != tReaderErrorCode.UHF_READER_RSP_OK)
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Enum.GetName(typeof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList), ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadVarAny)}: {Helper.TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
-                    else if (result.Timeout)
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Enum.GetName(typeof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList), ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadVarAny)}: {Properties.Resources.Timeout}", EnumMessageType.Error));
-                    else if (result.ResultData!.ResultFlag != tResultFlag.SUCCESS_EPC)
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Enum.GetName(typeof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList), ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadVarAny)}: {Helper.TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Error));
-                    else
-                    {
-                        // The success glow state is set here, before the entries are processed.
-                        ReadVarAnyGlowState = GlowState.OK;
-
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Enum.GetName(typeof(ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList), ReaderFunctionsClass.ReaderFunctions.TestGen2FunctionsList.SyncReadVarAny)}: {Properties.Resources.Successful}", EnumMessageType.Info));
-                        // Entries are appended to the current Tags content. Duplicates are checked
-                        // against everything already in the list.
-                        foreach (tEPCListEntry singleEPCListEntry in result.ResultData.EPCList!)
-                        {
-                            tagWithData = new TagWithDataAndTypeClass(singleEPCListEntry.pEPC, singleEPCListEntry.ubPort);
-                            // search for multiple tags
-                            foreach (var value in Tags.Where(value => value.EPC == tagWithData.EPC))
-                            {
-                                // more than 1 tag
-                                value.MultipleTag = true;
-                                tagWithData.MultipleTag = true;
-                            }
-
-                            if (singleEPCListEntry.enTagErrorCode == tTagErrorCode.GET_ACCESS_FAILED_SUCCESS)
-                            {
-                                // data
-                                tagWithData.DataMemoryBank = $"{Properties.Resources.Data} ({Properties.Resources.ResourceManager.GetString(MemoryBankRead!.ToString()!, Properties.Resources.Culture)})";
-                                // Here rguwData is asserted non-null, unlike the Any and Specific
-                                // reads, which skip a null array.
-                                for (uint u = 0; u < singleEPCListEntry.rguwData!.Length; u++)
-                                    tagWithData.Data.Add(new TagDataClass(u, singleEPCListEntry.rguwData![u]));
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Properties.Resources.Tag}: {Helper.EPCToString.FormatNullEPC(tagWithData.EPC)}: {Helper.TranslateTagErrorCode.Translate(singleEPCListEntry.enTagErrorCode)}", EnumMessageType.Info));
-                            }
-                            else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Properties.Resources.Tag}: {Helper.EPCToString.FormatNullEPC(tagWithData.EPC)}: {Helper.TranslateTagErrorCode.Translate(singleEPCListEntry.enTagErrorCode)}", EnumMessageType.Error));
-
-                            Tags.Add(tagWithData); // fill the list
-                        }
-                    }
-                }
-
-                // show
-                Tags.IsNotifying = true;
-                Tags.Refresh();
-                // The selection is looked up again by the EPC of the current Tag, after the
-                // refresh.
-                Tag = Tags.FirstOrDefault(value => value.EPC == Tag!.EPC);
             }
         }
         #endregion

@@ -26,7 +26,7 @@ namespace ReaderStartV3.ViewModels
         /// reply. The indicator lights only when reader, timeout and result flag all report
         /// success, even if individual tags failed.
         /// </summary>
-        private async Task ReadVarAnyRRU()
+        private async Task ReadVarAnyTask()
         {
             // Keep the selected EPC before the list is cleared, so the same tag can be selected
             // again after the read.
@@ -38,7 +38,7 @@ namespace ReaderStartV3.ViewModels
             Tags.IsNotifying = false;
             Tags.Clear();
 
-            var result = await ReaderFunctions.SyncReadVarAnyTask(_password, _memoryBankRead.Value, _memoryAddressRead,
+            var result = await ReaderFunctions.SyncReadVarAnyTask(_password, (tTagMemoryBank)_memoryBankRead.Value, _memoryAddressRead,
                 _wordCount);
 
             if (result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
@@ -141,12 +141,12 @@ namespace ReaderStartV3.ViewModels
         /// Reads the chosen block from the tag with the given EPC and updates the matching list
         /// entries in place. The list itself is never rebuilt here.
         /// </summary>
-        private async Task ReadVarSpecificRRU(CEPC epc)
+        private async Task ReadVarSpecificTask(CEPC epc)
         {
             bool glow = false;
 
             var result =
-                await ReaderFunctions.SyncReadVarSpecificTask(epc, _password, _memoryBankRead.Value, _memoryAddressRead, _wordCount);
+                await ReaderFunctions.SyncReadVarSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankRead.Value, _memoryAddressRead, _wordCount);
 
             if (result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
             {

@@ -22,18 +22,18 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
     {
         // Reads only two words at offset 0 of the TID bank, which is all that is needed for the
         // maker and type numbers; the same result layout is unpacked by every method here.
-        var result = await ReaderFunctions.SyncReadDataSpecificTask(tag: tag.EPC, password: _password, memoryBank: tTagMemoryBank.MemoryBankTID, memoryOffset: 0, memoryLength: 2);
+        var result = await ReaderFunctions.SyncReadDataSpecificTask(epc: tag.EPC, password: _password, memoryBank: tTagMemoryBank.MemoryBankTID, pointer: 0, wordCount: 2);
         if (result.ReaderErrorCode == tReaderErrorCode.HR_OK)
         {
             if (result.Timeout == true)
             {
-                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Timeout, messageType: EnumMessageType.Error));
             }
             else
             {
                 if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Successful, type: EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Successful, messageType: EnumMessageType.Info));
                     tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
                     for (int i = 0; i < tEPCListEntrys.Length; i++)
                     {
@@ -43,7 +43,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                             // rguwData is indexed without a length check, so this relies on the
                             // reader returning both requested words for a tag that reports no
                             // error.
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {v.rguwData[0]:X4} {v.rguwData[1]:X4}" + $": {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {v.rguwData[0]:X4} {v.rguwData[1]:X4}" + $": {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Info));
 
                             // The first two TID words form one 32-bit value, high word first:
                             // words 0xE280 and 0x1234 give 0xE2801234.
@@ -66,24 +66,24 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                             }
                             else
                             {
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Properties.Resources.NotAGen2Tag, type: EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: Properties.Resources.NotAGen2Tag, messageType: EnumMessageType.Error));
                             }
                         }
                         else
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Error));
                         }
                     }
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                 }
             }
         }
         else
         {
-            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), messageType: EnumMessageType.Error));
         }
     }
 
@@ -100,7 +100,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
 
         Tags.Clear();
 
-        var result = await ReaderFunctions.SyncWriteDataAnyTask(password: this._password, memoryBank: _memoryBankWrite!.Value, memoryOffset: _memoryAddressWrite, bytedatas: _data.ToArray());
+        var result = await ReaderFunctions.SyncWriteDataAnyTask(password: this._password, memoryBank: (tTagMemoryBank)_memoryBankWrite!.Value, wordPointer: _memoryAddressWrite, data: _data.ToArray());
 
         var successful = false;
 
@@ -108,14 +108,14 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
         {
             if (result.Timeout == true)
             {
-                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Timeout, type: EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Timeout, messageType: EnumMessageType.Error));
             }
             else
             {
                 if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
                 {
                     successful = true;
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Successful, type: EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Successful, messageType: EnumMessageType.Info));
                     tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
                     for (int i = 0; i < tEPCListEntrys.Length; i++)
                     {
@@ -130,11 +130,11 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                         }
                         if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Info));
                         }
                         else
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", type: EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Error));
                         }
                         // Tags that report an error are listed too, so the list shows every tag
                         // that answered.
@@ -143,13 +143,13 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                 }
                 else
                 {
-                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), type: EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateResultFlag.Translate(result.ResultData.ResultFlag), messageType: EnumMessageType.Error));
                 }
             }
         }
         else
         {
-            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), type: EnumMessageType.Error));
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + TranslateReaderErrorCode.Translate(result.ReaderErrorCode), messageType: EnumMessageType.Error));
         }
 
         Tags.IsNotifying = true;

@@ -13,7 +13,6 @@ using EnumMessageType = ReaderStartV3.Classes.EnumMessageType;
 
 namespace ReaderStartV3.ViewModels
 {
-    [Export(typeof(TabViewModelClass))]
     internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass, IHandle<CaliburnMessageClass>
     {
         #region Properties
@@ -25,9 +24,9 @@ namespace ReaderStartV3.ViewModels
         #endregion
 
         #region Functions (Async)
-        private async Task WriteDataSpecificFunctionAsync(CEPC epc)
+        private async Task WriteDataSpecificTask(CEPC epc)
         {
-            var result = await ReaderFunctionsClass.ReaderFunctions.SyncWriteDataSpecificTask(epc, _password, _memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray());
+            var result = await ReaderFunctionsClass.ReaderFunctions.SyncWriteDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray());
 
             if (result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
             {
@@ -57,34 +56,7 @@ namespace ReaderStartV3.ViewModels
             WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
         }
 
-        private async Task WriteMaskedDataSpecificFunctionAsync(CEPC epc)
-        {
-            var result = await ReaderFunctionsClass.ReaderFunctions.SyncWriteMaskedDataSpecificTask(epc, _password, _memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _tag.EPC);
-
-            if(result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
-            {
-                if(result.Timeout)  await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataSpecific: {Resources.Timeout}", EnumMessageType.Error));
-                else
-                {
-                    if (result.ResultData.ResultFlag == tResultFlag.RF_Success)
-                    {
-                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataSpecific: {Resources.Successful}", EnumMessageType.Info));
-                        foreach (var t in result.ResultData.EPCList)
-                        {
-                            if(t.enTagErrorCode == tTagErrorCode.ERR_SUCCESS) await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(t.pEPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Info));
-                            else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(t.pEPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Error));
-                        }
-                        
-                    }
-                    else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataSpecific: {TranslateResultFlag.Translate(result.ResultData.ResultFlag)}", EnumMessageType.Error));
-                }
-            }
-            else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataSpecific: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
-
-            WriteDataSpecificGlowState = result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !result.Timeout && result.ResultData.ResultFlag == tResultFlag.RF_Success ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
-        }
-
-        private async Task WriteMaskedDataAnyFunctionAsync()
+        private async Task WriteMaskedDataAnyTask()
         {
             // Remember the selected tag's EPC before the list is cleared, so the selection can be
             // restored by EPC once the list is rebuilt.
@@ -98,7 +70,7 @@ namespace ReaderStartV3.ViewModels
 
             // This variant addresses any tag in range, so no EPC is passed, only the data and its
             // mask.
-            var result = await ReaderFunctionsClass.ReaderFunctions.SyncWriteMaskedDataAnyTask(_password, _memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
+            var result = await ReaderFunctionsClass.ReaderFunctions.SyncWriteMaskedDataAnyTask(_password, (tTagMemoryBank)_memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
 
             if (result.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
             {
@@ -119,7 +91,7 @@ namespace ReaderStartV3.ViewModels
                             //if so, we have to set the MULTIPLETAGFLAG on all of them
                             //and then do the same for our new tag!
 
-                            var oldEPCs = Tags.Where(p => EPCsAreEqual.Compare(p.EPCAsByteArray, newEpc.EPCAsByteArray));
+                            var oldEPCs = Tags.Where(p => p.EPC == newEpc.EPC);
                             // Tags was cleared above, so it holds only tags from this response.
                             // The new tag is flagged only inside this loop, so it is marked only
                             // when at least one earlier tag has the same EPC. With two such tags,
@@ -153,7 +125,7 @@ namespace ReaderStartV3.ViewModels
 
             // Restore the selection by EPC. If several new tags share that EPC, the first one
             // wins; if none matches, or no tag was selected, Tag becomes null.
-            Tag = Tags.FirstOrDefault(p => EPCsAreEqual.Compare(p.EPC, tag));
+            Tag = Tags.FirstOrDefault(p => p.EPC == tag);
 
             // The short-circuit means ResultData is read only after a reader success without
             // timeout. Errors on single tags do not turn the indicator to NOk.

@@ -21,14 +21,14 @@ namespace ReaderStartV3.ViewModels
         #region Commands
 
         /// <summary>
-        /// SyncWriteMaskedDataSpecificCommand
+        /// WriteMaskedDataSpecificTask
         /// </summary>
-        public async Task SyncWriteMaskedDataSpecificCommand(CEPC epc)
+        private async Task WriteMaskedDataSpecificTask(CEPC epc)
         {
             // Stays false on any reader, timeout or result-flag failure, so the glow is switched
             // on only when the whole command succeeded.
             var successful = false;
-            var task = ReaderFunctions.SyncWriteMaskedDataSpecificTask(epc, _password, _memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
+            var task = ReaderFunctions.SyncWriteMaskedDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
             var result = await task;
 
             // All three checks must pass before the per-tag list is read; the EPC list is not read

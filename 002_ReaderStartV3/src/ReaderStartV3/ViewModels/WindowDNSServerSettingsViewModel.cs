@@ -156,10 +156,9 @@ namespace ReaderStartV3.ViewModels
                 sendData = memoryStream.ToArray();
             }
             ReaderFunctions.AppResultClass result = await ReaderFunctions.RRU4ConfiguratorTask(
-                type: ReaderFunctions.EnumRRU4Configurator.GetConfig,
-                rru4ConfigData: sendData,
-                taskTimeoutSendMilliseconds: -1,
-                taskTimeoutReadMilliseconds: -1);
+                command: ReaderFunctions.EnumRRU4Configurator.GetConfig,
+                data: sendData,
+                timeout: -1);
 
             if(result.ReaderErrorCode == tReaderErrorCode.RREC_SUCCESS)
             {
@@ -289,10 +288,9 @@ namespace ReaderStartV3.ViewModels
 
 
             ReaderFunctions.AppResultClass result = await ReaderFunctions.RRU4ConfiguratorTask(
-                type: ReaderFunctions.EnumRRU4Configurator.SetDNSServer,
-                rru4ConfigData: data.ToArray(),
-                taskTimeoutSendMilliseconds: -1,
-                taskTimeoutReadMilliseconds: -1);
+                command: ReaderFunctions.EnumRRU4Configurator.SetDNSServer,
+                data: data.ToArray(),
+                timeout: -1);
 
             if (result.ReaderErrorCode == tReaderErrorCode.RREC_SUCCESS)
             {

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
 using static Glow.State;
+using Helper;
 using Microsoft.Win32;
 using MahApps.Metro.Controls;
 using MahApps.Metro.IconPacks;

@@ -348,7 +348,7 @@ namespace ReaderStartV3.ViewModels
                     IsBusy = true;
 
                     ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructSetLicenseKey> result =
-                        await ReaderFunctions.SetLicenseKeyTask(license: license);
+                        await ReaderFunctions.SetLicenseKeyTask(licenseKey: license);
 
                     if (result.ReaderErrorCode == tReaderErrorCode.RREC_SUCCESS)
                     {

@@ -1115,7 +1115,7 @@ namespace ReaderStartV3.ViewModels
                     // the reader.
                     if (communicationStandard is not null)
                     {
-                        var commResult = await ReaderFunctions.SetCommunicationStandardTask(communicationStandard.Value);
+                        var commResult = await ReaderFunctions.SetCommunicationStandardTask((tCommunicationStandard)communicationStandard.Value);
 
                         if (commResult.ReaderErrorCode == tReaderErrorCode.NoError)
                         {

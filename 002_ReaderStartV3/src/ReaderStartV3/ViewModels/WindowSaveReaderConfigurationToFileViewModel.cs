@@ -237,7 +237,7 @@ namespace ReaderStartV3.ViewModels
             Pause = true;
 
             WindowMessageBoxViewModel model = new(Resources.AreYouSureToCancelSaving, null, MessageBoxImage.Question, MessageBoxButton.YesNo);
-            MessageBoxResult result = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+            MessageBoxResult result = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
             if (result == MessageBoxResult.Yes)
             {
                 Cancel = true;
@@ -261,7 +261,7 @@ namespace ReaderStartV3.ViewModels
                 Pause = true;
 
                 WindowMessageBoxViewModel model = new(Resources.AreYouSureToCancelSaving, null, MessageBoxImage.Question, MessageBoxButton.YesNo);
-                MessageBoxResult result = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+                MessageBoxResult result = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
                 if (result == MessageBoxResult.Yes)
                     Cancel = true;
 
@@ -465,7 +465,7 @@ namespace ReaderStartV3.ViewModels
                         error = true;
 
                         WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, ex.Message, MessageBoxImage.Error, MessageBoxButton.OK);
-                        _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+                        _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
                     }
 
                     // Runs after the try block so the reader returns to the set it started on,
@@ -517,7 +517,7 @@ namespace ReaderStartV3.ViewModels
                 Status = Resources.CanceledByUser;
 
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, Resources.CanceledByUser, MessageBoxImage.Error, MessageBoxButton.OK);
-                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
 
                 SaveGlowState = GlowState.Error;
             }
@@ -529,7 +529,7 @@ namespace ReaderStartV3.ViewModels
                 // _status still holds the specific failing step set earlier, because the generic
                 // message is assigned just before.
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, _status, MessageBoxImage.Error, MessageBoxButton.OK);
-                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
 
                 SaveGlowState = GlowState.Error;
             }
@@ -538,7 +538,7 @@ namespace ReaderStartV3.ViewModels
                 Status = Resources.SavingDone;
 
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, Resources.SavingDone);
-                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, handleResult: true);
+                _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
 
                 SaveGlowState = GlowState.OK;
             }

@@ -53,7 +53,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							result |= (uint) readerFunctionResult.ResultData[3] << 24;
 							Heartbeat = result;
 
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetHeartbeat" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
@@ -61,7 +61,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 						}
 						else
 						{
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetHeartbeat" + @": " + Resources.NoData,
 									EnumMessageType.Error));
 
@@ -70,7 +70,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 					}
 					else
 					{
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "GetHeartbeat" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag),
@@ -81,7 +81,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "GetHeartbeat" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -90,7 +90,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "GetHeartbeat" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),
@@ -123,7 +123,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				{
 					if (readerFunctionResult.ResultFlag == tResultFlag.RF_OK)
 					{
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(Name + @": " + "SetHeartbeat" + @": " + Resources.Successful,
 								EnumMessageType.Info));
 
@@ -131,7 +131,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 					}
 					else
 					{
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "SetHeartbeat" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag),
@@ -142,7 +142,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "SetHeartbeat" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -151,7 +151,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "SetHeartbeat" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),
@@ -199,7 +199,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
 							GetHardwareKeyGlowState = GlowState.OK;
 
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetHardwareKey" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 						}
@@ -207,7 +207,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 						{
 							GetHardwareKeyGlowState = GlowState.Warning;
 
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetHardwareKey" + @": " + Resources.NoData,
 									EnumMessageType.Error));
 						}
@@ -222,7 +222,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							message = @": " + Encoding.ASCII.GetString(readerFunctionResult.ResultData).TrimEnd('\0');
 						}
 
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "GetHardwareKey" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag) + message,
@@ -233,7 +233,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "GetHardwareKey" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -242,7 +242,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "GetHardwareKey" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),
@@ -370,7 +370,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								licenseType = (LicenseType) readerFunctionResult.ResultData[rxOffset];
 							}
 
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetLicenseKey" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
@@ -378,7 +378,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 						}
 						else
 						{
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetLicenseKey" + @": " + Resources.NoData,
 									EnumMessageType.Error));
 
@@ -394,7 +394,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								.TrimEnd('\0');
 						}
 
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "GetLicenseKey" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag) + message,
@@ -405,7 +405,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "GetLicenseKey" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -414,7 +414,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "GetLicenseKey" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),
@@ -468,7 +468,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				{
 					if (readerFunctionResult.ResultFlag == tResultFlag.RF_OK)
 					{
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(Name + @": " + "SetLicenseKey" + @": " + Resources.Successful,
 								EnumMessageType.Info));
 
@@ -483,7 +483,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								.TrimEnd('\0');
 						}
 
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "SetLicenseKey" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag) + message,
@@ -494,7 +494,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "SetLicenseKey" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -503,7 +503,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "SetLicenseKey" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),
@@ -523,7 +523,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			// (hardware key, set/get license) on the same reader.
 			WindowLicenseManagementActivateViewModel dialog = IoC.Get<WindowLicenseManagementActivateViewModel>();
 			dialog.LicenseManagementViewModel = this;
-			await this.axr.ShowDialogAsync(dialog, null, true);
+			await this._dialogManager.ShowDialogAsync(dialog, null, true);
 		}
 
 		public override async Task ReleaseLicense()
@@ -537,11 +537,11 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
 			// The release dialog opens only after an explicit Yes. Any other answer ends without
 			// touching the license.
-			if (await this.axr.ShowDialogAsync(message, null, true) == MessageBoxResult.Yes)
+			if (await this._dialogManager.ShowDialogAsync(message, null, true) == MessageBoxResult.Yes)
 			{
 				WindowLicenseManagementReleaseViewModel dialog = IoC.Get<WindowLicenseManagementReleaseViewModel>();
 				dialog.LicenseManagementViewModel = this;
-				await this.axr.ShowDialogAsync(dialog, null, true);
+				await this._dialogManager.ShowDialogAsync(dialog, null, true);
 			}
 		}
 
@@ -579,7 +579,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 							await GetHardwareKeyTask();
 							await GetLicenseKeyTask();
 
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetReleaseKey" + @": " + Resources.Successful,
 									EnumMessageType.Info));
 
@@ -587,7 +587,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 						}
 						else
 						{
-							await this.axq.PublishOnCurrentThreadAsync(
+							await this._eventAggregator.PublishOnCurrentThreadAsync(
 								new StatusDataClass(Name + @": " + "GetReleaseKey" + @": " + Resources.NoData,
 									EnumMessageType.Error));
 
@@ -603,7 +603,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 								.TrimEnd('\0');
 						}
 
-						await this.axq.PublishOnCurrentThreadAsync(
+						await this._eventAggregator.PublishOnCurrentThreadAsync(
 							new StatusDataClass(
 								Name + @": " + "GetReleaseKey" + @": " +
 								TranslateResultFlag.Translate(readerFunctionResult.ResultFlag) + message,
@@ -614,7 +614,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 				}
 				else
 				{
-					await this.axq.PublishOnCurrentThreadAsync(new StatusDataClass(
+					await this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
 						Name + @": " + "GetReleaseKey" + @": " + Resources.Timeout,
 						EnumMessageType.Error));
 
@@ -623,7 +623,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 			}
 			else
 			{
-				await this.axq.PublishOnCurrentThreadAsync(
+				await this._eventAggregator.PublishOnCurrentThreadAsync(
 					new StatusDataClass(
 						Name + @": " + "GetReleaseKey" + @": " +
 						TranslateReaderErrorCode.Translate(readerFunctionResult.ReaderErrorCode),

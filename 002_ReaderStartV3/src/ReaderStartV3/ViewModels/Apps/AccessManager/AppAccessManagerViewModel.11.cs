@@ -18,7 +18,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         /// LED-capable antenna-port cards and an LED card depending on app version and reader
         /// hardware.
         /// </summary>
-        private async Task<List<Classes.Apps.AccessManager.GPIOCardClass>> GetGPIOCards()
+        private async Task<List<Classes.Apps.AccessManager.GPIOCardClass>> RefreshGPIOCardsOutputTask()
         {
             // The GPIO card uses number 0 and falls back to an empty output list when the reader
             // reports no outputs, so the list is never empty.

@@ -38,7 +38,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
             WindowAccessManagerAddEditTagUserGroupViewModel windowAccessManagerAddEditTagUserGroupViewModel = new WindowAccessManagerAddEditTagUserGroupViewModel(tagUserGroup, UserGroups, EnumAddEditDelete.Edit);
 
-            if (await axr.ShowDialogAsync(windowAccessManagerAddEditTagUserGroupViewModel))
+            if (await _dialogManager.ShowDialogAsync(windowAccessManagerAddEditTagUserGroupViewModel))
             {
                 IsBusy = true;
 
@@ -185,13 +185,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                         WindowAccessManagerImportTagUserGroupFromFileViewModel windowAccessManagerImportTagUserGroupViewModel = new WindowAccessManagerImportTagUserGroupFromFileViewModel(validTagUserGroups, invalidTagUserGroups);
 
-                        if (await axr.ShowDialogAsync(windowAccessManagerImportTagUserGroupViewModel))
+                        if (await _dialogManager.ShowDialogAsync(windowAccessManagerImportTagUserGroupViewModel))
                         {
                             IsBusy = true;
 
                             // create query
                             string SQLCommand_INSERT_TagUserGroup = "BEGIN TRANSACTION;" + validTagUserGroups.Aggregate("", (total, current) => total + TagUserGroupClass.Add(current)) + "END TRANSACTION;";
-                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * axs.CommandTimeout));
+                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
                             if (result2.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
                             {
                                 if (!result2.Timeout)
@@ -199,24 +199,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
                                         ImportTagUserGroupFromCSVGlowState = GlowState.OK;
-                                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Successful, EnumMessageType.Info));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Successful, EnumMessageType.Info));
                                     }
                                     else
                                     {
                                         ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                                     }
                                 }
                                 else
                                 {
                                     ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Timeout, EnumMessageType.Error));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Timeout, EnumMessageType.Error));
                                 }
                             }
                             else
                             {
                                 ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
                             }
 
                             UserGroups = await RefreshUserGroupsTask();
@@ -230,9 +230,9 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 catch (Exception exception)
                 {
                     WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
-                    await axr.ShowDialogAsync(windowMessageBoxViewModel);
+                    await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
                     ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + exception.Message, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + exception.Message, EnumMessageType.Error));
                 }
             }
         }
@@ -380,13 +380,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                         WindowAccessManagerImportTagUserGroupFromFileViewModel windowAccessManagerImportTagUserGroupViewModel = new WindowAccessManagerImportTagUserGroupFromFileViewModel(validTagUserGroups, invalidTagUserGroups);
 
-                        if (await axr.ShowDialogAsync(windowAccessManagerImportTagUserGroupViewModel))
+                        if (await _dialogManager.ShowDialogAsync(windowAccessManagerImportTagUserGroupViewModel))
                         {
                             IsBusy = true;
 
                             // create query
                             string SQLCommand_INSERT_TagUserGroup = "BEGIN TRANSACTION;" + validTagUserGroups.Aggregate("", (total, current) => total + TagUserGroupClass.Add(current)) + "END TRANSACTION;";
-                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * axs.CommandTimeout));
+                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
                             if (result2.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
                             {
                                 if (!result2.Timeout)
@@ -394,24 +394,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
                                         ImportTagUserGroupFromXMLGlowState = GlowState.OK;
-                                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Successful, EnumMessageType.Info));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Successful, EnumMessageType.Info));
                                     }
                                     else
                                     {
                                         ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                                     }
                                 }
                                 else
                                 {
                                     ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Timeout, EnumMessageType.Error));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Timeout, EnumMessageType.Error));
                                 }
                             }
                             else
                             {
                                 ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
                             }
 
                             UserGroups = await RefreshUserGroupsTask();
@@ -425,9 +425,9 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 catch (Exception exception)
                 {
                     WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
-                    await axr.ShowDialogAsync(windowMessageBoxViewModel);
+                    await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
                     ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + exception.Message, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + exception.Message, EnumMessageType.Error));
                 }
             }
         }
@@ -461,14 +461,14 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     }
 
                     ExportTagUserGroupToCSVGlowState = GlowState.OK;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToCSV: " + Resources.Successful, EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToCSV: " + Resources.Successful, EnumMessageType.Info));
                 }
                 catch (Exception exception)
                 {
                     WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
-                    await axr.ShowDialogAsync(windowMessageBoxViewModel);
+                    await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
                     ExportTagUserGroupToCSVGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToCSV: " + exception.Message, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToCSV: " + exception.Message, EnumMessageType.Error));
                 }
 
                 IsBusy = false;

@@ -90,7 +90,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     // shown in a message box first. Only after that dialog closes are the glow
                     // state and the error status message set.
                     var viewModel = new WindowMessageBoxViewModel(ex);
-                    await _windowManager.ShowDialogAsync(viewModel);
+                    await _dialogManager.ShowDialogAsync(viewModel);
                     ExportTagUserGroupToXMLGlowState = GlowState.Error;
 
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ExportTagUserGroupToXML: " + ex.Message, EnumMessageType.Error));
@@ -114,7 +114,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var userGroup = new UserGroupClass(-1, null, false);
 
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(userGroup, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if(dialogResult == true)
             {
                 IsBusy = true;
@@ -141,7 +141,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         public async void DeleteUserGroup()
         {
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(_userGroup, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if(dialogResult == true)
             {
                 IsBusy = true;
@@ -178,7 +178,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var userGroup = new UserGroupClass(_userGroup.ID, _userGroup.Name, false);
 
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(userGroup, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -210,7 +210,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(output, GPIOCardsOutput, EnumAddEditDelete.Add, GlobalReader);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -241,7 +241,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(_output, GPIOCardsOutput, EnumAddEditDelete.Delete, GlobalReader);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
 
             if(dialogResult == true)
             {
@@ -284,7 +284,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(output, GPIOCardsOutput, EnumAddEditDelete.Edit, GlobalReader);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -322,7 +322,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -359,7 +359,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(_readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -407,7 +407,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Outputs = await RefreshOutputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -440,7 +440,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var input = new InputClass(-1, null, null, null, false);
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(input, GPIOCardsInput, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -465,7 +465,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             GPIOCardsInput = await RefreshGPIOCardsInputTask();
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(_input, GPIOCardsInput, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -502,7 +502,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             GPIOCardsInput = await RefreshGPIOCardsInputTask();
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(input, GPIOCardsInput, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -534,7 +534,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -560,7 +560,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(_readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -599,7 +599,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -627,7 +627,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPoint = new ReadPointClass(-1, null, 0, false);
 
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(readPoint, _schemaVersion, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -650,7 +650,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         public async void DeleteReadPoint()
         {
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(_readPoint, _schemaVersion, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -686,7 +686,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPoint = new ReadPointClass(_readPoint.ID, _readPoint.Name, _readPoint.TimeToRead, false);
 
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(readPoint, _schemaVersion, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -716,7 +716,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPointAntenna = new ReadPointAntennaClass(-1, null, null, 0);
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Add);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -741,7 +741,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             ReadPoints = await RefreshReadPointsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(_readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -779,7 +779,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPointAntenna = new ReadPointAntennaClass(_readPointAntenna.ID, _readPointAntenna.ReadPoint, _readPointAntenna.AntennaPort, _readPointAntenna.AntennaProperty);
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _windowManager.ShowDialogAsync(viewModel);
+            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
             if (dialogResult == true)
             {
                 IsBusy = true;
@@ -862,7 +862,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             // The confirmation message shows the dates as the user entered them, in their entered
             // zone, not the UTC values that CanDeleteLogByDateTime checks.
             var viewModel = new WindowMessageBoxViewModel(string.Format(Properties.Resources.AreYouSureToDeleteAllLogEntries, _logFromDate.Date.Add(_logFromTime), _logToDate.Date.Add(_logToTime)), null, MessageBoxImage.Question, MessageBoxButton.YesNo);
-            MessageBoxResult result = await _windowManager.ShowDialogAsync(viewModel);
+            MessageBoxResult result = await _dialogManager.ShowDialogAsync(viewModel);
             if (result == MessageBoxResult.Yes)
             {
                 IsBusy = true;
@@ -882,7 +882,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         {
             get
             {
-                return LicenseKeyType == LicenseKeyTypeClass.Farm;
+                return LicenseKeyType == ReaderStartV3LicenseManagement.LicenseKeyType.Farm;
             }
         }
 
@@ -898,7 +898,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         {
             get
             {
-                return LicenseKeyType == LicenseKeyTypeClass.Farm;
+                return LicenseKeyType == ReaderStartV3LicenseManagement.LicenseKeyType.Farm;
             }
         }
 

@@ -324,41 +324,41 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 File.WriteAllBytes(fileName, result.ResultData);
 
                                 BackupDBGlowState = GlowState.OK;
-                                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Successful}", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Successful}", EnumMessageType.Info));
                             }
                             catch (Exception exception)
                             {
                                 WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
-                                await DialogManager.ShowDialogAsync(windowMessageBoxViewModel);
+                                await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
 
                                 BackupDBGlowState = GlowState.Error;
                                 // Failures in this method are posted as Info, unlike RestoreDB and
                                 // the tag commands, which post them as Error.
-                                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {exception.Message}", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {exception.Message}", EnumMessageType.Info));
                             }
                         }
                         else
                         {
                             BackupDBGlowState = GlowState.Error;
-                            await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.NoData}", EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.NoData}", EnumMessageType.Info));
                         }
                     }
                     else
                     {
                         BackupDBGlowState = GlowState.Error;
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Info));
                     }
                 }
                 else
                 {
                     BackupDBGlowState = GlowState.Error;
-                    await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Timeout}", EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {Resources.Timeout}", EnumMessageType.Info));
                 }
             }
             else
             {
                 BackupDBGlowState = GlowState.Error;
-                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Info));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: BackupDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Info));
             }
         }
 
@@ -383,33 +383,33 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                         {
                             RestoreDBGlowState = GlowState.OK;
-                            await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Successful}", EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Successful}", EnumMessageType.Info));
                         }
                         else
                         {
                             RestoreDBGlowState = GlowState.Error;
-                            await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateResultFlag.Translate(result.ResultFlag)}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RestoreDBGlowState = GlowState.Error;
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Timeout}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {Resources.Timeout}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RestoreDBGlowState = GlowState.Error;
-                    await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
                 }
             }
             catch (Exception exception)
             {
                 WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
-                await DialogManager.ShowDialogAsync(windowMessageBoxViewModel);
+                await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
 
                 RestoreDBGlowState = GlowState.Error;
-                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {exception.Message}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RestoreDB: {exception.Message}", EnumMessageType.Error));
             }
         }
 
@@ -426,7 +426,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                     {
                         AddTagUserGroupGlowState = GlowState.OK;
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
@@ -434,19 +434,19 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         // When the reader returns text with a failed result, it is appended after
                         // the translated flag, with trailing NULs removed so the terminator does
                         // not end up in the status line.
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddTagUserGroupGlowState = GlowState.Error;
-                    await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 AddTagUserGroupGlowState = GlowState.Error;
-                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -463,26 +463,26 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.RESULT_FINISHED)
                     {
                         DeleteTagUserGroupGlowState = GlowState.OK;
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteTagUserGroupGlowState = GlowState.Error;
                         // As with add, any reader message is appended to the failure status
                         // without its trailing NULs.
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteTagUserGroupGlowState = GlowState.Error;
-                    await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteTagUserGroupGlowState = GlowState.Error;
-                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteTagUserGroup: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -546,7 +546,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                         // group ID, in that order. Adding or reordering columns
                                         // means changing these offsets together with the column
                                         // check.
-                                        TagUserGroupClass tagUserGroup = new TagUserGroupClass(idKeySchemeTableColumnData, resultDataStringValues[idx + 1], resultDataStringValues[idx + 2], resultDataStringValues[idx + 3]);
+                                        TagUserGroupClass tagUserGroup = new TagUserGroupClass(idKeySchemeTableColumnData, resultDataStringValues[idx + 1], resultDataStringValues[idx + 2], resultDataStringValues[idx + 3], null);
 
                                         // A row is added only if its user group cell parses as an
                                         // integer; otherwise the row is dropped without a message.
@@ -564,38 +564,38 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshTagUserGroupGlowState = GlowState.OK;
-                                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Successful}", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Successful}", EnumMessageType.Info));
                             }
                             else
                             {
                                 // A non-empty result whose header row does not match the expected
                                 // columns is reported as no data rather than as a format error.
                                 RefreshTagUserGroupGlowState = GlowState.Error;
-                                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshTagUserGroupGlowState = GlowState.Error;
-                            await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.NoData}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshTagUserGroupGlowState = GlowState.Error;
-                        await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateResultFlag.Translate(result.ResultFlag)}{(result.ResultData != null ? $": {Encoding.UTF8.GetString(result.ResultData).TrimEnd('\0')}" : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshTagUserGroupGlowState = GlowState.Error;
-                    await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshTagUserGroupGlowState = GlowState.Error;
-                await EventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshTagUserGroups: {TranslateReaderErrorCode.Translate(result.ReaderErrorCode)}", EnumMessageType.Error));
             }
 
             return tagUserGroups;

@@ -40,7 +40,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         EditTagUserGroupGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
@@ -48,19 +48,19 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         // On a failed result flag the reader may return an error text in
                         // ResultData. Its trailing NULs are trimmed before the text is appended to
                         // the status message.
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditTagUserGroupGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 EditTagUserGroupGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditTagUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -80,24 +80,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         AddUserGroupGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         AddUserGroupGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddUserGroupGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 AddUserGroupGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -117,24 +117,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         DeleteUserGroupGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteUserGroupGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteUserGroupGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteUserGroupGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -202,36 +202,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshUserGroupGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.Successful}", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.Successful}", EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshUserGroupGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.NoData}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.NoData}", EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshUserGroupGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.NoData}", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.NoData}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshUserGroupGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshUserGroupGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshUserGroupGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshUserGroups: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
 
             return userGroups;
@@ -253,24 +253,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         EditUserGroupGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         EditUserGroupGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditUserGroupGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 EditUserGroupGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: EditUserGroup: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -290,24 +290,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         AddOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         AddOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 AddOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: AddOutput: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -327,24 +327,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (_appResult.ResultFlag == (tResultFlag)EnumResultFlag.SUCCESS)
                     {
                         DeleteOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Properties.Resources.Successful}", EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: DeleteOutput: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
         }
 
@@ -447,7 +447,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                                 else
                                                 {
                                                     output.Output = output.Card.Outputs?.FirstOrDefault(c => c.Value == _outputNumber) ??
-                                                        new GPIOOutputClass(
+                                                        new Classes.Apps.AccessManager.GPIOOutputClass(
                                                             $"{_outputNumber} (n/a)",
                                                             _outputNumber,
                                                             true);
@@ -482,36 +482,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshOutputGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.Successful}", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.Successful}", EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshOutputGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.NoData}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.NoData}", EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshOutputGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.NoData}", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.NoData}", EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Helper.TranslateResultFlag.Translate(_appResult.ResultFlag)}{(_appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(_appResult.ResultData).TrimEnd((char)0) : null)}", EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.Timeout}", EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Properties.Resources.Timeout}", EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Name}: RefreshOutputs: {Helper.TranslateReaderErrorCode.Translate(_appResult.ReaderErrorCode)}", EnumMessageType.Error));
             }
 
             return outputs;

@@ -39,7 +39,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         EditOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
@@ -48,19 +48,19 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         // '\0' bytes are trimmed and the text is appended after the translated
                         // flag. A null ResultData adds nothing, because concatenating null gives
                         // an empty string.
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 EditOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -77,24 +77,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         AddReadPointUserGroupOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         AddReadPointUserGroupOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddReadPointUserGroupOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 AddReadPointUserGroupOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -110,24 +110,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         DeleteReadPointUserGroupOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteReadPointUserGroupOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -193,13 +193,13 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                             // named "<id> (n/a)" is created, so rules that point
                                             // to deleted or unknown entries stay visible. The user
                                             // group and output ids below follow the same rule.
-                                            readPointUserGroupOutput.ReadPoint = readPoints.FirstOrDefault((ReadPointClass c) => c.ID == idReadPoint) ?? new ReadPointClass(idReadPoint, $"{idReadPoint} (n/a)", isDeactivated: true);
+                                            readPointUserGroupOutput.ReadPoint = readPoints.FirstOrDefault((ReadPointClass c) => c.ID == idReadPoint) ?? new ReadPointClass(idReadPoint, $"{idReadPoint} (n/a)", faulty: true);
                                             if (int.TryParse(result[row + 2], out int idUserGroup))
                                             {
-                                                readPointUserGroupOutput.UserGroup = userGroups.FirstOrDefault((UserGroupClass c) => c.ID == idUserGroup) ?? new UserGroupClass(idUserGroup, $"{idUserGroup} (n/a)", isDeactivated: true);
+                                                readPointUserGroupOutput.UserGroup = userGroups.FirstOrDefault((UserGroupClass c) => c.ID == idUserGroup) ?? new UserGroupClass(idUserGroup, $"{idUserGroup} (n/a)", faulty: true);
                                                 if (int.TryParse(result[row + 3], out int idOutput))
                                                 {
-                                                    readPointUserGroupOutput.Output = outputs.FirstOrDefault((OutputClass c) => c.ID == idOutput) ?? new OutputClass(idOutput, $"{idOutput} (n/a)", isDeactivated: true);
+                                                    readPointUserGroupOutput.Output = outputs.FirstOrDefault((OutputClass c) => c.ID == idOutput) ?? new OutputClass(idOutput, $"{idOutput} (n/a)", faulty: true);
                                                     readPointUserGroupOutputs.Add(readPointUserGroupOutput);
                                                 }
                                             }
@@ -207,36 +207,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
                                 RefreshReadPointUserGroupOutputGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshReadPointUserGroupOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
             // This list has entries only when the reader reply was parsed. Callers cannot tell an
             // empty table from a failure by the return value alone.
@@ -255,24 +255,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         EditReadPointUserGroupOutputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         EditReadPointUserGroupOutputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditReadPointUserGroupOutputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 EditReadPointUserGroupOutputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "EditReadPointUserGroupOutput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -288,24 +288,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         AddInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         AddInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 AddInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "AddInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -321,24 +321,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResultClass.ResultFlag == RRU4DotNet.tResultFlag.PM_resultFlag_NoErrors)
                     {
                         DeleteInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "DeleteInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
         }
 
@@ -380,7 +380,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                         // The name cell is used as received. Only the id, card
                                         // number and input number must parse as int; a row where
                                         // any of these fails is dropped without any message.
-                                        InputClass input = new InputClass(id, result[row + 1], isDeactivated: false);
+                                        InputClass input = new InputClass(id, result[row + 1], faulty: false);
                                         if (int.TryParse(result[row + 2], out int cardNumber))
                                         {
                                             // A card number not in GPIOCardsInput gets a
@@ -388,49 +388,49 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                             // Its Inputs is therefore null, which the next lookup
                                             // handles with ?. so that the input also falls back to
                                             // a placeholder.
-                                            input.Card = GPIOCardsInput.FirstOrDefault((GPIOCardClass c) => c.CardNumber == cardNumber) ?? new GPIOCardClass($"{cardNumber} (n/a)", cardNumber, null, null, isDeactivated: true);
+                                            input.Card = GPIOCardsInput.FirstOrDefault((GPIOCardClass c) => c.CardNumber == cardNumber) ?? new GPIOCardClass($"{cardNumber} (n/a)", cardNumber, null, null, faulty: true);
                                             if (int.TryParse(result[row + 3], out int inputNumber))
                                             {
                                                 // The input is matched by its value within the
                                                 // chosen card only. The same input number on another
                                                 // card does not match.
-                                                input.Input = input.Card.Inputs?.FirstOrDefault((IKeyValue c) => c.Value == inputNumber) ?? new GPIOInputClasss($"{inputNumber} (n/a)", inputNumber, isDeactivated: true);
+                                                input.Input = input.Card.Inputs?.FirstOrDefault((IKeyValue c) => c.Value == inputNumber) ?? new GPIOInputClasss($"{inputNumber} (n/a)", inputNumber, faulty: true);
                                                 inputs.Add(input);
                                             }
                                         }
                                     }
                                 }
                                 RefreshInputGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Successful, EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshInputGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshInputGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateResultFlag.Translate(appResultClass.ResultFlag) + ((appResultClass.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResultClass.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(base.Name + ": " + "RefreshInput" + ": " + TranslateReaderErrorCode.Translate(appResultClass.ReaderErrorCode), EnumMessageType.Error));
             }
             return inputs;
         }

@@ -46,7 +46,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         EditInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
@@ -54,19 +54,19 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         // When the reader returns a non-success flag, any payload it sends is
                         // decoded as UTF-8 text and added to the message. Trailing NULs are
                         // trimmed so the terminator does not appear in the status text.
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 EditInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -85,24 +85,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         AddReadPointInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         AddReadPointInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddReadPointInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 AddReadPointInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -121,24 +121,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         DeleteReadPointInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteReadPointInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteReadPointInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteReadPointInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -220,38 +220,38 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshReadPointInputGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshReadPointInputGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshReadPointInputGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshReadPointInputGlowState = GlowState.Error;
 
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshReadPointInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshReadPointInputGlowState = GlowState.Error;
 
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
 
             return readPointInputs;
@@ -271,24 +271,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         EditReadPointInputGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         EditReadPointInputGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditReadPointInputGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 EditReadPointInputGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPointInput: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -306,24 +306,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         AddReadPointGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         AddReadPointGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddReadPointGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 AddReadPointGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": AddReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -341,24 +341,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         DeleteReadPointGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteReadPointGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteReadPointGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteReadPointGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": DeleteReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 
@@ -410,38 +410,38 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshReadPointGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshReadPointGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshReadPointGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.NoData, EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshReadPointGlowState = GlowState.Error;
 
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshReadPointGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshReadPointGlowState = GlowState.Error;
 
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": RefreshReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
 
             return readPoints;
@@ -461,24 +461,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (result.ResultFlag == tResultFlag.STATUS_SUCCESS)
                     {
                         EditReadPointGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Successful, EnumMessageType.Info));
                     }
                     else
                     {
                         EditReadPointGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ResultFlag.Translate() + (result.ResultData != null ? ": " + Encoding.UTF8.GetString(result.ResultData).TrimEnd(new[] { '\0' }) : null), EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditReadPointGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + Properties.Resources.Timeout, EnumMessageType.Error));
                 }
             }
             else
             {
                 EditReadPointGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": EditReadPoint: " + result.ReaderErrorCode.Translate(), EnumMessageType.Error));
             }
         }
 

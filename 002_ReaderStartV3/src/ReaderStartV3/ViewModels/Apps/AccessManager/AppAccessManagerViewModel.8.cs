@@ -30,7 +30,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
                         AddReadPointAntennaGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
                     {
@@ -38,19 +38,19 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         // On a rejected command, any text the reader sent back is appended after
                         // the translated flag, with its trailing NULs trimmed. With no data the
                         // suffix is null and string.Format prints nothing for it.
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     AddReadPointAntennaGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 AddReadPointAntennaGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: AddReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
         }
 
@@ -67,24 +67,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
                         DeleteReadPointAntennaGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteReadPointAntennaGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteReadPointAntennaGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteReadPointAntennaGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
         }
 
@@ -161,36 +161,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 }
 
                                 RefreshReadPointAntennaGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                             }
                             else
                             {
                                 RefreshReadPointAntennaGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             RefreshReadPointAntennaGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         RefreshReadPointAntennaGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     RefreshReadPointAntennaGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 RefreshReadPointAntennaGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: RefreshReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
 
             return readPointAntennas;
@@ -206,24 +206,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
                         EditReadPointAntennaGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
                     {
                         EditReadPointAntennaGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     EditReadPointAntennaGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 EditReadPointAntennaGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: EditReadPointAntenna: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
         }
 
@@ -247,24 +247,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                         if (appResult.ResultData?.Length > 0)
                         {
                             sqliteVersion = Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0');
-                            await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                         }
                         else
-                            await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteVersion: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
 
             SQLiteVersion = sqliteVersion;
@@ -305,26 +305,26 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     sqliteDateTime = sqliteDateTime.ToLocalTime();
                             }
                             else
-                                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                         }
                         else
                         {
-                            await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                         }
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetSQLiteDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
 
             SQLiteDateTime = sqliteDateTime;
@@ -394,36 +394,36 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     }
                                 }
                                 GetLogByDateTimeGlowState = GlowState.OK;
-                                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                             }
                             else
                             {
                                 GetLogByDateTimeGlowState = GlowState.Error;
-                                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             GetLogByDateTimeGlowState = GlowState.Error;
-                            await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.NoData), Classes.EnumMessageType.Error));
                         }
                     }
                     else
                     {
                         GetLogByDateTimeGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}{2}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag), appResult.ResultData != null ? ": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0') : null), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     GetLogByDateTimeGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 GetLogByDateTimeGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: GetLogByDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
 
             Logs = logs;
@@ -458,24 +458,24 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     if (appResult.ResultFlag == tResultFlag.RF_ACK)
                     {
                         DeleteLogByDateTimeGlowState = GlowState.OK;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Properties.Resources.Successful), Classes.EnumMessageType.Info));
                     }
                     else
                     {
                         DeleteLogByDateTimeGlowState = GlowState.Error;
-                        await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Helper.TranslateResultFlag.Translate(appResult.ResultFlag)), Classes.EnumMessageType.Error));
                     }
                 }
                 else
                 {
                     DeleteLogByDateTimeGlowState = GlowState.Error;
-                    await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Properties.Resources.Timeout), Classes.EnumMessageType.Error));
                 }
             }
             else
             {
                 DeleteLogByDateTimeGlowState = GlowState.Error;
-                await axq.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new Classes.StatusDataClass(string.Format("{0}: DeleteLogByDateTime: {1}", Name, Helper.TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode)), Classes.EnumMessageType.Error));
             }
 
             // The log list is reloaded after every delete attempt, whether it succeeded or not, so

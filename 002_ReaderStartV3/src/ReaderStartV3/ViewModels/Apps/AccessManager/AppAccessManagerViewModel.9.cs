@@ -55,7 +55,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     LogSaveToCSVGlowState = GlowState.OK;
 
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
 
                     windowMessageBoxViewModel = new WindowMessageBoxViewModel(Resources.SaveToFile + ": " + Resources.Successful);
                 }
@@ -63,12 +63,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     LogSaveToCSVGlowState = GlowState.Error;
 
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(exception.Message, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(exception.Message, EnumMessageType.Error));
 
                     windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
                 }
 
-                await axr.ShowDialogAsync(windowMessageBoxViewModel);
+                await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
             }
         }
 
@@ -108,7 +108,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                     LogSaveToXMLGlowState = GlowState.OK;
 
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Resources.SaveToFile + ": " + Resources.Successful, EnumMessageType.Info));
 
                     windowMessageBoxViewModel = new WindowMessageBoxViewModel(Resources.SaveToFile + ": " + Resources.Successful);
                 }
@@ -116,12 +116,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     LogSaveToXMLGlowState = GlowState.Error;
 
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(ex.Message, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(ex.Message, EnumMessageType.Error));
 
                     windowMessageBoxViewModel = new WindowMessageBoxViewModel(ex);
                 }
 
-                await axr.ShowDialogAsync(windowMessageBoxViewModel);
+                await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
             }
         }
 
@@ -142,34 +142,34 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             // Only the first byte is read. Any nonzero value is true.
                             logEnabled = BitConverter.ToBoolean(appResult.ResultData, 0);
 
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
 
                             GetLogEnabledGlowState = GlowState.OK;
                         }
                         else
                         {
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.NoData, EnumMessageType.Error));
 
                             GetLogEnabledGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                         GetLogEnabledGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                     GetLogEnabledGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogEnabled) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                 GetLogEnabledGlowState = GlowState.Error;
             }
@@ -194,27 +194,27 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                     {
                         if (appResult.ResultFlag == tResultFlag.FLAG_SUCCESS)
                         {
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + Resources.Successful, EnumMessageType.Info));
 
                             SetLogEnabledGlowState = GlowState.OK;
                         }
                         else
                         {
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                             SetLogEnabledGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + Resources.Timeout, EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                         SetLogEnabledGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogEnabled) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                     SetLogEnabledGlowState = GlowState.Error;
                 }
@@ -300,34 +300,34 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             LogDelay = logDelay;
 
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
 
                             GetLogDelayGlowState = GlowState.OK;
                         }
                         else
                         {
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.NoData, EnumMessageType.Error));
 
                             GetLogDelayGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                         GetLogDelayGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                     GetLogDelayGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelay) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                 GetLogDelayGlowState = GlowState.Error;
             }
@@ -353,27 +353,27 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.FLAG_SUCCESS)
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + Resources.Successful, EnumMessageType.Info));
 
                         SetLogDelayGlowState = GlowState.OK;
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                         SetLogDelayGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                     SetLogDelayGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelay) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                 SetLogDelayGlowState = GlowState.Error;
             }
@@ -403,34 +403,34 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             // null, yet it is still reported as success.
                             LogDelayMode = LogDelayModeClass.LogDelayModes.FirstOrDefault(c => (uint)c.Value == logDelayMode);
 
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
 
                             GetLogDelayModeGlowState = GlowState.OK;
                         }
                         else
                         {
-                            await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.NoData, EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.NoData, EnumMessageType.Error));
 
                             GetLogDelayModeGlowState = GlowState.Error;
                         }
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                         GetLogDelayModeGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                     GetLogDelayModeGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(GetLogDelayMode) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                 GetLogDelayModeGlowState = GlowState.Error;
             }
@@ -456,27 +456,27 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     if (appResult.ResultFlag == tResultFlag.FLAG_SUCCESS)
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + Resources.Successful, EnumMessageType.Info));
 
                         SetLogDelayModeGlowState = GlowState.OK;
                     }
                     else
                     {
-                        await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
+                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + TranslateResultFlag.Translate(appResult.ResultFlag), EnumMessageType.Error));
 
                         SetLogDelayModeGlowState = GlowState.Error;
                     }
                 }
                 else
                 {
-                    await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + Resources.Timeout, EnumMessageType.Error));
+                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + Resources.Timeout, EnumMessageType.Error));
 
                     SetLogDelayModeGlowState = GlowState.Error;
                 }
             }
             else
             {
-                await axq.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + nameof(SetLogDelayMode) + ": " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
 
                 SetLogDelayModeGlowState = GlowState.Error;
             }
@@ -535,7 +535,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         {
             // The subscription is made on every activation and removed in DoOnDeactivate, so
             // messages arrive only while this screen is active.
-            axq.SubscribeOnUIThread(this);
+            _eventAggregator.SubscribeOnUIThread(this);
 
             // Reader data is refreshed on activation only when IsAlive is true; otherwise only the
             // subscription is made.
@@ -560,7 +560,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
         public override Task DoOnDeactivate()
         {
-            axq.Unsubscribe(this);
+            _eventAggregator.Unsubscribe(this);
 
             return base.DoOnDeactivate();
         }

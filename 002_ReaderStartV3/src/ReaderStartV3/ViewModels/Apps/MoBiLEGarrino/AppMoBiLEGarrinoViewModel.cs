@@ -553,7 +553,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                                             // example, "AB" is stored as "4142". Unlike import, an
                                             // entry with an empty or missing ID is not skipped
                                             // here.
-                                            DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(HexToByteList(device.SelectSingleNode(Strings.ID)?.InnerText).ToArray()), 0x00_00_00_FF, 500);
+                                            DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(device.SelectSingleNode(Strings.ID)?.InnerText).ToArray()), 0x00_00_00_FF, 500);
                                             if (uint.TryParse(device.SelectSingleNode(Strings.Color)?.InnerText, System.Globalization.NumberStyles.HexNumber,
                                                 System.Globalization.CultureInfo.InvariantCulture, out uint colorValue))
                                                 newDevice.ColorValue = colorValue;
@@ -715,7 +715,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                             // Device entries with an empty or missing ID are skipped on import.
                             if ((text?.Length ?? 0) > 0)
                             {
-                                DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(HexToByteList(text).ToArray()), 0x00_00_00_FF, 500);
+                                DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(text).ToArray()), 0x00_00_00_FF, 500);
                                 if (uint.TryParse(device.SelectSingleNode(Strings.Color)?.InnerText, System.Globalization.NumberStyles.HexNumber,
                                     System.Globalization.CultureInfo.InvariantCulture, out uint colorValue))
                                     newDevice.ColorValue = colorValue;
