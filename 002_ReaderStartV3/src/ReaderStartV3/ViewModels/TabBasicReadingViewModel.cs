@@ -838,7 +838,7 @@ namespace ReaderStartV3.ViewModels
             var fileName = $"LogTagRead{(string.IsNullOrWhiteSpace(GlobalReader.SerialNumber) ? string.Empty : "_" + GlobalReader.SerialNumber)}.csv".ReplaceInvalidChars('_');
             // Uses the configured log folder, or the application root when none is set.
             var completeFileName = Path.Combine(ApplicationSettings.PathToLogFile ?? GlobalStrings.Paths.Root!, fileName);
-            var e = FileHandling.ExecuteFile(completeFileName, false, false);
+            var e = FileHandling.ExecuteFile(completeFileName);
             if (e != null)
             {
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(e.Message, EnumMessageType.Error));

@@ -70,7 +70,7 @@ namespace ReaderStartV3.ViewModels
             // port's query fails, that port shows the last value a previous port read
             // successfully. If port 1 fails, it shows 0.
             byte globalMaxERPPower = 0;
-            ushort globalAntennaGain = 0;
+            sbyte globalAntennaGain = 0;
             ushort globalCableLoss = 0;
 
             List<TabExpertSettings1PortClass> ports = new List<TabExpertSettings1PortClass>();
@@ -282,7 +282,7 @@ namespace ReaderStartV3.ViewModels
                             // An antenna port value not found in AntennaPorts1To4Off is shown as
                             // off rather than dropped, so the step keeps its exposure time.
                             data[i] = (taskResultGetPortMultiplexSequenceAndExposureTime.ResultData.PortMultiplexAndExposureTimeList[i].uwExposureTime,
-                                (AntennaPortClass.AntennaPorts1To4Off.FirstOrDefault(port => port.AntennaPort == taskResultGetPortMultiplexSequenceAndExposureTime.ResultData.PortMultiplexAndExposureTimeList[i].eAntennaPort) ?? AntennaPortClass.AntennaPortOff));
+                                (AntennaPortClass.AntennaPorts1To4Off.FirstOrDefault(port => port.Port > 0 && (tAntennaPortMask)(1 << (port.Port - 1)) == taskResultGetPortMultiplexSequenceAndExposureTime.ResultData.PortMultiplexAndExposureTimeList[i].eAntennaPort) ?? AntennaPortClass.AntennaPortOff));
                         }
                     }
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"GetPortMultiplexSequenceAndExposureTime: {Resources.Successful}", EnumMessageType.Info));
@@ -451,14 +451,14 @@ namespace ReaderStartV3.ViewModels
                 // here, not ResultFlag.
                 if ((taskResultGetCommunicationStandard.ReaderErrorCode == tReaderErrorCode.OKAY) && !taskResultGetCommunicationStandard.Timeout)
                 {
-                    temp = CommunicationStandards.FirstOrDefault(standard => standard.CommunicationStandard == taskResultGetCommunicationStandard.ResultData.CommunicationStandard);
+                    temp = CommunicationStandards.FirstOrDefault(standard => standard.Value == (CommunicationStandardClass.EnumCommunicationStandard)taskResultGetCommunicationStandard.ResultData.CommunicationStandard);
 
                     // A standard the reader reports but the list does not know is added under an
                     // Unknown label with its byte value, for example "Unknown (9)". This keeps the
                     // selection in the combo box's items.
                     if (temp == null)
                     {
-                        temp = new CommunicationStandardClass(taskResultGetCommunicationStandard.ResultData.CommunicationStandard, $"{Resources.Unknown} ({(byte)taskResultGetCommunicationStandard.ResultData.CommunicationStandard})", null, null);
+                        temp = new CommunicationStandardClass((CommunicationStandardClass.EnumCommunicationStandard)taskResultGetCommunicationStandard.ResultData.CommunicationStandard, $"{Resources.Unknown} ({(byte)taskResultGetCommunicationStandard.ResultData.CommunicationStandard})", null, null);
                         CommunicationStandards.Add(temp);
                     }
 
@@ -523,7 +523,7 @@ namespace ReaderStartV3.ViewModels
                     // Looked up in the list just loaded, so this must run after the profile list
                     // step. On a failed list read, every active profile ends up as an unknown
                     // entry.
-                    temp = CommunicationProfiles.FirstOrDefault(profile => profile.ProfileNumber == taskResultGetProfile.ResultData.ProfileNumber);
+                    temp = CommunicationProfiles.FirstOrDefault(profile => profile.Value == taskResultGetProfile.ResultData.ProfileNumber);
 
                     if (temp == null)
                     {
@@ -660,7 +660,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     // The raw value is cast to EnumInitialQ before comparing. A value with no enum
                     // member still casts, finds no match, and is added as unknown below.
-                    temp = InitialQs.FirstOrDefault(initialQ => initialQ.InitialQEnum == (EnumInitialQ)taskResultGetInitialQ.ResultData.InitialQ);
+                    temp = InitialQs.FirstOrDefault(initialQ => initialQ.Value == (EnumInitialQ)taskResultGetInitialQ.ResultData.InitialQ);
                     if (temp == null)
                     {
                         temp = new InitialQClass((EnumInitialQ)taskResultGetInitialQ.ResultData.InitialQ, $"{Resources.Unknown} ({taskResultGetInitialQ.ResultData.InitialQ})");
@@ -705,21 +705,21 @@ namespace ReaderStartV3.ViewModels
                 {
                     // Sel, Session and Target are each matched on their own. An unknown value in
                     // one of them gets its own labelled entry and does not affect the other two.
-                    tempSel = Sels.FirstOrDefault(sel => sel.SelEnum == (SelectClass.EnumSelect)taskResultGetSelSessionAndTarget.ResultData.Sel);
+                    tempSel = Sels.FirstOrDefault(sel => sel.Value == (SelectClass.EnumSelect)taskResultGetSelSessionAndTarget.ResultData.Sel);
                     if (tempSel == null)
                     {
                         tempSel = new SelectClass((SelectClass.EnumSelect)taskResultGetSelSessionAndTarget.ResultData.Sel, $"{Resources.Unknown} ({taskResultGetSelSessionAndTarget.ResultData.Sel})");
                         Sels.Add(tempSel);
                     }
 
-                    tempSession = Sessions.FirstOrDefault(session => session.SessionEnum == (SessionClass.EnumSession)taskResultGetSelSessionAndTarget.ResultData.Session);
+                    tempSession = Sessions.FirstOrDefault(session => session.Value == (SessionClass.EnumSession)taskResultGetSelSessionAndTarget.ResultData.Session);
                     if (tempSession == null)
                     {
                         tempSession = new SessionClass((SessionClass.EnumSession)taskResultGetSelSessionAndTarget.ResultData.Session, $"{Resources.Unknown} ({taskResultGetSelSessionAndTarget.ResultData.Session})");
                         Sessions.Add(tempSession);
                     }
 
-                    tempTarget = Targets.FirstOrDefault(target => target.TargetEnum == (TargetClass.EnumTarget)taskResultGetSelSessionAndTarget.ResultData.Target);
+                    tempTarget = Targets.FirstOrDefault(target => target.Value == (TargetClass.EnumTarget)taskResultGetSelSessionAndTarget.ResultData.Target);
                     if (tempTarget == null)
                     {
                         tempTarget = new TargetClass((TargetClass.EnumTarget)taskResultGetSelSessionAndTarget.ResultData.Target, $"{Resources.Unknown} ({taskResultGetSelSessionAndTarget.ResultData.Target})");
@@ -755,6 +755,165 @@ namespace ReaderStartV3.ViewModels
             // anywhere turns it off.
             GetConfigurationGlowState = (!timeoutOrErrorOccurred) ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
             #endregion
+        }
+
+        /// <summary>
+        /// Writes back what GetConfigurationTask reads, in the same order: per port ERP power
+        /// (0 for an unselected port), cable loss and antenna gain, the multiplex sequence, the
+        /// cutoff times, standard, profile, the ETSI and Vietnam channel masks, InitialQ and
+        /// Sel/Session/Target. Each step publishes its own status message and one failed step
+        /// never stops the steps after it. Only when every step succeeded is the active parameter
+        /// set saved.
+        /// </summary>
+        public async Task SetConfigurationTask()
+        {
+            bool ok = true;
+
+            #region Set Output Power and Configuration
+            foreach (var port in Ports?.Where(c => c != null) ?? Enumerable.Empty<TabExpertSettings1PortClass>())
+            {
+                // Power values go back in quarter steps, truncated like the setters do: 20.75 dBm
+                // becomes 83.
+                var taskResultSetERPPower = await ReaderFunctions.SetERPPowerTask(port.PortNumber, port.PortSelected ? (byte)(4d * port.ERPPowerUI) : (byte)0);
+                bool portOk = await PublishSetResultTask($"SetERPPower({port.PortNumber})", taskResultSetERPPower.ReaderErrorCode, taskResultSetERPPower.Timeout, taskResultSetERPPower.ResultData.ResultFlag);
+
+                var taskResultSetCableLossAndAntennaGain = await ReaderFunctions.SetCableLossAndAntennaGainTask(port.PortNumber, (byte)(4d * port.CableLossUI.GetValueOrDefault()), (sbyte)(4d * port.AntennaGainUI.GetValueOrDefault()));
+                portOk &= await PublishSetResultTask($"SetCableLossAndAntennaGain({port.PortNumber})", taskResultSetCableLossAndAntennaGain.ReaderErrorCode, taskResultSetCableLossAndAntennaGain.Timeout, taskResultSetCableLossAndAntennaGain.ResultData.ResultFlag);
+
+                port.PortGlowState = portOk ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
+                ok &= portOk;
+            }
+            #endregion
+
+            #region Set PortMultiplex Sequence And Exposure Time
+            {
+                // The sequence ends at the first empty or off slot. Each port goes out as its bit
+                // of the antenna port mask, port 3 as ap3.
+                var portMultiplexAndExposureTimeList = new List<tPortMultiplexAndExposureTimeListEntry>();
+                foreach (var (portMultiplex, exposureTime) in new[]
+                {
+                    (_portMultiplex0, _portMultiplexExposureTime0), (_portMultiplex1, _portMultiplexExposureTime1),
+                    (_portMultiplex2, _portMultiplexExposureTime2), (_portMultiplex3, _portMultiplexExposureTime3),
+                    (_portMultiplex4, _portMultiplexExposureTime4), (_portMultiplex5, _portMultiplexExposureTime5),
+                    (_portMultiplex6, _portMultiplexExposureTime6), (_portMultiplex7, _portMultiplexExposureTime7),
+                })
+                {
+                    if (portMultiplex == null || portMultiplex.Port <= 0)
+                    {
+                        break;
+                    }
+                    portMultiplexAndExposureTimeList.Add(new tPortMultiplexAndExposureTimeListEntry { eAntennaPort = (tAntennaPortMask)(1 << (portMultiplex.Port - 1)), uwExposureTime = exposureTime });
+                }
+
+                var taskResultSetPortMultiplexSequenceAndExposureTime = await ReaderFunctions.SetPortMultiplexSequenceAndExposureTimeTask(portMultiplexAndExposureTimeList.ToArray());
+                ok &= await PublishSetResultTask("SetPortMultiplexSequenceAndExposureTime", taskResultSetPortMultiplexSequenceAndExposureTime.ReaderErrorCode, taskResultSetPortMultiplexSequenceAndExposureTime.Timeout, taskResultSetPortMultiplexSequenceAndExposureTime.ResultData.ResultFlag);
+            }
+            #endregion
+
+            #region Set Cutoff Time Port
+            foreach (var (configID, cutoffTime) in new[]
+            {
+                (tConfigId.Antenna1_3_Sorting_CutoffTimePort1, _cutoffTimePort1),
+                (tConfigId.Antenna1_3_Sorting_CutoffTimePort2, _cutoffTimePort2),
+                (tConfigId.Antenna1_3_Sorting_CutoffTimePort3, _cutoffTimePort3),
+                (tConfigId.Antenna1_3_Sorting_CutoffTimePort4, _cutoffTimePort4),
+            })
+            {
+                ok &= await SetParameterByConfigIDTask(configID, cutoffTime);
+            }
+            #endregion
+
+            #region Communication Standard and Profile
+            {
+                var taskResultSetCommunicationStandard = await ReaderFunctions.SetCommunicationStandardTask((tCommunicationStandard)_communicationStandard.Value);
+                ok &= await PublishSetResultTask($"SetCommunicationStandard({_communicationStandard.Value})", taskResultSetCommunicationStandard.ReaderErrorCode, taskResultSetCommunicationStandard.Timeout, taskResultSetCommunicationStandard.ResultData.ResultFlag);
+
+                var taskResultSetProfile = await ReaderFunctions.SetProfileTask(_communicationProfile.Value);
+                ok &= await PublishSetResultTask($"SetProfile({_communicationProfile.Value})", taskResultSetProfile.ReaderErrorCode, taskResultSetProfile.Timeout, taskResultSetProfile.ResultData.ResultFlag);
+            }
+            #endregion
+
+            #region ETSI and Vietnam
+            // A mask is written only when all its check boxes are determined; null stands for a
+            // failed read, and writing it as 0 would switch every channel off. The bits are the
+            // ones GetConfigurationTask reads.
+            if (_etsiChannel4Selected.HasValue && _etsiChannel7Selected.HasValue && _etsiChannel10Selected.HasValue && _etsiChannel13Selected.HasValue)
+            {
+                uint etsiChannels = (_etsiChannel4Selected.Value ? 0x00000008u : 0u)
+                                  | (_etsiChannel7Selected.Value ? 0x00000040u : 0u)
+                                  | (_etsiChannel10Selected.Value ? 0x00000200u : 0u)
+                                  | (_etsiChannel13Selected.Value ? 0x00001000u : 0u);
+                ok &= await SetParameterByConfigIDTask(tConfigId.CSP1_ETSI_RegulationChannel, etsiChannels);
+            }
+
+            if (GlobalReader.FirmwareVersion.GreaterEqual_3_11_2 &&
+                _vietnamChannel1Selected.HasValue && _vietnamChannel2Selected.HasValue && _vietnamChannel3Selected.HasValue &&
+                _vietnamChannel4Selected.HasValue && _vietnamChannel5Selected.HasValue && _vietnamChannel6Selected.HasValue)
+            {
+                uint vietnamChannels = (_vietnamChannel1Selected.Value ? 0x00000001u : 0u)
+                                     | (_vietnamChannel2Selected.Value ? 0x00000002u : 0u)
+                                     | (_vietnamChannel3Selected.Value ? 0x00000004u : 0u)
+                                     | (_vietnamChannel4Selected.Value ? 0x00000008u : 0u)
+                                     | (_vietnamChannel5Selected.Value ? 0x00000010u : 0u)
+                                     | (_vietnamChannel6Selected.Value ? 0x00000020u : 0u);
+                ok &= await SetParameterByConfigIDTask(tConfigId.CSP1_Vietnam_RegulationChannel, vietnamChannels);
+            }
+            #endregion
+
+            #region Set InitialQ, Sel, Session And Target
+            {
+                var taskResultSetInitialQ = await ReaderFunctions.SetInitialQTask((byte)_initialQ.Value);
+                ok &= await PublishSetResultTask($"SetInitialQ({(byte)_initialQ.Value})", taskResultSetInitialQ.ReaderErrorCode, taskResultSetInitialQ.Timeout, taskResultSetInitialQ.ResultData.ResultFlag);
+
+                var taskResultSetSelSessionAndTarget = await ReaderFunctions.SetSelSessionAndTargetTask((byte)_sel.Value, (byte)_session.Value, (byte)_target.Value);
+                ok &= await PublishSetResultTask($"SetSelSessionAndTarget({(byte)_sel.Value}, {(byte)_session.Value}, {(byte)_target.Value})", taskResultSetSelSessionAndTarget.ReaderErrorCode, taskResultSetSelSessionAndTarget.Timeout, taskResultSetSelSessionAndTarget.ResultData.ResultFlag);
+            }
+            #endregion
+
+            #region Save Active Parameter Set
+            // Saved to the non-volatile memory only after every step was accepted, as the other
+            // tabs do after their writes.
+            if (ok)
+            {
+                var taskResultSaveActiveParameterSet = await ReaderFunctions.SaveActiveParameterSetTask();
+                ok = await PublishSetResultTask("SaveActiveParameterSet", taskResultSaveActiveParameterSet.ReaderErrorCode, taskResultSaveActiveParameterSet.Timeout, taskResultSaveActiveParameterSet.ResultData.ResultFlag);
+            }
+            #endregion
+
+            SetConfigurationGlowState = ok ? Glow.State.GlowState.OK : Glow.State.GlowState.Error;
+        }
+        #endregion
+
+        #region Private
+        private async Task<bool> SetParameterByConfigIDTask(tConfigId configID, uint value)
+        {
+            var taskResultSetParameterByConfigID = await ReaderFunctions.SetParameterByConfigIDTask(configID, value);
+            return await PublishSetResultTask($"SetParameterByConfigID({configID}, {value})", taskResultSetParameterByConfigID.ReaderErrorCode, taskResultSetParameterByConfigID.Timeout, taskResultSetParameterByConfigID.ResultData.ResultFlag);
+        }
+
+        /// <summary>
+        /// Publishes the outcome of one write step, checked in the order error code, timeout,
+        /// result flag, and tells whether the step succeeded.
+        /// </summary>
+        private async Task<bool> PublishSetResultTask(string command, tReaderErrorCode readerErrorCode, bool timeout, tResultFlag resultFlag)
+        {
+            if (readerErrorCode != tReaderErrorCode.OKAY)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{command}: {TranslateReaderErrorCode.Translate(readerErrorCode)}", EnumMessageType.Error));
+                return false;
+            }
+            if (timeout)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{command}: {Resources.Timeout}", EnumMessageType.Error));
+                return false;
+            }
+            if (resultFlag != tResultFlag.OKAY)
+            {
+                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{command}: {TranslateResultFlag.Translate(resultFlag)}", EnumMessageType.Error));
+                return false;
+            }
+            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{command}: {Resources.Successful}", EnumMessageType.Info));
+            return true;
         }
         #endregion
         #endregion

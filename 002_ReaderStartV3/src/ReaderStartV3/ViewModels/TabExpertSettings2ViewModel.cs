@@ -497,7 +497,7 @@ namespace ReaderStartV3.ViewModels
 
                 await SetSelectFilterDataTask((byte)selectFilter,
                     _selectFilterOn ? tOnOffFlag.On : tOnOffFlag.Off,
-                    (byte)selectTargetClass.Value, (byte)selectActionClass.Value, selectMemoryBankClass.Value,
+                    (byte)selectTargetClass.Value, (byte)selectActionClass.Value, (tTagMemoryBank)selectMemoryBankClass.Value,
                     _selectBitPointer, _selectMaskLength, [.. _selectMaskData]);
 
                 // This reads the filter back after writing it, so the page shows what the reader

@@ -32,8 +32,8 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
             }
         }
         /// <summary>
-        /// Starts true, but the constructor writes _id directly, so an existing non-blank ID still
-        /// blocks OK until ID is set through the property.
+        /// Starts true; the constructor sets it from the ID it is given, so an existing non-blank
+        /// ID (the default entry's fixed one included) does not block OK.
         /// </summary>
         private bool _idHasError = true;
         public bool IDHasError
@@ -74,6 +74,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
             GlobalReader = globalReader;
             _device = device;
             _id = device.ID;
+            _idHasError = string.IsNullOrWhiteSpace(_id);
             _time = device.Time;
             // ColorValue holds 0xRRGGBB; 0x336699 gives R 0x33, G 0x66, B 0x99. Any top byte is
             // ignored.
