@@ -1,6 +1,7 @@
 // Stand-in for the WPF part of Caliburn.Micro (own code, not the real library): the Message.Attach attached property.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -8,18 +9,21 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 
 namespace Caliburn.Micro
 {
-    /// <summary><c>"Method"</c> or <c>"[Event Name] = [Action Method]"</c>, ';'-separated: the event calls the public
-    /// parameterless method on the element's DataContext; its bool <c>CanMethod</c> property drives IsEnabled.</summary>
+    /// <summary><c>"Method(args)"</c> or <c>"[Event Name] = [Action Method(args)]"</c>, ';'-separated: the event calls the
+    /// public method on the nearest DataContext (the element's, then its parents') that has it with that many parameters;
+    /// its bool <c>CanMethod</c> property drives IsEnabled. An argument is <c>$dataContext</c>, <c>$eventArgs</c>,
+    /// <c>$source</c> or a literal converted to the parameter's type.</summary>
     public static class Message
     {
         public static readonly DependencyProperty AttachProperty = DependencyProperty.RegisterAttached(
             "Attach", typeof(string), typeof(Message), new PropertyMetadata(null, OnAttachChanged));
         static readonly DependencyProperty ActionsProperty = DependencyProperty.RegisterAttached(
             "Actions", typeof(List<ActionMessage>), typeof(Message));
-        static readonly Regex Syntax = new Regex(@"^\s*(?:\[\s*Event\s+(\w+)\s*\]\s*=\s*\[\s*Action\s+(\w+)\s*(?:\(\s*\))?\s*\]|(\w+)\s*(?:\(\s*\))?)\s*$");
+        static readonly Regex Syntax = new Regex(@"^\s*(?:\[\s*Event\s+(\w+)\s*\]\s*=\s*\[\s*Action\s+(\w+)\s*(?:\(([^)]*)\))?\s*\]|(\w+)\s*(?:\(([^)]*)\))?)\s*$");
 
         public static string GetAttach(DependencyObject d) => (string)d.GetValue(AttachProperty);
         public static void SetAttach(DependencyObject d, string value) => d.SetValue(AttachProperty, value);
@@ -32,8 +36,8 @@ namespace Caliburn.Micro
             foreach (var part in ((string)e.NewValue ?? "").Split(';'))
             {
                 var m = Syntax.Match(part);
-                if (m.Success && m.Groups[3].Success) actions.Add(new ActionMessage((FrameworkElement)d, DefaultEvent(d), m.Groups[3].Value));
-                else if (m.Success) actions.Add(new ActionMessage((FrameworkElement)d, m.Groups[1].Value, m.Groups[2].Value));
+                if (m.Success && m.Groups[4].Success) actions.Add(new ActionMessage((FrameworkElement)d, DefaultEvent(d), m.Groups[4].Value, m.Groups[5].Value));
+                else if (m.Success) actions.Add(new ActionMessage((FrameworkElement)d, m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value));
             }
             d.SetValue(ActionsProperty, actions);
         }
@@ -45,16 +49,18 @@ namespace Caliburn.Micro
         {
             readonly FrameworkElement element;
             readonly string method;
+            readonly string[] args;
             readonly EventInfo eventInfo;
             readonly Delegate handler;
             readonly EventHandler<PropertyChangedEventArgs> canChanged;
             INotifyPropertyChanged watched;
             bool enabledSet;
 
-            public ActionMessage(FrameworkElement element, string eventName, string method)
+            public ActionMessage(FrameworkElement element, string eventName, string method, string args)
             {
                 this.element = element;
                 this.method = method;
+                this.args = string.IsNullOrWhiteSpace(args) ? Array.Empty<string>() : args.Split(',');
                 canChanged = (s, e) => UpdateEnabled();
                 eventInfo = element.GetType().GetEvent(eventName);
                 if (eventInfo != null)
@@ -63,6 +69,7 @@ namespace Caliburn.Micro
                     eventInfo.AddEventHandler(element, handler);
                 }
                 element.DataContextChanged += OnDataContextChanged;
+                element.Loaded += OnLoaded;
                 Watch();
             }
 
@@ -70,6 +77,7 @@ namespace Caliburn.Micro
             {
                 eventInfo?.RemoveEventHandler(element, handler);
                 element.DataContextChanged -= OnDataContextChanged;
+                element.Loaded -= OnLoaded;
                 Unwatch();
                 if (enabledSet) element.ClearValue(UIElement.IsEnabledProperty);
             }
@@ -78,6 +86,33 @@ namespace Caliburn.Micro
             string CanName => "Can" + method;
 
             void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) { Unwatch(); Watch(); }
+            void OnLoaded(object sender, RoutedEventArgs e) { Unwatch(); Watch(); }
+
+            // the nearest DataContext, from the element up, with a public method of that name taking args.Length parameters
+            (object Target, MethodInfo Method) Resolve()
+            {
+                for (DependencyObject d = element; d != null; d = (d is Visual ? VisualTreeHelper.GetParent(d) : null) ?? LogicalTreeHelper.GetParent(d))
+                {
+                    var target = (d as FrameworkElement)?.DataContext;
+                    var m = target?.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+                    if (m != null) return (target, m);
+                }
+                return (null, null);
+            }
+
+            object Argument(string arg, Type type, EventArgs e)
+            {
+                arg = arg.Trim();
+                object value = arg.ToLowerInvariant() switch
+                {
+                    "$datacontext" => element.DataContext,
+                    "$eventargs" => e,
+                    "$source" or "$this" => element,
+                    _ => arg.Trim('\'', '"')
+                };
+                return value is string text && type != typeof(string) && type != typeof(object) ? TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text) : value;
+            }
 
             void Unwatch()
             {
@@ -87,14 +122,14 @@ namespace Caliburn.Micro
 
             void Watch()
             {
-                watched = element.DataContext as INotifyPropertyChanged;
+                watched = Resolve().Target as INotifyPropertyChanged;
                 if (watched != null) PropertyChangedEventManager.AddHandler(watched, canChanged, CanName);
                 UpdateEnabled();
             }
 
             bool? CanExecute()
             {
-                var target = element.DataContext;
+                var target = Resolve().Target;
                 var p = target?.GetType().GetProperty(CanName, BindingFlags.Public | BindingFlags.Instance);
                 return p != null && p.PropertyType == typeof(bool) && p.GetIndexParameters().Length == 0 ? (bool)p.GetValue(target) : (bool?)null;
             }
@@ -111,10 +146,10 @@ namespace Caliburn.Micro
             // Bound to any event whose handler is (object, EventArgs-derived); a returned Task is left to run.
             void OnEvent(object sender, EventArgs e)
             {
-                var target = element.DataContext;
-                var m = target?.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+                var (target, m) = Resolve();
                 if (m == null || CanExecute() == false) return;
-                try { m.Invoke(target, null); }
+                var parameters = m.GetParameters();
+                try { m.Invoke(target, args.Select((a, i) => Argument(a, parameters[i].ParameterType, e)).ToArray()); }
                 catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
             }
         }

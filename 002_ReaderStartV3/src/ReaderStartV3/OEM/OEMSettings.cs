@@ -13,12 +13,6 @@ namespace ReaderStartV3.OEM
         }
 
         /// <summary>
-        /// The shared instance, for readers that do not get it through MEF; the container should
-        /// export this same instance.
-        /// </summary>
-        public static OEMSettings Instance { get; } = new OEMSettings();
-
-        /// <summary>
         /// Static and get-only, so the value is fixed for the life of the process.
         /// </summary>
         public static bool ShowMainWindow_MenuItemCheckForUpdates { get; } = true;
