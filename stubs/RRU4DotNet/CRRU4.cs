@@ -29,7 +29,7 @@ namespace RRU4DotNet
 
         const tReaderErrorCode Ok = tReaderErrorCode.SUCCESS, NotConnected = tReaderErrorCode.RCP_ERC_NO_VALID_HANDLE, WrongParameters = tReaderErrorCode.RCP_ERC_WRONG_PARAMETERS;
         const tResultFlag Done = tResultFlag.SUCCESS, OutOfRange = tResultFlag.RCP_ERR_OUT_OF_RANGE;
-        const int Ports = 4, ParameterSets = 8, Filters = 8, Outputs = 8;
+        const int Ports = 4, ParameterSets = 8, Filters = 32, Outputs = 8;
 
         readonly object _lock = new();
         readonly ConcurrentDictionary<string, Delegate> _handlers = new();

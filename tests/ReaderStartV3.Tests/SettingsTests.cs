@@ -115,17 +115,19 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task ParametersAreKeptPerConfigId()
+        public async Task ParametersAndLEDFunctionsAreKeptPerConfigId()
         {
             TestReader.Connect();
+            // The LED tab keeps each LED's function under TAG_IDLE_LED + LED number.
+            var secondLED = (tConfigId)((uint)tConfigId.TAG_IDLE_LED + 1);
 
             await ReaderFunctions.SetParameterByConfigIDTask(tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q, 9);
-            await ReaderFunctions.SetParameterByConfigIDTask(tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE, 2);
+            await ReaderFunctions.SetParameterByConfigIDTask(secondLED, 4);
             var q = await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q);
-            var profile = await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE);
+            var led = await ReaderFunctions.GetParameterByConfigIDTask(secondLED);
 
             Assert.Equal(9u, q.ResultData.Value);
-            Assert.Equal(2u, profile.ResultData.Value);
+            Assert.Equal(4u, led.ResultData.Value);
         }
 
         [Fact]
