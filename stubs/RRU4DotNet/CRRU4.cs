@@ -138,7 +138,7 @@ namespace RRU4DotNet
         #region settings kept per parameter set
         sealed class Settings
         {
-            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().ToDictionary(id => id, id => id switch
+            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().Distinct().ToDictionary(id => id, id => id switch
             {
                 tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q => 4u,
                 tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q => 1u,

@@ -583,7 +583,7 @@ namespace ReaderStartV3.ViewModels
 
             if (mbr == MessageBoxResult.Yes)
             {
-                _cancelUpdate = true;
+                CancelUpdate = true;
                 CancelGlowState = GlowState.OK;
             }
             PauseUpdate = false;
