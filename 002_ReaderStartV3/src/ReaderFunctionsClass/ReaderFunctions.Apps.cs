@@ -42,7 +42,9 @@ namespace ReaderFunctionsClass
         {
             SQLVersion, SQLTableCommand, BackupDB, RestoreDB, GetLicenseKeyOld, SetLicenseKeyOld, GetVersion, GetLogByDateTime,
             DeleteLogByDateTime, GetLogEnabled, SetLogEnabled, GetLogDelay, SetLogDelay, GetLogDelayMode, SetLogDelayMode,
-            GetHeartbeat, SetHeartbeat, GetHardwareKey, GetLicenseKey, SetLicenseKey, ReleaseLicenseKey, ExecuteScalarSQLQuery,
+            GetHeartbeat, SetHeartbeat, GetHardwareKey, GetLicenseKey, SetLicenseKey, ReleaseLicenseKey,
+            // the schema-version query is a table command whose answer is one row of one column
+            ExecuteScalarSQLQuery = SQLTableCommand,
         }
 
         public enum EnumTorvozoEthernet : ushort
