@@ -57,6 +57,16 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
+        public async Task AccessManagerAnswersItsSchemaQuery()
+        {
+            TestReader.Connect();
+
+            var result = await AccessManagerTask(EnumAccessManager.ExecuteScalarSQLQuery, Encoding.UTF8.GetBytes("SELECT Value FROM DBInfo WHERE Key=\"SchemaVersion\"\0"), -1, 1000);
+
+            AssertAnswered(result);
+        }
+
+        [Fact]
         public async Task TorvozoEthernetKeepsItsConfiguration()
         {
             TestReader.Connect();
