@@ -370,8 +370,9 @@ namespace ReaderStartV3.ViewModels
                                 }
 
                                 // This notification is sent only after the reader has accepted the
-                                // new key, so other parts of the program can react to the change.
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new CaliburnMessageClass(ReaderStartV3.Caliburn.EnumMessageType.LicenseKeyChanged));
+                                // new key; GlobalReader reloads the licence data and then tells the
+                                // other parts of the program (LicenseKeyChanged).
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new CaliburnMessageClass(ReaderStartV3.Caliburn.EnumMessageType.LicenseKeyChangedInternal));
                             }
                             else
                             {
