@@ -127,9 +127,8 @@ namespace Caliburn.Micro
                 UpdateEnabled();
             }
 
-            bool? CanExecute()
+            bool? CanExecute(object target)
             {
-                var target = Resolve().Target;
                 var p = target?.GetType().GetProperty(CanName, BindingFlags.Public | BindingFlags.Instance);
                 return p != null && p.PropertyType == typeof(bool) && p.GetIndexParameters().Length == 0 ? (bool)p.GetValue(target) : (bool?)null;
             }
@@ -137,7 +136,7 @@ namespace Caliburn.Micro
             void UpdateEnabled()
             {
                 if (!element.Dispatcher.CheckAccess()) { element.Dispatcher.BeginInvoke(new Action(UpdateEnabled)); return; }
-                var can = CanExecute();
+                var can = CanExecute(Resolve().Target);
                 if (can.HasValue) element.SetValue(UIElement.IsEnabledProperty, can.Value);
                 else if (enabledSet) element.ClearValue(UIElement.IsEnabledProperty);
                 enabledSet = can.HasValue;
@@ -147,7 +146,7 @@ namespace Caliburn.Micro
             void OnEvent(object sender, EventArgs e)
             {
                 var (target, m) = Resolve();
-                if (m == null || CanExecute() == false) return;
+                if (m == null || CanExecute(target) == false) return;
                 var parameters = m.GetParameters();
                 try { m.Invoke(target, args.Select((a, i) => Argument(a, parameters[i].ParameterType, e)).ToArray()); }
                 catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }

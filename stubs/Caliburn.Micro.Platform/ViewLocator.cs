@@ -1,6 +1,5 @@
 // Stand-in for the WPF part of Caliburn.Micro (own code, not the real library): finds the view for a view model by name.
 using System;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -34,10 +33,8 @@ namespace Caliburn.Micro
             var viewType = model == null ? null : LocateTypeForModelType(model.GetType(), displayLocation, context);
             if (viewType == null)
                 return new TextBlock { Text = "View not found for " + (model == null ? "null" : model.GetType().FullName) };
-            var view = (UIElement)Activator.CreateInstance(viewType);
-            // A view without code-behind has an InitializeComponent no constructor calls (a second call does nothing).
-            viewType.GetMethod("InitializeComponent", BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null)?.Invoke(view, null);
-            return view;
+            // its XAML is loaded by ViewModelBinder.Bind, which every caller runs next
+            return (UIElement)Activator.CreateInstance(viewType);
         }
     }
 }
