@@ -9,8 +9,7 @@
 //     (code 0 of every app; configurator also 1 and 8; access manager also 6), else with the payload
 //     last kept under code + 1, else with an empty payload.
 // So "get config" (N) returns what the last "set config" (N + 1) sent. Unknown clients answer
-// eResultFlag_NotSupportedByReader. Custom command 68 reboots (answer through the RebootSystem
-// handler); every other custom command answers through the ReaderCustomCommand handler with its data.
+// eResultFlag_NotSupportedByReader. An app with behaviour of its own answers through AppAnswer.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -24,8 +23,6 @@ namespace RRU4DotNet
 
     public partial class CRRU4
     {
-        const ushort RebootCustomCommand = 68;
-
         readonly Dictionary<ushort, Dictionary<ushort, byte[]>> _apps = new ushort[]
         {
             ReaderAppClientID.Configurator, ReaderAppClientID.AccessManager, ReaderAppClientID.TorvozoEthernet, ReaderAppClientID.TagBlower,
@@ -40,6 +37,7 @@ namespace RRU4DotNet
             var code = (ushort)((data[0] | data[1] << 8) & 0x7FFF);
             byte[] header = [(byte)code, (byte)(code >> 8 | 0x80)], payload = data[2..];
             if (!_apps.TryGetValue(clientID, out var kept)) return (ResultFlag.Command_NotSupported, clientID, header);
+            if (AppAnswer(clientID, code, payload) is var (flag, own)) return (flag, clientID, [.. header, .. own]);
             if (payload.Length > 0)
             {
                 kept[code] = payload;
@@ -49,7 +47,11 @@ namespace RRU4DotNet
             return (Done, clientID, [.. header, .. answer]);
         });
 
-        public tReaderErrorCode ReaderCustomCommand(ushort customCommand, byte[] data) =>
-            customCommand == RebootCustomCommand ? Flag(Reboot, nameof(RebootSystem)) : Reply(() => (customCommand, data?.ToArray() ?? []));
+        // an app with behaviour of its own answers here (flag, answer payload); null: the common rule above
+        (tResultFlag, byte[])? AppAnswer(ushort clientID, ushort code, byte[] payload) => clientID switch
+        {
+            ReaderAppClientID.Configurator => ConfiguratorAnswer(code, payload),
+            _ => null,
+        };
     }
 }

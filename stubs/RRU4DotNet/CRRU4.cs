@@ -385,6 +385,12 @@ namespace RRU4DotNet
             return Done;
         });
 
+        // custom command 68 reboots (answer through the RebootSystem handler); every other custom command
+        // answers through the ReaderCustomCommand handler with its data
+        const ushort RebootCustomCommand = 68;
+        public tReaderErrorCode ReaderCustomCommand(ushort customCommand, byte[] data) =>
+            customCommand == RebootCustomCommand ? Flag(Reboot, nameof(RebootSystem)) : Reply(() => (customCommand, data?.ToArray() ?? []));
+
         public tReaderErrorCode RebootSystem(ushort data) => Flag(Reboot);
         tResultFlag Reboot()
         {

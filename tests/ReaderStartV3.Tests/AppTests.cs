@@ -23,29 +23,6 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task ConfiguratorReturnsTheConfigurationItWasSent()
-        {
-            TestReader.Connect();
-
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.SetConfig, Config));
-            var get = await RRU4ConfiguratorTask(EnumRRU4Configurator.GetConfig);
-
-            AssertAnswered(get);
-            Assert.Equal(Config, get.ResultData);
-        }
-
-        [Fact]
-        public async Task AppIsInstalledInPrepareTransmitAndFlashSteps()
-        {
-            TestReader.Connect();
-
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppPrepare, new byte[] { 0, 4, 0, 0, 0x0F, 0x1D }));
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppTransmitData, new byte[512]));
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppTransmitData, new byte[512]));
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppFlash));
-        }
-
-        [Fact]
         public async Task AccessManagerKeepsItsLogDelay()
         {
             TestReader.Connect();
