@@ -39,9 +39,16 @@ namespace ReaderStartV3
 
             var eventAggregator = new EventAggregator();
             var applicationSettings = new ApplicationSettings(eventAggregator);
-            var culture = CultureInfo.GetCultureInfo(applicationSettings.LCID);
-            Thread.CurrentThread.CurrentUICulture = culture;
-            CultureInfo.DefaultThreadCurrentUICulture = culture;
+            try
+            {
+                var culture = CultureInfo.GetCultureInfo(applicationSettings.LCID);
+                Thread.CurrentThread.CurrentUICulture = culture;
+                CultureInfo.DefaultThreadCurrentUICulture = culture;
+            }
+            catch (CultureNotFoundException)
+            {
+                // A culture that can't be built (e.g. LCID 4096) leaves the current UI culture.
+            }
 
             var container = new CompositionContainer(new AssemblyCatalog(typeof(App).Assembly));
             var batch = new CompositionBatch();

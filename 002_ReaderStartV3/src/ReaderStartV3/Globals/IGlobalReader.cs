@@ -35,6 +35,7 @@ namespace ReaderStartV3.Globals
         BindableCollection<GPIOInputClass> Inputs { get; }
         BindableCollection<GPIOOutputClass> Outputs { get; }
         bool SJCPresent { get; }
+        int HSMType { get; }
         bool HasLinuxModule { get; set; }
         bool HasKRAI { get; set; }
         bool HasGen3BasicLED { get; set; }

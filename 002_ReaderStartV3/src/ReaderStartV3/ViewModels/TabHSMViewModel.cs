@@ -102,7 +102,14 @@ namespace ReaderStartV3.ViewModels
         public EnumHSMType HSMType
         {
             get => _hsmType;
-            set => Set(ref _hsmType, value);
+            set
+            {
+                // The module type decides whether the wrapping key needs a private key.
+                if (Set(ref _hsmType, value))
+                {
+                    NotifyOfPropertyChange(nameof(CanHSMSetWrappingKey));
+                }
+            }
         }
 
         // HSM Key Index
@@ -1255,9 +1262,10 @@ namespace ReaderStartV3.ViewModels
 
         #region Override
         /// <summary>
-        /// Only a reader disconnect is handled here. The module type and the wrapping algorithm
-        /// fall back to unknown, so values from the previous reader are not reused. All other
-        /// messages are ignored.
+        /// On a reader disconnect the module type and the wrapping algorithm fall back to unknown,
+        /// so values from the previous reader are not reused. The feature check after a connect
+        /// hands on the reader's module type and the wrapping algorithms. All other messages are
+        /// ignored.
         /// </summary>
         public Task HandleAsync(CaliburnMessageClass caliburnMessage, CancellationToken cancellationToken)
         {
@@ -1265,6 +1273,11 @@ namespace ReaderStartV3.ViewModels
             {
                 HSMType = EnumHSMType.Unknown;
                 WrappingAlgorithm = tHSMWrappingAlgorithm.UNKNOWN;
+            }
+            else if (caliburnMessage.MessageType == ReaderStartV3.Caliburn.EnumMessageType.FeatureCheck)
+            {
+                HSMType = (EnumHSMType)GlobalReader.HSMType;
+                WrappingAlgorithms = Enum.GetValues(typeof(tHSMWrappingAlgorithm));
             }
 
             return Task.CompletedTask;

@@ -584,6 +584,8 @@ namespace ReaderStartV3.ViewModels
 
         public void OpenSourceLicenseInformation()
         {
+            // The open-source licence texts are those of the About dialog.
+            _dialogManager.ShowDialogAsync(IoC.Get<WindowAboutViewModel>(), null, false);
         }
 
         public void SaveReaderConfigurationToFile()
@@ -960,8 +962,6 @@ namespace ReaderStartV3.ViewModels
                     // WriteAllLines reports failure through its return value, so both a returned
                     // exception and a thrown one reach the error report below.
                     ex = FileHandling.WriteAllLines(saveFileDialog.FileName, _status.Select(status => status.Message));
-
-                    await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(ReaderStartV3.Properties.Resources.SavingDone));
                 }
                 catch (Exception ex2)
                 {
@@ -972,6 +972,10 @@ namespace ReaderStartV3.ViewModels
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(ex.Message, EnumMessageType.Error));
                     await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(ex));
+                }
+                else
+                {
+                    await _dialogManager.ShowDialogAsync(new WindowMessageBoxViewModel(ReaderStartV3.Properties.Resources.SavingDone));
                 }
             }
         }

@@ -477,7 +477,10 @@ namespace ReaderStartV3.ViewModels
                         {
                             if (taskResultRestoreActiveParameterSet.ResultData.ResultFlag == tResultFlag.OK)
                             {
-                                Status = $"SetActiveParameterSet({currentParameterSet}): {Resources.Successful}";
+                                // After a failed step the status keeps that step for the error
+                                // report.
+                                if (!error)
+                                    Status = $"SetActiveParameterSet({currentParameterSet}): {Resources.Successful}";
                             }
                             else
                             {
@@ -524,12 +527,12 @@ namespace ReaderStartV3.ViewModels
             else
             if (error)
             {
-                Status = Resources.ACriticalErrorOccurredTheSavingIsCanceled;
-
-                // _status still holds the specific failing step set earlier, because the generic
-                // message is assigned just before.
+                // _status still holds the specific failing step set earlier; the generic message
+                // is assigned only after the dialog has shown it.
                 WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, _status, MessageBoxImage.Error, MessageBoxButton.OK);
                 _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
+
+                Status = Resources.ACriticalErrorOccurredTheSavingIsCanceled;
 
                 SaveGlowState = GlowState.Error;
             }

@@ -298,9 +298,9 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
         if (this.Set(ref this._selectedIndex, value))
         {
           // The old index is captured before Set overwrites it, so the deactivate step knows which
-          // tab is being left. The work runs in the background and is not awaited, so the setter
-          // returns right away.
-          Task.Run(() => this.SelectedIndexChanged(oldSelectedIndex, this._selectedIndex));
+          // tab is being left. The work starts on the calling thread and is not awaited, so the
+          // setter returns at its first await.
+          this.SelectedIndexChanged(oldSelectedIndex, this._selectedIndex);
         }
       }
     }
@@ -419,7 +419,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
     #region Private Methods
 
     /// <summary>
-    /// Runs on a thread-pool task started from the SelectedIndex setter. The old tab is always
+    /// Started unawaited from the SelectedIndex setter, on its thread. The old tab is always
     /// closed (prompting or stopping the listener) before the new tab loads.
     /// </summary>
     private async Task SelectedIndexChanged(int oldSelectedIndex, int selectedIndex)

@@ -449,7 +449,7 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
         public override async Task ReleaseLicense() {
             // Releasing a license needs an explicit Yes. Any other answer closes without doing
             // anything.
-            WindowMessageBoxViewModel releaseLicenseMessageBoxViewModel = new WindowMessageBoxViewModel(Resources.ReleaseLicense, $"{Resources.AreYouSureToReleaseLicense}\r\n\r\n{Resources.Continue}?", MessageBoxImage.Exclamation);
+            WindowMessageBoxViewModel releaseLicenseMessageBoxViewModel = new WindowMessageBoxViewModel(Resources.ReleaseLicense, $"{Resources.AreYouSureToReleaseLicense}\r\n\r\n{Resources.Continue}?", MessageBoxImage.Exclamation, MessageBoxButton.YesNo);
             if (await _dialogManager.ShowDialogAsync<MessageBoxResult>(releaseLicenseMessageBoxViewModel) == MessageBoxResult.Yes) {
                 WindowLicenseManagementReleaseViewModel releaseDialogViewModel = IoC.Get<WindowLicenseManagementReleaseViewModel>();
                 releaseDialogViewModel.LicenseManagementViewModel = this;
