@@ -1,5 +1,9 @@
+using System;
+using System.Buffers.Binary;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
 using RRU4DotNet;
 using ReaderFunctionsClass;
 using Xunit;
@@ -8,13 +12,12 @@ using static ReaderFunctionsClass.ReaderFunctions;
 namespace ReaderStartV3.Tests
 {
     /// <summary>
-    /// The apps on the reader's Linux, reached through their tasks; each keeps what it is sent.
+    /// The apps on the reader's Linux, reached through their tasks with the frames their pages
+    /// build; each answer is read as the page reads it.
     /// </summary>
     [Collection("Reader")]
     public class AppTests
     {
-        private static readonly byte[] Config = Encoding.ASCII.GetBytes("<RRU4Configuration><Network><eth0 DHCP=\"1\" /></Network></RRU4Configuration>");
-
         private static void AssertAnswered(AppResultClass result)
         {
             Assert.Equal(tReaderErrorCode.SUCCESS, result.ReaderErrorCode);
@@ -22,15 +25,31 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tResultFlag.SUCCESS, result.ResultFlag);
         }
 
-        [Fact]
-        public async Task AccessManagerKeepsItsLogDelay()
+        // the access manager page's SQL, sent zero-terminated as the page sends it
+        private static Task<AppResultClass> Sql(string sql) => AccessManagerTask(EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(sql + "\0"));
+
+        // rows of cells as the page reads them: rows and columns (uint32), then the cells, the column names first
+        private static (uint Rows, uint Columns, string[] Cells) Table(AppResultClass result)
         {
-            TestReader.Connect();
+            AssertAnswered(result);
+            var data = result.ResultData.AsSpan();
+            return (BinaryPrimitives.ReadUInt32LittleEndian(data), BinaryPrimitives.ReadUInt32LittleEndian(data[4..]), Encoding.UTF8.GetString(data[8..]).Split('\0'));
+        }
 
-            AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 30, 0, 0, 0 }));
-            var get = await AccessManagerTask(EnumAccessManager.GetLogDelay);
+        private static XmlDocument Xml(AppResultClass result)
+        {
+            AssertAnswered(result);
+            var document = new XmlDocument();
+            document.LoadXml(Encoding.UTF8.GetString(result.ResultData));
+            return document;
+        }
 
-            Assert.Equal(new byte[] { 30, 0, 0, 0 }, get.ResultData);
+        // major.minor of a version as the pages read it: uint16 fields, little-endian, then build and hash
+        private static Version AppVersion(AppResultClass result)
+        {
+            AssertAnswered(result);
+            Assert.True(result.ResultData.Length > 9);
+            return new Version(BinaryPrimitives.ReadUInt16LittleEndian(result.ResultData), BinaryPrimitives.ReadUInt16LittleEndian(result.ResultData.AsSpan(2)));
         }
 
         [Fact]
@@ -38,64 +57,177 @@ namespace ReaderStartV3.Tests
         {
             TestReader.Connect();
 
-            var result = await AccessManagerTask(EnumAccessManager.ExecuteScalarSQLQuery, Encoding.UTF8.GetBytes("SELECT Value FROM DBInfo WHERE Key=\"SchemaVersion\"\0"), -1, 1000);
+            var version = AppVersion(await AccessManagerTask(EnumAccessManager.GetVersion));
+            var schema = Table(await AccessManagerTask(EnumAccessManager.ExecuteScalarSQLQuery, "SELECT Value FROM DBInfo WHERE Key=\"SchemaVersion\"\0"u8.ToArray(), -1, -1));
+            var sqlite = await AccessManagerTask(EnumAccessManager.SQLVersion, null);
+            var clock = Table(await Sql("SELECT CURRENT_TIMESTAMP"));
 
-            AssertAnswered(result);
+            Assert.True(version > new Version(1, 8), $"{version}: the page reads its key and log settings from above 1.8 on");
+            Assert.Equal((1u, 1u, "4"), (schema.Rows, schema.Columns, schema.Cells[1]));
+            AssertAnswered(sqlite);
+            Assert.StartsWith("3.", Encoding.UTF8.GetString(sqlite.ResultData));
+            Assert.Equal((1u, 1u), (clock.Rows, clock.Columns));
+            Assert.InRange(DateTime.Parse(clock.Cells[1]), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
         }
 
         [Fact]
-        public async Task TorvozoEthernetKeepsItsConfiguration()
+        public async Task AccessManagerKeepsItsAccessDataInItsDatabase()
         {
             TestReader.Connect();
 
-            AssertAnswered(await TorvozoEthernetTask(EnumTorvozoEthernet.SetConfig, Config));
-            var get = await TorvozoEthernetTask(EnumTorvozoEthernet.GetConfig);
+            AssertAnswered(await Sql("PRAGMA foreign_keys = ON; INSERT INTO UserGroup (Name) VALUES ('Staff')"));
+            // an import of a tag of no group, then one of a tag of the group
+            var tagOfNoGroup = await Sql("BEGIN TRANSACTION;PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('B', '', '', 9);END TRANSACTION;");
+            AssertAnswered(await Sql("BEGIN TRANSACTION;PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('Badge ''A''', '300000000000000000000001', 'E20000012000000000000001', 1);END TRANSACTION;"));
+            var tags = Table(await Sql("SELECT Id, Name, EPC, TID, IdUserGroup FROM TagUserGroup ORDER BY Id"));
+            var groupInUse = await Sql("PRAGMA foreign_keys = ON; DELETE FROM UserGroup WHERE Id = 1");
+            var malformed = await Sql("SELECT Id, Name FORM UserGroup ORDER BY Id");
+            var groups = Table(await Sql("SELECT Id, Name FROM UserGroup ORDER BY Id"));
 
-            Assert.Equal(Config, get.ResultData);
+            Assert.Equal((1u, 5u), (tags.Rows, tags.Columns));
+            Assert.Equal(new[] { "Id", "Name", "EPC", "TID", "IdUserGroup", "1", "Badge 'A'", "300000000000000000000001", "E20000012000000000000001", "1", "" }, tags.Cells);
+            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, groupInUse.ResultFlag);
+            Assert.Contains("FOREIGN KEY", Encoding.UTF8.GetString(groupInUse.ResultData));
+            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, tagOfNoGroup.ResultFlag);
+            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, malformed.ResultFlag);
+            Assert.Contains("syntax error", Encoding.UTF8.GetString(malformed.ResultData));
+            Assert.Equal(new[] { "Id", "Name", "1", "Staff", "" }, groups.Cells);
         }
 
         [Fact]
-        public async Task JalteviaKeepsItsConfiguration()
+        public async Task AccessManagerBacksUpAndRestoresItsDatabase()
         {
             TestReader.Connect();
+            await Sql("PRAGMA foreign_keys = ON; INSERT INTO UserGroup (Name) VALUES ('Staff')");
+            await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 30, 0, 0, 0 });
 
-            AssertAnswered(await JalteviaAppTask(EnumJalteviaApp.SetConfig, Config));
-            var get = await JalteviaAppTask(EnumJalteviaApp.GetConfig);
+            var backup = await AccessManagerTask(EnumAccessManager.BackupDB, null);
+            await Sql("PRAGMA foreign_keys = ON; DELETE FROM UserGroup WHERE Id = 1");
+            await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 99, 0, 0, 0 });
+            var restore = await AccessManagerTask(EnumAccessManager.RestoreDB, backup.ResultData);
+            var groups = Table(await Sql("SELECT Id, Name FROM UserGroup ORDER BY Id"));
+            var logDelay = await AccessManagerTask(EnumAccessManager.GetLogDelay, null);
+            var notADatabase = await AccessManagerTask(EnumAccessManager.RestoreDB, Encoding.ASCII.GetBytes("Id;Name\n1;Staff\n"));
 
-            Assert.Equal(Config, get.ResultData);
+            AssertAnswered(backup);
+            Assert.Equal("SQLite format 3\0", Encoding.ASCII.GetString(backup.ResultData, 0, 16));
+            AssertAnswered(restore);
+            Assert.Equal(new[] { "Id", "Name", "1", "Staff", "" }, groups.Cells);
+            Assert.Equal(new byte[] { 30, 0, 0, 0 }, logDelay.ResultData);
+            Assert.NotEqual(tResultFlag.SUCCESS, notADatabase.ResultFlag);
+            Assert.Equal(1u, Table(await Sql("SELECT Id, Name FROM UserGroup ORDER BY Id")).Rows);
         }
 
         [Fact]
-        public async Task TagBlowerKeepsItsPort()
+        public async Task AccessManagerLogsTheTagsItsReadPointsSee()
         {
             TestReader.Connect();
+            await Sql("PRAGMA foreign_keys = ON; INSERT INTO UserGroup (Name) VALUES ('Staff')");
+            // the first tag of the field, on antenna port 1
+            await Sql("PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('Badge', '300000000000000000000001', '', 1);");
+            await Sql("PRAGMA foreign_keys = ON; INSERT INTO ReadPoint (Name, TimeToRead) VALUES (\"Gate\", 500)");
+            await Sql("PRAGMA foreign_keys = ON; INSERT INTO ReadPointAntenna (IdReadPoint, Antenna, AntennaProperty) VALUES (1, 1, 0)");
+            AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogEnabled, BitConverter.GetBytes(true)));
+            AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogDelayMode, new byte[] { 1, 0, 0, 0 })); // log after time
+            AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 60, 0, 0, 0 }));
+            int from = (int)DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeSeconds(), to = (int)DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds();
+            var range = new[] { from, to }.SelectMany(t => new[] { (byte)t, (byte)(t >> 8), (byte)(t >> 16), (byte)(t >> 24) }).ToArray();
 
-            AssertAnswered(await TagBlowerTask(EnumTagBlower.SetPort, new byte[] { 0x1F, 0x90 }));
-            var get = await TagBlowerTask(EnumTagBlower.GetPort);
+            var log = Table(await AccessManagerTask(EnumAccessManager.GetLogByDateTime, range));
+            var again = Table(await AccessManagerTask(EnumAccessManager.GetLogByDateTime, range));
+            await AccessManagerTask(EnumAccessManager.SetLogEnabled, BitConverter.GetBytes(false));
+            var enabled = await AccessManagerTask(EnumAccessManager.GetLogEnabled, null);
+            AssertAnswered(await AccessManagerTask(EnumAccessManager.DeleteLogByDateTime, range));
+            var deleted = Table(await AccessManagerTask(EnumAccessManager.GetLogByDateTime, range));
 
-            Assert.Equal(new byte[] { 0x1F, 0x90 }, get.ResultData);
+            Assert.Equal((1u, 4u), (log.Rows, log.Columns));
+            Assert.Equal(new[] { "Id", "ReadPoint", "Name", "DateTime", "1", "Gate", "Badge" }, log.Cells[..7]);
+            Assert.InRange(DateTime.Parse(log.Cells[7]), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+            Assert.Equal(1u, again.Rows);
+            Assert.False(BitConverter.ToBoolean(enabled.ResultData, 0));
+            Assert.Equal(0u, deleted.Rows);
+        }
+
+        [Theory]
+        [InlineData(EnumIPCClients.AccessManager)]
+        [InlineData(EnumIPCClients.TorvozoEthernet)]
+        [InlineData(EnumIPCClients.TagBlower)]
+        [InlineData(EnumIPCClients.ProfinetIO)]
+        [InlineData(EnumIPCClients.SJ5511)]
+        public async Task LicensedAppAnswersTheReaderHardwareKeyAndRefusesEveryLicenseKey(EnumIPCClients app)
+        {
+            TestReader.Connect();
+            // in every licensed app: get hardware key, get, set and release license key, one after the other
+            Task<AppResultClass> License(ushort command, byte[] data = null) => app switch
+            {
+                EnumIPCClients.AccessManager => AccessManagerTask(EnumAccessManager.GetHardwareKey + command, data),
+                EnumIPCClients.TorvozoEthernet => TorvozoEthernetTask(EnumTorvozoEthernet.GetHardwareKey + command, data),
+                EnumIPCClients.TagBlower => TagBlowerTask(EnumTagBlower.GetHardwareKey + command, data),
+                EnumIPCClients.ProfinetIO => ProfinetIOTask(EnumProfinetIO.GetHardwareKey + command, data),
+                _ => SJ5511Task(EnumSJ5511.GetHardwareKey + command, data),
+            };
+
+            var hardwareKey = await License(0);
+            var set = await License(2, Encoding.ASCII.GetBytes("ABCD-EFGH-1234\0"));
+            var license = await License(1);
+            var release = await License(3);
+
+            AssertAnswered(hardwareKey);
+            Assert.Equal((await TagBlowerTask(EnumTagBlower.GetHardwareKey)).ResultData, hardwareKey.ResultData);
+            Assert.Matches("^[0-9A-F]{4}(-[0-9A-F]{4}){3}$", Encoding.ASCII.GetString(hardwareKey.ResultData));
+            Assert.Equal(tResultFlag.RCP_ERR_WRONG_LICENSE_KEY, set.ResultFlag);
+            Assert.Equal("license key refused", Encoding.ASCII.GetString(set.ResultData));
+            AssertAnswered(license);
+            Assert.True(license.ResultData.Length > 5 && license.ResultData.All(b => b == 0), "no key: empty key, key type, license data and type 0");
+            AssertAnswered(release);
+            Assert.NotEmpty(release.ResultData);
+            Assert.NotEqual(hardwareKey.ResultData, release.ResultData);
         }
 
         [Fact]
-        public async Task ProfinetIOAnswersWithItsVersion()
+        public async Task TorvozoEthernetAnswersItsVersionAndKeepsItsConfiguration()
         {
             TestReader.Connect();
+            var config = Encoding.UTF8.GetBytes("<TorvozoEthernetConfiguration><Mode TimeToRead=\"800\">2</Mode><FilterEntries><FilterEntry><BitPointer>32</BitPointer>" +
+                "<MaskLength>8</MaskLength><MaskData>30</MaskData><Priority>1</Priority><CheckForKeyTag>False</CheckForKeyTag><CompanyID>0</CompanyID></FilterEntry></FilterEntries></TorvozoEthernetConfiguration>");
 
-            var get = await ProfinetIOTask(EnumProfinetIO.GetVersion);
+            var version = AppVersion(await TorvozoEthernetTask(EnumTorvozoEthernet.GetVersion));
+            var first = Xml(await TorvozoEthernetTask(EnumTorvozoEthernet.GetConfig)).SelectSingleNode("TorvozoEthernetConfiguration/Mode");
+            AssertAnswered(await TorvozoEthernetTask(EnumTorvozoEthernet.SetConfig, config));
+            var kept = await TorvozoEthernetTask(EnumTorvozoEthernet.GetConfig);
 
-            AssertAnswered(get);
-            Assert.NotEmpty(get.ResultData);
+            Assert.True(version >= new Version(1, 99), $"{version}: the page loads nothing below 1.99");
+            Assert.Equal(("0", "500"), (first.InnerText, first.Attributes["TimeToRead"].Value));
+            Assert.Equal(config, kept.ResultData);
         }
 
         [Fact]
-        public async Task MoBiLEGarrinoKeepsItsConfiguration()
+        public async Task TagBlowerAnswersItsPortDatagramsAndMagicWords()
         {
             TestReader.Connect();
 
-            AssertAnswered(await MoBiLEGarrinoTask(EnumMoBiLEGarrino.SetConfig, Config));
-            var get = await MoBiLEGarrinoTask(EnumMoBiLEGarrino.GetConfig);
+            var port = Xml(await TagBlowerTask(EnumTagBlower.GetPort)).SelectSingleNode("TagBlowerConfiguration/Port");
+            var coming = Xml(await TagBlowerTask(EnumTagBlower.GetDatagrams)).SelectSingleNode("TagBlowerConfiguration/Datagrams/ComingText");
+            var groups = Xml(await TagBlowerTask(EnumTagBlower.GetMagicWords, null, -1, -1)).SelectNodes("TagBlowerConfiguration/Groups/Group").Cast<XmlNode>().ToList();
+            var interval = groups.Last().SelectSingleNode("MagicWord/Values");
 
-            Assert.Equal(Config, get.ResultData);
+            Assert.Equal("14007", port.InnerText);
+            Assert.Equal("False", coming.Attributes["On"].Value);
+            Assert.Equal(new[] { "Tag", "Time", "Heartbeat" }, groups.Select(g => g.Attributes["Name"].Value));
+            Assert.Equal(new[] { "EPC", "Antenna", "RSSI" }, groups[0].SelectNodes("MagicWord/Word").Cast<XmlNode>().Select(w => w.InnerText));
+            Assert.Equal(("1", "1", "3600"), (interval.Attributes["Type"].Value, interval.SelectSingleNode("Value[@Id=\"Min\"]").InnerText, interval.SelectSingleNode("Value[@Id=\"Max\"]").InnerText));
+        }
+
+        [Fact]
+        public async Task MoBiLEGarrinoAndJalteviaStartWithTheConfigurationTheirPagesRead()
+        {
+            TestReader.Connect();
+
+            var device = Xml(await MoBiLEGarrinoTask(EnumMoBiLEGarrino.GetConfig, null)).SelectSingleNode("moBiLEappConfiguration/Default/Device");
+            var triggers = Xml(await JalteviaAppTask(EnumJalteviaApp.GetConfig, null, -1, -1)).SelectSingleNode("JalteviaAppConfiguration/Triggers");
+
+            Assert.Equal(("0000FF", "500"), (device.SelectSingleNode("Color").InnerText, device.SelectSingleNode("Time").InnerText));
+            Assert.Equal(0, triggers.ChildNodes.Count);
         }
     }
 }

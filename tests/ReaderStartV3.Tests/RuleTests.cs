@@ -76,13 +76,15 @@ namespace ReaderStartV3.Tests
         {
             TestReader.Connect();
 
-            await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 1, 2, 3, 4 }, 2);
+            await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 30, 0, 0, 0, 9, 9 }, 4);
             var cut = await AccessManagerTask(EnumAccessManager.GetLogDelay);
-            await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 5, 6, 7, 8 }, 6);
+            var dropped = await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 5, 6, 7, 8 }, 6);
             var kept = await AccessManagerTask(EnumAccessManager.GetLogDelay);
 
-            Assert.Equal(new byte[] { 1, 2 }, cut.ResultData);
-            Assert.Equal(new byte[] { 1, 2 }, kept.ResultData);
+            Assert.Equal(new byte[] { 30, 0, 0, 0 }, cut.ResultData);
+            // a set without its 4 bytes is refused
+            Assert.NotEqual(tResultFlag.SUCCESS, dropped.ResultFlag);
+            Assert.Equal(new byte[] { 30, 0, 0, 0 }, kept.ResultData);
         }
 
         [Fact]
