@@ -29,7 +29,9 @@ namespace RRU4DotNet
 
         const tReaderErrorCode Ok = tReaderErrorCode.SUCCESS, NotConnected = tReaderErrorCode.RCP_ERC_NO_VALID_HANDLE, WrongParameters = tReaderErrorCode.RCP_ERC_WRONG_PARAMETERS;
         const tResultFlag Done = tResultFlag.SUCCESS, OutOfRange = tResultFlag.RCP_ERR_OUT_OF_RANGE;
-        const int Ports = 4, ParameterSets = 8, Filters = 32, Outputs = 8;
+        const int Ports = 4, ParameterSets = 8, Filters = 32, Inputs = 4, Outputs = 8;
+        // a Gen4 reader with four antenna ports (a type number of the program's reader type list)
+        const string TypeNumber = "52010678", SerialNumber = "SIM00000001";
 
         readonly object _lock = new();
         readonly ConcurrentDictionary<string, Delegate> _handlers = new();
@@ -85,6 +87,13 @@ namespace RRU4DotNet
         #region connection
         internal static FoundReaderIPHandler s_foundReaderIP;
         internal static FactoryDefaultBroadcastHandler s_factoryDefaultBroadcast;
+        // the simulated network holds the reader created last, at the loopback addresses of this machine
+        static CRRU4 s_onNetwork;
+        static readonly byte[] Mac = [0x02, 0x00, 0x00, 0x52, 0x55, 0x01];
+        const int RebootMilliseconds = 3000;
+        DateTime _rebootedAt = DateTime.MinValue;
+
+        public CRRU4() => s_onNetwork = this;
 
         public tReaderErrorCode ConnectReaderEx(tCommunicationConfigData communicationConfigData, ref int error)
         {
@@ -92,19 +101,21 @@ namespace RRU4DotNet
             // OS-like codes: 87 invalid parameter, 2 no such port, 11001 host not found, 10060 no answer
             error = c == null ? 87
                 : c.enCommunicationType == tCommunicationType.COM ? (c.stSerial.ubPort > 0 && c.stSerial.udwBaudRate > 0 ? 0 : 2)
-                : IsLocal(c.stEthernet.sNetworkName?.Trim().Trim('[', ']')) is bool local ? (local ? 0 : 10060) : 11001;
+                : IsLocal(c.stEthernet.sNetworkName?.Trim()) is bool local ? (local ? 0 : 10060) : 11001;
             if (error != 0) return tReaderErrorCode.RCP_ERC_COMMUNICATION_ERROR;
             StopRunning();
             _connected = true;
             return Ok;
         }
 
-        // true: an address of this machine, false: another address, null: a name that is not this machine's
+        // true: an address of this machine, false: another address, null: a name that is not this machine's;
+        // an address may carry its port ("127.0.0.1:10001", "[::1]:10001")
         static bool? IsLocal(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
-            if (!IPAddress.TryParse(name, out var ip))
+            if (!IPEndPoint.TryParse(name, out var endPoint))
                 return name.Equals("localhost", StringComparison.OrdinalIgnoreCase) || name.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase) ? true : null;
+            var ip = endPoint.Address;
             if (IPAddress.IsLoopback(ip)) return true;
             try
             {
@@ -127,10 +138,37 @@ namespace RRU4DotNet
             (major, minor, sub, note) = (4, 0, 0, "stand-in for the reader SDK");
         }
 
-        // the simulated reader is not on any network: a search finds none, the broadcast reaches none
-        public static tReaderErrorCode StartSearchReaderIP() => Ok;
+        // a search finds the simulated reader unless it is rebooting; nothing goes over a network
+        public static tReaderErrorCode StartSearchReaderIP()
+        {
+            if (s_onNetwork is { } reader && s_foundReaderIP is { } found && DateTime.UtcNow - reader._rebootedAt > TimeSpan.FromMilliseconds(RebootMilliseconds))
+                Post(() => found(new tFoundReaderIP
+                {
+                    rgubMACAddress = [.. Mac], rgubIPAddr = IPAddress.Loopback.GetAddressBytes(), rgubIPv6Addr1 = IPAddress.IPv6Loopback.GetAddressBytes(),
+                    enConnectable = tConnectable.CONNECTABLE_OK, enIPv6Connectable1 = tConnectable.CONNECTABLE_OK,
+                    sHostname = "localhost", sSerialNumber = SerialNumber, sInterface = "lo"
+                }));
+            return Ok;
+        }
         public static void StopSearchReaderIP() { }
-        public static void SendFactoryDefaultBroadcast(ref byte[] scrambledMACAddress) => scrambledMACAddress ??= [];
+
+        // the MAC goes out scrambled (each byte XOR 0xA5); the reader with that MAC answers with the same bytes,
+        // loads its factory defaults and reboots
+        public static void SendFactoryDefaultBroadcast(ref byte[] scrambledMACAddress)
+        {
+            var scrambled = scrambledMACAddress = (scrambledMACAddress ?? []).Select(b => (byte)(b ^ 0xA5)).ToArray();
+            if (s_onNetwork is not { } reader || !scrambled.Select(b => (byte)(b ^ 0xA5)).SequenceEqual(Mac)) return;
+            lock (reader._lock) reader.FactoryReset();
+            if (s_factoryDefaultBroadcast is { } answer) Post(() => answer(0, [.. scrambled], "factory defaults loaded, rebooting"));
+        }
+
+        void FactoryReset()
+        {
+            for (var i = 0; i < ParameterSets; i++) _sets[i] = new Settings();
+            (_defaultSet, _configPassword, _rebootedAt) = (0, "", DateTime.UtcNow);
+            Reboot();
+        }
+
         public static void SetResultHandlerFoundReaderIP(FoundReaderIPHandler handler) => s_foundReaderIP = handler;
         public static void SetResultHandlerSendFactoryDefaultBroadcast(FactoryDefaultBroadcastHandler handler) => s_factoryDefaultBroadcast = handler;
         #endregion
@@ -138,7 +176,7 @@ namespace RRU4DotNet
         #region settings kept per parameter set
         sealed class Settings
         {
-            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().Distinct().ToDictionary(id => id, id => id switch
+            public Dictionary<tConfigId, uint> Cfg = Enum.GetValues<tConfigId>().ToDictionary(id => id, id => id switch
             {
                 tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q => 4u,
                 tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q => 1u,
@@ -146,9 +184,11 @@ namespace RRU4DotNet
                 tConfigId.TS_LED_PWM => 100u,
                 _ => 0u
             });
-            public byte[] Erp = [0, 30, 30, 30, 30], CableLoss = new byte[Ports + 1];
+            // in quarter dB
+            public byte[] Erp = [0, 100, 100, 100, 100], CableLoss = new byte[Ports + 1];
             public sbyte[] Gain = new sbyte[Ports + 1];
             public byte Sel, Session = 1, Target, Antenna;
+            public tCommunicationStandard Standard = (tCommunicationStandard)2;
             public uint Frequency;
             public Filter[] Filter = new Filter[Filters];
             public tQueryXY[] QueryXY = [];
@@ -307,13 +347,12 @@ namespace RRU4DotNet
             return (Done, actionlist);
         });
         public tReaderErrorCode GPIOAssignInputToActionlist(byte ioCard, byte input, byte edge, byte actionlist) => Reply(() =>
-            ioCard != 0 || input >= Outputs ? (tResultFlag.FLAG_INVALID_IO_CONFIGURATION, ioCard, input, edge) : (Set(ref S.InputActionLists, new(S.InputActionLists) { [(ioCard, input, edge)] = actionlist }), ioCard, input, edge));
+            ioCard != 0 || input >= Inputs ? (tResultFlag.FLAG_INVALID_IO_CONFIGURATION, ioCard, input, edge) : (Set(ref S.InputActionLists, new(S.InputActionLists) { [(ioCard, input, edge)] = actionlist }), ioCard, input, edge));
         #endregion
 
         #region device state
         tCommandFunctionMode _mode;
         bool _carrier;
-        tCommunicationStandard _standard = (tCommunicationStandard)2;
         static readonly tCommunicationStandard[] Standards = [(tCommunicationStandard)2, (tCommunicationStandard)3, (tCommunicationStandard)4, (tCommunicationStandard)6, (tCommunicationStandard)12, (tCommunicationStandard)13];
         long _timeOffset;
         string _licenseKey = "", _configPassword = "";
@@ -338,31 +377,34 @@ namespace RRU4DotNet
         public tReaderErrorCode CarrierOnOff(tOnOffFlag onOffFlag) => Flag(() => Set(ref _carrier, onOffFlag == tOnOffFlag.OOF_ON));
         public tReaderErrorCode SelectFrequencyAndSwitchCarrierOn() => Reply(() => { _carrier = true; return (Done, Frequency, (ushort)4000); });
         public tReaderErrorCode GetCommunicationStandardList() => Reply(() => (Done, Standards.ToArray()));
-        public tReaderErrorCode GetCommunicationStandard() => Reply(() => _standard);
+        public tReaderErrorCode GetCommunicationStandard() => Reply(() => S.Standard);
         public tReaderErrorCode SetCommunicationStandard(tCommunicationStandard communicationStandard) =>
-            Flag(() => Standards.Contains(communicationStandard) ? Set(ref _standard, communicationStandard) : tResultFlag.RCP_ERR_NO_STD);
+            Flag(() => Standards.Contains(communicationStandard) ? Set(ref S.Standard, communicationStandard) : tResultFlag.RCP_ERR_NO_STD);
 
         public tReaderErrorCode GetTime() => Reply(() => (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + _timeOffset));
         public tReaderErrorCode SetTime(int time) => Flag(() => Set(ref _timeOffset, time - DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
         public tReaderErrorCode GetUptimeInMilliseconds() => Reply(() => (uint)(DateTime.UtcNow - _boot).TotalMilliseconds);
         public tReaderErrorCode GetUptimeInSeconds() => Reply(() => (Done, (uint)(DateTime.UtcNow - _boot).TotalSeconds));
-        public tReaderErrorCode GetTemperature() => Reply(() => (short)(34 + Math.Min(8, (DateTime.UtcNow - _boot).TotalMinutes / 10) + Rnd.Next(2)));
-        public tReaderErrorCode GetNoiseValue() => Reply(() => (Done, (byte)Rnd.Next(2, 6), (short)(-85 + Rnd.Next(3))));
-        public tReaderErrorCode MeasureTxPower() => Reply(() => _carrier ? S.Erp[Math.Max((byte)1, S.Antenna)] - 0.2f + (float)Rnd.NextDouble() * 0.4f : 0f);
-        public tReaderErrorCode MeasureRxPower() => Reply(() => -62f + (float)Rnd.NextDouble());
+        // hundredths of a degree Celsius, warming up over the first 80 minutes
+        public tReaderErrorCode GetTemperature() => Reply(() => (short)(3400 + Math.Min(800, (DateTime.UtcNow - _boot).TotalMinutes * 10) + Rnd.Next(100)));
+        // noise level in hundredths of a dB, a little different on each channel
+        public tReaderErrorCode GetNoiseValue() => Reply(() => (Done, (byte)Rnd.Next(2, 6), (short)(-8600 + Frequency / 100 % 5 * 40 + Rnd.Next(-25, 26))));
+        public tReaderErrorCode MeasureTxPower() => Reply(() => _carrier ? S.Erp[Math.Max((byte)1, S.Antenna)] / 4f - 0.05f + (float)Rnd.NextDouble() * 0.1f : 0f);
+        public tReaderErrorCode MeasureRxPower() => Reply(RxPower);
+        static float RxPower() => -62f + (float)Rnd.NextDouble();
         public tReaderErrorCode MeasureVSWR() => Reply(() => 1.15f + (float)Rnd.NextDouble() * 0.05f);
 
         public tReaderErrorCode GetSwVersion() => Reply(() => ((ushort)4, (ushort)0, (ushort)0, 1u));
         public tReaderErrorCode GetSwVersionEx() => Reply(() => ((ushort)4, (ushort)0, (ushort)0, "stand-in"));
         public tReaderErrorCode GetHwVersion() => Reply(() => ("simulated controller", "simulated power amplifier", new[] { "simulated UHF front end" }));
-        public tReaderErrorCode GetDeviceSerialNumber() => Reply(() => (Done, "SIM00000001", "A"));
-        public tReaderErrorCode GetDeviceTypeNumber() => Reply(() => (Done, "SIM-UHF-4P"));
+        public tReaderErrorCode GetDeviceSerialNumber() => Reply(() => (Done, SerialNumber, "A"));
+        public tReaderErrorCode GetDeviceTypeNumber() => Reply(() => (Done, TypeNumber));
         public tReaderErrorCode GetErrorStatus() => Reply(() => _errorStatus);
         public tReaderErrorCode ClearErrorStatus() => Flag(() => Set(ref _errorStatus, 0u));
 
         public tReaderErrorCode GetLicenseKey() => Reply(() => _licenseKey);
-        public tReaderErrorCode SetLicenseKey(string licenseKey) =>
-            Flag(() => string.IsNullOrWhiteSpace(licenseKey) ? tResultFlag.RCP_ERR_WRONG_LICENSE_KEY : Set(ref _licenseKey, licenseKey.Trim()));
+        // the reader's licence check: no key is valid, the licence stays empty
+        public tReaderErrorCode SetLicenseKey(string licenseKey) => Flag(() => tResultFlag.RCP_ERR_WRONG_LICENSE_KEY);
         public tReaderErrorCode SetConfigPassword(string password, string newPassword) => newPassword == null ? WrongParameters
             : Flag(() => (password ?? "") == _configPassword ? Set(ref _configPassword, newPassword) : tResultFlag.RCP_ERR_ACCESS);
         public tReaderErrorCode EnterConfigPassword(string password) =>
@@ -386,10 +428,10 @@ namespace RRU4DotNet
         });
 
         // custom command 68 reboots (answer through the RebootSystem handler); every other custom command
-        // answers through the ReaderCustomCommand handler with its data
+        // answers through the ReaderCustomCommand handler (CRRU4.Ini.cs)
         const ushort RebootCustomCommand = 68;
         public tReaderErrorCode ReaderCustomCommand(ushort customCommand, byte[] data) =>
-            customCommand == RebootCustomCommand ? Flag(Reboot, nameof(RebootSystem)) : Reply(() => (customCommand, data?.ToArray() ?? []));
+            customCommand == RebootCustomCommand ? Flag(Reboot, nameof(RebootSystem)) : Reply(() => (customCommand, CustomAnswer(customCommand, data ?? [])));
 
         public tReaderErrorCode RebootSystem(ushort data) => Flag(Reboot);
         tResultFlag Reboot()
@@ -419,21 +461,25 @@ namespace RRU4DotNet
         public tReaderErrorCode ActivateBuzzer(ushort duration) => Flag(() => Set(ref _buzzerUntil, Until(duration)));
         #endregion
 
-        #region antenna modules (one on port 1 with four antennas)
-        const byte ModulePort = 1, ModuleAntennas = 4;
-        bool _moduleInitialized;
-        readonly DateTime[] _moduleLedOnUntil = new DateTime[ModuleAntennas];
+        #region antenna modules
+        // ID: connection group << 12 | type << 6 | frequency range << 3 | revision. Port 1: an antenna with four LEDs and
+        // switchable polarisation (group 10, type 0), port 2: a cascade of three antennas (group 10, type 1); ports 3, 4: none
+        static readonly Dictionary<byte, (ushort Id, byte Antennas)> Modules = new() { [1] = (0xA001, 1), [2] = (0xA041, 3) };
+        const byte LedModulePort = 1, ModuleLeds = 4;
+        readonly DateTime[] _moduleLedOnUntil = new DateTime[ModuleLeds];
 
-        public tReaderErrorCode KRAIInitializePort(byte port) =>
-            Reply(() => port == ModulePort ? (Set(ref _moduleInitialized, true), port) : (tResultFlag.RCP_ERR_NO_ANT, port));
+        tResultFlag Module(byte port) => Modules.ContainsKey(port) ? Done : IsPort(port) ? tResultFlag.RCP_ERR_NO_ANT : OutOfRange;
+        // port 0: all ports
+        public tReaderErrorCode KRAIInitializePort(byte port) => Reply(() => (port == 0 ? Done : Module(port), port));
         public tReaderErrorCode KRAIGetPortInfo(byte port) => Reply(() =>
-            port == ModulePort ? (Done, port, (ushort)0x0001, ModuleAntennas) : IsPort(port) ? (Done, port, (ushort)0, (byte)0) : (OutOfRange, port, (ushort)0, (byte)0));
+            Modules.TryGetValue(port, out var m) ? (Done, port, m.Id, m.Antennas) : (Module(port), port, (ushort)0, (byte)0));
+        // led: 0-based
         public tReaderErrorCode KRAISetLED(byte port, byte led, ushort time) => Reply(() =>
-            port != ModulePort || !_moduleInitialized ? (tResultFlag.RCP_ERR_NO_ANT, port, led)
-            : led is < 1 or > ModuleAntennas ? (OutOfRange, port, led) : (Set(ref _moduleLedOnUntil[led - 1], Until(time)), port, led));
-        public tReaderErrorCode KRAIGetSwVersion() => KRAIGetSwVersion(ModulePort);
+            port != LedModulePort ? (IsPort(port) ? tResultFlag.RCP_ERR_NO_ANT : OutOfRange, port, led)
+            : led >= ModuleLeds ? (OutOfRange, port, led) : (Set(ref _moduleLedOnUntil[led], Until(time)), port, led));
+        public tReaderErrorCode KRAIGetSwVersion() => KRAIGetSwVersion(LedModulePort);
         public tReaderErrorCode KRAIGetSwVersion(byte moduleID) => Cmd<ResultHandler<tResultFlag, ushort, ushort, ushort, uint>>(h =>
-            moduleID == ModulePort ? () => h(this, Done, 1, 2, 0, 7) : () => h(this, tResultFlag.RCP_ERR_NO_ANT, 0, 0, 0, 0));
+            Modules.ContainsKey(moduleID) ? () => h(this, Done, 1, 2, 0, 7) : () => h(this, tResultFlag.RCP_ERR_NO_ANT, 0, 0, 0, 0));
         #endregion
     }
 }

@@ -73,7 +73,7 @@ namespace RRU4DotNet
     public enum tHSMWrappingAlgorithm : byte { UNKNOWN }
     public enum tHSMDiversifyAlgorithm : byte { HSMCODEDiversifyAES }
     public enum tInternalError { Reader_Communication_Error = 1, Reader_Communication_Lost }
-    public enum tConnectable { CONNECTABLE_FAILED }
+    public enum tConnectable { CONNECTABLE_FAILED, CONNECTABLE_OK }
     [Flags] public enum tAntennaPortMask : byte { ap1 = 1, ap2 = 2, ap3 = 4, ap4 = 8 }
     public enum tLEDMode : byte { }
     public enum tRSSILedBarControlFlag : byte { }
@@ -106,11 +106,8 @@ namespace RRU4DotNet
         CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q = 0x2000, CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE, CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE_SRM_1,
         CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE_SRM_2, CONFIG_ID_TAG_COMM_INITIAL_Q, CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_1,
         CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_2, CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_3, CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_4,
-        CONFIG_ID_TAG_COMM_TRANSMIT_GET_EPCS_PRE_SELECT, CONFIG_ID_TAG_COMM_TRANSMIT_SELECT_IF_NO_FILTER_IS_ON,
-        // one setting under two names (the application and the basic reading tab, the application and expert settings tab)
-        CONFIG_SELECTTRANSMITIF_NOFILTER_ON = CONFIG_ID_TAG_COMM_TRANSMIT_SELECT_IF_NO_FILTER_IS_ON,
-        Antenna1_3_Sorting_CutoffTimePort1 = CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_1, Antenna1_3_Sorting_CutoffTimePort2 = CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_2,
-        Antenna1_3_Sorting_CutoffTimePort3 = CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_3, Antenna1_3_Sorting_CutoffTimePort4 = CONFIG_ID_TAG_COMM_INVENTORY_CUTOFF_TIME_4,
+        CONFIG_ID_TAG_COMM_TRANSMIT_GET_EPCS_PRE_SELECT, CONFIG_ID_TAG_COMM_TRANSMIT_SELECT_IF_NO_FILTER_IS_ON, CONFIG_SELECTTRANSMITIF_NOFILTER_ON,
+        Antenna1_3_Sorting_CutoffTimePort1, Antenna1_3_Sorting_CutoffTimePort2, Antenna1_3_Sorting_CutoffTimePort3, Antenna1_3_Sorting_CutoffTimePort4,
         CSP1_ETSI_RegulationChannel = 0x6000, CSP1_Vietnam_RegulationChannel,
         KRAI1AntennaProperty = 0x7000, KRAI1jumpercableCableLoss, KRAI2AntennaProperty, KRAI2LED1Function, KRAI2LED1TimeToSwitchOff, KRAI2LED2Function,
         KRAI2LED2TimeToSwitchOff, KRAI2LED3Function, KRAI2LED3TimeToSwitchOff, KRAI2LED4Function, KRAI2LED4TimeToSwitchOff, KRAI2jumpercableCableLoss,
@@ -140,6 +137,7 @@ namespace RRU4DotNet
         TS_LED_PWM = 0x9000,
     }
 
+    // the words last word first (as the program keeps them); the text shows them first word first
     public class CEPC
     {
         readonly ushort[] _epc;
@@ -147,7 +145,7 @@ namespace RRU4DotNet
         // the array itself: changing it changes the EPC
         public ushort[] GetEPC() => _epc;
         public byte GetEPCWordLength() => (byte)_epc.Length;
-        public string ToString(string delimiter) => string.Join(delimiter, _epc.Select(w => w.ToString("X4")));
+        public string ToString(string delimiter) => string.Join(delimiter, _epc.Reverse().Select(w => w.ToString("X4")));
         public override string ToString() => ToString("");
         public bool Compare(CEPC other) => other is not null && _epc.AsSpan().SequenceEqual(other._epc);
         public override bool Equals(object obj) => Compare(obj as CEPC);

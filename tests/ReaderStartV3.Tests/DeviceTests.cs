@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using RRU4DotNet;
 using ReaderFunctionsClass;
@@ -47,19 +49,24 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task AntennaModuleIsInitialisedAndItsLEDsSwitched()
+        public async Task AntennaModulesAreFoundPerPortAndTheirLEDsSwitchedByIndex()
         {
             TestReader.Connect();
 
-            var info = await ReaderFunctions.KRAIGetPortInfoTask(1);
-            var init = await ReaderFunctions.KRAIInitializePortTask(1);
-            var leds = new[] { await ReaderFunctions.KRAISetLEDTask(1, 1, 500), await ReaderFunctions.KRAISetLEDTask(1, 4, 500) };
-            var version = await ReaderFunctions.KRAIGetSwVersionTask();
+            // TabKRAIViewModel: port info of ports 1 to 4, "All" (port 0) initialises every port, LEDs by 0-based index
+            var infos = new List<(int Type, tResultFlag Flag)>();
+            for (byte port = 1; port <= 4; port++)
+            {
+                var info = await ReaderFunctions.KRAIGetPortInfoTask(port);
+                infos.Add((info.ResultData.AntennaID >> 6, info.ResultData.ResultFlag));
+            }
+            var init = await ReaderFunctions.KRAIInitializePortTask(0);
+            var leds = new[] { await ReaderFunctions.KRAISetLEDTask(1, 0, 500), await ReaderFunctions.KRAISetLEDTask(1, 3, 500) };
 
-            Assert.Equal(4, info.ResultData.AntennaCount);
+            // KRAIAntennaClass: type = ID bits 15-6; (10 << 6) | 0 has LEDs and polarisation, (10 << 6) | 1 is cascadable
+            Assert.Equal(new[] { ((10 << 6) | 0, tResultFlag.SUCCESS), ((10 << 6) | 1, tResultFlag.SUCCESS), (0, tResultFlag.RCP_ERR_NO_ANT), (0, tResultFlag.RCP_ERR_NO_ANT) }, infos);
             Assert.Equal(tResultFlag.SUCCESS, init.ResultData.ResultFlag);
             Assert.All(leds, led => Assert.Equal(tResultFlag.SUCCESS, led.ResultData.ResultFlag));
-            Assert.Equal(tResultFlag.SUCCESS, version.ResultData.ResultFlag);
         }
 
         [Fact]
@@ -99,6 +106,64 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tTagErrorCode.SUCCESS, entry.enTagErrorCode);
             Assert.Equal(new byte[] { 0x96, 0xC5 }, answer[..2]);
             Assert.Equal(challenge, answer[6..]);
+        }
+
+        [Fact]
+        public async Task TAM2AnswersWithTheProfileMemoryEncryptedInCBC()
+        {
+            TestReader.Connect();
+            var challenge = RandomNumberGenerator.GetBytes(10);
+            // TabAuthenticateViewModel.AuthenticateSpecificTAM2Task: revision 0, key 0, profile user (2), offset 0, 128 bits, CBC (1)
+            var message = new byte[] { 0x20, 0x00 }.Concat(challenge).Concat(new byte[] { 2 << 4, 0, (128 / 64 - 1) << 4 | 1 }).ToArray();
+
+            var result = await ReaderFunctions.SyncAuthenticateSpecificTask(TestReader.Epc(3, 8), 0, 0, (ushort)(message.Length * 8), message);
+
+            // the first block in ECB, the memory after it in CBC with the first 16 bytes as IV; tag 3's key 0 is all zeros
+            var reply = result.ResultData.EPCList.Single().stGen2V2Message.rgubMessage;
+            using var aes = Aes.Create();
+            aes.Key = new byte[16];
+            var first = aes.DecryptEcb(reply[..16], PaddingMode.None);
+            Assert.Equal(new byte[] { 0x96, 0xC5 }, first[..2]);
+            Assert.Equal(challenge, first[6..]);
+            Assert.Equal("user memory of t", Encoding.ASCII.GetString(aes.DecryptCbc(reply[16..], reply[..16], PaddingMode.None)));
+        }
+
+        [Fact]
+        public async Task EPCBankReadToItsEndIsShortEnoughForKeyDiversification()
+        {
+            TestReader.Connect();
+            var epc = TestReader.Epc(3, 8);
+
+            // TabAuthenticateViewModel.GetEPCAsDiversificationData: the words from word 0 to the end of the EPC bank as hex
+            var read = await ReaderFunctions.SyncReadDataUntilEndOfBankSpecificTask(epc, 0, tTagMemoryBank.MB_EPC, 0, 255);
+            var text = string.Join(null, read.ResultData.EPCList.Single().rguwData.Select(c => c.ToString("X4")));
+
+            // CRC, PC of an 8-word EPC, the EPC; TabHSMViewModel takes fewer than 62 hex digits
+            Assert.Equal("4000" + epc.ToString(), text[4..]);
+            Assert.InRange(text.Length, 1, 61);
+        }
+
+        [Fact]
+        public async Task OBUAnswersTheChallengeWithItsKeyWhichSecureModeThenHides()
+        {
+            TestReader.Connect();
+            var obu = TestReader.Epc(5);
+            var r96 = RandomNumberGenerator.GetBytes(12);
+
+            // TabSJ5511ViewModel: GetKey (8 reserved words), AuthenticateOBU, ActivateKey
+            var key = await ReaderFunctions.SyncReadDataSpecificTask(obu, 0, tTagMemoryBank.RESERVED, 0, 8);
+            var authenticate = await ReaderFunctions.SyncSJ5511AuthenticateOBUSpecificTask(obu, 0, false, 0, r96);
+            var secure = await ReaderFunctions.SyncSJ5511ActivateSecureModeSpecificTask(obu, 0, 0);
+            var keyInSecureMode = await ReaderFunctions.SyncReadDataSpecificTask(obu, 0, tTagMemoryBank.RESERVED, 0, 8);
+
+            // decrypted with the key: R96A, RN16A, RFU24, OBUID40, DATA64, R96B, RN16B
+            using var aes = Aes.Create();
+            aes.Key = key.ResultData.EPCList.Single().rguwData.SelectMany(w => new[] { (byte)(w >> 8), (byte)w }).ToArray();
+            var clear = aes.DecryptEcb(authenticate.ResultData.EPCList.Single().pstSJ5511Data.rgubCiphertext, PaddingMode.None);
+            Assert.Equal(r96, clear[..6].Concat(clear[24..30]));
+            Assert.Equal("OBU05", Encoding.ASCII.GetString(clear[11..16]));
+            Assert.Equal(tTagErrorCode.SUCCESS, secure.ResultData.EPCList.Single().enTagErrorCode);
+            Assert.Equal(tTagErrorCode.RCP_TAG_ERC_MEMORY_LOCKED, keyInSecureMode.ResultData.EPCList.Single().enTagErrorCode);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
@@ -30,27 +31,37 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task LicenseKeySetIsReadBack()
+        public async Task LicenseKeyIsRefusedAndTheLicenceStaysEmpty()
         {
             TestReader.Connect();
 
-            await ReaderFunctions.SetLicenseKeyTask("ABCD-EFGH-1234");
+            // WindowLicenseViewModel.LoadLicenseFromFileTask sends the file's text as it is
+            var set = await ReaderFunctions.SetLicenseKeyTask(licenseKey: "ABCD-EFGH-1234");
             var get = await ReaderFunctions.GetLicenseKeyTask();
 
-            Assert.Equal("ABCD-EFGH-1234", get.ResultData.LicenseKey);
+            Assert.Equal(tResultFlag.RCP_ERR_WRONG_LICENSE_KEY, set.ResultData.ResultFlag);
+            Assert.Equal("", get.ResultData.LicenseKey);
         }
 
         [Fact]
-        public async Task CommunicationStandardFromTheListIsSet()
+        public async Task CommunicationStandardChosenAfterConnectIsSavedWithTheParameterSet()
         {
             TestReader.Connect();
 
-            var list = await ReaderFunctions.GetCommunicationStandardListTask();
-            var standard = list.ResultData.CommunicationStandardList.Last();
-            await ReaderFunctions.SetCommunicationStandardTask(standard);
-            var get = await ReaderFunctions.GetCommunicationStandardTask();
+            // DoAfterConnectTask asks for a standard only when the reader has none
+            var atConnect = await ReaderFunctions.GetCommunicationStandardTask();
+            // WindowMainViewModel: the chosen standard (value 4 of CommunicationStandardClass, FCC), then the active set is saved
+            var set = await ReaderFunctions.SetCommunicationStandardTask((tCommunicationStandard)4);
+            var save = await ReaderFunctions.SaveActiveParameterSetTask();
+            await ReaderFunctions.SetActiveParameterSetTask(1);
+            var otherSet = await ReaderFunctions.GetCommunicationStandardTask();
+            await ReaderFunctions.SetActiveParameterSetTask(0);
+            var savedSet = await ReaderFunctions.GetCommunicationStandardTask();
 
-            Assert.Equal(standard, get.ResultData.CommunicationStandard);
+            Assert.DoesNotContain(atConnect.ResultData.CommunicationStandard, new[] { tCommunicationStandard.Undefined, tCommunicationStandard.FixSetNotInitialized });
+            Assert.Equal((tResultFlag.SUCCESS, tResultFlag.SUCCESS), (set.ResultData.ResultFlag, save.ResultData.ResultFlag));
+            Assert.Equal(atConnect.ResultData.CommunicationStandard, otherSet.ResultData.CommunicationStandard);
+            Assert.Equal((tCommunicationStandard)4, savedSet.ResultData.CommunicationStandard);
         }
 
         [Fact]
@@ -70,30 +81,47 @@ namespace ReaderStartV3.Tests
         {
             TestReader.Connect();
 
+            // TabSpectralScanViewModel.Start: scan mode, the port, then per frequency SetFrequency and GetNoiseValue
+            var mode = await ReaderFunctions.SetModeTask(tCommandFunctionMode.fmSpectralScan);
+            var antenna = await ReaderFunctions.SetAntennaTask(1);
             foreach (var frequency in new uint[] { 865700, 866300, 866900 })
             {
                 var set = await ReaderFunctions.SetFrequencyTask(frequency);
                 var noise = await ReaderFunctions.GetNoiseValueTask();
 
-                Assert.Equal(tResultFlag.SUCCESS, set.ResultData.ResultFlag);
-                Assert.Equal(tResultFlag.SUCCESS, noise.ResultData.ResultFlag);
-                Assert.InRange(noise.ResultData.NoiseLevel, (short)-100, (short)-50);
+                Assert.Equal((tResultFlag.SUCCESS, tResultFlag.SUCCESS), (set.ResultData.ResultFlag, noise.ResultData.ResultFlag));
+                // the point the scan shows, in dB
+                Assert.InRange(noise.ResultData.NoiseLevel / 100.0, -95.0, -75.0);
             }
+            Assert.Equal((tResultFlag.SUCCESS, tResultFlag.SUCCESS), (mode.ResultData.ResultFlag, antenna.ResultData.ResultFlag));
         }
 
         [Fact]
-        public async Task DirectModeOpensATagAndReadsItsTIDByHandle()
+        public async Task DirectModeRoundOpensEveryTagAndTheOBUAuthenticatesByHandle()
         {
             TestReader.Connect();
+            var r96 = RandomNumberGenerator.GetBytes(12);
 
-            var basic = await ReaderFunctions.OpenSpecificTagTask(TestReader.Epc(1));
+            // TabDirectModeViewModel: direct mode when the tab opens; AuthenticateOBUTask opens the tags of a round one by one
+            // and authenticates each by the handle in its read count
             await ReaderFunctions.SetModeTask(tCommandFunctionMode.CFM_DIRECT_MODE);
-            var open = await ReaderFunctions.OpenSpecificTagTask(TestReader.Epc(1));
-            var read = await ReaderFunctions.TxGen2CommandReadTask(open.ResultData.EPCList.Single().uwReadCount, tTagMemoryBank.MB_TIDorATTRIBUTEFILE, 0, 2);
+            var start = await ReaderFunctions.StartInventoryTask();
+            var tags = new List<tEPCListEntry>();
+            var answers = new List<tTagErrorCode>();
+            var open = await ReaderFunctions.OpenNoninventoriedTagTask(0);
+            for (; open.ResultData.ResultFlag == tResultFlag.SUCCESS; open = await ReaderFunctions.OpenNoninventoriedTagTask(0))
+                foreach (var tag in open.ResultData.EPCList)
+                {
+                    answers.Add((await ReaderFunctions.TxSJ5511AuthenticateOBUTask(tag.uwReadCount, false, 0, r96)).ResultData.TagErrorCode);
+                    tags.Add(tag);
+                }
 
-            Assert.NotEqual(tResultFlag.SUCCESS, basic.ResultData.ResultFlag);
-            Assert.Equal(tResultFlag.SUCCESS, open.ResultData.ResultFlag);
-            Assert.Equal(new ushort[] { 0xE200, 0x0001 }, read.ResultData.Data);
+            Assert.Equal(tResultFlag.SUCCESS, start.ResultData.ResultFlag);
+            // the round ends with the last-tag flag
+            Assert.Equal(tResultFlag.RCP_ERR_NO_TAG, open.ResultData.ResultFlag);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }.Select(i => TestReader.Epc((ushort)i, i == 3 ? 8 : 6).ToString()), tags.Select(t => t.pEPC.ToString()));
+            // only the OBU (tag 5) knows the command
+            Assert.Equal(new[] { false, false, false, false, true }, answers.Select(e => e == tTagErrorCode.SUCCESS));
         }
 
         [Fact]

@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using RRU4DotNet;
 using ReaderFunctionsClass;
@@ -102,16 +107,22 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task ActionListKeepsItsActionsInOrder()
+        public async Task ActionListIsWrittenReadBackAndAssignedToAnInputEdge()
         {
             TestReader.Connect();
-            var actions = new[] { new byte[] { 0x10, 0x00, 1 }, new byte[] { 0x11, 0x00, 2, 3 } };
+            // TabGPIOFunctionsViewModel: actions as its XML gives them (command id low byte first, then the parameters),
+            // written whole, read back, and assigned to input 1 on the rising edge (255)
+            var actions = new[] { new byte[] { 0x01, 0x01, 0x00, 0xE8, 0x03 }, new byte[] { 0x03, 0x01, 0x00, 0x02, 0xF4, 0x01 } };
 
-            await ReaderFunctions.GPIOSetActionlistTask(3, actions);
-            await ReaderFunctions.GPIOAddActionToActionlistTask(3, new byte[] { 0x12, 0x00 });
+            var set = await ReaderFunctions.GPIOSetActionlistTask(3, actions);
             var get = await ReaderFunctions.GPIOGetActionlistTask(3);
+            var assign = await ReaderFunctions.GPIOAssignInputToActionlistTask(0, 1, 255, 3);
 
-            Assert.Equal(new[] { actions[0], actions[1], new byte[] { 0x12, 0x00 } }, get.ResultData.Actions);
+            Assert.Equal(tResultFlag.SUCCESS, set.ResultData.ResultFlag);
+            Assert.Equal(actions, get.ResultData.Actions);
+            // ActionListActionClass names each action by its command id
+            Assert.Equal(new[] { "CMD_SetLED", "CMD_GPIOSetOutput" }, get.ResultData.Actions.Select(a => Enum.GetName(typeof(tCommandId), a[0] | a[1] << 8)));
+            Assert.Equal(tResultFlag.SUCCESS, assign.ResultData.ResultFlag);
         }
 
         [Fact]
@@ -131,22 +142,65 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task SavedParameterSetComesBackWhenActivatedAgain()
+        public async Task ParameterSetIsCopiedIdByIdAndComesBackWhenActivatedAgain()
         {
             TestReader.Connect();
-
             await ReaderFunctions.SetActiveParameterSetTask(1);
-            await ReaderFunctions.SetInitialQTask(3);
+            await ReaderFunctions.SetParameterByConfigIDTask(tConfigId.Antenna1_3_Sorting_CutoffTimePort1, 300);
             await ReaderFunctions.SaveActiveParameterSetTask();
+
+            // TabExpertSettings2ViewModel.CopyParameterTask: every tConfigId of the source into a dictionary, then into the target, saved
+            var values = new Dictionary<tConfigId, uint>();
+            foreach (tConfigId configID in Enum.GetValues(typeof(tConfigId)))
+                if (await ReaderFunctions.GetParameterByConfigIDTask(configID) is var get && get.ResultData.ResultFlag == tResultFlag.OK)
+                    values.Add(configID, get.ResultData.Value);
+            await ReaderFunctions.SetActiveParameterSetTask(2);
+            foreach (var (configID, value) in values)
+                await ReaderFunctions.SetParameterByConfigIDTask(configID, value);
+            await ReaderFunctions.SaveActiveParameterSetTask();
+            await ReaderFunctions.SetActiveParameterSetTask(0);
+            var other = await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.Antenna1_3_Sorting_CutoffTimePort1);
+            await ReaderFunctions.SetActiveParameterSetTask(2);
+            var active = await ReaderFunctions.GetActiveParameterSetTask();
+            var copied = await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.Antenna1_3_Sorting_CutoffTimePort1);
+
+            Assert.Equal(0u, other.ResultData.Value);
+            Assert.Equal(2, active.ResultData.ParameterSet);
+            Assert.Equal(300u, copied.ResultData.Value);
+        }
+
+        [Fact]
+        public async Task RFIDFactoryDefaultsResetEveryParameterSet()
+        {
+            TestReader.Connect();
+            foreach (byte set in new byte[] { 2, 0 })
+            {
+                await ReaderFunctions.SetActiveParameterSetTask(set);
+                await ReaderFunctions.SetInitialQTask(9);
+                await ReaderFunctions.SaveActiveParameterSetTask();
+            }
+
+            // WindowMainViewModel.LoadRFIDConfigurationDefaultsAsync
+            var load = await ReaderFunctions.LoadFactoryDefaultsAsync(true, 0);
+            var activeQ = await ReaderFunctions.GetInitialQTask();
             await ReaderFunctions.SetActiveParameterSetTask(2);
             var otherQ = await ReaderFunctions.GetInitialQTask();
-            await ReaderFunctions.SetActiveParameterSetTask(1);
-            var active = await ReaderFunctions.GetActiveParameterSetTask();
-            var savedQ = await ReaderFunctions.GetInitialQTask();
 
-            Assert.NotEqual(3, otherQ.ResultData.InitialQ);
-            Assert.Equal(1, active.ResultData.ParameterSet);
-            Assert.Equal(3, savedQ.ResultData.InitialQ);
+            Assert.Equal(tResultFlag.SUCCESS, load.ResultData.ResultFlag);
+            Assert.Equal((4, 4), (activeQ.ResultData.InitialQ, otherQ.ResultData.InitialQ));
         }
+
+        [Fact]
+        public void BasicReadingExpertCheckboxesPassTheConfigIdsTheirViewModelHandles()
+        {
+            var xaml = File.ReadAllText(Path.Combine(Root(), "002_ReaderStartV3/src/ReaderStartV3/Views/TabBasicReadingView.xaml"));
+
+            var ids = Regex.Matches(xaml, @"SetParameterByConfigID\((\d+)\)").Select(m => (tConfigId)uint.Parse(m.Groups[1].Value));
+
+            // TabBasicReadingViewModel.SetParameterByConfigID handles these three; any other id only shows "Unknown"
+            Assert.Equal(new[] { tConfigId.CONFIG_SELECTTRANSMITIF_NOFILTER_ON, tConfigId.CONFIG_SELFINTERFERENCECANCELLATIONENABLEINIT, tConfigId.CONFIG_SELFJAMMERCANCELLATIONENABLE }, ids);
+        }
+
+        static string Root([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../.."));
     }
 }

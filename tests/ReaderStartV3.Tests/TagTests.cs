@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using RRU4DotNet;
+using ReaderHelperClass;
 using ReaderFunctionsClass;
 using Xunit;
 
@@ -20,7 +21,7 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tReaderErrorCode.SUCCESS, result.ReaderErrorCode);
             Assert.Equal(tResultFlag.SUCCESS, result.ResultData.ResultFlag);
             var epcs = result.ResultData.EPCList.Select(e => e.pEPC.ToString()).ToList();
-            Assert.Equal(4, epcs.Count);
+            Assert.Equal(5, epcs.Count);
             Assert.Equal(epcs.Count, epcs.Distinct().Count());
         }
 
@@ -70,8 +71,51 @@ namespace ReaderStartV3.Tests
 
             Assert.NotEqual(tTagErrorCode.SUCCESS, wrong.ResultData.EPCList.Single().enTagErrorCode);
             Assert.Equal(tTagErrorCode.SUCCESS, killed.ResultData.EPCList.Single().enTagErrorCode);
-            Assert.Equal(3, inventory.ResultData.EPCList.Length);
+            Assert.Equal(4, inventory.ResultData.EPCList.Length);
             Assert.DoesNotContain(inventory.ResultData.EPCList, e => e.pEPC == third);
+        }
+    
+        [Fact]
+        public async Task WrittenEPCReadsAsTypedAndAutoIncrementCountsUpItsLastWord()
+        {
+            TestReader.Connect();
+            const string typed = "30000000000000000000FFFF";
+            // TabTestGen2FunctionsViewModel: the typed EPC is parsed last word first
+            var newEPC = new CEPC(typed.HexToUshortList(true).ToArray());
+
+            var write = await ReaderFunctions.SyncWriteEPCSpecificTask(TestReader.Epc(1), 0, newEPC);
+            var inventory = await ReaderFunctions.SyncBulkGetEPCsTask(20);
+            var firstWord = await ReaderFunctions.SyncReadDataSpecificTask(newEPC, 0, tTagMemoryBank.MB_EPC, 2, 1);
+            // IncrementEPC: word 0 up, carrying into the next; the field then shows ToString()
+            for (var i = 0; i < newEPC.GetEPCWordLength(); i++)
+                if (++newEPC.GetEPC()[i] != 0) break;
+
+            Assert.Equal(tTagErrorCode.SUCCESS, write.ResultData.EPCList.Single().enTagErrorCode);
+            Assert.Contains(inventory.ResultData.EPCList, e => e.pEPC.ToString() == typed);
+            Assert.Equal(new ushort[] { 0x3000 }, firstWord.ResultData.EPCList.Single().rguwData);
+            Assert.Equal("300000000000000000010000", newEPC.ToString());
+        }
+
+        [Fact]
+        public async Task TagScanReadsTheRSSIAndPhaseOfOneTag()
+        {
+            TestReader.Connect();
+            var target = tExtendedResultFlagMask.eExtendedResultFlagMask_PhaseInformationMask | tExtendedResultFlagMask.eExtendedResultFlagMask_RSSIMask;
+
+            // TabTagScanViewModel.TagScanTask: phase and RSSI switched on if missing, then one-word EPC reads of the tag
+            var flags = (await ReaderFunctions.GetExtendedResultFlagTask()).ResultData.ExtendedResultFlag;
+            if (!flags.HasFlag(target)) await ReaderFunctions.SetExtendedResultFlagTask(flags | target);
+            var reads = new[] { await ReaderFunctions.SyncReadDataSpecificTask(TestReader.Epc(1), 0, tTagMemoryBank.eTagMemoryBank_EPC, 0, 1),
+                                await ReaderFunctions.SyncReadDataSpecificTask(TestReader.Epc(1), 0, tTagMemoryBank.eTagMemoryBank_EPC, 0, 1) };
+
+            // the scan plots ubRSSI and shows the phase (0-1799 for a full turn) as phase / -5 degrees
+            Assert.All(reads, r =>
+            {
+                var entry = r.ResultData.EPCList.Single();
+                Assert.Equal(tTagErrorCode.SUCCESS, entry.enTagErrorCode);
+                Assert.InRange(entry.ubRSSI, 60, 90);
+                Assert.InRange(entry.uwTagPhase / -5, -359, -1);
+            });
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 using ReaderFunctionsClass;
@@ -28,13 +29,14 @@ namespace ReaderStartV3.Tests
             return reader;
         }
 
+        // 3000 0000 ... last (8 words: ... last 0000 last); a CEPC keeps the words last word first
         public static CEPC Epc(ushort last, int words = 6)
         {
             var epc = new ushort[words];
             epc[0] = 0x3000;
             epc[words - 1] = last;
             if (words == 8) epc[5] = last;
-            return new CEPC(epc);
+            return new CEPC(epc.Reverse().ToArray());
         }
     }
 
