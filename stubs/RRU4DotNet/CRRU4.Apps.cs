@@ -93,7 +93,7 @@ namespace RRU4DotNet
         };
 
         // the reader's hardware key, from its serial number (the one GetDeviceSerialNumber answers)
-        static readonly string HardwareKey = Key("SIM00000001");
+        static readonly string HardwareKey = Key(SerialNumber);
 
         static string Key(string text) => string.Join("-", Convert.ToHexString(SHA256.HashData(Encoding.ASCII.GetBytes(text)), 0, 8).Chunk(4).Select(c => new string(c)));
 
