@@ -1013,6 +1013,16 @@ namespace ReaderStartV3.ViewModels
             // prefixed text and the possibly changed type.
             _status.Add(new StatusDataClass(statusText, dataType));
 
+            // Every entry also goes to PermaLogStatus.csv in the log folder of the moment (NLog.config).
+            NLog.GlobalDiagnosticsContext.Set("PathToLogFile", ApplicationSettings.PathToLogFile ?? GlobalStrings.Paths.Root);
+            Log.StaticLogger.Log(dataType switch
+                                 {
+                                         EnumMessageType.Error or EnumMessageType.DebugError => Log.StaticLogger.EnumLogLevel.Error,
+                                         EnumMessageType.Warning => Log.StaticLogger.EnumLogLevel.Warn,
+                                         EnumMessageType.Debug => Log.StaticLogger.EnumLogLevel.Debug,
+                                         _ => Log.StaticLogger.EnumLogLevel.Info
+                                 }, "PermaLogStatus", message.Message);
+
             // The log is capped at 10000 entries. The oldest entry is dropped once per add, so the
             // count never exceeds that limit.
             if (_status.Count > 10000)

@@ -463,6 +463,7 @@ namespace ReaderStartV3.ViewModels
                     catch (Exception ex)
                     {
                         error = true;
+                        Status = ex.Message;
 
                         WindowMessageBoxViewModel model = new(Resources.SaveReaderConfigurationToFile, ex.Message, MessageBoxImage.Error, MessageBoxButton.OK);
                         _ = await _dialogManager.ShowDialogAsync<MessageBoxResult>(model, closeOnDisconnect: true);
