@@ -5,14 +5,15 @@
 // Every app follows one rule, made to match app-side command enums in which "get X" = N and
 // "set X" = N + 1:
 //   - a command with a payload keeps it under its code and answers with an empty payload;
-//   - a command without a payload answers with the app's version text if it is a version command
-//     (code 0 of every app; configurator also 1 and 8), else with the payload last kept under
-//     code + 1, else with an empty payload.
+//   - a command without a payload answers with the payload last kept under code + 1, else with an
+//     empty payload.
 // So "get config" (N) returns what the last "set config" (N + 1) sent; each app starts with the
 // configuration its page reads (AppDefaults). Unknown clients answer eResultFlag_NotSupportedByReader.
 // An app with behaviour of its own answers through AppAnswer: the configurator, the access manager
 // (CRRU4.AccessManager.cs), the licence commands of the licensed apps (LicenceAnswer), the binary
-// version of TORVOZO Ethernet and the magic words of TagBlower.
+// version of TORVOZO Ethernet, the magic words of TagBlower and Jaltevia's log (CRRU4.Jaltevia.cs).
+// The versions the program's pages read are binary and answered there (configurator, access manager,
+// TORVOZO Ethernet); another app's version command answers with an empty payload.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,13 +22,13 @@ using System.Text;
 
 namespace RRU4DotNet
 {
-    public static class ReaderAppClientID
-    {
-        public const ushort Configurator = 1, AccessManager = 2, TorvozoEthernet = 3, TagBlower = 4, ProfinetIO = 5, MoBiLEGarrino = 6, SJ5511 = 7, Jaltevia = 10;
-    }
-
     public partial class CRRU4
     {
+        private static class ReaderAppClientID
+        {
+            public const ushort Configurator = 1, AccessManager = 2, TorvozoEthernet = 3, TagBlower = 4, ProfinetIO = 5, MoBiLEGarrino = 6, SJ5511 = 7, Jaltevia = 10;
+        }
+
         readonly Dictionary<ushort, Dictionary<ushort, byte[]>> _apps = new ushort[]
         {
             ReaderAppClientID.Configurator, ReaderAppClientID.AccessManager, ReaderAppClientID.TorvozoEthernet, ReaderAppClientID.TagBlower,
@@ -53,8 +54,6 @@ namespace RRU4DotNet
             "<Group Name=\"Heartbeat\"><MagicWord Optional=\"true\"><Word>Interval</Word><Values Type=\"1\" Default=\"60\"><Value Id=\"Min\">1</Value><Value Id=\"Max\">3600</Value></Values></MagicWord></Group>" +
             "</Groups></TagBlowerConfiguration>";
 
-        static bool IsVersionCommand(ushort clientID, ushort code) => code == 0 || (clientID == ReaderAppClientID.Configurator && code is 1 or 8);
-
         public tReaderErrorCode KBRPTInterProcComm(ushort clientID, byte[] data) => data is not { Length: >= 2 } ? WrongParameters : Reply(() =>
         {
             var code = (ushort)((data[0] | data[1] << 8) & 0x7FFF);
@@ -66,8 +65,7 @@ namespace RRU4DotNet
                 kept[code] = payload;
                 return (Done, clientID, header);
             }
-            byte[] answer = IsVersionCommand(clientID, code) ? Encoding.ASCII.GetBytes("1.0.0") : kept.GetValueOrDefault((ushort)(code + 1), []);
-            return (Done, clientID, [.. header, .. answer]);
+            return (Done, clientID, [.. header, .. kept.GetValueOrDefault((ushort)(code + 1), [])]);
         });
 
         // an app with behaviour of its own answers here (flag, answer payload); null: the common rule above
@@ -78,6 +76,7 @@ namespace RRU4DotNet
             ReaderAppClientID.AccessManager => AccessManagerAnswer(code, payload),
             ReaderAppClientID.TorvozoEthernet when code == 0 => (Done, AppVersion(2, 0, 0, 1)),
             ReaderAppClientID.TagBlower when code == 3 => (Done, Encoding.UTF8.GetBytes(TagBlowerMagicWords)),
+            ReaderAppClientID.Jaltevia => JalteviaAnswer(code, payload),
             _ => null,
         };
 

@@ -4,6 +4,10 @@
 //     an empty element standing for all below it (no query: the whole document); a set merges its
 //     elements in (same-named elements pair up in order, those a set leaves out of a list it names
 //     are dropped; <X On="True" /> sets only the attribute). Interface state is computed from it.
+//     Its interfaces: eth0, usb0, mpi0 and, switched off at first, wlan0, gsm0 (modem) and hci0
+//     (Bluetooth); after a reboot these three are on as their General/AutoStart says. The simulated
+//     air holds one access point (SSID "reader-sim", password "simulated"), a SIM (PIN 1234) on a
+//     test-network cell that takes any APN, and no Bluetooth device (see InterfaceStatus).
 //   - the Linux clock (seconds since 1970, UTC) and uptime; the NTP servers of the simulated
 //     network all tell this machine's time, and the first configured one answers a sync.
 //   - the users' MD5-crypt password hashes (root: "root", user: "user"), the FTP server, the log
@@ -59,6 +63,16 @@ namespace RRU4DotNet
                 </eth0>
                 <usb0><Mode>0</Mode></usb0>
                 <mpi0><Mode>0</Mode><RS485TerminationResistor>0</RS485TerminationResistor></mpi0>
+                <wlan0 On="False">
+                  <IPv4><DHCP>False</DHCP><IPAddress>192.168.4.100</IPAddress><SubnetMask>255.255.255.0</SubnetMask><Gateway>192.168.4.1</Gateway></IPv4>
+                  <IPv6><DHCP>True</DHCP><IPAddress /><SubnetPrefixLength>64</SubnetPrefixLength><Gateway /></IPv6>
+                  <General><AutoStart>False</AutoStart></General><AccessPoints />
+                </wlan0>
+                <gsm0 On="False">
+                  <General><AutoStart>False</AutoStart></General><PIN /><Log><Enable>False</Enable></Log>
+                  <DialConfigs><DialConfig><APN /><Username /><Password /></DialConfig></DialConfigs>
+                </gsm0>
+                <hci0 On="False"><General><AutoStart>False</AutoStart></General><Visibility>False</Visibility><PIN>0000</PIN></hci0>
               </Network>
               <DNS><NameServer>192.168.0.1</NameServer></DNS>
               <NTP><Server /><Servers /><Interval>86400</Interval></NTP>
@@ -193,7 +207,8 @@ namespace RRU4DotNet
             }
         }
 
-        // the asked interfaces that exist: up unless switched off (On="False"); no DHCP server answers on the simulated network
+        // the asked interfaces that exist: up unless switched off (On="False"); no DHCP server answers on the simulated network,
+        // a WLAN has its address only while connected; a radio that is up adds what it sees (RadioStatus)
         byte[] InterfaceStatus(XmlDocument query)
         {
             var answer = new XmlDocument();
@@ -204,10 +219,36 @@ namespace RRU4DotNet
                 var up = !bool.TryParse(kept.GetAttribute("On"), out var on) || on;
                 var status = network.AppendChild(answer.CreateElement(asked.Name));
                 status.AppendChild(answer.CreateElement("Status")).InnerText = up ? "up" : "down";
-                if (up && !IsTrue(kept.SelectSingleNode("IPv4/DHCP")) && kept.SelectSingleNode("IPv4/IPAddress") is { } address)
+                if (up && (!kept.Name.StartsWith("wlan") || Connected(kept)) && !IsTrue(kept.SelectSingleNode("IPv4/DHCP")) && kept.SelectSingleNode("IPv4/IPAddress") is { } address)
                     status.AppendChild(answer.CreateElement("IPv4")).AppendChild(answer.CreateElement("IPAddress")).InnerText = address.InnerText;
+                if (!up || RadioStatus(kept) is not { } seen) continue;
+                var fragment = answer.CreateDocumentFragment();
+                fragment.InnerXml = seen;
+                status.AppendChild(fragment);
             }
             return Text(answer.DocumentElement);
+        }
+
+        // the simulated air: one WLAN access point, a SIM card (PIN 1234) in the modem with a cell of the test network
+        // (MCC 001, MNC 01) that takes any APN, no Bluetooth device
+        const string AccessPointSSID = "reader-sim", AccessPointPassword = "simulated", SimPIN = "1234";
+
+        // connected when one of its access points is the simulated one with its password (the page sends it in quotes)
+        static bool Connected(XmlElement wlan) => wlan.SelectNodes("AccessPoints/AccessPoint").OfType<XmlElement>()
+            .Any(a => a["SSID"]?.InnerText == AccessPointSSID && a["Password"]?.InnerText.Trim('"') == AccessPointPassword);
+
+        static string RadioStatus(XmlElement kept)
+        {
+            if (kept.Name.StartsWith("wlan"))
+                return Connected(kept) ? "<IsOnline>True</IsOnline><AccessPoints><AccessPoint><SSID>" + AccessPointSSID +
+                    "</SSID><MAC>02:00:00:00:00:01</MAC><Frequency>2437</Frequency><Quality>70</Quality></AccessPoint></AccessPoints>" : "<IsOnline>False</IsOnline><AccessPoints />";
+            if (kept.Name.StartsWith("hci")) return "<RemoteDevices />";
+            if (!kept.Name.StartsWith("gsm")) return null;
+            var modem = "<FirmwareVersion>stand-in 1.0</FirmwareVersion><IMEI>001010000000016</IMEI><ModuleTemperature>38.5</ModuleTemperature>";
+            if (kept["PIN"]?.InnerText != SimPIN) return modem + "<IsOnline>False</IsOnline>";
+            return modem + "<ICCID>89001010000000000018</ICCID><Operator>Test network</Operator>" +
+                $"<IsOnline>{kept.SelectSingleNode("DialConfigs/DialConfig/APN")?.InnerText is { Length: > 0 }}</IsOnline>" +
+                "<Cell><Type>LTE</Type><ChannelNumber>6300</ChannelNumber><RSRP>-95</RSRP><Quality>60</Quality><MCC>001</MCC><MNC>01</MNC><LAC>0001</LAC><ID>0000001</ID></Cell>";
         }
 
         // fields: three name servers and the search domain
@@ -249,6 +290,8 @@ namespace RRU4DotNet
             _ftpServer = false;
             _linuxUpdate = _appUpload = null;
             foreach (var app in _linuxApps) app.Running = app.AutoStart;
+            foreach (XmlElement radio in _linuxConfig.SelectNodes("RRU4Configuration/Network/*[General/AutoStart]"))
+                radio.SetAttribute("On", IsTrue(radio.SelectSingleNode("General/AutoStart")).ToString());
         }
 
         // fields: user, and for SetPassword the new and the old hash

@@ -1,7 +1,8 @@
 // Stand-in for the reader SDK (a device), used so that the program runs without the hardware.
 // The custom commands that describe the simulated reader: 16161 its settings INI, 16167 the global INI
 // (status byte 0, then the text), 0x31 the power limits of a port, 0x3F24 the received power. Every other
-// custom command answers with its data.
+// custom command is not supported: its answer (the ReaderCustomCommand handler takes the command and data, no
+// result flag) is the one status byte eResultFlag_NotSupportedByReader.
 using System.Buffers.Binary;
 using System.Linq;
 using System.Text;
@@ -20,7 +21,7 @@ namespace RRU4DotNet
             GlobalIni => [0, .. Encoding.ASCII.GetBytes($"[AntennaPorts]\nNumberOfAntennaPorts={Ports}\n")],
             PortLimits => data.Length > 0 && IsPort(data[0]) ? [data[0], 0, MaxErpPower, MaxEndOfCablePower, MaxPortPower] : [],
             ReceivedPower => LittleEndian(RxPower()),
-            _ => [.. data],
+            _ => [(byte)ResultFlag.Command_NotSupported],
         };
 
         static byte[] LittleEndian(float value)

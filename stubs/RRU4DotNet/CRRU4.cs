@@ -2,7 +2,8 @@
 // One CRRU4 is one simulated reader. Every command returns a tReaderErrorCode at once (not connected:
 // RCP_ERC_NO_VALID_HANDLE, and nothing is answered) and delivers its answer afterwards on a pool
 // thread through the handler registered with the matching SetResultHandler... (a later call
-// replaces the handler). The reader keeps what it is given; nothing goes over a network or a port.
+// replaces the handler). The reader keeps what it is given; nothing goes beyond this machine (two apps'
+// streams are served on the loopback address, CRRU4.Streams.cs).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -105,6 +106,7 @@ namespace RRU4DotNet
             if (error != 0) return tReaderErrorCode.RCP_ERC_COMMUNICATION_ERROR;
             StopRunning();
             _connected = true;
+            StartStreams(c);
             return Ok;
         }
 
@@ -130,6 +132,7 @@ namespace RRU4DotNet
             if (!_connected) return NotConnected;
             _connected = false;
             StopRunning();
+            StopStreams();
             return Ok;
         }
 
@@ -182,6 +185,7 @@ namespace RRU4DotNet
                 tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q => 1u,
                 tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE => 1u,
                 tConfigId.TS_LED_PWM => 100u,
+                tConfigId.KRAI3AntennaProperty => 2u,
                 _ => 0u
             });
             // in quarter dB
@@ -463,8 +467,10 @@ namespace RRU4DotNet
 
         #region antenna modules
         // ID: connection group << 12 | type << 6 | frequency range << 3 | revision. Port 1: an antenna with four LEDs and
-        // switchable polarisation (group 10, type 0), port 2: a cascade of three antennas (group 10, type 1); ports 3, 4: none
-        static readonly Dictionary<byte, (ushort Id, byte Antennas)> Modules = new() { [1] = (0xA001, 1), [2] = (0xA041, 3) };
+        // switchable polarisation (group 10, type 0), port 2: a cascade of three antennas (group 10, type 1), port 3: an
+        // antenna with three directions (group 11, type 5); port 4: none. The polarisation or directions of a port are
+        // kept under its config id KRAI<port>AntennaProperty (bits: left 1, centre 2, right 4; port 3 starts at centre).
+        static readonly Dictionary<byte, (ushort Id, byte Antennas)> Modules = new() { [1] = (0xA001, 1), [2] = (0xA041, 3), [3] = (0xB141, 3) };
         const byte LedModulePort = 1, ModuleLeds = 4;
         readonly DateTime[] _moduleLedOnUntil = new DateTime[ModuleLeds];
 
@@ -475,11 +481,10 @@ namespace RRU4DotNet
             Modules.TryGetValue(port, out var m) ? (Done, port, m.Id, m.Antennas) : (Module(port), port, (ushort)0, (byte)0));
         // led: 0-based
         public tReaderErrorCode KRAISetLED(byte port, byte led, ushort time) => Reply(() =>
-            port != LedModulePort ? (IsPort(port) ? tResultFlag.RCP_ERR_NO_ANT : OutOfRange, port, led)
+            port != LedModulePort ? (Module(port) is var f && f != Done ? f : OutOfRange, port, led)
             : led >= ModuleLeds ? (OutOfRange, port, led) : (Set(ref _moduleLedOnUntil[led], Until(time)), port, led));
-        public tReaderErrorCode KRAIGetSwVersion() => KRAIGetSwVersion(LedModulePort);
-        public tReaderErrorCode KRAIGetSwVersion(byte moduleID) => Cmd<ResultHandler<tResultFlag, ushort, ushort, ushort, uint>>(h =>
-            Modules.ContainsKey(moduleID) ? () => h(this, Done, 1, 2, 0, 7) : () => h(this, tResultFlag.RCP_ERR_NO_ANT, 0, 0, 0, 0));
+        // the firmware of the reader's antenna interface
+        public tReaderErrorCode KRAIGetSwVersion() => Cmd<ResultHandler<tResultFlag, ushort, ushort, ushort, uint>>(h => () => h(this, Done, 1, 2, 0, 7));
         #endregion
     }
 }

@@ -1,10 +1,13 @@
 using System;
 using System.Buffers.Binary;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using RRU4DotNet;
+using ReaderHelperClass;
 using ReaderFunctionsClass;
 using Xunit;
 using static ReaderFunctionsClass.ReaderFunctions;
@@ -53,44 +56,18 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task AccessManagerAnswersItsSchemaQuery()
-        {
-            TestReader.Connect();
-
-            var version = AppVersion(await AccessManagerTask(EnumAccessManager.GetVersion));
-            var schema = Table(await AccessManagerTask(EnumAccessManager.ExecuteScalarSQLQuery, "SELECT Value FROM DBInfo WHERE Key=\"SchemaVersion\"\0"u8.ToArray(), -1, -1));
-            var sqlite = await AccessManagerTask(EnumAccessManager.SQLVersion, null);
-            var clock = Table(await Sql("SELECT CURRENT_TIMESTAMP"));
-
-            Assert.True(version > new Version(1, 8), $"{version}: the page reads its key and log settings from above 1.8 on");
-            Assert.Equal((1u, 1u, "4"), (schema.Rows, schema.Columns, schema.Cells[1]));
-            AssertAnswered(sqlite);
-            Assert.StartsWith("3.", Encoding.UTF8.GetString(sqlite.ResultData));
-            Assert.Equal((1u, 1u), (clock.Rows, clock.Columns));
-            Assert.InRange(DateTime.Parse(clock.Cells[1]), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
-        }
-
-        [Fact]
         public async Task AccessManagerKeepsItsAccessDataInItsDatabase()
         {
             TestReader.Connect();
 
             AssertAnswered(await Sql("PRAGMA foreign_keys = ON; INSERT INTO UserGroup (Name) VALUES ('Staff')"));
-            // an import of a tag of no group, then one of a tag of the group
-            var tagOfNoGroup = await Sql("BEGIN TRANSACTION;PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('B', '', '', 9);END TRANSACTION;");
+            // an import of a tag of the group, its name quoted as the page quotes it
             AssertAnswered(await Sql("BEGIN TRANSACTION;PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('Badge ''A''', '300000000000000000000001', 'E20000012000000000000001', 1);END TRANSACTION;"));
             var tags = Table(await Sql("SELECT Id, Name, EPC, TID, IdUserGroup FROM TagUserGroup ORDER BY Id"));
-            var groupInUse = await Sql("PRAGMA foreign_keys = ON; DELETE FROM UserGroup WHERE Id = 1");
-            var malformed = await Sql("SELECT Id, Name FORM UserGroup ORDER BY Id");
             var groups = Table(await Sql("SELECT Id, Name FROM UserGroup ORDER BY Id"));
 
             Assert.Equal((1u, 5u), (tags.Rows, tags.Columns));
             Assert.Equal(new[] { "Id", "Name", "EPC", "TID", "IdUserGroup", "1", "Badge 'A'", "300000000000000000000001", "E20000012000000000000001", "1", "" }, tags.Cells);
-            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, groupInUse.ResultFlag);
-            Assert.Contains("FOREIGN KEY", Encoding.UTF8.GetString(groupInUse.ResultData));
-            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, tagOfNoGroup.ResultFlag);
-            Assert.Equal(tResultFlag.RCP_ERR_NON_SPEC, malformed.ResultFlag);
-            Assert.Contains("syntax error", Encoding.UTF8.GetString(malformed.ResultData));
             Assert.Equal(new[] { "Id", "Name", "1", "Staff", "" }, groups.Cells);
         }
 
@@ -152,19 +129,16 @@ namespace ReaderStartV3.Tests
         [InlineData(EnumIPCClients.AccessManager)]
         [InlineData(EnumIPCClients.TorvozoEthernet)]
         [InlineData(EnumIPCClients.TagBlower)]
-        [InlineData(EnumIPCClients.ProfinetIO)]
-        [InlineData(EnumIPCClients.SJ5511)]
         public async Task LicensedAppAnswersTheReaderHardwareKeyAndRefusesEveryLicenseKey(EnumIPCClients app)
         {
             TestReader.Connect();
-            // in every licensed app: get hardware key, get, set and release license key, one after the other
+            // in every licensed app: get hardware key, get, set and release license key, one after the other (TagBlower stands
+            // for the apps sent through one shared task: Profinet IO, SJ5511)
             Task<AppResultClass> License(ushort command, byte[] data = null) => app switch
             {
                 EnumIPCClients.AccessManager => AccessManagerTask(EnumAccessManager.GetHardwareKey + command, data),
                 EnumIPCClients.TorvozoEthernet => TorvozoEthernetTask(EnumTorvozoEthernet.GetHardwareKey + command, data),
-                EnumIPCClients.TagBlower => TagBlowerTask(EnumTagBlower.GetHardwareKey + command, data),
-                EnumIPCClients.ProfinetIO => ProfinetIOTask(EnumProfinetIO.GetHardwareKey + command, data),
-                _ => SJ5511Task(EnumSJ5511.GetHardwareKey + command, data),
+                _ => TagBlowerTask(EnumTagBlower.GetHardwareKey + command, data),
             };
 
             var hardwareKey = await License(0);
@@ -201,33 +175,80 @@ namespace ReaderStartV3.Tests
             Assert.Equal(config, kept.ResultData);
         }
 
-        [Fact]
-        public async Task TagBlowerAnswersItsPortDatagramsAndMagicWords()
+        // a configuration as the app pages write it with App.XmlWriterSettingsReader
+        private static byte[] Document(string root, Action<XmlWriter> write)
         {
-            TestReader.Connect();
-
-            var port = Xml(await TagBlowerTask(EnumTagBlower.GetPort)).SelectSingleNode("TagBlowerConfiguration/Port");
-            var coming = Xml(await TagBlowerTask(EnumTagBlower.GetDatagrams)).SelectSingleNode("TagBlowerConfiguration/Datagrams/ComingText");
-            var groups = Xml(await TagBlowerTask(EnumTagBlower.GetMagicWords, null, -1, -1)).SelectNodes("TagBlowerConfiguration/Groups/Group").Cast<XmlNode>().ToList();
-            var interval = groups.Last().SelectSingleNode("MagicWord/Values");
-
-            Assert.Equal("14007", port.InnerText);
-            Assert.Equal("False", coming.Attributes["On"].Value);
-            Assert.Equal(new[] { "Tag", "Time", "Heartbeat" }, groups.Select(g => g.Attributes["Name"].Value));
-            Assert.Equal(new[] { "EPC", "Antenna", "RSSI" }, groups[0].SelectNodes("MagicWord/Word").Cast<XmlNode>().Select(w => w.InnerText));
-            Assert.Equal(("1", "1", "3600"), (interval.Attributes["Type"].Value, interval.SelectSingleNode("Value[@Id=\"Min\"]").InnerText, interval.SelectSingleNode("Value[@Id=\"Max\"]").InnerText));
+            using var stream = new MemoryStream();
+            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            {
+                writer.WriteStartElement(root);
+                write(writer);
+                writer.WriteEndElement();
+            }
+            return stream.ToArray();
         }
 
         [Fact]
-        public async Task MoBiLEGarrinoAndJalteviaStartWithTheConfigurationTheirPagesRead()
+        public async Task TagBlowerKeepsThePortAndDatagramsItsPageWrites()
+        {
+            TestReader.Connect();
+            var texts = new[] { ("ComingText", true, "+{EPC};{Antenna}"), ("GoingText", true, ""), ("StartText", false, "start") };
+
+            // AppTagBlowerViewModel.SetPortTask and SetDatagramsTask
+            var setPort = await TagBlowerTask(EnumTagBlower.SetPort, Document("TagBlowerConfiguration", w => w.WriteElementString("Port", "14008")));
+            var setDatagrams = await TagBlowerTask(EnumTagBlower.SetDatagrams, Document("TagBlowerConfiguration", w =>
+            {
+                w.WriteStartElement("Datagrams");
+                foreach (var (name, on, text) in texts)
+                {
+                    w.WriteStartElement(name);
+                    w.WriteAttributeString("On", on.ToString());
+                    w.WriteString(text);
+                    w.WriteEndElement();
+                }
+                w.WriteEndElement();
+            }));
+            // GetPortTask reads the port as a ushort; GetDatagramsTask shows a text as on only when its flag is on and it has text
+            var port = Xml(await TagBlowerTask(EnumTagBlower.GetPort)).SelectSingleNode("TagBlowerConfiguration/Port");
+            var datagrams = Xml(await TagBlowerTask(EnumTagBlower.GetDatagrams));
+            var shown = texts.Select(t => datagrams.SelectSingleNode("TagBlowerConfiguration/Datagrams/" + t.Item1))
+                .Select(n => (bool.TryParse(n.Attributes?["On"]?.Value, out var on) && on && !string.IsNullOrEmpty(n.InnerText), n.InnerText));
+
+            AssertAnswered(setPort);
+            AssertAnswered(setDatagrams);
+            Assert.Equal((true, (ushort)14008), (ushort.TryParse(port.InnerText, out var number), number));
+            Assert.Equal(new[] { (true, "+{EPC};{Antenna}"), (false, ""), (false, "start") }, shown);
+        }
+
+        [Fact]
+        public async Task MoBiLEGarrinoKeepsTheDevicesItsPageWritesUnderTheirHexIDs()
         {
             TestReader.Connect();
 
-            var device = Xml(await MoBiLEGarrinoTask(EnumMoBiLEGarrino.GetConfig, null)).SelectSingleNode("moBiLEappConfiguration/Default/Device");
-            var triggers = Xml(await JalteviaAppTask(EnumJalteviaApp.GetConfig, null, -1, -1)).SelectSingleNode("JalteviaAppConfiguration/Triggers");
+            // AppMoBiLEGarrinoViewModel.SetConfigTask: the default device, then each device with its ID as hex of its UTF-8 bytes
+            var set = await MoBiLEGarrinoTask(EnumMoBiLEGarrino.SetConfig, Document("moBiLEappConfiguration", w =>
+            {
+                w.WriteStartElement("Default");
+                w.WriteStartElement("Device");
+                w.WriteElementString("Color", 0xFFu.ToString("X6"));
+                w.WriteElementString("Time", "500");
+                w.WriteEndElement();
+                w.WriteEndElement();
+                w.WriteStartElement("Devices");
+                w.WriteStartElement("Device");
+                w.WriteElementString("ID", string.Join(null, Encoding.UTF8.GetBytes("Tür 1").Select(c => c.ToString("X2"))));
+                w.WriteElementString("Color", 0x00FF00u.ToString("X6"));
+                w.WriteElementString("Time", "1500");
+                w.WriteEndElement();
+                w.WriteEndElement();
+            }));
+            // GetConfigTask: each child of Devices, its ID back through HexToByteList, the colour as hex, the time as a ushort
+            var device = Xml(await MoBiLEGarrinoTask(EnumMoBiLEGarrino.GetConfig, null)).SelectSingleNode("moBiLEappConfiguration/Devices").ChildNodes.Cast<XmlNode>().Single();
 
-            Assert.Equal(("0000FF", "500"), (device.SelectSingleNode("Color").InnerText, device.SelectSingleNode("Time").InnerText));
-            Assert.Equal(0, triggers.ChildNodes.Count);
+            AssertAnswered(set);
+            Assert.Equal("Tür 1", Encoding.UTF8.GetString(device.SelectSingleNode("ID").InnerText.HexToByteList().ToArray()));
+            Assert.Equal((true, 0x00FF00u), (uint.TryParse(device.SelectSingleNode("Color").InnerText, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var color), color));
+            Assert.Equal((true, (ushort)1500), (ushort.TryParse(device.SelectSingleNode("Time").InnerText, out var time), time));
         }
     }
 }

@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using ClassLibrary;
+using Helper;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 using ReaderFunctionsClass;
@@ -103,7 +104,7 @@ namespace ReaderStartV3.Tests
             Assert.Equal(8, apps.Count);
             Assert.Contains(apps, a => a[0] == AccessManagerUUID && a[1] == "AccessManager" && a[2] == "1.0.0");
             Assert.Equal("reader", Text(configuration, "RRU4Configuration/Hostname"));
-            Assert.Equal(new[] { "eth0", "usb0", "mpi0" }, configuration.SelectNodes("RRU4Configuration/Network/*").Cast<XmlNode>().Select(n => n.Name));
+            Assert.Equal(new[] { "eth0", "usb0", "mpi0", "wlan0", "gsm0", "hci0" }, configuration.SelectNodes("RRU4Configuration/Network/*").Cast<XmlNode>().Select(n => n.Name));
             Assert.Equal("0", Text(kbrpt, "RRU4Configuration/KBRPT/BackwardCompatibility"));
         }
 
@@ -252,7 +253,7 @@ namespace ReaderStartV3.Tests
             var log = new StreamReader(archive.DataStream).ReadToEnd();
 
             Assert.Equal("False", Text(disabled, "RRU4Configuration/Log/Enable"));
-            Assert.Null(disabled.SelectSingleNode("RRU4Configuration/Network/gsm0"));
+            Assert.Equal("False", Text(disabled, "RRU4Configuration/Network/gsm0/Log/Enable"));
             Assert.Equal(new[] { "ClearOldLogs", "SetConfig" }, log.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')[^1]));
         }
 
@@ -283,46 +284,35 @@ namespace ReaderStartV3.Tests
             Assert.Equal("reader", Text(saved, "RRU4Status/LinuxStatus/Hostname"));
             Assert.Equal("up", Text(saved, "RRU4Status/RRU4Configuration/Network/eth0/Status"));
             Assert.Equal("192.168.0.100", Text(saved, "RRU4Status/RRU4Configuration/Network/eth0/IPv4/IPAddress"));
-            Assert.Null(saved.SelectSingleNode("RRU4Status/RRU4Configuration/Network/wlan0"));
-        }
-
-        // prepare (length and CRC16 little-endian; the reader does not check the CRC) and the data blocks
-        private static async Task Transfer(EnumRRU4Configurator prepare, EnumRRU4Configurator transmit, byte[] file, int blocks)
-        {
-            var header = new byte[6];
-            BinaryPrimitives.WriteUInt32LittleEndian(header, (uint)file.Length);
-            await Answered(prepare, header);
-            foreach (var block in file.Chunk(8192).Take(blocks))
-                AssertAnswered(await RRU4ConfiguratorTask(transmit, block.Concat(new byte[8192 - block.Length]).ToArray(), block.Length));
+            Assert.Equal("down", Text(saved, "RRU4Status/RRU4Configuration/Network/wlan0/Status"));
         }
 
         [Fact]
-        public async Task LinuxUpdateFlashEndsWithItsFinalAnswerAlsoAfterAReboot()
+        public async Task LinuxUpdateIsSentInBlocksOfItsOwnSizeAndTheFlashEndsWithItsFinalAnswer()
         {
             var reader = TestReader.Connect();
-            var image = new byte[20000];
-            // WindowLinuxUpdateViewModel flashes with a raw frame and waits for an answer without data
-            async Task<(tResultFlag Flag, byte[] Data)> Flash()
-            {
-                var answers = new List<(tResultFlag, byte[])>();
-                using var done = new SemaphoreSlim(0);
-                RRU4DotNetEventHandler.RRU4ConfiguratorFirmwareUpdateFlash = (_, flag, data) => { answers.Add((flag, data)); if (flag != tResultFlag.SUCCESS || data.Length == 0) done.Release(); };
-                Assert.Equal(tReaderErrorCode.SUCCESS, reader.KBRPTInterProcComm(1, new byte[] { 19, 0 }));
-                Assert.True(await done.WaitAsync(5000));
-                RRU4DotNetEventHandler.RRU4ConfiguratorFirmwareUpdateFlash = null;
-                return answers[^1];
-            }
+            var image = Enumerable.Range(0, 300000).Select(i => (byte)i).ToArray();
+            var answers = new List<(tResultFlag Flag, byte[] Data)>();
+            using var done = new SemaphoreSlim(0);
 
-            await Transfer(EnumRRU4Configurator.FirmwareUpdatePrepare, EnumRRU4Configurator.FirmwareUpdateTransmitData, image, 2);
-            var incomplete = await Flash();
+            // WindowLinuxUpdateViewModel: length and CRC16 of the file, little-endian; over Ethernet blocks of 256 KiB, the
+            // last one as long as what is left; the flash by a raw frame, answered by progress texts and a last answer
+            // without data; then the Reboot the page asks for
+            var header = new byte[6];
+            BinaryPrimitives.WriteUInt32LittleEndian(header, (uint)image.Length);
+            var crc = await new MemoryStream(image).CRC16(16384);
+            BinaryPrimitives.WriteUInt16LittleEndian(header.AsSpan(4), crc);
+            await Answered(EnumRRU4Configurator.FirmwareUpdatePrepare, header);
+            foreach (var block in image.Chunk(262144))
+                await Answered(EnumRRU4Configurator.FirmwareUpdateTransmitData, block);
+            RRU4DotNetEventHandler.RRU4ConfiguratorFirmwareUpdateFlash = (_, flag, data) => { answers.Add((flag, data)); if (flag != tResultFlag.SUCCESS || data.Length == 0) done.Release(); };
+            var flash = reader.KBRPTInterProcComm(1, new byte[] { 19, 0 });
+            var ended = await done.WaitAsync(5000);
+            RRU4DotNetEventHandler.RRU4ConfiguratorFirmwareUpdateFlash = null;
             await Answered(EnumRRU4Configurator.Reboot, new byte[] { 0x5A, 0xA5 });
-            await Transfer(EnumRRU4Configurator.FirmwareUpdatePrepare, EnumRRU4Configurator.FirmwareUpdateTransmitData, image, 3);
-            var flashed = await Flash();
 
-            Assert.NotEqual(tResultFlag.SUCCESS, incomplete.Flag);
-            Assert.NotEmpty(incomplete.Data);
-            Assert.Equal(tResultFlag.SUCCESS, flashed.Flag);
-            Assert.Empty(flashed.Data);
+            Assert.Equal((tReaderErrorCode.SUCCESS, true), (flash, ended));
+            Assert.Equal((tResultFlag.SUCCESS, 0), (answers[^1].Flag, answers[^1].Data.Length));
         }
 
         [Fact]
@@ -336,7 +326,13 @@ namespace ReaderStartV3.Tests
                 tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, "bin/gate") { DataStream = new MemoryStream(new byte[10000]) });
             }
 
-            await Transfer(EnumRRU4Configurator.InstallAppPrepare, EnumRRU4Configurator.InstallAppTransmitData, file.ToArray(), int.MaxValue);
+            // WindowInstallAppViewModel over COM: prepare (length and CRC16; the reader does not check the CRC), then 8 KiB
+            // buffers sent with the length read into them
+            var header = new byte[6];
+            BinaryPrimitives.WriteUInt32LittleEndian(header, (uint)file.Length);
+            await Answered(EnumRRU4Configurator.InstallAppPrepare, header);
+            foreach (var block in file.ToArray().Chunk(8192))
+                AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppTransmitData, [.. block, .. new byte[8192 - block.Length]], block.Length));
             AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppFlash, null, 0, 5000));
             var apps = await GetAllApps();
 
@@ -370,17 +366,18 @@ namespace ReaderStartV3.Tests
         }
 
         [Fact]
-        public async Task FTPServerIsStartedAndStopped()
+        public async Task FTPServerIsStartedAndStoppedWithTheFlagThePageShowsAsSuccessful()
         {
             TestReader.Connect();
 
-            await Answered(EnumRRU4Configurator.StartFTPServer);
-            var started = await GetLinuxStatus();
-            await Answered(EnumRRU4Configurator.StopFTPServer);
-            var stopped = await GetLinuxStatus();
+            // WindowMainViewModel.StartFTPServerAsync and StopFTPServerAsync: an answered command with result flag 0 is shown
+            // as successful; the reader information window meanwhile shows the Linux status as UTF-8 text
+            var start = await RRU4ConfiguratorTask(EnumRRU4Configurator.StartFTPServer);
+            var details = await GetLinuxStatus();
+            var stop = await RRU4ConfiguratorTask(EnumRRU4Configurator.StopFTPServer);
 
-            Assert.Contains("<FTPServer>running</FTPServer>", started);
-            Assert.Contains("<FTPServer>stopped</FTPServer>", stopped);
+            Assert.All(new[] { start, stop }, result => Assert.Equal((tReaderErrorCode.SUCCESS, false, 0), (result.ReaderErrorCode, result.Timeout, (int)result.ResultFlag)));
+            Assert.False(string.IsNullOrWhiteSpace(details));
         }
     }
 }

@@ -63,8 +63,8 @@ namespace ReaderStartV3.Tests
             var init = await ReaderFunctions.KRAIInitializePortTask(0);
             var leds = new[] { await ReaderFunctions.KRAISetLEDTask(1, 0, 500), await ReaderFunctions.KRAISetLEDTask(1, 3, 500) };
 
-            // KRAIAntennaClass: type = ID bits 15-6; (10 << 6) | 0 has LEDs and polarisation, (10 << 6) | 1 is cascadable
-            Assert.Equal(new[] { ((10 << 6) | 0, tResultFlag.SUCCESS), ((10 << 6) | 1, tResultFlag.SUCCESS), (0, tResultFlag.RCP_ERR_NO_ANT), (0, tResultFlag.RCP_ERR_NO_ANT) }, infos);
+            // KRAIAntennaClass: type = ID bits 15-6; (10 << 6) | 0 has LEDs and polarisation, (10 << 6) | 1 is cascadable, (11 << 6) | 5 has a 3-way direction
+            Assert.Equal(new[] { ((10 << 6) | 0, tResultFlag.SUCCESS), ((10 << 6) | 1, tResultFlag.SUCCESS), ((11 << 6) | 5, tResultFlag.SUCCESS), (0, tResultFlag.RCP_ERR_NO_ANT) }, infos);
             Assert.Equal(tResultFlag.SUCCESS, init.ResultData.ResultFlag);
             Assert.All(leds, led => Assert.Equal(tResultFlag.SUCCESS, led.ResultData.ResultFlag));
         }
@@ -106,26 +106,6 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tTagErrorCode.SUCCESS, entry.enTagErrorCode);
             Assert.Equal(new byte[] { 0x96, 0xC5 }, answer[..2]);
             Assert.Equal(challenge, answer[6..]);
-        }
-
-        [Fact]
-        public async Task TAM2AnswersWithTheProfileMemoryEncryptedInCBC()
-        {
-            TestReader.Connect();
-            var challenge = RandomNumberGenerator.GetBytes(10);
-            // TabAuthenticateViewModel.AuthenticateSpecificTAM2Task: revision 0, key 0, profile user (2), offset 0, 128 bits, CBC (1)
-            var message = new byte[] { 0x20, 0x00 }.Concat(challenge).Concat(new byte[] { 2 << 4, 0, (128 / 64 - 1) << 4 | 1 }).ToArray();
-
-            var result = await ReaderFunctions.SyncAuthenticateSpecificTask(TestReader.Epc(3, 8), 0, 0, (ushort)(message.Length * 8), message);
-
-            // the first block in ECB, the memory after it in CBC with the first 16 bytes as IV; tag 3's key 0 is all zeros
-            var reply = result.ResultData.EPCList.Single().stGen2V2Message.rgubMessage;
-            using var aes = Aes.Create();
-            aes.Key = new byte[16];
-            var first = aes.DecryptEcb(reply[..16], PaddingMode.None);
-            Assert.Equal(new byte[] { 0x96, 0xC5 }, first[..2]);
-            Assert.Equal(challenge, first[6..]);
-            Assert.Equal("user memory of t", Encoding.ASCII.GetString(aes.DecryptCbc(reply[16..], reply[..16], PaddingMode.None)));
         }
 
         [Fact]

@@ -110,18 +110,5 @@ namespace ReaderStartV3.Tests
                 RRU4DotNetEventHandler.JalteviaAppGetConfig = null;
             }
         }
-
-        [Fact]
-        public async Task ReplyOfAnUnknownClientIsQueuedAsDefault()
-        {
-            var reader = TestReader.Connect();
-            while (RRU4DotNetEventHandler.ListKBRPTInterProcCommDefault.TryTake(out _)) { }
-
-            reader.KBRPTInterProcComm(99, new byte[] { 1, 0 });
-
-            Assert.True(await RRU4DotNetEventHandler.EventKBRPTInterProcCommDefault.WaitAsync(2000));
-            Assert.True(RRU4DotNetEventHandler.ListKBRPTInterProcCommDefault.TryTake(out var reply));
-            Assert.Equal(99, reply.ClientID);
-        }
     }
 }

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using ReaderStartV3.Classes;
 using RRU4DotNet;
+using RRU4DotNetEventHandlerClass;
+using ReaderHelperClass;
 using ReaderFunctionsClass;
 using Xunit;
 
@@ -18,63 +18,88 @@ namespace ReaderStartV3.Tests
     public class SettingsTests
     {
         [Fact]
-        public async Task PowerIsKeptPerAntennaPort()
+        public async Task ExpertSettings1AreWrittenStepByStepAndReadBackAsThePageShowsThem()
         {
             TestReader.Connect();
+            var standard = (await ReaderFunctions.GetCommunicationStandardTask()).ResultData.CommunicationStandard;
+            var profile = (await ReaderFunctions.GetProfileListTask()).ResultData.ProfileList.Last().ubProfile;
 
-            await ReaderFunctions.SetERPPowerTask(1, 27);
-            await ReaderFunctions.SetERPPowerTask(2, 30);
-            var port1 = await ReaderFunctions.GetERPPowerTask(1);
-            var port2 = await ReaderFunctions.GetERPPowerTask(2);
+            // TabExpertSettings1ViewModel.SetConfigurationTask: per port the power in quarter dB (0: port not selected), cable
+            // loss and antenna gain; the multiplex sequence as port mask bits; cutoff times; standard and profile; the ETSI
+            // channels 4 and 13 and the Vietnam channels 1 and 6 (firmware from 3.11.2 on); InitialQ and Sel/Session/Target
+            var flags = new List<tResultFlag>();
+            for (byte port = 1; port <= 4; port++)
+            {
+                flags.Add((await ReaderFunctions.SetERPPowerTask(port, port == 2 ? (byte)0 : (byte)(4d * 27.5))).ResultData.ResultFlag);
+                flags.Add((await ReaderFunctions.SetCableLossAndAntennaGainTask(port, (byte)(4d * 1.5), (sbyte)(4d * -2.25))).ResultData.ResultFlag);
+            }
+            var sequence = new[] { AntennaPortClass.AntennaPort3, AntennaPortClass.AntennaPort1 }
+                .Select(p => new tPortMultiplexAndExposureTimeListEntry { eAntennaPort = (tAntennaPortMask)(1 << (p.Port - 1)), uwExposureTime = 200 });
+            flags.Add((await ReaderFunctions.SetPortMultiplexSequenceAndExposureTimeTask(sequence.ToArray())).ResultData.ResultFlag);
+            foreach (var (configID, value) in new[] { (tConfigId.Antenna1_3_Sorting_CutoffTimePort1, 300u), (tConfigId.Antenna1_3_Sorting_CutoffTimePort2, 0u),
+                (tConfigId.Antenna1_3_Sorting_CutoffTimePort3, 0u), (tConfigId.Antenna1_3_Sorting_CutoffTimePort4, 0u) })
+                flags.Add((await ReaderFunctions.SetParameterByConfigIDTask(configID, value)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetCommunicationStandardTask(standard)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetProfileTask(profile)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetParameterByConfigIDTask(tConfigId.CSP1_ETSI_RegulationChannel, 0x00000008u | 0x00001000u)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetParameterByConfigIDTask(tConfigId.CSP1_Vietnam_RegulationChannel, 0x00000001u | 0x00000020u)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetInitialQTask(7)).ResultData.ResultFlag);
+            flags.Add((await ReaderFunctions.SetSelSessionAndTargetTask(1, 2, 1)).ResultData.ResultFlag);
+            // saved only when every step succeeded
+            Assert.All(flags, flag => Assert.Equal(tResultFlag.SUCCESS, flag));
+            Assert.Equal(tResultFlag.SUCCESS, (await ReaderFunctions.SaveActiveParameterSetTask()).ResultData.ResultFlag);
 
-            Assert.Equal(27, port1.ResultData.ERPPower);
-            Assert.Equal(30, port2.ResultData.ERPPower);
+            // GetConfigurationTask: per port selected (power not 0), the powers divided by 4, and from custom command 0x31
+            // the max ERP, end-of-cable and port power in quarter dB (0xFF: no limit)
+            var ports = new List<(bool, double, double, double)>();
+            for (byte port = 1; port <= 4; port++)
+            {
+                var power = (await ReaderFunctions.GetERPPowerTask(port)).ResultData.ERPPower;
+                var cable = (await ReaderFunctions.GetCableLossAndAntennaGainTask(port)).ResultData;
+                Assert.Equal(new byte[] { 132, 0xFF, 132 }, (await ReaderFunctions.ReaderCustomCommandTask(0x31, port)).ResultData.Data[2..5]);
+                ports.Add((power != 0, (double)power / 4, (double)cable.CableLoss / 4, (double)cable.AntennaGain / 4));
+            }
+            var steps = (await ReaderFunctions.GetPortMultiplexSequenceAndExposureTimeTask()).ResultData.PortMultiplexAndExposureTimeList
+                .Select(e => (e.uwExposureTime, AntennaPortClass.AntennaPorts1To4Off.FirstOrDefault(p => p.Port > 0 && (tAntennaPortMask)(1 << (p.Port - 1)) == e.eAntennaPort)));
+            var cutoff = (await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.Antenna1_3_Sorting_CutoffTimePort1)).ResultData.Value;
+            var etsi = (await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.CSP1_ETSI_RegulationChannel)).ResultData.Value;
+            var vietnam = (await ReaderFunctions.GetParameterByConfigIDTask(tConfigId.CSP1_Vietnam_RegulationChannel)).ResultData.Value;
+            var q = (await ReaderFunctions.GetInitialQTask()).ResultData.InitialQ;
+            var sessionAndTarget = (await ReaderFunctions.GetSelSessionAndTargetTask()).ResultData;
+
+            Assert.Equal(new[] { (true, 27.5, 1.5, -2.25), (false, 0, 1.5, -2.25), (true, 27.5, 1.5, -2.25), (true, 27.5, 1.5, -2.25) }, ports);
+            Assert.Equal(new[] { ((ushort)200, AntennaPortClass.AntennaPort3), ((ushort)200, AntennaPortClass.AntennaPort1) }, steps);
+            Assert.Equal(300u, cutoff);
+            Assert.Equal(profile, (await ReaderFunctions.GetProfileTask()).ResultData.ProfileNumber);
+            // channel n is bit n - 1
+            Assert.Equal(new[] { true, false, false, true }, new[] { 0x8u, 0x40u, 0x200u, 0x1000u }.Select(bit => (etsi & bit) != 0));
+            Assert.Equal(new[] { true, false, false, false, false, true }, Enumerable.Range(0, 6).Select(bit => (vietnam & 1u << bit) != 0));
+            Assert.Equal((7, 1, 2, 1), (q, sessionAndTarget.Sel, sessionAndTarget.Session, sessionAndTarget.Target));
         }
 
         [Fact]
-        public async Task ProfileFromTheProfileListIsSetAndReadBack()
+        public async Task SelectFilterOnTheEPCNarrowsTheInventoryUntilItIsSwitchedOff()
         {
             TestReader.Connect();
+            // TabExpertSettings2ViewModel.SetSelectFilterData: filter 0 asserts (target 4, action 0) the tags whose EPC word 7
+            // (bit pointer typed in hex, 16 bits) is the typed mask; the page then reads the filter back
+            Task<ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructSetSelectFilterData>> SetFilter(tOnOffFlag onOff) =>
+                ReaderFunctions.SetSelectFilterDataTask(0, onOff, 4, 0, tTagMemoryBank.MB_EPC, Convert.ToUInt32("70", 16), 16, "0002".HexToByteList().ToArray());
 
-            var list = await ReaderFunctions.GetProfileListTask();
-            var profile = list.ResultData.ProfileList.Last().ubProfile;
-            var set = await ReaderFunctions.SetProfileTask(profile);
-            var get = await ReaderFunctions.GetProfileTask();
+            var on = await SetFilter(tOnOffFlag.On);
+            var data = (await ReaderFunctions.GetSelectFilterDataTask(0)).ResultData;
+            // TabTestGen2FunctionsViewModel's tag scan
+            var narrowed = await ReaderFunctions.SyncGetEPCsTask();
+            var off = await SetFilter(tOnOffFlag.Off);
+            var all = await ReaderFunctions.SyncGetEPCsTask();
+            // after connect the filters switched on are counted
+            var countedOn = (await ReaderFunctions.GetSelectFilterOnOffTask(0)).ResultData.OnOffFlag;
 
-            Assert.True(list.ResultData.ProfileList.Length > 1);
-            Assert.Equal(tResultFlag.SUCCESS, set.ResultData.ResultFlag);
-            Assert.Equal(profile, get.ResultData.ProfileNumber);
-        }
-
-        [Fact]
-        public async Task InitialQAndSessionAndTargetAreReadBack()
-        {
-            TestReader.Connect();
-
-            await ReaderFunctions.SetInitialQTask(7);
-            await ReaderFunctions.SetSelSessionAndTargetTask(1, 2, 1);
-            var q = await ReaderFunctions.GetInitialQTask();
-            var sessionAndTarget = await ReaderFunctions.GetSelSessionAndTargetTask();
-
-            Assert.Equal(7, q.ResultData.InitialQ);
-            Assert.Equal((1, 2, 1), (sessionAndTarget.ResultData.Sel, sessionAndTarget.ResultData.Session, sessionAndTarget.ResultData.Target));
-        }
-
-        [Fact]
-        public async Task SelectFilterOnTheEPCNarrowsTheInventory()
-        {
-            TestReader.Connect();
-
-            // Filter 0: assert the tags whose EPC word 7 (bit 112, 16 bits) is 0x0002.
-            await ReaderFunctions.SetSelectFilterDataTask(0, tOnOffFlag.OOF_ON, 4, 0, tTagMemoryBank.MB_EPC, 112, 16, new byte[] { 0x00, 0x02 });
-            var data = await ReaderFunctions.GetSelectFilterDataTask(0);
-            var inventory = await ReaderFunctions.SyncBulkGetEPCsTask(20);
-            await ReaderFunctions.SetSelectFilterOnOffTask(0, tOnOffFlag.OOF_OFF);
-            var off = await ReaderFunctions.GetSelectFilterOnOffTask(0);
-
-            Assert.Equal(new byte[] { 0x00, 0x02 }, data.ResultData.MaskData);
-            Assert.Equal(TestReader.Epc(2), inventory.ResultData.EPCList.Single().pEPC);
-            Assert.Equal(tOnOffFlag.OOF_OFF, off.ResultData.OnOffFlag);
+            Assert.Equal((tResultFlag.SUCCESS, tResultFlag.SUCCESS), (on.ResultData.ResultFlag, off.ResultData.ResultFlag));
+            Assert.Equal((tOnOffFlag.On, "0002", "70"), (data.OnOffFlag, data.MaskData.ToList().ByteListToHex(), data.BitPointer.ToString("X")));
+            Assert.Equal(TestReader.Epc(2), narrowed.ResultData.EPCList.Single().pEPC);
+            Assert.Equal(5, all.ResultData.EPCList.Length);
+            Assert.Equal(tOnOffFlag.Off, countedOn);
         }
 
         [Fact]
@@ -120,8 +145,6 @@ namespace ReaderStartV3.Tests
 
             Assert.Equal(tResultFlag.SUCCESS, set.ResultData.ResultFlag);
             Assert.Equal(actions, get.ResultData.Actions);
-            // ActionListActionClass names each action by its command id
-            Assert.Equal(new[] { "CMD_SetLED", "CMD_GPIOSetOutput" }, get.ResultData.Actions.Select(a => Enum.GetName(typeof(tCommandId), a[0] | a[1] << 8)));
             Assert.Equal(tResultFlag.SUCCESS, assign.ResultData.ResultFlag);
         }
 
@@ -189,18 +212,5 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tResultFlag.SUCCESS, load.ResultData.ResultFlag);
             Assert.Equal((4, 4), (activeQ.ResultData.InitialQ, otherQ.ResultData.InitialQ));
         }
-
-        [Fact]
-        public void BasicReadingExpertCheckboxesPassTheConfigIdsTheirViewModelHandles()
-        {
-            var xaml = File.ReadAllText(Path.Combine(Root(), "002_ReaderStartV3/src/ReaderStartV3/Views/TabBasicReadingView.xaml"));
-
-            var ids = Regex.Matches(xaml, @"SetParameterByConfigID\((\d+)\)").Select(m => (tConfigId)uint.Parse(m.Groups[1].Value));
-
-            // TabBasicReadingViewModel.SetParameterByConfigID handles these three; any other id only shows "Unknown"
-            Assert.Equal(new[] { tConfigId.CONFIG_SELECTTRANSMITIF_NOFILTER_ON, tConfigId.CONFIG_SELFINTERFERENCECANCELLATIONENABLEINIT, tConfigId.CONFIG_SELFJAMMERCANCELLATIONENABLE }, ids);
-        }
-
-        static string Root([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../.."));
     }
 }

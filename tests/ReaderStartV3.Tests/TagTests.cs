@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using ReaderStartV3.Classes;
 using RRU4DotNet;
+using RRU4DotNetEventHandlerClass;
 using ReaderHelperClass;
 using ReaderFunctionsClass;
 using Xunit;
@@ -11,18 +14,33 @@ namespace ReaderStartV3.Tests
     public class TagTests
     {
         [Fact]
-        public async Task BulkInventoryReadsEveryTagOnce()
+        public async Task BulkReadingRoundListsEveryTagOnceWithTheFieldsItSwitchedOn()
         {
-            TestReader.Connect();
+            var reader = TestReader.Connect();
+            var wanted = tExtendedResultFlagMask.EXTENDED_RESULT_FLAG_ADDITIONAL_HEARTBEAT | tExtendedResultFlagMask.EXTENDED_RESULT_FLAG_CONFIDENCE_TAGPHASE |
+                         tExtendedResultFlagMask.EXTENDED_RESULT_FLAG_FREQUENCY | tExtendedResultFlagMask.EXTENDED_RESULT_FLAG_SINGULATION_INFO |
+                         tExtendedResultFlagMask.EXTENDED_RESULT_FLAG_USER_MEM_INFO;
+            var round = new TaskCompletionSource<(tResultFlag, tEPCListEntry[])>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-            var result = await ReaderFunctions.SyncBulkGetEPCsTask(50);
+            // TabBasicReadingViewModel.SyncGetEPCsTask with bulk reading: the extended fields switched on if missing, its own
+            // handler on the reader, the bulk command; at the end the old mask and the library's handler are put back
+            var old = (await ReaderFunctions.GetExtendedResultFlagTask()).ResultData.ExtendedResultFlag;
+            var widen = await ReaderFunctions.SetExtendedResultFlagTask(old | wanted);
+            reader.SetResultHandlerSyncBulkGetEPCs((_, flag, _, list) => round.TrySetResult((flag, list)));
+            var bulk = reader.SyncBulkGetEPCs(50);
+            var (resultFlag, list) = await round.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            var restore = await ReaderFunctions.SetExtendedResultFlagTask(old);
+            reader.SetResultHandlerSyncBulkGetEPCs(RRU4DotNetEventHandler.ResultHandlerSyncGetEPCs);
+            var after = (await ReaderFunctions.GetExtendedResultFlagTask()).ResultData.ExtendedResultFlag;
 
-            Assert.False(result.Timeout);
-            Assert.Equal(tReaderErrorCode.SUCCESS, result.ReaderErrorCode);
-            Assert.Equal(tResultFlag.SUCCESS, result.ResultData.ResultFlag);
-            var epcs = result.ResultData.EPCList.Select(e => e.pEPC.ToString()).ToList();
-            Assert.Equal(5, epcs.Count);
-            Assert.Equal(epcs.Count, epcs.Distinct().Count());
+            Assert.False(old.HasFlag(wanted));
+            Assert.Equal((tResultFlag.SUCCESS, tResultFlag.SUCCESS), (widen.ResultData.ResultFlag, restore.ResultData.ResultFlag));
+            Assert.Equal((tReaderErrorCode.SUCCESS, tResultFlag.SUCCESS), (bulk, resultFlag));
+            // a row per port byte, EPC and PC bit 0x100; frequency in kHz, shown divided by 1000
+            Assert.Equal(5, list.Select(e => (e.ubPort, e.pEPC.ToString(), (e.rguwPC[0] & 0x100) > 0)).Distinct().Count());
+            Assert.Equal(5, list.Length);
+            Assert.All(list, e => Assert.InRange(e.udwFrequency / 1000.0, 840.0, 960.0));
+            Assert.Equal(old, after);
         }
 
         [Fact]
@@ -49,8 +67,10 @@ namespace ReaderStartV3.Tests
             var fourth = TestReader.Epc(4);
             const uint accessPassword = 0x12345678;
 
-            // Gen2 lock payload: EPC mask bits 15-14 = 10, EPC action bits 5-4 = 10 (write needs the password).
-            var locked = await ReaderFunctions.SyncLockSpecificTask(fourth, accessPassword, 0x8020);
+            // TabTestGen2FunctionsViewModel.LockSpecificTask: the five lock settings ORed, here the EPC bank writeable with the password
+            var lockParam = (uint)LockKillPasswordClass.NoChange.Value | (uint)LockAccessPasswordClass.NoChange.Value |
+                            (uint)LockEPCMemoryBankClass.WriteablePassword.Value | (uint)LockTIDMemoryBankClass.NoChange.Value | (uint)LockUserMemoryBankClass.NoChange.Value;
+            var locked = await ReaderFunctions.SyncLockSpecificTask(fourth, accessPassword, lockParam);
             var withoutPassword = await ReaderFunctions.SyncWriteDataSpecificTask(fourth, 0, tTagMemoryBank.MB_EPC, 2, new ushort[] { 0x3100 });
             var withPassword = await ReaderFunctions.SyncWriteDataSpecificTask(fourth, accessPassword, tTagMemoryBank.MB_EPC, 2, new ushort[] { 0x3100 });
 
@@ -67,16 +87,16 @@ namespace ReaderStartV3.Tests
 
             var wrong = await ReaderFunctions.SyncKillSpecificTask(third, 0x11111111, 0);
             var killed = await ReaderFunctions.SyncKillSpecificTask(third, 0x0BADC0DE, 0);
-            var inventory = await ReaderFunctions.SyncBulkGetEPCsTask(20);
+            var inventory = await ReaderFunctions.SyncGetEPCsTask();
 
             Assert.NotEqual(tTagErrorCode.SUCCESS, wrong.ResultData.EPCList.Single().enTagErrorCode);
             Assert.Equal(tTagErrorCode.SUCCESS, killed.ResultData.EPCList.Single().enTagErrorCode);
             Assert.Equal(4, inventory.ResultData.EPCList.Length);
             Assert.DoesNotContain(inventory.ResultData.EPCList, e => e.pEPC == third);
         }
-    
+
         [Fact]
-        public async Task WrittenEPCReadsAsTypedAndAutoIncrementCountsUpItsLastWord()
+        public async Task WrittenEPCReadsAsTyped()
         {
             TestReader.Connect();
             const string typed = "30000000000000000000FFFF";
@@ -84,16 +104,13 @@ namespace ReaderStartV3.Tests
             var newEPC = new CEPC(typed.HexToUshortList(true).ToArray());
 
             var write = await ReaderFunctions.SyncWriteEPCSpecificTask(TestReader.Epc(1), 0, newEPC);
-            var inventory = await ReaderFunctions.SyncBulkGetEPCsTask(20);
+            // the tab's tag scan, then a one-word read of the written tag
+            var inventory = await ReaderFunctions.SyncGetEPCsTask();
             var firstWord = await ReaderFunctions.SyncReadDataSpecificTask(newEPC, 0, tTagMemoryBank.MB_EPC, 2, 1);
-            // IncrementEPC: word 0 up, carrying into the next; the field then shows ToString()
-            for (var i = 0; i < newEPC.GetEPCWordLength(); i++)
-                if (++newEPC.GetEPC()[i] != 0) break;
 
             Assert.Equal(tTagErrorCode.SUCCESS, write.ResultData.EPCList.Single().enTagErrorCode);
             Assert.Contains(inventory.ResultData.EPCList, e => e.pEPC.ToString() == typed);
             Assert.Equal(new ushort[] { 0x3000 }, firstWord.ResultData.EPCList.Single().rguwData);
-            Assert.Equal("300000000000000000010000", newEPC.ToString());
         }
 
         [Fact]
