@@ -28,12 +28,12 @@ namespace RRU4DotNet
             _ => null,
         };
 
-        (tResultFlag, byte[]) TakeJalteviaConfig(byte[] payload)
+        // logs a configuration that is XML and leaves keeping it to the common rule (null); refuses one that is not
+        (tResultFlag, byte[])? TakeJalteviaConfig(byte[] payload)
         {
             XmlDocument config;
             try { config = Xml(payload); }
             catch (XmlException e) { return Refused(e.Message); }
-            _apps[ReaderAppClientID.Jaltevia][JalteviaSetConfig] = payload;
             var time = $"{LinuxTime:yyyy-MM-dd HH:mm:ss}";
             var triggers = config.SelectNodes("JalteviaAppConfiguration/Triggers/*").OfType<XmlElement>().ToList();
             _jalteviaLog.Add($"{time} configuration taken: {triggers.Count} trigger(s)");
@@ -43,7 +43,7 @@ namespace RRU4DotNet
                 var waits = byte.TryParse(Value("Input"), out var input) && input is >= 1 and <= Inputs ? $"waits for input {input}" : "never runs: the reader has no such input";
                 return $"{time} trigger {i + 1} (input {Value("Input")}, antenna {Value("Antenna")}, inventory time {Value("InventoryTime")}, outputs {Value("Output1")} and {Value("Output2")}) {waits}";
             }));
-            return (Done, []);
+            return null;
         }
     }
 }

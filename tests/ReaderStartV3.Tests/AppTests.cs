@@ -1,7 +1,6 @@
 using System;
 using System.Buffers.Binary;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -175,19 +174,6 @@ namespace ReaderStartV3.Tests
             Assert.Equal(config, kept.ResultData);
         }
 
-        // a configuration as the app pages write it with App.XmlWriterSettingsReader
-        private static byte[] Document(string root, Action<XmlWriter> write)
-        {
-            using var stream = new MemoryStream();
-            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
-            {
-                writer.WriteStartElement(root);
-                write(writer);
-                writer.WriteEndElement();
-            }
-            return stream.ToArray();
-        }
-
         [Fact]
         public async Task TagBlowerKeepsThePortAndDatagramsItsPageWrites()
         {
@@ -195,8 +181,8 @@ namespace ReaderStartV3.Tests
             var texts = new[] { ("ComingText", true, "+{EPC};{Antenna}"), ("GoingText", true, ""), ("StartText", false, "start") };
 
             // AppTagBlowerViewModel.SetPortTask and SetDatagramsTask
-            var setPort = await TagBlowerTask(EnumTagBlower.SetPort, Document("TagBlowerConfiguration", w => w.WriteElementString("Port", "14008")));
-            var setDatagrams = await TagBlowerTask(EnumTagBlower.SetDatagrams, Document("TagBlowerConfiguration", w =>
+            var setPort = await TagBlowerTask(EnumTagBlower.SetPort, TestReader.Document("TagBlowerConfiguration", w => w.WriteElementString("Port", "14008")));
+            var setDatagrams = await TagBlowerTask(EnumTagBlower.SetDatagrams, TestReader.Document("TagBlowerConfiguration", w =>
             {
                 w.WriteStartElement("Datagrams");
                 foreach (var (name, on, text) in texts)
@@ -226,7 +212,7 @@ namespace ReaderStartV3.Tests
             TestReader.Connect();
 
             // AppMoBiLEGarrinoViewModel.SetConfigTask: the default device, then each device with its ID as hex of its UTF-8 bytes
-            var set = await MoBiLEGarrinoTask(EnumMoBiLEGarrino.SetConfig, Document("moBiLEappConfiguration", w =>
+            var set = await MoBiLEGarrinoTask(EnumMoBiLEGarrino.SetConfig, TestReader.Document("moBiLEappConfiguration", w =>
             {
                 w.WriteStartElement("Default");
                 w.WriteStartElement("Device");

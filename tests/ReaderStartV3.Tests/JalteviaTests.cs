@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using System.Xml;
 using RRU4DotNet;
 using Xunit;
 using static ReaderFunctionsClass.ReaderFunctions;
@@ -17,28 +15,21 @@ namespace ReaderStartV3.Tests
     public class JalteviaTests
     {
         // the configuration as the page writes it: one trigger per input
-        private static byte[] Config(params byte[] inputs)
+        private static byte[] Config(params byte[] inputs) => TestReader.Document("JalteviaAppConfiguration", writer =>
         {
-            using var stream = new MemoryStream();
-            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            writer.WriteStartElement("Triggers");
+            foreach (var input in inputs)
             {
-                writer.WriteStartElement("JalteviaAppConfiguration");
-                writer.WriteStartElement("Triggers");
-                foreach (var input in inputs)
-                {
-                    writer.WriteStartElement("Trigger");
-                    writer.WriteElementString("Input", input.ToString());
-                    writer.WriteElementString("Antenna", "1");
-                    writer.WriteElementString("InventoryTime", "0");
-                    writer.WriteElementString("Output1", "1");
-                    writer.WriteElementString("Output2", "1");
-                    writer.WriteEndElement();
-                }
-                writer.WriteEndElement();
+                writer.WriteStartElement("Trigger");
+                writer.WriteElementString("Input", input.ToString());
+                writer.WriteElementString("Antenna", "1");
+                writer.WriteElementString("InventoryTime", "0");
+                writer.WriteElementString("Output1", "1");
+                writer.WriteElementString("Output2", "1");
                 writer.WriteEndElement();
             }
-            return stream.ToArray();
-        }
+            writer.WriteEndElement();
+        });
 
         private static async Task<string> Log()
         {

@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 using ReaderFunctionsClass;
@@ -27,6 +31,19 @@ namespace ReaderStartV3.Tests
             };
             Assert.Equal(tReaderErrorCode.SUCCESS, reader.ConnectReaderEx(config, ref error));
             return reader;
+        }
+
+        // a configuration as the app pages write it with App.XmlWriterSettingsReader
+        public static byte[] Document(string root, Action<XmlWriter> write)
+        {
+            using var stream = new MemoryStream();
+            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
+            {
+                writer.WriteStartElement(root);
+                write(writer);
+                writer.WriteEndElement();
+            }
+            return stream.ToArray();
         }
 
         // 3000 0000 ... last (8 words: ... last 0000 last); a CEPC keeps the words last word first
