@@ -208,7 +208,8 @@ namespace RRU4DotNet
         }
 
         // the asked interfaces that exist: up unless switched off (On="False"); no DHCP server answers on the simulated network,
-        // a WLAN has its address only while connected; a radio that is up adds what it sees (RadioStatus)
+        // a WLAN has its address only while connected; a radio that is up adds what it sees (RadioStatus; a WLAN scan, Scan="True",
+        // finds the simulated access point connected or not)
         byte[] InterfaceStatus(XmlDocument query)
         {
             var answer = new XmlDocument();
@@ -221,7 +222,7 @@ namespace RRU4DotNet
                 status.AppendChild(answer.CreateElement("Status")).InnerText = up ? "up" : "down";
                 if (up && (!kept.Name.StartsWith("wlan") || Connected(kept)) && !IsTrue(kept.SelectSingleNode("IPv4/DHCP")) && kept.SelectSingleNode("IPv4/IPAddress") is { } address)
                     status.AppendChild(answer.CreateElement("IPv4")).AppendChild(answer.CreateElement("IPAddress")).InnerText = address.InnerText;
-                if (!up || RadioStatus(kept) is not { } seen) continue;
+                if (!up || RadioStatus(kept, IsTrue(asked.GetAttributeNode("Scan"))) is not { } seen) continue;
                 var fragment = answer.CreateDocumentFragment();
                 fragment.InnerXml = seen;
                 status.AppendChild(fragment);
@@ -237,11 +238,11 @@ namespace RRU4DotNet
         static bool Connected(XmlElement wlan) => wlan.SelectNodes("AccessPoints/AccessPoint").OfType<XmlElement>()
             .Any(a => a["SSID"]?.InnerText == AccessPointSSID && a["Password"]?.InnerText.Trim('"') == AccessPointPassword);
 
-        static string RadioStatus(XmlElement kept)
+        static string RadioStatus(XmlElement kept, bool scan)
         {
             if (kept.Name.StartsWith("wlan"))
-                return Connected(kept) ? "<IsOnline>True</IsOnline><AccessPoints><AccessPoint><SSID>" + AccessPointSSID +
-                    "</SSID><MAC>02:00:00:00:00:01</MAC><Frequency>2437</Frequency><Quality>70</Quality></AccessPoint></AccessPoints>" : "<IsOnline>False</IsOnline><AccessPoints />";
+                return $"<IsOnline>{Connected(kept)}</IsOnline>" + (Connected(kept) || scan ? "<AccessPoints><AccessPoint><SSID>" + AccessPointSSID +
+                    "</SSID><MAC>02:00:00:00:00:01</MAC><Encrypted>True</Encrypted><Channel>6</Channel><Frequency>2437</Frequency><Quality>70</Quality></AccessPoint></AccessPoints>" : "<AccessPoints />");
             if (kept.Name.StartsWith("hci")) return "<RemoteDevices />";
             if (!kept.Name.StartsWith("gsm")) return null;
             var modem = "<FirmwareVersion>stand-in 1.0</FirmwareVersion><IMEI>001010000000016</IMEI><ModuleTemperature>38.5</ModuleTemperature>";

@@ -1547,6 +1547,7 @@ namespace ReaderStartV3.ViewModels
         {
             if ((portAndKRAIAntenna != null) && (_protocolAccessLED != null))
             {
+                GlowState glowState;
                 // The time comes from the field behind the nullable property, so it is 0 when the
                 // input was cleared.
                 ushort time = on ? _timeToSwitchOff : (ushort)0;
@@ -1561,27 +1562,37 @@ namespace ReaderStartV3.ViewModels
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAISetLED({portAndKRAIAntenna.AntennaPort.Port}, {(byte)_protocolAccessLED.Value}, {time}): {Resources.Successful}", EnumMessageType.Info));
 
-                            SetLEDOnGlowState = GlowState.OK;
+                            glowState = GlowState.OK;
                         }
                         else
                         {
                             await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAISetLED({portAndKRAIAntenna.AntennaPort.Port}, {(byte)_protocolAccessLED.Value}, {time}): {Helper.TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
 
-                            SetLEDOnGlowState = GlowState.Error;
+                            glowState = GlowState.Error;
                         }
                     }
                     else
                     {
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAISetLED({portAndKRAIAntenna.AntennaPort.Port}, {(byte)_protocolAccessLED.Value}, {time}): {Resources.Timeout}", EnumMessageType.Error));
 
-                        SetLEDOnGlowState = GlowState.Error;
+                        glowState = GlowState.Error;
                     }
                 }
                 else
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"KRAISetLED({portAndKRAIAntenna.AntennaPort.Port}, {(byte)_protocolAccessLED.Value}, {time}): {Helper.TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
 
-                    SetLEDOnGlowState = GlowState.Error;
+                    glowState = GlowState.Error;
+                }
+
+                // The pressed button glows.
+                if (on)
+                {
+                    SetLEDOnGlowState = glowState;
+                }
+                else
+                {
+                    SetLEDOffGlowState = glowState;
                 }
             }
         }

@@ -804,9 +804,9 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
 
         private void StartListenerTask()
         {
-            // The listener connects to the same reader address as the rest of the app, but on its
-            // own fixed port.
-            IPAddress ipAddress = IPAddress.Parse(_applicationSettings.IPAddr);
+            // The listener connects to the same reader address as the rest of the app (its address
+            // part, without a port typed with it), but on its own fixed port.
+            IPAddress ipAddress = IPEndPoint.Parse(_applicationSettings.IPAddr).Address;
 
             using (Socket socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp))
             {

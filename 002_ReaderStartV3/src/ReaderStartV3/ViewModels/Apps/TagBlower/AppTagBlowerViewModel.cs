@@ -1362,8 +1362,8 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
     private void Do()
     {
-      // IPAddress.Parse throws on a malformed address, and this happens outside the try below.
-      IPAddress ipAddress = IPAddress.Parse(this._applicationSettings.IPAddr);
+      // The connection tab keeps the address as typed, with any port; its address part is used.
+      IPAddress ipAddress = IPEndPoint.Parse(this._applicationSettings.IPAddr).Address;
 
       using (Socket socket = new Socket(ipAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp))
       {
