@@ -8,6 +8,8 @@ using System.Xml;
 using RRU4DotNet;
 using ReaderHelperClass;
 using ReaderFunctionsClass;
+using ReaderStartV3.Classes;
+using ReaderStartV3.Classes.Apps.AccessManager;
 using Xunit;
 using static ReaderFunctionsClass.ReaderFunctions;
 
@@ -54,6 +56,31 @@ namespace ReaderStartV3.Tests
             return new Version(BinaryPrimitives.ReadUInt16LittleEndian(result.ResultData), BinaryPrimitives.ReadUInt16LittleEndian(result.ResultData.AsSpan(2)));
         }
 
+        // Jaltevia's configuration as its page writes it: one trigger per input
+        private static byte[] JalteviaConfig(params byte[] inputs) => TestReader.Document("JalteviaAppConfiguration", writer =>
+        {
+            writer.WriteStartElement("Triggers");
+            foreach (var input in inputs)
+            {
+                writer.WriteStartElement("Trigger");
+                writer.WriteElementString("Input", input.ToString());
+                writer.WriteElementString("Antenna", "1");
+                writer.WriteElementString("InventoryTime", "0");
+                writer.WriteElementString("Output1", "1");
+                writer.WriteElementString("Output2", "1");
+                writer.WriteEndElement();
+            }
+            writer.WriteEndElement();
+        });
+
+        // Jaltevia's log as its page reads it (ASCII text)
+        private static async Task<string> JalteviaLog()
+        {
+            var result = await JalteviaAppTask(EnumJalteviaApp.GetLog, null, -1, -1);
+            AssertAnswered(result);
+            return Encoding.ASCII.GetString(result.ResultData);
+        }
+
         [Fact]
         public async Task AccessManagerKeepsItsAccessDataInItsDatabase()
         {
@@ -98,11 +125,18 @@ namespace ReaderStartV3.Tests
         public async Task AccessManagerLogsTheTagsItsReadPointsSee()
         {
             TestReader.Connect();
+            // the schema version the page reads on load (GetSchemaVersionTask): one row, one column, the value after the column name
+            var schema = Table(await AccessManagerTask(EnumAccessManager.ExecuteScalarSQLQuery, "SELECT Value FROM DBInfo WHERE Key=\"SchemaVersion\"\0"u8.ToArray(), -1, -1));
+            int schemaVersion = schema.Rows == 1 && schema.Columns == 1 && int.TryParse(schema.Cells[1], out var version) ? version : 0;
             await Sql("PRAGMA foreign_keys = ON; INSERT INTO UserGroup (Name) VALUES ('Staff')");
             // the first tag of the field, on antenna port 1
             await Sql("PRAGMA foreign_keys = ON; INSERT INTO TagUserGroup (Name, EPC, TID, IdUserGroup) VALUES ('Badge', '300000000000000000000001', '', 1);");
-            await Sql("PRAGMA foreign_keys = ON; INSERT INTO ReadPoint (Name, TimeToRead) VALUES (\"Gate\", 500)");
-            await Sql("PRAGMA foreign_keys = ON; INSERT INTO ReadPointAntenna (IdReadPoint, Antenna, AntennaProperty) VALUES (1, 1, 0)");
+            // AddReadPoint: a new read point (-1), named and timed in its dialog
+            await Sql(ReadPointClass.Add(new ReadPointClass(-1, null, 0, false) { Name = "Gate", TimeToRead = 500 }));
+            // AddReadPointAntenna refreshes the read points; mirrored: its dialog picks the first row read and antenna port 1
+            var points = Table(await Sql(ReadPointClass.Select()));
+            var readPoint = new ReadPointClass(int.Parse(points.Cells[points.Columns]), points.Cells[points.Columns + 1]);
+            await Sql(ReadPointAntennaClass.Add(new ReadPointAntennaClass(-1, null, null, 0) { ReadPoint = readPoint, AntennaPort = AntennaPortClass.AntennaPort1 }, schemaVersion));
             AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogEnabled, BitConverter.GetBytes(true)));
             AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogDelayMode, new byte[] { 1, 0, 0, 0 })); // log after time
             AssertAnswered(await AccessManagerTask(EnumAccessManager.SetLogDelay, new byte[] { 60, 0, 0, 0 }));
@@ -235,6 +269,27 @@ namespace ReaderStartV3.Tests
             Assert.Equal("Tür 1", Encoding.UTF8.GetString(device.SelectSingleNode("ID").InnerText.HexToByteList().ToArray()));
             Assert.Equal((true, 0x00FF00u), (uint.TryParse(device.SelectSingleNode("Color").InnerText, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var color), color));
             Assert.Equal((true, (ushort)1500), (ushort.TryParse(device.SelectSingleNode("Time").InnerText, out var time), time));
+        }
+
+        [Fact]
+        public async Task JalteviaLogsEachConfigurationItTakesUntilTheLogIsCleared()
+        {
+            TestReader.Connect();
+
+            var before = await JalteviaLog();
+            var set = await JalteviaAppTask(EnumJalteviaApp.SetConfig, JalteviaConfig(1, 9), -1, -1);
+            var lines = (await JalteviaLog()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            var clear = await JalteviaAppTask(EnumJalteviaApp.ClearLog, null, -1, -1);
+            var after = await JalteviaLog();
+
+            Assert.Equal("", before);
+            Assert.Equal(tResultFlag.SUCCESS, set.ResultFlag);
+            Assert.Equal(3, lines.Length);
+            Assert.EndsWith("configuration taken: 2 trigger(s)", lines[0]);
+            Assert.EndsWith("waits for input 1", lines[1]);
+            Assert.EndsWith("the reader has no such input", lines[2]);
+            Assert.Equal(tResultFlag.SUCCESS, clear.ResultFlag);
+            Assert.Equal("", after);
         }
     }
 }

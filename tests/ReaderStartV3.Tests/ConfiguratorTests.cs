@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using ClassLibrary;
 using Helper;
+using ReaderStartV3.Classes;
 using RRU4DotNet;
 using RRU4DotNetEventHandlerClass;
 using ReaderFunctionsClass;
@@ -20,7 +21,7 @@ namespace ReaderStartV3.Tests
 {
     /// <summary>
     /// The configurator on the reader's Linux, reached through RRU4ConfiguratorTask with the
-    /// requests the view models build.
+    /// requests the view models build; the reader's own clock beside the Linux clock.
     /// </summary>
     [Collection("Reader")]
     public class ConfiguratorTests
@@ -92,15 +93,20 @@ namespace ReaderStartV3.Tests
         {
             TestReader.Connect();
 
-            var linuxVersion = Version.Parse(Encoding.ASCII.GetString((await Answered(EnumRRU4Configurator.GetLinuxVersion)).ResultData).TrimEnd('\0'));
+            // TabConnectionViewModel after connect: GlobalReader.LinuxVersion.Set of the answer without its NULs; the
+            // configurator version from its fixed layout (major, minor, patch, build, hash from byte 10)
+            var linuxVersion = new VersionClass(Encoding.ASCII.GetString((await Answered(EnumRRU4Configurator.GetLinuxVersion)).ResultData).TrimEnd('\0'));
             var version = (await Answered(EnumRRU4Configurator.GetVersion)).ResultData;
+            var configuratorVersion = new VersionClass(BinaryPrimitives.ReadUInt16LittleEndian(version), BinaryPrimitives.ReadUInt16LittleEndian(version.AsSpan(2)),
+                BinaryPrimitives.ReadUInt16LittleEndian(version.AsSpan(4)), BinaryPrimitives.ReadUInt32LittleEndian(version.AsSpan(6)), Encoding.ASCII.GetString(version.AsSpan(10)));
             var apps = await GetAllApps();
             var configuration = await Get(EnumRRU4Configurator.GetConfig, Encoding.ASCII.GetBytes("<RRU4Configuration><Hostname /><Network /></RRU4Configuration>"));
             var kbrpt = await Get(EnumRRU4Configurator.GetConfig, Request(w => { w.WriteStartElement("KBRPT"); w.WriteElementString("BackwardCompatibility", null); w.WriteEndElement(); }));
 
-            Assert.True(linuxVersion >= new Version(3, 0, 4));
+            // WindowConnectionConfigViewModel writes BackwardCompatibility only from Linux 3.0.4 on
+            Assert.True(linuxVersion.GreaterEqual_3_0_4);
             Assert.True(version.Length > 9);
-            Assert.Equal("3.1.0", $"{BinaryPrimitives.ReadUInt16LittleEndian(version)}.{BinaryPrimitives.ReadUInt16LittleEndian(version.AsSpan(2))}.{BinaryPrimitives.ReadUInt16LittleEndian(version.AsSpan(4))}");
+            Assert.Equal("3.1.0", configuratorVersion.MajorMinorPatchHashAsString);
             Assert.Equal(8, apps.Count);
             Assert.Contains(apps, a => a[0] == AccessManagerUUID && a[1] == "AccessManager" && a[2] == "1.0.0");
             Assert.Equal("reader", Text(configuration, "RRU4Configuration/Hostname"));
@@ -144,6 +150,18 @@ namespace ReaderStartV3.Tests
 
             Assert.Equal("1", Text(kbrpt, "RRU4Configuration/KBRPT/SocketListenMode"));
             Assert.Equal("1", Text(kbrpt, "RRU4Configuration/KBRPT/BackwardCompatibility"));
+        }
+
+        [Fact]
+        public async Task ReaderTimeIsSet()
+        {
+            TestReader.Connect();
+            var time = (int)new DateTimeOffset(2030, 1, 2, 3, 4, 5, TimeSpan.Zero).ToUnixTimeSeconds();
+
+            await ReaderFunctions.SetTimeTask(time);
+            var get = await ReaderFunctions.GetTimeTask();
+
+            Assert.InRange((long)get.ResultData.Seconds, time, time + 2);
         }
 
         [Fact]
@@ -237,24 +255,42 @@ namespace ReaderStartV3.Tests
         public async Task LogsAreKeptWhileEnabledAndClearedOnRequest()
         {
             TestReader.Connect();
-            byte[] SetLogEnable(bool on) => Request(w => { w.WriteStartElement("Log"); w.WriteElementString("Enable", on.ToString()); w.WriteEndElement(); });
-
-            await Answered(EnumRRU4Configurator.GetTime);
-            await Answered(EnumRRU4Configurator.ClearOldLogs);
-            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(false));
-            var disabled = await Get(EnumRRU4Configurator.GetConfig, Request(w =>
+            // WindowLogsViewModel.GetLogEnableTask: asks Log/Enable and the whole Network; the page reads Log/Enable, whether gsm0
+            // is there and gsm0's Log/Enable (bool.TryParse, false if missing)
+            var query = Request(w =>
             {
                 w.WriteStartElement("Log"); w.WriteStartElement("Enable"); w.WriteEndElement(); w.WriteEndElement();
                 w.WriteStartElement("Network"); w.WriteEndElement();
-            }));
+            });
+            async Task<(bool Log, bool GSMAvailable, bool GSMLog)> GetLogEnable()
+            {
+                var answer = await Get(EnumRRU4Configurator.GetConfig, query);
+                bool.TryParse(Text(answer, "RRU4Configuration/Log/Enable"), out var log);
+                bool.TryParse(Text(answer, "RRU4Configuration/Network/gsm0/Log/Enable"), out var gsmLog);
+                return (log, answer.SelectSingleNode("RRU4Configuration/Network/gsm0") != null, gsmLog);
+            }
+            // SetLogEnableTask: Log/Enable, and Network/gsm0/Log/Enable when the last read found gsm0; then it reads back
+            byte[] SetLogEnable(bool on, bool gsmAvailable, bool gsmOn) => Request(w =>
+            {
+                w.WriteStartElement("Log"); w.WriteElementString("Enable", on.ToString()); w.WriteEndElement();
+                if (gsmAvailable) { w.WriteStartElement("Network"); w.WriteStartElement("gsm0"); w.WriteStartElement("Log"); w.WriteElementString("Enable", gsmOn.ToString()); w.WriteEndElement(); w.WriteEndElement(); w.WriteEndElement(); }
+            });
+
             await Answered(EnumRRU4Configurator.GetTime);
-            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(true));
+            var opened = await GetLogEnable();
+            await Answered(EnumRRU4Configurator.ClearOldLogs);
+            // unticking LogEnable also unticks GSMLogEnable
+            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(false, opened.GSMAvailable, false));
+            var disabled = await GetLogEnable();
+            await Answered(EnumRRU4Configurator.GetTime);
+            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(true, disabled.GSMAvailable, true));
+            var enabled = await GetLogEnable();
             var archive = new TarReader(new MemoryStream((await Answered(EnumRRU4Configurator.GetLogs)).ResultData)).GetNextEntry();
             var log = new StreamReader(archive.DataStream).ReadToEnd();
 
-            Assert.Equal("False", Text(disabled, "RRU4Configuration/Log/Enable"));
-            Assert.Equal("False", Text(disabled, "RRU4Configuration/Network/gsm0/Log/Enable"));
-            Assert.Equal(new[] { "ClearOldLogs", "SetConfig" }, log.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')[^1]));
+            Assert.Equal((false, true, false), disabled);
+            Assert.Equal((true, true, true), enabled);
+            Assert.Equal(new[] { "ClearOldLogs", "SetConfig", "GetConfig" }, log.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')[^1]));
         }
 
         [Fact]
@@ -326,14 +362,17 @@ namespace ReaderStartV3.Tests
                 tar.WriteEntry(new PaxTarEntry(TarEntryType.RegularFile, "bin/gate") { DataStream = new MemoryStream(new byte[10000]) });
             }
 
-            // WindowInstallAppViewModel over COM: prepare (length and CRC16; the reader does not check the CRC), then 8 KiB
-            // buffers sent with the length read into them
+            // TabAppManagerViewModel.InstallAppTask: prepare with the length and HelperClass.CRC16 of the file (16384-byte reads),
+            // little-endian; then WindowInstallAppViewModel over Ethernet: 256 KiB buffers sent with the length read into them,
+            // and the flash with a timeout of CommandTimeout (default 10 s) per started MiB
             var header = new byte[6];
+            var crc = await new MemoryStream(file.ToArray()).CRC16(16384);
             BinaryPrimitives.WriteUInt32LittleEndian(header, (uint)file.Length);
+            BinaryPrimitives.WriteUInt16LittleEndian(header.AsSpan(4), crc);
             await Answered(EnumRRU4Configurator.InstallAppPrepare, header);
-            foreach (var block in file.ToArray().Chunk(8192))
-                AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppTransmitData, [.. block, .. new byte[8192 - block.Length]], block.Length));
-            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppFlash, null, 0, 5000));
+            foreach (var block in file.ToArray().Chunk(262144))
+                AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppTransmitData, [.. block, .. new byte[262144 - block.Length]], block.Length));
+            AssertAnswered(await RRU4ConfiguratorTask(EnumRRU4Configurator.InstallAppFlash, null, 0, (int)Math.Ceiling(1.0 * file.Length / (1024 * 1024)) * 10000));
             var apps = await GetAllApps();
 
             Assert.Equal(9, apps.Count);

@@ -1,16 +1,21 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
+using Helper;
 using RRU4DotNet;
+using ReaderStartV3.Classes;
 using ReaderFunctionsClass;
 using Xunit;
 
 namespace ReaderStartV3.Tests
 {
     /// <summary>
-    /// Firmware update, error status, antenna modules, security module and tag authentication.
+    /// Firmware update, error status, antenna modules, the security module and its keys, and tag
+    /// authentication (the SJ5511 OBU in its tab and in a direct mode round).
     /// </summary>
     [Collection("Reader")]
     public class DeviceTests
@@ -19,17 +24,24 @@ namespace ReaderStartV3.Tests
         public async Task FirmwareIsPreparedTransmittedInBlocksAndFlashed()
         {
             TestReader.Connect();
-            var image = Enumerable.Range(0, 600).Select(i => (byte)i).ToArray();
+            var image = Enumerable.Range(0, 262144 + 600).Select(i => (byte)i).ToArray();
+            using var file = new MemoryStream(image);
 
-            var prepare = await ReaderFunctions.FirmwareUpdatePrepareTask((uint)image.Length, 0x1D0F);
-            var first = await ReaderFunctions.FirmwareUpdateTransmitDataTask(image[..256]);
-            var second = await ReaderFunctions.FirmwareUpdateTransmitDataTask(image[256..]);
-            var flash = await ReaderFunctions.FirmwareUpdateFlashTask();
-            var status = await ReaderFunctions.GetErrorStatusTask();
+            // WindowFirmwareUpdateViewModel.FirmwareUpdateAsync: prepare with the length and the file's CRC16 (read in 16 KiB)
+            var prepare = await ReaderFunctions.FirmwareUpdatePrepareTask((uint)image.Length, await file.CRC16(16384));
+            var steps = new List<(tReaderErrorCode, bool, tResultFlag)> { (prepare.ReaderErrorCode, prepare.Timeout, prepare.ResultData.ResultFlag) };
+            // not COM: blocks of 256 KiB, the last one the remainder (the dialog reads them from the file)
+            foreach (var block in image.Chunk(262144))
+            {
+                var sent = await ReaderFunctions.FirmwareUpdateTransmitDataTask(block);
+                steps.Add((sent.ReaderErrorCode, sent.Timeout, sent.ResultData.ResultFlag));
+            }
+            // flash with its 3-minute timeout
+            var flash = await ReaderFunctions.FirmwareUpdateFlashTask((int)TimeSpan.FromMinutes(3).TotalMilliseconds);
+            steps.Add((flash.ReaderErrorCode, flash.Timeout, flash.ResultData.ResultFlag));
 
-            Assert.All(new[] { prepare.ResultData.ResultFlag, first.ResultData.ResultFlag, second.ResultData.ResultFlag, flash.ResultData.ResultFlag },
-                flag => Assert.Equal(tResultFlag.SUCCESS, flag));
-            Assert.Equal(0u, status.ResultData.ErrorStatus);
+            // each step goes on only with RRU4DotNet_OK, no timeout and RR_RESULTFLAG_SUCCESSFUL
+            Assert.All(steps, step => Assert.Equal((tReaderErrorCode.RRU4DotNet_OK, false, tResultFlag.RR_RESULTFLAG_SUCCESSFUL), step));
         }
 
         [Fact]
@@ -53,20 +65,28 @@ namespace ReaderStartV3.Tests
         {
             TestReader.Connect();
 
-            // TabKRAIViewModel: port info of ports 1 to 4, "All" (port 0) initialises every port, LEDs by 0-based index
-            var infos = new List<(int Type, tResultFlag Flag)>();
-            for (byte port = 1; port <= 4; port++)
+            // TabKRAIViewModel.InitializePortTask: "All" (port 0) initialises every port, then UpdateAllPortAndKRAIAntennasTask reads ports 1 to 4
+            var init = await ReaderFunctions.KRAIInitializePortTask((byte)AntennaPortClass.AntennaPortAll.Port);
+            var antennas = new List<KRAIAntennaClass>();
+            foreach (var port in AntennaPortClass.AntennaPorts1To4)
             {
-                var info = await ReaderFunctions.KRAIGetPortInfoTask(port);
-                infos.Add((info.ResultData.AntennaID >> 6, info.ResultData.ResultFlag));
+                // GetKRAIAntennaTask: a module only on an answer without error, built from its ID and antenna count
+                var info = await ReaderFunctions.KRAIGetPortInfoTask((byte)port.Value);
+                antennas.Add(info.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS && !info.Timeout && info.ResultData.ResultFlag == tResultFlag.RF_OK
+                    ? new KRAIAntennaClass(info.ResultData.AntennaID, info.ResultData.AntennaCount) : null);
             }
-            var init = await ReaderFunctions.KRAIInitializePortTask(0);
-            var leds = new[] { await ReaderFunctions.KRAISetLEDTask(1, 0, 500), await ReaderFunctions.KRAISetLEDTask(1, 3, 500) };
+            // SetLEDOnOffTask on the LED module's port by the 0-based LED index (GetKRAIAntennaLEDConfigTask: LEDClass value i), first and last LED
+            var ledModule = antennas.Single(a => a?.LEDable == true);
+            var ledPort = (byte)AntennaPortClass.AntennaPorts1To4[antennas.IndexOf(ledModule)].Port;
+            var leds = new[] { await ReaderFunctions.KRAISetLEDTask(ledPort, 0, 500), await ReaderFunctions.KRAISetLEDTask(ledPort, (byte)(ledModule.LEDConfig.Count - 1), 500) };
 
-            // KRAIAntennaClass: type = ID bits 15-6; (10 << 6) | 0 has LEDs and polarisation, (10 << 6) | 1 is cascadable, (11 << 6) | 5 has a 3-way direction
-            Assert.Equal(new[] { ((10 << 6) | 0, tResultFlag.SUCCESS), ((10 << 6) | 1, tResultFlag.SUCCESS), ((11 << 6) | 5, tResultFlag.SUCCESS), (0, tResultFlag.RCP_ERR_NO_ANT) }, infos);
-            Assert.Equal(tResultFlag.SUCCESS, init.ResultData.ResultFlag);
-            Assert.All(leds, led => Assert.Equal(tResultFlag.SUCCESS, led.ResultData.ResultFlag));
+            // the types, and the features GetKRAIAntennaPropertiesTask reads by; port 4 has no module
+            Assert.Equal(new KRAIAntennaClass.EnumKRAIType?[] { KRAIAntennaClass.EnumKRAIType.WiRa70, KRAIAntennaClass.EnumKRAIType.SMSH, KRAIAntennaClass.EnumKRAIType.Gen4_ARU, null }, antennas.Select(a => a?.KRAIType));
+            Assert.True(antennas[0] is { LEDable: true, Polarizationable: true, LEDConfig.Count: 4 });
+            Assert.True(antennas[1] is { Cascadable: true });
+            Assert.True(antennas[2] is { Directionable3Way: true });
+            Assert.Equal(tResultFlag.RF_OK, init.ResultData.ResultFlag);
+            Assert.All(leds, led => Assert.Equal(tResultFlag.RF_OK, led.ResultData.ResultFlag));
         }
 
         [Fact]
@@ -87,6 +107,25 @@ namespace ReaderStartV3.Tests
             Assert.Equal(tResultFlag.SUCCESS, set.ResultData.ResultFlag);
             Assert.Equal(aes.EncryptEcb(plaintext, PaddingMode.None), encrypted.ResultData.Ciphertext);
             Assert.Equal(plaintext, decrypted.ResultData.Plaintext);
+        }
+
+        [Fact]
+        public async Task NewWrappingKeyIsNeededForTheNextAESKey()
+        {
+            TestReader.Connect();
+            var newWrappingKey = RandomNumberGenerator.GetBytes(16);
+            byte[] wrapped = null, iv = null, aesWrapped = null, aesIv = null, oldAesWrapped = null, oldAesIv = null;
+            CRRU4.HSMWrapWrappingKey(tHSMWrappingAlgorithm.UNKNOWN, newWrappingKey, new byte[16], ref wrapped, ref iv);
+            CRRU4.HSMWrapAESKey(tHSMWrappingAlgorithm.UNKNOWN, 1, new byte[16], newWrappingKey, ref aesWrapped, ref aesIv);
+            CRRU4.HSMWrapAESKey(tHSMWrappingAlgorithm.UNKNOWN, 1, new byte[16], new byte[16], ref oldAesWrapped, ref oldAesIv);
+
+            var changed = await ReaderFunctions.HSMSetWrappingKeyTask(wrapped, iv, tHSMWrappingAlgorithm.UNKNOWN);
+            var withOld = await ReaderFunctions.HSMSetAESKeyTask(1, oldAesWrapped, oldAesIv, tHSMWrappingAlgorithm.UNKNOWN);
+            var withNew = await ReaderFunctions.HSMSetAESKeyTask(1, aesWrapped, aesIv, tHSMWrappingAlgorithm.UNKNOWN);
+
+            Assert.Equal(tResultFlag.SUCCESS, changed.ResultData.ResultFlag);
+            Assert.NotEqual(tResultFlag.SUCCESS, withOld.ResultData.ResultFlag);
+            Assert.Equal(tResultFlag.SUCCESS, withNew.ResultData.ResultFlag);
         }
 
         [Fact]
@@ -144,6 +183,34 @@ namespace ReaderStartV3.Tests
             Assert.Equal("OBU05", Encoding.ASCII.GetString(clear[11..16]));
             Assert.Equal(tTagErrorCode.SUCCESS, secure.ResultData.EPCList.Single().enTagErrorCode);
             Assert.Equal(tTagErrorCode.RCP_TAG_ERC_MEMORY_LOCKED, keyInSecureMode.ResultData.EPCList.Single().enTagErrorCode);
+        }
+
+        [Fact]
+        public async Task DirectModeRoundOpensEveryTagAndTheOBUAuthenticatesByHandle()
+        {
+            TestReader.Connect();
+            var r96 = RandomNumberGenerator.GetBytes(12);
+
+            // TabDirectModeViewModel: direct mode when the tab opens; AuthenticateOBUTask opens the tags of a round one by one
+            // and authenticates each by the handle in its read count
+            await ReaderFunctions.SetModeTask(tCommandFunctionMode.CFM_DIRECT_MODE);
+            var start = await ReaderFunctions.StartInventoryTask();
+            var tags = new List<tEPCListEntry>();
+            var answers = new List<tTagErrorCode>();
+            var open = await ReaderFunctions.OpenNoninventoriedTagTask(0);
+            for (; open.ResultData.ResultFlag == tResultFlag.SUCCESS; open = await ReaderFunctions.OpenNoninventoriedTagTask(0))
+                foreach (var tag in open.ResultData.EPCList)
+                {
+                    answers.Add((await ReaderFunctions.TxSJ5511AuthenticateOBUTask(tag.uwReadCount, false, 0, r96)).ResultData.TagErrorCode);
+                    tags.Add(tag);
+                }
+
+            Assert.Equal(tResultFlag.SUCCESS, start.ResultData.ResultFlag);
+            // the round ends with the last-tag flag
+            Assert.Equal(tResultFlag.RCP_ERR_NO_TAG, open.ResultData.ResultFlag);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }.Select(i => TestReader.Epc((ushort)i, i == 3 ? 8 : 6).ToString()), tags.Select(t => t.pEPC.ToString()));
+            // only the OBU (tag 5) knows the command
+            Assert.Equal(new[] { false, false, false, false, true }, answers.Select(e => e == tTagErrorCode.SUCCESS));
         }
     }
 }

@@ -106,29 +106,42 @@ namespace ReaderStartV3.Tests
         public async Task QueryXYListIsReadBack()
         {
             TestReader.Connect();
-            var list = new[]
-            {
-                new tQueryXY { ubAction = 1, ubFlxMemBank = 1, udwFlxPointer = 32, ubFlxLength = 8, rgubFlxMask = new byte[] { 0x30 } },
-                new tQueryXY { ubAction = 2, ubFlxMemBank = 2, udwFlxPointer = 0, ubFlxLength = 8, rgubFlxMask = new byte[] { 0xE2 } },
-            };
+            // TabGen2V3ViewModel.SetQueryXY: the grid rows in order (action, memory bank, pointer, length, typed mask hex),
+            // a new row's SelType 0, FlxComp 0 and AckData 1 (EPC) kept, the mask text turned into bytes by HexToByteList
+            var rows = new[] { ((byte)1, (byte)1, 32u, (byte)8, "30"), ((byte)2, (byte)2, 0u, (byte)8, "E2") };
+            var list = rows.Select(r => new tQueryXY { ubAction = r.Item1, ubFlxMemBank = r.Item2, udwFlxPointer = r.Item3, ubFlxLength = r.Item4,
+                rgubFlxMask = ReaderHelper.HexToByteList(r.Item5).ToArray(), ubAckData = 1 });
 
-            await ReaderFunctions.SetQueryXYTask(list);
+            var set = await ReaderFunctions.SetQueryXYTask(list.ToArray());
+            // the parameter set is saved only after the reader accepted the list
+            Assert.Equal(tResultFlag.RRU_SUCCESS, set.ResultData.ResultFlag);
+            var save = await ReaderFunctions.SaveActiveParameterSetTask();
+            // GetQueryXYTask: the rows as the grid shows them, the mask as X2 hex text
             var get = await ReaderFunctions.GetQueryXYTask();
+            var read = get.ResultData.QueryXY.Select(q => (q.ubAction, q.ubFlxMemBank, q.udwFlxPointer, q.ubFlxLength,
+                string.Join(null, q.rgubFlxMask?.Select(c => c.ToString("X2")) ?? Array.Empty<string>())));
 
-            Assert.Equal(2, get.ResultData.QueryXY.Length);
-            Assert.Equal(new byte[] { 0xE2 }, get.ResultData.QueryXY[1].rgubFlxMask);
+            Assert.Equal((tResultFlag.RRU_SUCCESS, tResultFlag.RRU_SUCCESS), (save.ResultData.ResultFlag, get.ResultData.ResultFlag));
+            Assert.Equal(rows, read);
         }
 
         [Fact]
         public async Task SwitchedOutputsShowInTheIOData()
         {
             TestReader.Connect();
+            // GlobalReader: outputs 0 to 7 in list order, as many as NumberOfGPOs of the settings INI (4 without it)
+            using var settings = new INIParser((await ReaderFunctions.ReaderCustomCommandTask(16161)).ResultData.Data);
+            var outputs = Math.Min(settings.ReadInteger("GPIO", "NumberOfGPOs") ?? 4, 8);
 
-            await ReaderFunctions.GPIOSetOutputTask(0, 0, ushort.MaxValue);
-            await ReaderFunctions.GPIOSetOutputTask(0, 2, ushort.MaxValue);
-            var io = await ReaderFunctions.GPIOGetIODataTask(0);
+            // TabGPIOFunctionsViewModel.SetOutputOn: I/O card 0, the output's number, the typed duration (0xFFFF: stays on)
+            var on0 = await ReaderFunctions.GPIOSetOutputTask(0, 0, ushort.MaxValue);
+            var on2 = await ReaderFunctions.GPIOSetOutputTask(0, 2, ushort.MaxValue);
+            // GPIOGetIODataTask (card 0): list entry i shows high when bit i of PhysicalOutputs is set
+            var io = (await ReaderFunctions.GPIOGetIODataTask(0)).ResultData;
+            var high = Enumerable.Range(0, outputs).Select(i => (io.PhysicalOutputs & (1 << i)) == (1 << i));
 
-            Assert.Equal(0b101, io.ResultData.LogicOutputs);
+            Assert.Equal((tResultFlag.FLAG_OK, tResultFlag.FLAG_OK, tResultFlag.FLAG_OK), (on0.ResultData.ResultFlag, on2.ResultData.ResultFlag, io.ResultFlag));
+            Assert.Equal(new[] { true, false, true, false, false, false, false, false }, high);
         }
 
         [Fact]
