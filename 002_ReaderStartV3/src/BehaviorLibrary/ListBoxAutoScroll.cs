@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -14,6 +15,9 @@ namespace BehaviorLibrary
                                                      false,
                                                      OnIsAutoScrollChanged
                                                     ));
+
+        private static readonly ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler> Handlers =
+            new ConditionalWeakTable<ListBox, NotifyCollectionChangedEventHandler>();
 
         public static bool GetIsAutoScroll(DependencyObject obj)
         {
@@ -46,11 +50,16 @@ namespace BehaviorLibrary
                 {
                     if((bool)dependencyPropertyChangedEventArgs.NewValue)
                     {
-                        notifyCollectionChanged.CollectionChanged += ScrollListBoxToLastItem;
+                        notifyCollectionChanged.CollectionChanged +=
+                            Handlers.GetValue(listBox, _ => ScrollListBoxToLastItem);
                     }
                     else
                     {
-                        notifyCollectionChanged.CollectionChanged -= ScrollListBoxToLastItem;
+                        if(Handlers.TryGetValue(listBox, out var handler))
+                        {
+                            notifyCollectionChanged.CollectionChanged -= handler;
+                            Handlers.Remove(listBox);
+                        }
                     }
                 }
             }
