@@ -144,7 +144,8 @@ namespace ClassLibrary
                             var commandListView =
                                 listBox.GetValue(DoubleClickCommandProperty) as ICommand;
 
-                            if(commandListView != null && commandListView.CanExecute(null))
+                            if(commandListView != null && commandListView.CanExecute(listBox
+                                                           .GetValue(DoubleClickCommandParameterProperty)))
                             {
                                 commandListView.Execute(listBox
                                                            .GetValue(DoubleClickCommandParameterProperty));
