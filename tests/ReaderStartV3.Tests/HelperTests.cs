@@ -25,6 +25,8 @@ namespace ReaderStartV3.Tests
             // Reference values of `openssl passwd -1 -salt <salt> <password>`.
             Assert.Equal("$1$saltsalt$qjXMvbEw8oaL.CzflDtaK/", MD5SaltEncryptionClass.MD5SaltEncrypt("password", "saltsalt"));
             Assert.Equal("$1$00000abc$MVBpVosnr297SJFaevWIS0", MD5SaltEncryptionClass.MD5SaltEncrypt("Secr3t!", "abc"));
+            // a password with umlauts is hashed from its UTF-8 bytes, as Linux does at login
+            Assert.Equal("$1$saltsalt$VReRfkQ8Hs1aayf/oxMkG/", MD5SaltEncryptionClass.MD5SaltEncrypt("pässwörd", "saltsalt"));
             Assert.StartsWith("$1$", MD5SaltEncryptionClass.MD5SaltEncrypt("password"));
         }
     }

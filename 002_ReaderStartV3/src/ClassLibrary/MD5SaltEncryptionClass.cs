@@ -68,18 +68,18 @@ namespace ClassLibrary
 
             // Rule 1 
             var initialString =
-                Encoding.ASCII.GetBytes(password + MD5SaltStringStart + saltValue);
+                Encoding.UTF8.GetBytes(password + MD5SaltStringStart + saltValue);
 
             var md5AlgoMixed = MD5.Create();
 
 
             // Rule 2
-            var pwdSaltPwdHash = md5AlgoMixed.ComputeHash(Encoding.ASCII.GetBytes(password
+            var pwdSaltPwdHash = md5AlgoMixed.ComputeHash(Encoding.UTF8.GetBytes(password
                                                                                 + saltValue
                                                                                 + password));
 
             // Rule 3 a 
-            var length = password.Length;
+            var length = Encoding.UTF8.GetByteCount(password);
             while(length > 0)
             {
                 initialString = ArrayConcat(initialString,
@@ -91,9 +91,9 @@ namespace ClassLibrary
             // Rule 3 b
 
 
-            var passwordRepeat = Encoding.ASCII.GetBytes(password);
+            var passwordRepeat = Encoding.UTF8.GetBytes(password);
 
-            length = password.Length;
+            length = passwordRepeat.Length;
             while(length > 0)
             {
                 initialString = ArrayConcat(initialString,
@@ -107,7 +107,7 @@ namespace ClassLibrary
             pwdSaltPwdHash = md5AlgoMixed.ComputeHash(initialString);
 
             // Rule 5
-            var saltBytes = Encoding.ASCII.GetBytes(saltValue);
+            var saltBytes = Encoding.UTF8.GetBytes(saltValue);
             for(var i = 0; i < 1000; i++)
             {
                 initialString = Array.Empty<byte>();
