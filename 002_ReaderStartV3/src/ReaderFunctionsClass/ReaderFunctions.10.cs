@@ -232,6 +232,8 @@ namespace ReaderFunctionsClass
                 // The driver call runs on a pool thread so the caller's thread is not blocked
                 // while the command goes out. Its return value only reports whether the command
                 // was accepted. The actual answer arrives later through the event handler.
+                try
+                {
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncSJ5511AuthenticateOBUSpecific(epc, password, tc, rfu, r96));
                 // The code only waits for the reply event when the send reported NoError. On any
                 // other code the result carries that code with Timeout false and ResultData left
@@ -249,9 +251,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                 }
 
-                // The release is not inside a finally block. If the driver call throws, the lock
-                // stays taken, and later calls of this command then time out after 5000 ms.
+                }
+                finally
+                {
+                // The release is in a finally block, so a throwing driver call does not leave the
+                // lock taken for later calls of this command.
                 _syncSJ5511AuthenticateOBUSpecificLock.Release();
+                }
             }
             else
             {
@@ -300,6 +306,8 @@ namespace ReaderFunctionsClass
                 // completes on the reply to this call.
                 RRU4DotNetEventHandler.EventTxGen2CommandSelect.Reset();
 
+                try
+                {
                 result.ReaderErrorCode = await Task.Run(() => _reader.TxGen2CommandSelect(target, action, tagMemoryBank, pointer, maskBitLength, mask));
                 if (result.ReaderErrorCode == tReaderErrorCode.NoError)
                 {
@@ -311,9 +319,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                 }
 
-                // This frees the select lock for the next caller. Because it is not in a finally
-                // block, an exception from the driver call would leave the lock taken.
+                }
+                finally
+                {
+                // This frees the select lock for the next caller, also when the driver call
+                // throws.
                 _txGen2CommandSelectLock.Release();
+                }
             }
             else
             {
