@@ -30,6 +30,8 @@ namespace ReaderFunctionsClass
 
             if (await _aSyncGetEPCsSyncLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The reset must happen while the lock is held and before the send, so concurrent
                 // callers cannot clear each other's reply signal.
                 RRU4DotNetEventHandler.EventASyncGetEPCsSync.Reset();
@@ -52,9 +54,13 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 // The lock is released only on the path that acquired it. The path where acquiring
                 // it timed out must not release it.
-                _aSyncGetEPCsSyncLock.Release();
+                    _aSyncGetEPCsSyncLock.Release();
+                }
             }
             else
             {
