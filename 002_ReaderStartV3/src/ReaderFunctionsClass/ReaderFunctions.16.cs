@@ -31,6 +31,8 @@ namespace ReaderFunctionsClass
                 // not satisfy this wait; resetting after sending could discard the answer to this
                 // request.
                 Reset(RRU4DotNetEventHandler.EventGetTemperature);
+                try
+                {
 
                 // The reader call runs on a worker thread so the caller's thread, such as the WPF
                 // UI thread, is not blocked while the command is issued.
@@ -48,9 +50,13 @@ namespace ReaderFunctionsClass
                         Result.Timeout      = true;
                 }
             
-                // The release is skipped if the reader call or the wait throws, which would leave
-                // this function's semaphore held for later callers.
+                }
+                finally
+                {
+                // The release runs even if the reader call or the wait throws, so this
+                // function's semaphore is not left held for later callers.
                 _getTemperatureLock.Release();
+                }
             }
             else
                 Result.Timeout        = true;
