@@ -22,6 +22,8 @@ namespace ReaderFunctionsClass
             // can therefore block for up to twice _timeout before it returns.
             if (await _syncReadVarSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is reset before the command is sent, so the wait below can only be
                 // ended by the answer to this command. If the reset came after the send, a fast
                 // answer could be wiped out and the wait would then time out.
@@ -50,10 +52,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
-                // The lock is released on the reject, answer and timeout paths. An exception
-                // thrown by the reader call would skip this line and leave the lock held, so every
-                // later call of this kind would time out.
-                _syncReadVarSpecificLock.Release();
+                }
+                finally
+                {
+                    // The lock is released on the reject, answer and timeout paths, and also when
+                    // the reader call or the event wait throws.
+                    _syncReadVarSpecificLock.Release();
+                }
             }
             else
             {
