@@ -23,6 +23,8 @@ namespace ReaderFunctionsClass
             bool isLocked = await _aSyncMultiReadDataAnySyncLock.WaitAsync(_timeout);
             if (isLocked)
             {
+                try
+                {
                 // This runs before the command is sent. Run afterwards, it could discard a
                 // completion that arrives between the send and the wait.
                 Reset(RRU4DotNetEventHandler.EventASyncMultiReadDataAnySync);
@@ -43,9 +45,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
-                // The gate is held across the whole reply wait, so the next caller starts only
-                // after this read completes or times out.
-                _aSyncMultiReadDataAnySyncLock.Release();
+                }
+                finally
+                {
+                    // The gate is held across the whole reply wait, so the next caller starts only
+                    // after this read completes or times out.
+                    _aSyncMultiReadDataAnySyncLock.Release();
+                }
             }
             else
             {
@@ -67,6 +73,8 @@ namespace ReaderFunctionsClass
             bool isLocked = await _aSyncReadAndAuthenticateAnySyncLock.WaitAsync(_timeout);
             if (isLocked)
             {
+                try
+                {
                 // Runs before the send for the same reason as in the multi-read: clearing it later
                 // could lose an early completion.
                 Reset(RRU4DotNetEventHandler.EventASyncReadAndAuthenticateAnySync);
@@ -83,7 +91,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
-                _aSyncReadAndAuthenticateAnySyncLock.Release();
+                }
+                finally
+                {
+                    _aSyncReadAndAuthenticateAnySyncLock.Release();
+                }
             }
             else
             {
