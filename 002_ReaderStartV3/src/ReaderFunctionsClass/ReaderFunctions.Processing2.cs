@@ -27,7 +27,8 @@ namespace ReaderFunctionsClass
             // fails, the call reports a timeout without contacting the reader.
             if (await _getParameterByConfigIDLock.WaitAsync(_timeout))
             {
-
+                try
+                {
                 // Clear the reply event before sending. A signal left over from an earlier reply
                 // would otherwise end the wait at once and return stale data.
                 Reset(RRU4DotNetEventHandler.EventGetParameterByConfigID);
@@ -54,9 +55,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 // The lock is released only after the reply has been copied out. Releasing it
                 // earlier would let the next request reset the event and overwrite the data first.
                 _ = _getParameterByConfigIDLock.Release();
+                }
             }
             else
             {
