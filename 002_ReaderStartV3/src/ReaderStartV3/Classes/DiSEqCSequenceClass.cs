@@ -41,15 +41,15 @@ namespace ReaderStartV3.Classes
             get => _txAsString;
             set
             {
-                if (Set(ref _txAsString, value))
+                if (Set(ref _txAsString, value) || Tx == null)
                 {
                     // Blank text is flagged as an error and leaves Tx with its previous bytes.
                     TxAsStringHasError = string.IsNullOrWhiteSpace(_txAsString);
 
                     if (!_txAsStringHasError)
                     {
-                        // Tx is rebuilt only on a change of text, so it stays null until the text
-                        // is first set; the default "E200" is not converted here.
+                        // Tx is rebuilt on a change of text, or when it has not been built yet,
+                        // so the default "E200" is converted when first set.
                         Tx = ReaderHelper.HexToByteList(_txAsString).ToArray();
                     }
                 }
