@@ -77,12 +77,12 @@ namespace ReaderStartV3.Classes
         #region Equals, HashCode, ==, !=
 
         /// <summary>
-        /// Only the function is compared, so two configs that differ only in TimeToSwitchOff are
-        /// equal. GetHashCode follows the same rule.
+        /// The function and TimeToSwitchOff are compared. GetHashCode uses only the function,
+        /// which stays consistent with this.
         /// </summary>
         private bool Equals(KRAIAntennaLEDConfigClass other)
         {
-            return Equals(_function, other._function);
+            return Equals(_function, other._function) && _timeToSwitchOff == other._timeToSwitchOff;
         }
 
         public override bool Equals(object obj)
