@@ -1209,6 +1209,12 @@ namespace ReaderStartV3.Classes
 		/// </summary>
 		private async Task SetIPv4ConfigurationTask()
 		{
+			if (_linuxConfigurationIPv4 == null)
+			{
+				SetIPv4ConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -1220,8 +1226,8 @@ namespace ReaderStartV3.Classes
 					await xmlWriter.WriteStartElementAsync(null, "Network", null);
 					await xmlWriter.WriteStartElementAsync(null, InterfaceName, null);
 					await xmlWriter.WriteStartElementAsync(null, "IPv4", null);
-					// This assumes LinuxConfigurationIPv4 has been loaded first. There is no null
-					// check here.
+					// LinuxConfigurationIPv4 is known to be loaded here, because the write is
+					// skipped above when it is null.
 					await xmlWriter.WriteElementStringAsync(null, "DHCP", null, _linuxConfigurationIPv4.DHCP.ToString());
 					await xmlWriter.WriteElementStringAsync(null, "IPAddress", null, _linuxConfigurationIPv4.IPAddressAsString);
 					await xmlWriter.WriteElementStringAsync(null, "SubnetMask", null, _linuxConfigurationIPv4.SubnetMaskAsString);
