@@ -12,8 +12,8 @@ using Xunit;
 namespace ReaderStartV3.Tests
 {
     /// <summary>
-    /// Connecting (J1) with the reads after connect, and the reader search (J2), which stays inside
-    /// the simulator.
+    /// Connecting (J1) with the reads after connect, the reader search (J2), which stays inside
+    /// the simulator, and a reader without an address (J3).
     /// </summary>
     [Collection("Reader")]
     public class ConnectionTests
@@ -92,6 +92,24 @@ namespace ReaderStartV3.Tests
             Assert.NotEqual(tConnectable.CONNECTABLE_FAILED, row.Connectable);
             Assert.Equal(tReaderErrorCode.SUCCESS, connect);
             Assert.Equal(row.SerialNumber, settings.ReadString("global", "ReaderSerialNumber"));
+        }
+
+        [Fact]
+        public void ReaderWithoutAddressIsListedByTheMACAndHostNameOfItsDHCPRequest()
+        {
+            // DHCPProvider: a DHCPDISCOVER on port 67 becomes a ReaderWithoutIPAddressClass row
+            var request = new byte[240];
+            request[0] = 1; request[1] = 1; request[2] = 6;
+            new byte[] { 0x02, 0x00, 0x00, 0x52, 0x55, 0x02 }.CopyTo(request, 28);
+            new byte[] { 99, 130, 83, 99 }.CopyTo(request, 236);
+            // message type DISCOVER, a pad byte, then the host name
+            byte[] options = [53, 1, 1, 0, 12, 8, .. System.Text.Encoding.ASCII.GetBytes("reader02"), 255];
+
+            var row = new ReaderWithoutIPAddressClass([.. request, .. options], null);
+
+            Assert.Equal("02:00:00:52:55:02", row.MACAddressAsString);
+            Assert.Equal("reader02", row.Name);
+            Assert.Equal(new byte[] { 1 }, row.Options[EnumDHCPOption.MessageType]);
         }
     }
 }

@@ -224,6 +224,12 @@ namespace ReaderStartV3.Classes
                     break;
                 }
 
+                // A pad option is a single byte with no length or value.
+                if ((byte)option == 0)
+                {
+                    continue;
+                }
+
                 var optionLength = data[position++];
                 length--;
 
