@@ -634,7 +634,7 @@ namespace ReaderStartV3.Globals
                     {
                         // An unreadable file is overwritten with a bare root element, so earlier
                         // settings in it are discarded before this value is added.
-                        using( FileStream outStream = fInfo.OpenWrite())
+                        using( FileStream outStream = fInfo.Open( FileMode.Create, FileAccess.Write))
                         {
                             using( XmlWriter xWriter = XmlWriter.Create( outStream, App.XmlWriterSettingsUser))
                             {
@@ -729,7 +729,7 @@ namespace ReaderStartV3.Globals
                 }
                 catch
                 {
-                    using( FileStream outStream = fInfo.OpenWrite())
+                    using( FileStream outStream = fInfo.Open( FileMode.Create, FileAccess.Write))
                     {
                         using( XmlWriter xWriter = XmlWriter.Create( outStream, App.XmlWriterSettingsUser))
                         {
