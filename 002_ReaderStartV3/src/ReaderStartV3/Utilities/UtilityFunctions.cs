@@ -187,8 +187,8 @@ namespace ReaderStartV3.Utilities
             var renderHeight = actualHeight * scale;
             var renderWidth = actualWidth * scale;
 
-            var dpiX = 96;
-            var dpiY = 96;
+            var dpiX = 96 * scale;
+            var dpiY = 96 * scale;
 
             // Pixel size is truncated, e.g. 100.7 x 2 scale gives 201 pixels.
             var renderTarget = new RenderTargetBitmap((int)renderWidth, (int)renderHeight, dpiX, dpiY, PixelFormats.Default);
@@ -198,15 +198,10 @@ namespace ReaderStartV3.Utilities
             var pngEncoder = new PngBitmapEncoder();
             pngEncoder.Frames.Add(BitmapFrame.Create(renderTarget));
 
-            var jpgEncoder = new JpegBitmapEncoder();
-            jpgEncoder.Frames.Add(BitmapFrame.Create(renderTarget));
-
             using var ms = new MemoryStream();
 
-            // Both encodings go into the same stream, so the returned bytes are the PNG followed
-            // directly by the JPEG.
+            // Only the PNG encoding goes into the stream, so the returned bytes are a clean PNG.
             pngEncoder.Save(ms);
-            jpgEncoder.Save(ms);
             var result = ms.ToArray();
 
             targetSize = new Size(originalSize.Width, originalSize.Height);
