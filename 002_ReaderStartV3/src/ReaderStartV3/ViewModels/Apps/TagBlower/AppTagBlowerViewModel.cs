@@ -15,6 +15,7 @@ using RRU4DotNet;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -988,8 +989,8 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                               {
                                 // Range
                                 case 1:
-                                  magicWord.Values.Add((Convert.ToDouble(xmlNodeValues.SelectSingleNode($@"{Strings.Value}[@{Strings.Id}=""{Strings.Min}""]")?.InnerText), Strings.Min));
-                                  magicWord.Values.Add((Convert.ToDouble(xmlNodeValues.SelectSingleNode($@"{Strings.Value}[@{Strings.Id}=""{Strings.Max}""]")?.InnerText), Strings.Max));
+                                  magicWord.Values.Add((Convert.ToDouble(xmlNodeValues.SelectSingleNode($@"{Strings.Value}[@{Strings.Id}=""{Strings.Min}""]")?.InnerText, CultureInfo.InvariantCulture), Strings.Min));
+                                  magicWord.Values.Add((Convert.ToDouble(xmlNodeValues.SelectSingleNode($@"{Strings.Value}[@{Strings.Id}=""{Strings.Max}""]")?.InnerText, CultureInfo.InvariantCulture), Strings.Max));
                                   break;
                                 // Literallist
                                 case 2:
@@ -999,7 +1000,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                                   {
                                     foreach (XmlNode xmlNodeValue in xmlNodeListValuesValueXmlNodes)
                                     {
-                                      magicWord.Values.Add((Convert.ToDouble(xmlNodeValue.InnerText), xmlNodeValue.Attributes?[Strings.Id]?.InnerText));
+                                      magicWord.Values.Add((Convert.ToDouble(xmlNodeValue.InnerText, CultureInfo.InvariantCulture), xmlNodeValue.Attributes?[Strings.Id]?.InnerText));
                                     }
                                   }
                                   break;
