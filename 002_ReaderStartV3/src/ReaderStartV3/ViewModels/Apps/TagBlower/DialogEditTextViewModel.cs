@@ -3,6 +3,7 @@ using ReaderFunctionsClass;
 using ReaderStartV3.Caliburn;
 using RRU4DotNet;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using System.Xml;
@@ -135,8 +136,8 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                                                                 switch (magicWord.ValueType)
                                                                 {
                                                                     case 1:
-                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Min\"]")?.InnerText), "Min"));
-                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Max\"]")?.InnerText), "Max"));
+                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Min\"]")?.InnerText, CultureInfo.InvariantCulture), "Min"));
+                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Max\"]")?.InnerText, CultureInfo.InvariantCulture), "Max"));
                                                                         break;
                                                                     case 2:
                                                                         XmlNodeList xmlNodeList2 = xmlNode.SelectNodes("Value");
@@ -146,7 +147,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                                                                             {
                                                                                 // Each Value element's text becomes a number and its
                                                                                 // Id attribute its label, which may be null.
-                                                                                magicWord.Values.Add((Convert.ToDouble(xmlNodeSub.InnerText), xmlNodeSub.Attributes?["Id"]?.InnerText));
+                                                                                magicWord.Values.Add((Convert.ToDouble(xmlNodeSub.InnerText, CultureInfo.InvariantCulture), xmlNodeSub.Attributes?["Id"]?.InnerText));
                                                                             }
                                                                         }
                                                                         break;
