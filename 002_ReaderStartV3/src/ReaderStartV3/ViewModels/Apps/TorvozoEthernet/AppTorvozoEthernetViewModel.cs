@@ -135,9 +135,9 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
             // The starting values for a new entry. The other entries' priorities are passed in so
             // the dialog can compare against the ones already in use.
             PrioTagClass prioTag = new PrioTagClass(bitPointer: 32, maskLength: 0, maskData: default, priority: 0, checkForKeyTag: false, companyID: 0);
-            // The filter leaves out the selected entry, not the new one. All the listed entries
-            // end up in the set only when nothing is selected.
-            AppTorvozoEthernetAddEditPriorityViewModel dialogViewModel = new AppTorvozoEthernetAddEditPriorityViewModel(prioTag, PrioTags.Where(c => c != _prioTag).Select(c => c.Priority), EnumAddEditDelete.Add);
+            // The new entry is not in the list yet, so every listed entry's priority goes into
+            // the set, whether or not a row is selected.
+            AppTorvozoEthernetAddEditPriorityViewModel dialogViewModel = new AppTorvozoEthernetAddEditPriorityViewModel(prioTag, PrioTags.Select(c => c.Priority), EnumAddEditDelete.Add);
             if (await _dialogManager.ShowDialogAsync<bool>(dialogViewModel)) {
                 PrioTags.Add(prioTag);
                 SetConfigurationGlowState = GlowState.Hint;
