@@ -283,13 +283,18 @@ namespace ReaderStartV3.ViewModels
 					_applicationSettings.HighlightRRUs.Add(_searchForReader.MACAddressAsString);
 				}
 
-				lock (_listLock)
+				SearchForReaderClass searchForReader = _searchForReader;
+
+				Task.Run(() =>
 				{
-					// Marks every entry with this MAC address, one per interface, but only the
-					// selected entry is moved to the top.
-					ReadersWithIPAddress.Where(c => c.MACAddressAsString == _searchForReader.MACAddressAsString).Apply(c => c.Highlight = true);
-					ReadersWithIPAddress.Move(ReadersWithIPAddress.IndexOf(_searchForReader), 0);
-				}
+					lock (_listLock)
+					{
+						// Marks every entry with this MAC address, one per interface, but only the
+						// selected entry is moved to the top.
+						ReadersWithIPAddress.Where(c => c.MACAddressAsString == searchForReader.MACAddressAsString).Apply(c => c.Highlight = true);
+						ReadersWithIPAddress.Move(ReadersWithIPAddress.IndexOf(searchForReader), 0);
+					}
+				});
 			}
 		}
 
