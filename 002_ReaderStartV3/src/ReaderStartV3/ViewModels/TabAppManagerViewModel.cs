@@ -469,13 +469,13 @@ internal class TabAppManagerViewModel : TabViewModelClass, IHandle<CaliburnMessa
 
                                             // Example: entry "A\0B\0C\0" at index 0 gives
                                             // indexOfName 2, indexOfVersion 4, indexOfNext 6. The
-                                            // next entry then starts at 7, skipping one byte past
-                                            // the third terminator, and length drops by 7.
-                                            index = indexOfNext + 1;
+                                            // next entry then starts at 6, right after the third
+                                            // terminator, and length drops by 6.
+                                            index = indexOfNext;
                                             // The loop ends once length reaches zero or below; on
                                             // a zero-length or short tail, the -1+1 case above
                                             // makes the indices restart from the front.
-                                            length -= indexOfNext - indexOfUUID + 1;
+                                            length -= indexOfNext - indexOfUUID;
                                         }
                                         else
                                             length = 0;
