@@ -2412,10 +2412,10 @@ namespace ReaderStartV3.ViewModels
                     {
                         foreach (var tagAll in _tags)
                         {
-                            // No separator is written between Cycles and the first data pair. Each
-                            // pair is written as memory bank and data joined by ';'.
+                            // Each data pair follows Cycles with its own separator, as memory bank
+                            // and data joined by ';'.
                             await file.WriteLineAsync(
-                                $"{tagAll.EPCBitCount};{tagAll.EPCAsString};{tagAll.PortAndProperty};{tagAll.Reads};{tagAll.Cycles}{string.Join(";",tagAll.Data2.Select(c=>c.DataMemoryBank + ";" + c.DataAsString))}");
+                                $"{tagAll.EPCBitCount};{tagAll.EPCAsString};{tagAll.PortAndProperty};{tagAll.Reads};{tagAll.Cycles}{string.Concat(tagAll.Data2.Select(c=>";" + c.DataMemoryBank + ";" + c.DataAsString))}");
 
                         }
                     }
@@ -2469,10 +2469,10 @@ namespace ReaderStartV3.ViewModels
                                             // view.
                                             ReadTagsViewProperty1.Filter = c =>
                                             {
-                                                // Port 0 would index -1 here. The check only guards
-                                                // the upper bound, matching ports 1 to 4.
+                                                // The check guards both bounds, matching ports 1
+                                                // to 4.
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable3Way == true)
                                                             return 1 << (tag.Property - 1) == 1;
                                                 return false;
@@ -2480,7 +2480,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty2.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable3Way == true)
                                                             return 1 << (tag.Property - 1) == 2;
                                                 return false;
@@ -2488,7 +2488,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty3.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable3Way == true)
                                                             return 1 << (tag.Property - 1) == 4;
                                                 return false;
@@ -2503,7 +2503,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty1.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable4Way == true)
                                                             return 1 << (tag.Property - 1) == 1;
                                                 return false;
@@ -2511,7 +2511,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty2.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable4Way == true)
                                                             return 1 << (tag.Property - 1) == 2;
                                                 return false;
@@ -2519,7 +2519,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty3.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable4Way == true)
                                                             return 1 << (tag.Property - 1) == 4;
                                                 return false;
@@ -2527,7 +2527,7 @@ namespace ReaderStartV3.ViewModels
                                             ReadTagsViewProperty4.Filter = c =>
                                             {
                                                 if (c is TagClass tag)
-                                                    if (tag.Port <= _kraiAntennas.Length)
+                                                    if (tag.Port > 0 && tag.Port <= _kraiAntennas.Length)
                                                         if (_kraiAntennas[tag.Port - 1]?.Directionable4Way == true)
                                                             return 1 << (tag.Property - 1) == 8;
                                                 return false;
