@@ -150,7 +150,7 @@ namespace RRU4DotNet
             ConfiguratorCommand.InstallAppTransmitData => Transmit(_appUpload, payload),
             ConfiguratorCommand.InstallAppFlash => Received(ref _appUpload) is { } file ? Install(file) : Refused("app file incomplete"),
             ConfiguratorCommand.InstallApp => Install(payload),
-            ConfiguratorCommand.GetAllApps => Answer(Encoding.UTF8.GetBytes(string.Concat(_linuxApps.Select(a => $"{a.UUID}\0{a.Name}\0{a.Version}\0\0")))),
+            ConfiguratorCommand.GetAllApps => Answer(Encoding.UTF8.GetBytes(string.Concat(_linuxApps.Select(a => $"{a.UUID}\0{a.Name}\0{a.Version}\0")))),
             ConfiguratorCommand.UninstallApp or ConfiguratorCommand.StartApp or ConfiguratorCommand.StopApp or ConfiguratorCommand.GetAutoStartApp
                 or ConfiguratorCommand.SetAutoStartApp or ConfiguratorCommand.IsAppAlive => App(command, payload),
             _ => null,

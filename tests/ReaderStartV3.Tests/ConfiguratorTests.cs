@@ -78,9 +78,9 @@ namespace ReaderStartV3.Tests
 
         private static byte[] Utf8(string text) => Encoding.UTF8.GetBytes(text);
 
-        // (uuid, name, version) records as TabAppManagerViewModel reads them: three NUL-terminated strings and one byte between records
+        // (uuid, name, version) records as TabAppManagerViewModel reads them: three NUL-terminated strings each
         private static async Task<List<string[]>> GetAllApps() =>
-            Encoding.UTF8.GetString((await Answered(EnumRRU4Configurator.GetAllApps)).ResultData).Split('\0').Chunk(4).Where(r => r.Length == 4).Select(r => r[..3]).ToList();
+            Encoding.UTF8.GetString((await Answered(EnumRRU4Configurator.GetAllApps)).ResultData).Split('\0').Chunk(3).Where(r => r.Length == 3).ToList();
 
         private static async Task<bool> IsAppAlive(string uuid) => (await Answered(EnumRRU4Configurator.IsAppAlive, Utf8(uuid + "\0"))).ResultData[0] > 0;
 

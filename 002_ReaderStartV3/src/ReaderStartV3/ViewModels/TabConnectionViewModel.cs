@@ -1373,9 +1373,9 @@ namespace ReaderStartV3.ViewModels
 
                             GlobalReader.Apps.Add((uuid, name, version));
 
-                            indexOfString = indexOfNext + 1;
+                            indexOfString = indexOfNext;
 
-                            count = count - (indexOfNext - indexOfUUID + 1);
+                            count = count - (indexOfNext - indexOfUUID);
                         }
                     }
                 }
