@@ -413,7 +413,11 @@ namespace ReaderStartV3.ViewModels
         public bool SelectBitPointerAsStringHasError
         {
             get { return _selectBitPointerAsStringHasError; }
-            set => Set(ref _selectBitPointerAsStringHasError, value);
+            set
+            {
+                if (Set(ref _selectBitPointerAsStringHasError, value))
+                    NotifyOfPropertyChange(nameof(CanSetSelectFilterData));
+            }
         }
         private uint _selectBitPointer;
 
@@ -480,7 +484,8 @@ namespace ReaderStartV3.ViewModels
                 return
                     _selectFilter != null &&
                     _selectTarget != null && _selectAction != null &&
-                    _selectMemoryBank != null && !_selectMaskDataAsStringHasError;
+                    _selectMemoryBank != null && !_selectMaskDataAsStringHasError &&
+                    !_selectBitPointerAsStringHasError;
             }
         }
 
@@ -1111,6 +1116,17 @@ namespace ReaderStartV3.ViewModels
                     {
                         error = true;
                         info = $"SetActiveParameterSet({parameterSetSource}): {TranslateReaderErrorCode.Translate(taskResultSetActiveParameterSetSource.ReaderErrorCode)}";
+                    }
+
+                    // A cancelled or failed copy also makes the previously active set active again.
+                    if (currentParameterSet != null && ActiveParameterSet?.Value != currentParameterSet.Value)
+                    {
+                        ResultClass<RRU4DotNetEventHandler.StructSetActiveParameterSet> taskResultRestoreActiveParameterSet
+                            = await SetActiveParameterSetTask(currentParameterSet.Value);
+                        if (taskResultRestoreActiveParameterSet.ReaderErrorCode == tReaderErrorCode.ERR_NO_ERROR &&
+                            !taskResultRestoreActiveParameterSet.Timeout &&
+                            taskResultRestoreActiveParameterSet.ResultData.ResultFlag == tResultFlag.OK)
+                            ActiveParameterSet = currentParameterSet;
                     }
                 }
                 else
