@@ -268,14 +268,15 @@ namespace ReaderStartV3.ViewModels
                 if (Set(ref _portAndKRAIAntenna, value))
                 {
                     // Get KRAI Antenna
-                    if (GlobalReader.IsConnected)
+                    PortAndKRAIAntennaClass selected = _portAndKRAIAntenna;
+                    if (GlobalReader.IsConnected && (selected != null))
                     {
                         // The property read runs on a pool thread so the setter returns at once.
                         // IsBusy is raised and cleared from that thread.
                         _ = Task.Run(async () =>
                         {
                             IsBusy = true;
-                            await GetKRAIAntennaPropertiesTask(_portAndKRAIAntenna);
+                            await GetKRAIAntennaPropertiesTask(selected);
                             IsBusy = false;
                         });
                     }
@@ -530,9 +531,10 @@ namespace ReaderStartV3.ViewModels
                 // Get KRAI Antenna
                 PortAndKRAIAntenna = null;
                 await UpdateAllPortAndKRAIAntennasTask();
-                PortAndKRAIAntenna = PortAndKRAIAntennas.FirstOrDefault(c => c.AntennaPort.Value == port);
 
                 IsBusy = false;
+
+                PortAndKRAIAntenna = PortAndKRAIAntennas.FirstOrDefault(c => c.AntennaPort.Value == port);
             }
         }
         #endregion
