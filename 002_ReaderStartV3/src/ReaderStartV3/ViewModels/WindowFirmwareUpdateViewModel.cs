@@ -440,6 +440,10 @@ namespace ReaderStartV3.ViewModels
 
                     if (!error)
                     {
+                        while (_pauseUpdate && !_cancelUpdate)
+                        {
+                            await Task.Delay(100);
+                        }
                         if (!_cancelUpdate)
                         {
                             // The flash step cannot be cancelled. Turning this off also disables
