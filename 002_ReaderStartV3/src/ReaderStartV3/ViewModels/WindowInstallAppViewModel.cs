@@ -163,7 +163,7 @@ namespace ReaderStartV3.ViewModels
             {
                 // _filename must be set before activation. If it is null or missing, the exception
                 // is caught below and reported as the closing info.
-                using (FileStream fileStream = new FileStream(_filename, FileMode.Open))
+                using (FileStream fileStream = new FileStream(_filename, FileMode.Open, FileAccess.Read))
                 {
                     dataLengthTotal = fileStream.Length;
                     while (dataLengthSent < dataLengthTotal)
