@@ -154,9 +154,12 @@ namespace ReaderStartV3.ViewModels
         {
             IsBusy = true;
             await SetNTPServersAsync().ConfigureAwait(true);
-            // Reads the list back after writing, because the device result is what gets shown.
+            // Reads the list back only after a successful write, because the device result is what gets shown.
             // Empty entries drop out and later entries move up into the free fields.
-            await GetNTPServersAsync().ConfigureAwait(true);
+            if (SetNTPServersGlowState == GlowState.OK)
+            {
+                await GetNTPServersAsync().ConfigureAwait(true);
+            }
             IsBusy = false;
         }
 
