@@ -55,13 +55,24 @@ namespace ReaderStartV3.ViewModels
                     if (_showDetails)
                     {
                         // Runs off the UI thread, so the bound setters raise their notifications
-                        // from a worker thread. Nothing observes exceptions thrown inside this
-                        // task.
+                        // from a worker thread. Exceptions thrown inside this task are published
+                        // as status errors.
                         Task.Run(async () =>
                             {
                                 IsBusy = true;
-                                await RefreshDetailsTask();
-                                IsBusy = false;
+                                try
+                                {
+                                    await RefreshDetailsTask();
+                                }
+                                catch (Exception e)
+                                {
+                                    RefreshDetailsGlowState = GlowState.Error;
+                                    await _eventAggregator.PublishOnUIThreadAsync(new StatusDataClass(e.Message, EnumMessageType.Error));
+                                }
+                                finally
+                                {
+                                    IsBusy = false;
+                                }
                             }
                         );
                     }
