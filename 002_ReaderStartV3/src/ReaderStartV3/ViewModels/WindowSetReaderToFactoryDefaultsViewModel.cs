@@ -286,14 +286,16 @@ namespace ReaderStartV3.ViewModels
                 if (await _eventSendFactoryDefaultBroadcastDone.WaitAsync(TimeSpan.FromSeconds(10)))
                 {
                     // Only a reply carrying the same address bytes that were passed to the send
-                    // counts; replies for other readers leave the result untouched and the wait
-                    // times out.
+                    // counts; replies for other readers leave the result untouched and hand the
+                    // permit back for the next reply.
                     if (scrambledMAC.SequenceEqual(_scrambledMACAddress ?? Array.Empty<byte>()))
                     {
                         _result = resultFlag;
                         _info = info;
                         _eventSendFactoryDefaultBroadcast.Release();
                     }
+                    else
+                        _eventSendFactoryDefaultBroadcastDone.Release();
                 }
             });
 
