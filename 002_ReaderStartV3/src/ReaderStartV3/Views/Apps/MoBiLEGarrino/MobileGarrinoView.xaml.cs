@@ -35,6 +35,7 @@ namespace ReaderStartV3.Views.Apps.MoBiLEGarrino
                 // Null when no device is marked default.
                 var defaultDevice = lcv.Cast<AppMoBiLEGarrinoViewModel.DeviceClass>().FirstOrDefault(c => c.IsDefault);
                 lcv.CustomSort = new CustomComparer(direction, e.Column, defaultDevice);
+                e.Column.SortDirection = direction;
                 // Marks the event handled so the DataGrid does not apply its own sort descriptions
                 // over CustomSort.
                 e.Handled = true;
@@ -42,8 +43,8 @@ namespace ReaderStartV3.Views.Apps.MoBiLEGarrino
         }
 
         /// <summary>
-        /// Orders the device list so the default device always comes first. All other pairs compare
-        /// equal.
+        /// Orders the device list so the default device always comes first. All other pairs are
+        /// ordered by the column's sort member in the chosen direction.
         /// </summary>
         internal class CustomComparer : IComparer
         {
@@ -81,8 +82,15 @@ namespace ReaderStartV3.Views.Apps.MoBiLEGarrino
                 {
                     return 1;
                 }
-                // Neither item is the default, so they are treated as equal.
-                return 0;
+                // Neither item is the default, so they are ordered by the clicked column.
+                var property = string.IsNullOrEmpty(_column.SortMemberPath) ? null : x.GetType().GetProperty(_column.SortMemberPath);
+                if (property == null)
+                {
+                    return 0;
+                }
+
+                var result = Comparer.Default.Compare(property.GetValue(x), property.GetValue(y));
+                return _direction == ListSortDirection.Ascending ? result : -result;
             }
         }
     }
