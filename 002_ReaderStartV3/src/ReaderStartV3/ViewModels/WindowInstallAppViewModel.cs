@@ -240,6 +240,10 @@ namespace ReaderStartV3.ViewModels
                 info = $@"{ex.Message}";
             }
 
+            while (_pauseInstallation && !_cancel)
+            {
+                await Task.Delay(100);
+            }
             if (!_cancel && !error)
             {
                 // The flash timeout scales with the size in whole MiB, multiplied by

@@ -378,6 +378,10 @@ namespace ReaderStartV3.ViewModels
 
                 if (!error)
                 {
+                    while (_pauseUpdate && !_cancelUpdate)
+                    {
+                        await Task.Delay(100);
+                    }
                     if (!_cancelUpdate)
                     {
                         // Fresh timers are created on the same dispatcher for every run. The Tick
