@@ -103,14 +103,17 @@ namespace ReaderStartV3.ViewModels
         }
 
         /// <summary>
-        /// After a write the settings are read back, so the fields show what the reader actually
-        /// stored and not just what was typed.
+        /// After a successful write the settings are read back, so the fields show what the reader
+        /// actually stored and not just what was typed.
         /// </summary>
         public async void SetDNSServer()
         {
             IsBusy = true;
             await SetDNSServerAsync();
-            await GetDNSServerAsync();
+            if (SetDNSServerGlowState == Glow.State.GlowState.OK)
+            {
+                await GetDNSServerAsync();
+            }
             IsBusy = false;
         }
 
