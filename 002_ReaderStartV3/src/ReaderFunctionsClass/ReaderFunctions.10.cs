@@ -345,6 +345,8 @@ namespace ReaderFunctionsClass
 
             if (await _selectFrequencyAndSwitchCarrierOnLock.WaitAsync(_timeout) == true)
             {
+                try
+                {
                 // This clears stale signals before sending, so that only this call's reply can
                 // complete the wait.
                 RRU4DotNetEventHandler.EventSelectFrequencyAndSwitchCarrierOn.Reset();
@@ -361,7 +363,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _selectFrequencyAndSwitchCarrierOnLock.Release();
+                }
             }
             else
             {
@@ -383,6 +389,8 @@ namespace ReaderFunctionsClass
 
             if (await _setQueryXYLock.WaitAsync(_timeout) == true)
             {
+                try
+                {
                 // This clears stale signals before the new QueryXY values are sent.
                 RRU4DotNetEventHandler.EventSetQueryXY.Reset();
 
@@ -399,7 +407,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _setQueryXYLock.Release();
+                }
             }
             else
             {

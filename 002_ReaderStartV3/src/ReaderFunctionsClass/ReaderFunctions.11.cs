@@ -81,6 +81,8 @@ namespace ReaderFunctionsClass
 
             if (await _aSyncGetRawEPCsSyncLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventASyncGetRawEPCsSync.Reset();
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetRawEPCs());
@@ -97,7 +99,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _aSyncGetRawEPCsSyncLock.Release();
+                }
             }
             else
             {
@@ -116,6 +122,8 @@ namespace ReaderFunctionsClass
 
             if (await _aSyncGetTagRateLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventASyncGetTagRate.Reset();
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.ASyncGetTagRate());
@@ -132,7 +140,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _aSyncGetTagRateLock.Release();
+                }
             }
             else
             {
@@ -151,6 +163,8 @@ namespace ReaderFunctionsClass
 
             if (await _aSyncStopCommandLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventASyncStopCommand.Reset();
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.ASyncStopCommand());
@@ -167,7 +181,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _aSyncStopCommandLock.Release();
+                }
             }
             else
             {
@@ -187,6 +205,8 @@ namespace ReaderFunctionsClass
 
             if (await _clearErrorStatusLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventClearErrorStatus.Reset();
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.ClearErrorStatus());
@@ -203,7 +223,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _clearErrorStatusLock.Release();
+                }
             }
             else
             {
@@ -234,6 +258,8 @@ namespace ReaderFunctionsClass
 
             if (await _firmwareUpdateFlashLock.WaitAsync(flashTimeout))
             {
+                try
+                {
                 // The event is cleared before the command is sent, so that a signal left over from
                 // an earlier reply cannot be mistaken for the reply to this one. Clearing it after
                 // the send could also wipe out a reply that arrives quickly.
@@ -255,7 +281,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _firmwareUpdateFlashLock.Release();
+                }
             }
             else
             {

@@ -16,6 +16,8 @@ namespace ReaderFunctionsClass
             // can wait up to twice that long before a result comes back.
             if (await _getActiveParameterSetLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is reset before the request is sent so that a signal left from an
                 // earlier call is not mistaken for the reply to this one. Resetting after the send
                 // could clear a reply that had already arrived.
@@ -35,10 +37,13 @@ namespace ReaderFunctionsClass
                     else
                         retClass.Timeout = true;
                 }
-                // Release is not in a finally block, so an exception from the reader call or the
-                // wait would leave this lock held. Each later call would then fail after _timeout
-                // with Timeout set.
+                }
+                finally
+                {
+                // Release is in a finally block, so an exception from the reader call or the wait
+                // does not leave this lock held for later calls.
                 _getActiveParameterSetLock.Release();
+                }
             }
             else
                 retClass.Timeout = true;
@@ -55,6 +60,8 @@ namespace ReaderFunctionsClass
             ResultClass<RRU4DotNetEventHandler.StructGetAntennaList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetAntennaList>();
             if (await _getAntennaListLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetAntennaList);
                 retClass.ReaderErrorCode = await Task.Run(_reader.GetAntennaList);
                 if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
@@ -64,7 +71,11 @@ namespace ReaderFunctionsClass
                     else
                         retClass.Timeout = true;
                 }
+                }
+                finally
+                {
                 _getAntennaListLock.Release();
+                }
             }
             else
                 retClass.Timeout = true;
@@ -78,6 +89,8 @@ namespace ReaderFunctionsClass
             ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandardList>();
             if (await _getCommunicationStandardListLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetCommunicationStandardList);
                 retClass.ReaderErrorCode = await Task.Run(_reader.GetCommunicationStandardList);
                 if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
@@ -87,7 +100,11 @@ namespace ReaderFunctionsClass
                     else
                         retClass.Timeout = true;
                 }
+                }
+                finally
+                {
                 _getCommunicationStandardListLock.Release();
+                }
             }
             else
                 retClass.Timeout = true;
@@ -101,6 +118,8 @@ namespace ReaderFunctionsClass
             ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetCommunicationStandard>();
             if (await _getCommunicationStandardLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetCommunicationStandard);
                 retClass.ReaderErrorCode = await Task.Run(_reader.GetCommunicationStandard);
                 if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
@@ -110,7 +129,11 @@ namespace ReaderFunctionsClass
                     else
                         retClass.Timeout = true;
                 }
+                }
+                finally
+                {
                 _getCommunicationStandardLock.Release();
+                }
             }
             else
                 retClass.Timeout = true;
@@ -124,6 +147,8 @@ namespace ReaderFunctionsClass
             ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet> retClass = new ResultClass<RRU4DotNetEventHandler.StructGetDefaultParameterSet>();
             if (await _getDefaultParameterSetLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetDefaultParameterSet);
                 retClass.ReaderErrorCode = await Task.Run(_reader.GetDefaultParameterSet);
                 if (retClass.ReaderErrorCode == tReaderErrorCode.READER_TRANSACTION_COMPLETED)
@@ -133,7 +158,11 @@ namespace ReaderFunctionsClass
                     else
                         retClass.Timeout = true;
                 }
+                }
+                finally
+                {
                 _getDefaultParameterSetLock.Release();
+                }
             }
             else
                 retClass.Timeout = true;

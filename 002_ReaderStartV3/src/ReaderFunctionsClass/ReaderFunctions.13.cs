@@ -23,6 +23,8 @@ namespace ReaderFunctionsClass
             // not split between them.
             if (await _getDeviceSerialNumberLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is reset before the request is sent. Resetting after sending could
                 // clear the signal of a fast answer, and the wait below would then time out.
                 Reset(RRU4DotNetEventHandler.EventGetDeviceSerialNumber);
@@ -47,9 +49,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 // The lock is released only on this path. A failed WaitAsync never acquired it, so
                 // releasing there would raise the count.
                 _getDeviceSerialNumberLock.Release();
+                }
             }
             else
             {
@@ -70,6 +76,8 @@ namespace ReaderFunctionsClass
 
             if (await _getDeviceTypeNumberLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetDeviceTypeNumber);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetDeviceTypeNumber());
@@ -84,7 +92,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _getDeviceTypeNumberLock.Release();
+                }
             }
             else
             {
@@ -102,6 +114,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetErrorStatus>();
             if (await _getErrorStatusLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetErrorStatus);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetErrorStatus());
                 if (result.ReaderErrorCode == tReaderErrorCode.ERROR_NOERROR)
@@ -115,7 +129,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _getErrorStatusLock.Release();
+                }
             }
             else
             {
@@ -134,6 +152,8 @@ namespace ReaderFunctionsClass
 
             if (await _getExtendedResultFlagLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetExtendedResultFlag);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetExtendedResultFlag());
@@ -148,7 +168,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _getExtendedResultFlagLock.Release();
+                }
             }
             else
             {
@@ -167,6 +191,8 @@ namespace ReaderFunctionsClass
 
             if (await _getHwVersionLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetHwVersion);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetHwVersion());
@@ -181,7 +207,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _getHwVersionLock.Release();
+                }
             }
             else
             {
@@ -199,6 +229,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetInitialQ>();
             if (await _getInitialQLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetInitialQ);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetInitialQ());
@@ -213,7 +245,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _getInitialQLock.Release();
+                }
             }
             else
             {

@@ -21,6 +21,8 @@ namespace ReaderFunctionsClass
             // returns Timeout = true with no command sent and ReaderErrorCode left at its default.
             if (await _getLEDModeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The answer event is cleared before the command goes out, so a signal left over
                 // from an earlier answer cannot end the wait below before this request's answer
                 // arrives.
@@ -45,9 +47,13 @@ namespace ReaderFunctionsClass
                         resultClass.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 // Release happens only in the branch where the lock was taken, on the success,
                 // error and timeout paths alike.
                 _getLEDModeLock.Release();
+                }
             }
             else
                 resultClass.Timeout = true;
@@ -69,6 +75,8 @@ namespace ReaderFunctionsClass
             // but two of the same kind cannot.
             if (await _getLicenseKeyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The same clear-then-send order as in GetLEDMode applies here, so a stale
                 // licence-key answer is not returned.
                 Reset(RRU4DotNetEventHandler.EventGetLicenseKey);
@@ -84,7 +92,11 @@ namespace ReaderFunctionsClass
                         resultClass.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _getLicenseKeyLock.Release();
+                }
             }
             else
                 resultClass.Timeout = true;
@@ -102,6 +114,8 @@ namespace ReaderFunctionsClass
 
             if (await _getModeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is cleared before sending so that only the answer to this request can
                 // satisfy the wait.
                 Reset(RRU4DotNetEventHandler.EventGetMode);
@@ -117,7 +131,11 @@ namespace ReaderFunctionsClass
                         resultClass.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _getModeLock.Release();
+                }
             }
             else
                 resultClass.Timeout = true;
@@ -135,6 +153,8 @@ namespace ReaderFunctionsClass
 
             if (await _getNoiseValueLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is cleared before sending so that only the answer to this request can
                 // satisfy the wait.
                 Reset(RRU4DotNetEventHandler.EventGetNoiseValue);
@@ -150,7 +170,11 @@ namespace ReaderFunctionsClass
                         resultClass.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _getNoiseValueLock.Release();
+                }
             }
             else
                 resultClass.Timeout = true;
@@ -168,6 +192,8 @@ namespace ReaderFunctionsClass
 
             if (await _getPortMultiplexSequenceAndExposureTimeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is cleared before sending so that only the answer to this request can
                 // satisfy the wait.
                 Reset(RRU4DotNetEventHandler.EventGetPortMultiplexSequenceAndExposureTime);
@@ -183,7 +209,11 @@ namespace ReaderFunctionsClass
                         resultClass.Timeout = true;
                 }
 
+                }
+                finally
+                {
                 _getPortMultiplexSequenceAndExposureTimeLock.Release();
+                }
             }
             else
                 resultClass.Timeout = true;

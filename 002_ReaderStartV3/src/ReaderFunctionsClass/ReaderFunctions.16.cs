@@ -70,6 +70,8 @@ namespace ReaderFunctionsClass
 
             if (await _getTimeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetTime);
 
                 Result.ReaderErrorCode  = await Task.Run(_reader.GetTime);
@@ -82,7 +84,11 @@ namespace ReaderFunctionsClass
                         Result.Timeout      = true;
                 }
             
+                }
+                finally
+                {
                 _getTimeLock.Release();
+                }
             }
             else
                 Result.Timeout        = true;
@@ -96,6 +102,8 @@ namespace ReaderFunctionsClass
 
             if (await _getUptimeInMillisecondsLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetUptimeInMilliseconds);
 
                 Result.ReaderErrorCode  = await Task.Run(_reader.GetUptimeInMilliseconds);
@@ -108,7 +116,11 @@ namespace ReaderFunctionsClass
                         Result.Timeout      = true;
                 }
             
+                }
+                finally
+                {
                 _getUptimeInMillisecondsLock.Release();
+                }
             }
             else
                 Result.Timeout        = true;
@@ -122,6 +134,8 @@ namespace ReaderFunctionsClass
 
             if (await _getUptimeInSecondsLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetUptimeInSeconds);
 
                 Result.ReaderErrorCode  = await Task.Run(_reader.GetUptimeInSeconds);
@@ -134,7 +148,11 @@ namespace ReaderFunctionsClass
                         Result.Timeout      = true;
                 }
             
+                }
+                finally
+                {
                 _getUptimeInSecondsLock.Release();
+                }
             }
             else
                 Result.Timeout        = true;
@@ -148,6 +166,8 @@ namespace ReaderFunctionsClass
 
             if (await _hsmGetChallengeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMGetChallenge);
 
                 Result.ReaderErrorCode  = await Task.Run(_reader.HSMGetChallenge);
@@ -168,7 +188,11 @@ namespace ReaderFunctionsClass
                         Result.Timeout      = true;
                 }
             
+                }
+                finally
+                {
                 _hsmGetChallengeLock.Release();
+                }
             }
             else
                 Result.Timeout        = true;

@@ -21,6 +21,8 @@ namespace ReaderFunctionsClass
             // lock wait and the reply wait, so a call can take up to twice that long.
             if (await _loadFactoryDefaultsLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is cleared before sending so that a signal left over from an earlier
                 // reply is not taken as the reply to this command.
                 Reset(RRU4DotNetEventHandler.EventLoadFactoryDefaults);
@@ -39,9 +41,13 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 // The lock is released on every path that acquired it, whether the reply arrived,
                 // timed out or the command was refused.
                 _loadFactoryDefaultsLock.Release();
+                }
             }
             else
             {
@@ -63,6 +69,8 @@ namespace ReaderFunctionsClass
 
             if (await _setProfileLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetProfile);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetProfile(profile));
@@ -79,7 +87,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setProfileLock.Release();
+                }
             }
             else
             {
@@ -99,6 +111,8 @@ namespace ReaderFunctionsClass
 
             if (await _setParameterByConfigIDLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetParameterByConfigID);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetParameterByConfigId(configID, value));
@@ -115,7 +129,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setParameterByConfigIDLock.Release();
+                }
             }
             else
             {
@@ -134,6 +152,8 @@ namespace ReaderFunctionsClass
 
             if (await _setDefaultParameterSetLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetDefaultParameterSet);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetDefaultParameterSet(parameterSet));
@@ -150,7 +170,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setDefaultParameterSetLock.Release();
+                }
             }
             else
             {
@@ -170,6 +194,8 @@ namespace ReaderFunctionsClass
 
             if (await _setExtendedResultFlagLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetExtendedResultFlag);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetExtendedResultFlag(extendedResultFlag));
@@ -186,7 +212,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setExtendedResultFlagLock.Release();
+                }
             }
             else
             {
@@ -206,6 +236,8 @@ namespace ReaderFunctionsClass
 
             if (await _getCableLossAndAntennaGainLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetCableLossAndAntennaGain);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetCableLossAndAntennaGain(port));
@@ -222,7 +254,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _getCableLossAndAntennaGainLock.Release();
+                }
             }
             else
             {
@@ -241,6 +277,8 @@ namespace ReaderFunctionsClass
 
             if (await _getETSIPortChannelListLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGetETSIPortChannelList);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetETSIPortChannelList(port));
@@ -264,7 +302,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _getETSIPortChannelListLock.Release();
+                }
             }
             else
             {
@@ -284,6 +326,8 @@ namespace ReaderFunctionsClass
 
             if (await _setCableLossAndAntennaGainLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetCableLossAndAntennaGain);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetCableLossAndAntennaGain(port, cableLoss, antennaGain));
@@ -300,7 +344,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setCableLossAndAntennaGainLock.Release();
+                }
             }
             else
             {
@@ -320,6 +368,8 @@ namespace ReaderFunctionsClass
 
             if (await _setPortMultiplexSequenceAndExposureTimeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetPortMultiplexSequenceAndExposureTime);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetPortMultiplexSequenceAndExposureTime(portMultiplexAndExposureTimeList));
@@ -336,7 +386,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setPortMultiplexSequenceAndExposureTimeLock.Release();
+                }
             }
             else
             {
@@ -355,6 +409,8 @@ namespace ReaderFunctionsClass
 
             if (await _setCommunicationStandardLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetCommunicationStandard);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetCommunicationStandard(communicationStandard));
@@ -371,7 +427,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setCommunicationStandardLock.Release();
+                }
             }
             else
             {
@@ -391,6 +451,8 @@ namespace ReaderFunctionsClass
 
             if (await _setETSIPortChannelListLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetETSIPortChannelList);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetETSIPortChannelList(port, channelList));
@@ -407,7 +469,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setETSIPortChannelListLock.Release();
+                }
             }
             else
             {
@@ -426,6 +492,8 @@ namespace ReaderFunctionsClass
 
             if (await _setInitialQLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetInitialQ);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetInitialQ(initialQ));
@@ -442,7 +510,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setInitialQLock.Release();
+                }
             }
             else
             {
@@ -462,6 +534,8 @@ namespace ReaderFunctionsClass
 
             if (await _setSelSessionAndTargetLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetSelSessionAndTarget);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetSelSessionAndTarget(sel, session, target));
@@ -478,7 +552,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setSelSessionAndTargetLock.Release();
+                }
             }
             else
             {

@@ -20,6 +20,8 @@ namespace ReaderFunctionsClass
 
             if (await _setTimeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is reset before the command is sent. A reply signalled before the
                 // reset would be wiped and the wait below would time out. Without the reset, a
                 // signal left over from an earlier call would let this call return that call's
@@ -49,9 +51,13 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 // Only reached when the lock was acquired. The else branch below never releases
                 // it.
                 _setTimeLock.Release();
+                }
             }
             else
             {
@@ -73,6 +79,8 @@ namespace ReaderFunctionsClass
 
             if (await _setLicenseKeyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // Reset before sending, so that only a reply to this call can complete the wait
                 // below.
                 Reset(EventSetLicenseKey);
@@ -89,7 +97,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setLicenseKeyLock.Release();
+                }
             }
             else
             {
@@ -108,6 +120,8 @@ namespace ReaderFunctionsClass
 
             if (await _firmwareUpdatePrepareLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventFirmwareUpdatePrepare);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.FirmwareUpdatePrepare(length, crc); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -122,7 +136,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _firmwareUpdatePrepareLock.Release();
+                }
             }
             else
             {
@@ -143,8 +161,8 @@ namespace ReaderFunctionsClass
 
             if (await _firmwareUpdateTransmitDataLock.WaitAsync(_timeout))
             {
-                // The inner braces only group statements; they do not change scope or behaviour.
                 Reset(EventFirmwareUpdateTransmitData);
+                try
                 {
                     result.ReaderErrorCode = await Task.Run(() => { return _reader.FirmwareUpdateTransmitData(data); });
                     if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -159,6 +177,9 @@ namespace ReaderFunctionsClass
                         }
                     }
 
+                }
+                finally
+                {
                     // Release stays inside the branch that acquired the lock.
                     _firmwareUpdateTransmitDataLock.Release();
                 }
@@ -183,6 +204,8 @@ namespace ReaderFunctionsClass
             // for the reply. The ushort is widened to int before adding, so the sum cannot wrap.
             if (await _syncGetEPCsLock.WaitAsync(time + _timeout))
             {
+                try
+                {
                 Reset(EventSyncGetEPCs);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncBulkGetEPCs(time); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -199,7 +222,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncGetEPCsLock.Release();
+                }
             }
             else
             {
@@ -219,6 +246,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncRSSILEDBarSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncRSSILEDBarSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncRSSILedBarSpecific(epc, rssiLEDBarControlFlag, port); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -233,7 +262,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncRSSILEDBarSpecificLock.Release();
+                }
             }
             else
             {
@@ -254,6 +287,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncAuthenticateSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncAuthenticateSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncAuthenticateSpecific(epc, password, csi, messageLength, message); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -268,7 +303,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncAuthenticateSpecificLock.Release();
+                }
             }
             else
             {
@@ -288,6 +327,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncAuthenticateAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncAuthenticateAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncAuthenticateAny(password, csi, messageLength, message); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -302,7 +343,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncAuthenticateAnyLock.Release();
+                }
             }
             else
             {
@@ -322,6 +367,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncUntraceableSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncUntraceableSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncUntraceableSpecific(epc, password, u, memoryBankEPC, memoryBankTID, memoryBankUser, range); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -336,7 +383,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncUntraceableSpecificLock.Release();
+                }
             }
             else
             {
@@ -356,6 +407,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncReadDataAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncReadDataAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadDataAny(password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -370,7 +423,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncReadDataAnyLock.Release();
+                }
             }
             else
             {
@@ -389,6 +446,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncReadDataSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncReadDataSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadDataSpecific(epc, password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -403,7 +462,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncReadDataSpecificLock.Release();
+                }
             }
             else
             {
@@ -423,6 +486,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncReadDataUntilEndOfBankSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncReadDataUntilEndOfBankSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadDataUntilEndOfBankSpecific(epc, password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -437,7 +502,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncReadDataUntilEndOfBankSpecificLock.Release();
+                }
             }
             else
             {
@@ -457,6 +526,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncMultiReadDataSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncMultiReadDataSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncMultiReadDataSpecific(epc, password, multiReadDataCall); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -471,7 +542,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncMultiReadDataSpecificLock.Release();
+                }
             }
             else
             {
@@ -490,6 +565,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncReadAndAuthenticateSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncReadAndAuthenticateSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadAndAuthenticateSpecific(epc, password, memoryBank, pointer, wordCount, csi, messageLength, message); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -503,7 +580,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncReadAndAuthenticateSpecificLock.Release();
+                }
             }
             else
             {
@@ -523,6 +604,8 @@ namespace ReaderFunctionsClass
 
             if (await _syncReadVarAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(EventSyncReadVarAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadVarAny(password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -537,7 +620,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _syncReadVarAnyLock.Release();
+                }
             }
             else
             {

@@ -77,6 +77,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncWriteDataSpecific>();
             if (await _syncWriteDataSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteDataSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncWriteDataSpecific(epc, password, memoryBank, pointer, data); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -90,7 +92,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncWriteDataSpecificLock.Release();
+                }
             }
             else
             {
@@ -107,6 +113,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncReadAfterWriteAny>();
             if (await _syncReadAfterWriteAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncReadAfterWriteAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadAfterWriteAny(password, memoryBank, pointer, data); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -120,7 +128,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncReadAfterWriteAnyLock.Release();
+                }
             }
             else
             {
@@ -137,6 +149,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncReadAfterWriteSpecific>();
             if (await _syncReadAfterWriteSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncReadAfterWriteSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadAfterWriteSpecific(epc, password, memoryBank, pointer, data); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -150,7 +164,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncReadAfterWriteSpecificLock.Release();
+                }
             }
             else
             {
@@ -166,6 +184,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncWriteEPCToSingleTag>();
             if (await _syncWriteEPCToSingleTagLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteEPCToSingleTag);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncWriteEPCToSingleTag(epc, password); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -179,7 +199,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncWriteEPCToSingleTagLock.Release();
+                }
             }
             else
             {
@@ -195,6 +219,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncWriteEPCSpecific>();
             if (await _syncWriteEPCSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteEPCSpecific);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncWriteEPCSpecific(epc, password, newEPC); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -208,7 +234,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncWriteEPCSpecificLock.Release();
+                }
             }
             else
             {
@@ -225,6 +255,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructTxGen2CommandBlockWrite>();
             if (await _txGen2CommandBlockWriteLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventTxGen2CommandBlockWrite);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.TxGen2CommandBlockWrite(handle, memoryBank, pointer, data); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -238,7 +270,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _txGen2CommandBlockWriteLock.Release();
+                }
             }
             else
             {
@@ -254,6 +290,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructTxGen2CommandWrite>();
             if (await _txGen2CommandWriteLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventTxGen2CommandWrite);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.TxGen2CommandWrite(handle, memoryBank, pointer, data); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -267,7 +305,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _txGen2CommandWriteLock.Release();
+                }
             }
             else
             {
@@ -284,6 +326,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructTxGen2CommandReqRN>();
             if (await _txGen2CommandReqRNLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventTxGen2CommandReqRN);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.TxGen2CommandReqRN(handle); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -297,7 +341,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _txGen2CommandReqRNLock.Release();
+                }
             }
             else
             {
@@ -313,6 +361,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructTxGen2CommandRead>();
             if (await _txGen2CommandReadLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventTxGen2CommandRead);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.TxGen2CommandRead(handle, tagMemoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -326,7 +376,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _txGen2CommandReadLock.Release();
+                }
             }
             else
             {
@@ -343,6 +397,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncReadDataUntilEndOfBankAny>();
             if (await _syncReadDataUntilEndOfBankAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncReadDataUntilEndOfBankAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadDataUntilEndOfBankAny(password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -356,7 +412,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncReadDataUntilEndOfBankAnyLock.Release();
+                }
             }
             else
             {
@@ -374,6 +434,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncMultiReadDataAny>();
             if (await _syncMultiReadDataAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncMultiReadDataAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncMultiReadDataAny(password, multiReadDataCall); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -387,7 +449,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncMultiReadDataAnyLock.Release();
+                }
             }
             else
             {
@@ -405,6 +471,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncReadAndAuthenticateAny>();
             if (await _syncReadAndAuthenticateAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncReadAndAuthenticateAny);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SyncReadAndAuthenticateAny(password, memoryBank, pointer, wordCount, csi, messageLength, message); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -418,7 +486,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncReadAndAuthenticateAnyLock.Release();
+                }
             }
             else
             {
@@ -435,6 +507,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSetLEDMode>();
             if (await _setLEDModeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetLEDMode);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.SetLEDMode(ledMode); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -448,7 +522,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _setLEDModeLock.Release();
+                }
             }
             else
             {
@@ -466,6 +544,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructASyncReadDataUntilEndOfBankAnySync>();
             if (await _aSyncReadDataUntilEndOfBankAnySyncLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventASyncReadDataUntilEndOfBankAnySync);
                 result.ReaderErrorCode = await Task.Run(() => { return _reader.ASyncReadDataUntilEndOfBankAny(password, memoryBank, pointer, wordCount); });
                 if (result.ReaderErrorCode == tReaderErrorCode.ReaderOKErr)
@@ -479,7 +559,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _aSyncReadDataUntilEndOfBankAnySyncLock.Release();
+                }
             }
             else
             {

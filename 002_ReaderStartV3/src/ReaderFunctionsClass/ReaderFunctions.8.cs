@@ -24,6 +24,8 @@ namespace ReaderFunctionsClass
             // If the lock is not free within _timeout, the command is never sent.
             if (await _kraiInitializePortLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The reply event is cleared before sending. Otherwise a signal left from an
                 // earlier call could satisfy the wait below and return that call's stale data.
                 Reset(RRU4DotNetEventHandler.EventKRAIInitializePort);
@@ -54,9 +56,13 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 // The lock is released only on this path. The else branch never acquired it, so it
                 // must not release it.
                 _kraiInitializePortLock.Release();
+                }
             }
             else
             {
@@ -76,6 +82,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructKRAIGetPortInfo> result = new ResultClass<StructKRAIGetPortInfo>();
             if (await _kraiGetPortInfoLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventKRAIGetPortInfo);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -92,7 +100,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _kraiGetPortInfoLock.Release();
+                }
             }
             else
             {
@@ -110,6 +122,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructKRAISetLED> result = new ResultClass<StructKRAISetLED>();
             if (await _kraiSetLEDLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventKRAISetLED);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -126,7 +140,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _kraiSetLEDLock.Release();
+                }
             }
             else
             {
@@ -143,6 +161,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructOpenSpecificTag> result = new ResultClass<StructOpenSpecificTag>();
             if (await _openSpecificTagLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventOpenSpecificTag);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -159,7 +179,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _openSpecificTagLock.Release();
+                }
             }
             else
             {
@@ -173,6 +197,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructOpenNoninventoriedTag> result = new ResultClass<StructOpenNoninventoriedTag>();
             if (await _openNoninventoriedTagLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventOpenNoninventoriedTag);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -189,7 +215,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _openNoninventoriedTagLock.Release();
+                }
             }
             else
             {
@@ -206,6 +236,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructOpenNoninventoriedTagAndSJ5511AuthenticateOBU> result = new ResultClass<StructOpenNoninventoriedTagAndSJ5511AuthenticateOBU>();
             if (await _openNoninventoriedTagAndSJ5511AuthenticateOBULock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventOpenNoninventoriedTagAndSJ5511AuthenticateOBU);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -222,7 +254,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _openNoninventoriedTagAndSJ5511AuthenticateOBULock.Release();
+                }
             }
             else
             {
@@ -244,6 +280,8 @@ namespace ReaderFunctionsClass
             // leaves only the normal timeout.
             if (await _directBulkGetEPCsLock.WaitAsync(timeToRead + _timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventDirectBulkGetEPCs);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -262,7 +300,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _directBulkGetEPCsLock.Release();
+                }
             }
             else
             {
@@ -280,6 +322,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSetConfigPassword> result = new ResultClass<StructSetConfigPassword>();
             if (await _setConfigPasswordLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetConfigPassword);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -296,7 +340,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _setConfigPasswordLock.Release();
+                }
             }
             else
             {
@@ -314,6 +362,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructEnterConfigPassword> result = new ResultClass<StructEnterConfigPassword>();
             if (await _enterConfigPasswordLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventEnterConfigPassword);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -330,7 +380,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _enterConfigPasswordLock.Release();
+                }
             }
             else
             {
@@ -347,6 +401,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructGPIOGetActionlist> result = new ResultClass<StructGPIOGetActionlist>();
             if (await _gpioGetActionlistLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGPIOGetActionlist);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -370,7 +426,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _gpioGetActionlistLock.Release();
+                }
             }
             else
             {
@@ -388,6 +448,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructGPIOSetActionlist> result = new ResultClass<StructGPIOSetActionlist>();
             if (await _gpioSetActionlistLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventGPIOSetActionlist);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -404,7 +466,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _gpioSetActionlistLock.Release();
+                }
             }
             else
             {
@@ -422,6 +488,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSetLED> result = new ResultClass<StructSetLED>();
             if (await _setLEDLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSetLED);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -438,7 +506,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _setLEDLock.Release();
+                }
             }
             else
             {
@@ -456,6 +528,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSyncBlockPermalockAny> result = new ResultClass<StructSyncBlockPermalockAny>();
             if (await _syncBlockPermalockAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncBlockPermalockAny);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -472,7 +546,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncBlockPermalockAnyLock.Release();
+                }
             }
             else
             {
@@ -490,6 +568,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSyncBlockPermalockSpecific> result = new ResultClass<StructSyncBlockPermalockSpecific>();
             if (await _syncBlockPermalockSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncBlockPermalockSpecific);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -506,7 +586,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncBlockPermalockSpecificLock.Release();
+                }
             }
             else
             {
@@ -524,6 +608,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSyncKillAny> result = new ResultClass<StructSyncKillAny>();
             if (await _syncKillAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncKillAny);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -540,7 +626,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncKillAnyLock.Release();
+                }
             }
             else
             {
@@ -558,6 +648,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructSyncKillSpecific> result = new ResultClass<StructSyncKillSpecific>();
             if (await _syncKillSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncKillSpecific);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -574,7 +666,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _syncKillSpecificLock.Release();
+                }
             }
             else
             {

@@ -26,6 +26,8 @@ namespace ReaderFunctionsClass
             // call's reply.
             if (await _syncLockAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 // The event is cleared before the command is sent. A late signal from an earlier
                 // call that timed out would otherwise satisfy this wait at once and return that
                 // call's data.
@@ -46,9 +48,13 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 // Timeout is set whether the lock could not be taken or the event never arrived.
                 // Callers cannot tell these two apart from the result alone.
                 _syncLockAnyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -65,6 +71,8 @@ namespace ReaderFunctionsClass
             // lock can run at the same time.
             if (await _syncLockSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncLockSpecific);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncLockSpecific(epc, password, payload));
@@ -76,7 +84,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncLockSpecificLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -93,6 +105,8 @@ namespace ReaderFunctionsClass
             // wordPointer in the chosen bank. Serialised on its own lock and event.
             if (await _syncWriteMaskedDataAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteMaskedDataAny);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncWriteMaskedDataAny(password, memoryBank, wordPointer, data, mask));
@@ -104,7 +118,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncWriteMaskedDataAnyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -120,6 +138,8 @@ namespace ReaderFunctionsClass
             // Same as the any variant, but addressed to the tag with the given EPC.
             if (await _syncWriteMaskedDataSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteMaskedDataSpecific);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncWriteMaskedDataSpecific(epc, password, memoryBank, wordPointer, data, mask));
@@ -131,7 +151,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncWriteMaskedDataSpecificLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -148,6 +172,8 @@ namespace ReaderFunctionsClass
             // wait order.
             if (await _syncWriteDataAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncWriteDataAny);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncWriteDataAny(password, memoryBank, wordPointer, data));
@@ -159,7 +185,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncWriteDataAnyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -176,6 +206,8 @@ namespace ReaderFunctionsClass
             // from the shared static field.
             if (await _hsmEncryptLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMEncrypt);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMEncrypt(keyIndex, aesMode, plaintext, iv, diversificationData));
@@ -194,7 +226,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmEncryptLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -210,6 +246,8 @@ namespace ReaderFunctionsClass
             // Serialised HSM decryption, mirroring HSMEncryptTask.
             if (await _hsmDecryptLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMDecrypt);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMDecrypt(keyIndex, aesMode, ciphertext, iv, diversificationData));
@@ -229,7 +267,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmDecryptLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -245,6 +287,8 @@ namespace ReaderFunctionsClass
             // Requests randomDataLength random bytes from the HSM.
             if (await _hsmGetRandomDataLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMGetRandomData);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMGetRandomData(randomDataLength));
@@ -264,7 +308,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmGetRandomDataLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -283,6 +331,8 @@ namespace ReaderFunctionsClass
             // challenge.
             if (await _hsmAuthenticateLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMAuthenticate);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMAuthenticate(signedChallenge));//HSMAuthenticate
@@ -294,7 +344,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmAuthenticateLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -311,6 +365,8 @@ namespace ReaderFunctionsClass
             // event.
             if (await _hsmSetPublicCertificateLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMSetPublicCertificate);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMSetPublicCertificate(publicCertificate));
@@ -322,7 +378,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmSetPublicCertificateLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -338,6 +398,8 @@ namespace ReaderFunctionsClass
             // Installs the wrapping key, using iv and the given wrapping algorithm.
             if (await _hsmSetWrappingKeyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMSetWrappingKey);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMSetWrappingKey(wrappingKey, iv, hsmWrappingAlgorithm));
@@ -349,7 +411,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmSetWrappingKeyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -366,6 +432,8 @@ namespace ReaderFunctionsClass
             // key is passed in wrapped form.
             if (await _hsmSetAESKeyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventHSMSetAESKey);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.HSMSetAESKey(keyIndex, aesKey, iv, hsmWrappingAlgorithm));
@@ -377,7 +445,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _hsmSetAESKeyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -394,6 +466,8 @@ namespace ReaderFunctionsClass
             // timeout handling.
             if (await _syncSJ5511ActivateSecureModeAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncSJ5511ActivateSecureModeAny);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncSJ5511ActivateSecureModeAny(password, rfu));
@@ -405,7 +479,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncSJ5511ActivateSecureModeAnyLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -421,6 +499,8 @@ namespace ReaderFunctionsClass
             // Activates secure mode only on the tag with the given EPC.
             if (await _syncSJ5511ActivateSecureModeSpecificLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncSJ5511ActivateSecureModeSpecific);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncSJ5511ActivateSecureModeSpecific(epc, password, rfu));
@@ -432,7 +512,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncSJ5511ActivateSecureModeSpecificLock.Release();
+                }
             }
             else
                 result.Timeout = true;
@@ -449,6 +533,8 @@ namespace ReaderFunctionsClass
             // from the handler field as is, without copying any arrays.
             if (await _syncSJ5511AuthenticateOBUAnyLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncSJ5511AuthenticateOBUAny);
 
                 result.ReaderErrorCode = await Task.Run(() => _reader.SyncSJ5511AuthenticateOBUAny(password, tc, rfu, r96));
@@ -460,7 +546,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncSJ5511AuthenticateOBUAnyLock.Release();
+                }
             }
             else
                 result.Timeout = true;

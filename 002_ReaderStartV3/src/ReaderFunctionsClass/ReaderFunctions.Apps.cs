@@ -94,6 +94,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSyncGetEPCs>();
             if (await _syncGetEPCsLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventSyncGetEPCs);
                 result.ReaderErrorCode = await Task.Run(_reader.SyncGetEPCs);
                 if (result.ReaderErrorCode == tReaderErrorCode.NO_ERROR)
@@ -103,7 +105,11 @@ namespace ReaderFunctionsClass
                     else
                         result.Timeout = true;
                 }
+                }
+                finally
+                {
                 _syncGetEPCsLock.Release();
+                }
             }
             else
                 result.Timeout = true;

@@ -79,6 +79,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetSelectFilterData>();
             if (await _getSelectFilterDataLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 // Reset before sending, as in GetParameterByConfigIDTask, so an old signal is not
                 // taken as this reply.
@@ -101,7 +103,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _getSelectFilterDataLock.Release();
+                }
             }
             else
             {
@@ -121,6 +127,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSetSelectFilterData>();
             if (await _setSelectFilterDataLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventSetSelectFilterData);
                 // All filter fields go out in one command. The reply only confirms the outcome. It
@@ -138,7 +146,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _setSelectFilterDataLock.Release();
+                }
             }
             else
             {
@@ -158,6 +170,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGetSelectFilterOnOff>();
             if (await _getSelectFilterOnOffLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGetSelectFilterOnOff);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GetSelectFilterOnOff(selectFilter));
@@ -173,7 +187,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _getSelectFilterOnOffLock.Release();
+                }
             }
             else
             {
@@ -192,6 +210,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSetSelectFilterOnOff>();
             if (await _setSelectFilterOnOffLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventSetSelectFilterOnOff);
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetSelectFilterOnOff(selectFilter, onOffFlag));
@@ -207,7 +227,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _setSelectFilterOnOffLock.Release();
+                }
             }
             else
             {
@@ -226,6 +250,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGPIOAddActionToActionlist>();
             if (await _gpioAddActionToActionlistLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGPIOAddActionToActionlist);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GPIOAddActionToActionlist(actionlist, action));
@@ -241,7 +267,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _gpioAddActionToActionlistLock.Release();
+                }
             }
             else
             {
@@ -260,6 +290,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGPIOClearActionlist>();
             if (await _gpioClearActionlistLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGPIOClearActionlist);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GPIOClearActionlist(actionlist));
@@ -275,7 +307,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _gpioClearActionlistLock.Release();
+                }
             }
             else
             {
@@ -295,6 +331,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGPIOAssignInputToActionlist>();
             if (await _gpioAssignInputToActionlistLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGPIOAssignInputToActionlist);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GPIOAssignInputToActionlist(ioCard, input, edge, actionlist));
@@ -310,7 +348,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _gpioAssignInputToActionlistLock.Release();
+                }
             }
             else
             {
@@ -330,6 +372,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructActivateBuzzer>();
             if (await _activateBuzzerLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventActivateBuzzer);
                 result.ReaderErrorCode = await Task.Run(() => _reader.ActivateBuzzer(duration));
@@ -345,7 +389,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _activateBuzzerLock.Release();
+                }
             }
             else
             {
@@ -365,6 +413,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGPIOSetOutput>();
             if (await _gpioSetOutputLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGPIOSetOutput);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GPIOSetOutput(ioCard, output, duration));
@@ -380,7 +430,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _gpioSetOutputLock.Release();
+                }
             }
             else
             {
@@ -400,6 +454,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructGPIOGetIOData>();
             if (await _gpioGetIODataLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventGPIOGetIOData);
                 result.ReaderErrorCode = await Task.Run(() => _reader.GPIOGetIOData(ioCard));
@@ -415,7 +471,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _gpioGetIODataLock.Release();
+                }
             }
             else
             {
@@ -435,6 +495,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructCarrierOnOff>();
             if (await _carrierOnOffLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventCarrierOnOff);
                 result.ReaderErrorCode = await Task.Run(() => _reader.CarrierOnOff(onOffFlag));
@@ -450,7 +512,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _carrierOnOffLock.Release();
+                }
             }
             else
             {
@@ -469,6 +535,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSetFrequency>();
             if (await _setFrequencyLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventSetFrequency);
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetFrequency(frequency));
@@ -484,7 +552,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _setFrequencyLock.Release();
+                }
             }
             else
             {
@@ -503,6 +575,8 @@ namespace ReaderFunctionsClass
             var result = new ResultClass<RRU4DotNetEventHandler.StructSetAntenna>();
             if (await _setAntennaLock.WaitAsync(_timeout))
             {
+                try
+                {
 
                 Reset(RRU4DotNetEventHandler.EventSetAntenna);
                 result.ReaderErrorCode = await Task.Run(() => _reader.SetAntenna(antenna));
@@ -518,7 +592,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _ = _setAntennaLock.Release();
+                }
             }
             else
             {

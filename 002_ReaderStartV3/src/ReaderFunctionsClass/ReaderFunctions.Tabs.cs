@@ -17,6 +17,8 @@ namespace ReaderFunctionsClass
             ResultClass<StructStartInventory> result = new ResultClass<StructStartInventory>();
             if (await _startInventoryLock.WaitAsync(_timeout))
             {
+                try
+                {
                 Reset(RRU4DotNetEventHandler.EventStartInventory);
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -33,7 +35,11 @@ namespace ReaderFunctionsClass
                         result.Timeout = true;
                     }
                 }
+                }
+                finally
+                {
                 _startInventoryLock.Release();
+                }
             }
             else
             {

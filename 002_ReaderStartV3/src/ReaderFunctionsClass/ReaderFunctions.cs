@@ -59,6 +59,8 @@ namespace ReaderFunctionsClass
             // true and ReaderErrorCode keeps its default.
             if (await _setModeLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventSetMode.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -76,9 +78,13 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 // Released only after the reply arrives or the wait times out, so the next SetMode
                 // cannot reset the event while this call still waits on it.
                 _setModeLock.Release();
+                }
             }
             else
             {
@@ -102,6 +108,8 @@ namespace ReaderFunctionsClass
 
             if (await _setActiveParameterSetLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventSetActiveParameterSet.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -119,7 +127,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setActiveParameterSetLock.Release();
+                }
             }
             else
             {
@@ -154,6 +166,8 @@ namespace ReaderFunctionsClass
 
             if (await _rebootSystemLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventRebootSystem.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -171,7 +185,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _rebootSystemLock.Release();
+                }
             }
             else
             {
@@ -191,6 +209,8 @@ namespace ReaderFunctionsClass
 
             if (await _rebootSystemLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventRebootSystem.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -208,7 +228,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _rebootSystemLock.Release();
+                }
             }
             else
             {
@@ -252,6 +276,8 @@ namespace ReaderFunctionsClass
 
             if (await _readerCustomCommandLock.WaitAsync(timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventCustomCommand.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -275,7 +301,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _readerCustomCommandLock.Release();
+                }
             }
             else
             {
@@ -356,6 +386,8 @@ namespace ReaderFunctionsClass
 
             if (await _txGen2CommandAuthenticateLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventTxGen2CommandAuthenticate.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -381,7 +413,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _txGen2CommandAuthenticateLock.Release();
+                }
             }
             else
             {
@@ -400,6 +436,8 @@ namespace ReaderFunctionsClass
 
             if (await _txSJ5511AuthenticateOBULock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventTxSJ5511AuthenticateOBU.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -422,7 +460,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _txSJ5511AuthenticateOBULock.Release();
+                }
             }
             else
             {
@@ -441,6 +483,8 @@ namespace ReaderFunctionsClass
 
             if (await _txGen2CommandCustomCommandLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventTxGen2CommandCustomCommand.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -461,7 +505,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _txGen2CommandCustomCommandLock.Release();
+                }
             }
             else
             {
@@ -484,6 +532,8 @@ namespace ReaderFunctionsClass
 
             if (await _getERPPowerLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventGetERPPower.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -501,7 +551,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _getERPPowerLock.Release();
+                }
             }
             else
             {
@@ -521,6 +575,8 @@ namespace ReaderFunctionsClass
 
             if (await _setERPPowerLock.WaitAsync(_timeout))
             {
+                try
+                {
                 RRU4DotNetEventHandler.EventSetERPPower.Reset();
                 result.ReaderErrorCode = await Task.Run(() =>
                 {
@@ -538,7 +594,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _setERPPowerLock.Release();
+                }
             }
             else
             {

@@ -25,6 +25,8 @@ namespace ReaderFunctionsClass
 
             if (acquiredLock)
             {
+                try
+                {
                 // The event is cleared before the command is sent, so a signal left over from an
                 // earlier reply is not taken as the reply to this call.
                 Reset(RRU4DotNetEventHandler.EventKRAIGetSwVersion);
@@ -54,9 +56,13 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 // The lock is released only after the reply has been read or the wait has timed
                 // out, so the next caller never consumes this call's event.
                 _ktaiGetSwVersionLock.Release();
+                }
             }
             else
             {
@@ -73,6 +79,8 @@ namespace ReaderFunctionsClass
 
             if (acquiredLock)
             {
+                try
+                {
                 // The event is cleared before sending, as in GetSwVersion.
                 Reset(RRU4DotNetEventHandler.EventMeasureRxPower);
 
@@ -90,7 +98,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _measureRxPowerLock.Release();
+                }
             }
             else
             {
@@ -107,6 +119,8 @@ namespace ReaderFunctionsClass
 
             if (acquiredLock)
             {
+                try
+                {
                 // The event is cleared before sending, as in GetSwVersion.
                 Reset(RRU4DotNetEventHandler.EventMeasureTxPower);
 
@@ -124,7 +138,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _measureTxPowerLock.Release();
+                }
             }
             else
             {
@@ -141,6 +159,8 @@ namespace ReaderFunctionsClass
 
             if (acquiredLock)
             {
+                try
+                {
                 // The event is cleared before sending, as in GetSwVersion.
                 Reset(RRU4DotNetEventHandler.EventMeasureVSWR);
 
@@ -158,7 +178,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _measureVSWRLock.Release();
+                }
             }
             else
             {
@@ -175,6 +199,8 @@ namespace ReaderFunctionsClass
 
             if (acquiredLock)
             {
+                try
+                {
                 // The event is cleared before sending, as in GetSwVersion.
                 Reset(RRU4DotNetEventHandler.EventSaveActiveParameterSet);
 
@@ -192,7 +218,11 @@ namespace ReaderFunctionsClass
                     }
                 }
 
+                }
+                finally
+                {
                 _saveActiveParameterSetLock.Release();
+                }
             }
             else
             {
