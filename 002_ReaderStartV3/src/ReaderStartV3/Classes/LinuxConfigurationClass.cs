@@ -1424,6 +1424,12 @@ namespace ReaderStartV3.Classes
 		/// </summary>
 		private async Task SetIPv6ConfigurationTask()
 		{
+			if (_linuxConfigurationIPv6 == null)
+			{
+				SetIPv6ConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -1751,11 +1757,17 @@ namespace ReaderStartV3.Classes
 		}
 
 		/// <summary>
-		/// Writes AutoStart and every access point in list order. This assumes the WLAN
-		/// configuration was read first, so that the WiFi object and its list exist.
+		/// Writes AutoStart and every access point in list order. Nothing is written until the
+		/// WLAN configuration has been read, so that the WiFi object and its list exist.
 		/// </summary>
 		private async Task SetWLANConfigurationTask()
 		{
+			if (_linuxConfigurationWiFi == null)
+			{
+				SetWLANConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -2402,11 +2414,17 @@ namespace ReaderStartV3.Classes
 		}
 
 		/// <summary>
-		/// Writes AutoStart, PIN and a single DialConfig. This assumes the GSM configuration was
-		/// read first.
+		/// Writes AutoStart, PIN and a single DialConfig. Nothing is written until the GSM
+		/// configuration has been read.
 		/// </summary>
 		private async Task SetGSMConfigurationTask()
 		{
+			if (_linuxConfigurationGSM == null)
+			{
+				SetGSMConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -2860,11 +2878,17 @@ namespace ReaderStartV3.Classes
 		}
 
 		/// <summary>
-		/// Writes AutoStart, Visibility and PIN. This assumes the Bluetooth configuration was read
-		/// first.
+		/// Writes AutoStart, Visibility and PIN. Nothing is written until the Bluetooth
+		/// configuration has been read.
 		/// </summary>
 		private async Task SetBluetoothConfigurationTask()
 		{
+			if (_linuxConfigurationBluetooth == null)
+			{
+				SetBluetoothConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -3200,6 +3224,12 @@ namespace ReaderStartV3.Classes
 
 		private async Task SetUSBConfigurationTask()
 		{
+			if (_linuxConfigurationUSB == null)
+			{
+				SetUSBConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
@@ -3435,6 +3465,12 @@ namespace ReaderStartV3.Classes
 
 		private async Task SetMPIConfigurationTask()
 		{
+			if (_linuxConfigurationMPI == null)
+			{
+				SetMPIConfigurationGlowState = GlowState.Error;
+				return;
+			}
+
 			byte[] parameter;
 
 			using (var xmlParameterMemoryStream = new MemoryStream())
