@@ -515,8 +515,14 @@ namespace ReaderStartV3.ViewModels
                     _ = Task.Run(async () =>
                     {
                         IsBusy = true;
-                        await _linuxModuleConfiguration.OnActivate();
-                        IsBusy = false;
+                        try
+                        {
+                            await _linuxModuleConfiguration.OnActivate();
+                        }
+                        finally
+                        {
+                            IsBusy = false;
+                        }
                     });
                 }
             }

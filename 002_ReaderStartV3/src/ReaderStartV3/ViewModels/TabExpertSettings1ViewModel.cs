@@ -188,8 +188,14 @@ namespace ReaderStartV3.ViewModels
                             // IsBusy is held true for the whole switch, which disables Get and Set
                             // configuration through their change notifications.
                             IsBusy = true;
-                            await ChangeActiveParemeterSet();
-                            IsBusy = false;
+                            try
+                            {
+                                await ChangeActiveParemeterSet();
+                            }
+                            finally
+                            {
+                                IsBusy = false;
+                            }
                         });
                     }
                     NotifyOfPropertyChange(() => CanGetConfiguration);

@@ -334,8 +334,14 @@ namespace ReaderStartV3.ViewModels
                         Task.Run(async () =>
                         {
                             IsBusy = true;
-                            await GetSelectFilterDataTask((byte)enumSelectFilter);
-                            IsBusy = false;
+                            try
+                            {
+                                await GetSelectFilterDataTask((byte)enumSelectFilter);
+                            }
+                            finally
+                            {
+                                IsBusy = false;
+                            }
                         });
                     }
             }

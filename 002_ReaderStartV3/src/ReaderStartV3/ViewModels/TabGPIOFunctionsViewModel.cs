@@ -72,8 +72,14 @@ namespace ReaderStartV3.ViewModels
                     Task.Run(async () =>
                     {
                         IsBusy = true;
-                        await GPIOGetActionListTask(_actionList);
-                        IsBusy = false;
+                        try
+                        {
+                            await GPIOGetActionListTask(_actionList);
+                        }
+                        finally
+                        {
+                            IsBusy = false;
+                        }
                     });
                     NotifyOfPropertyChange(() => CanClearActionList);
                     NotifyOfPropertyChange(() => CanGetActionList);

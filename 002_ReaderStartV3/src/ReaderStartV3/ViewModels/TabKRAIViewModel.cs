@@ -276,8 +276,14 @@ namespace ReaderStartV3.ViewModels
                         _ = Task.Run(async () =>
                         {
                             IsBusy = true;
-                            await GetKRAIAntennaPropertiesTask(selected);
-                            IsBusy = false;
+                            try
+                            {
+                                await GetKRAIAntennaPropertiesTask(selected);
+                            }
+                            finally
+                            {
+                                IsBusy = false;
+                            }
                         });
                     }
 

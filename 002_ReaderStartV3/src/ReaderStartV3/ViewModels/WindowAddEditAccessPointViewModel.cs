@@ -148,8 +148,14 @@ namespace ReaderStartV3.ViewModels
                             _ = Task.Run(async () =>
                             {
                                 IsBusy = true;
-                                await RefreshAccessPointsTask();
-                                IsBusy = false;
+                                try
+                                {
+                                    await RefreshAccessPointsTask();
+                                }
+                                finally
+                                {
+                                    IsBusy = false;
+                                }
                             });
                         }
                     }
