@@ -102,10 +102,8 @@ namespace ClassLibrary
                     // does not run the command.
                     if (row != null && !row.Equals(DependencyProperty.UnsetValue) && grid.ItemContainerGenerator.ItemFromContainer(row) != null)
                     {
-                        // CanExecute is checked with null, while Execute receives the bound
-                        // parameter; a command that checks its parameter sees different values in
-                        // the two calls.
-                        if (grid.GetValue(DoubleClickCommandProperty) is ICommand cmd && cmd.CanExecute(null))
+                        // CanExecute and Execute both receive the bound parameter.
+                        if (grid.GetValue(DoubleClickCommandProperty) is ICommand cmd && cmd.CanExecute(grid.GetValue(DoubleClickCommandParameterProperty)))
                         {
                             cmd.Execute(grid.GetValue(DoubleClickCommandParameterProperty));
                         }
