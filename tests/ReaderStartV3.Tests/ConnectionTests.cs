@@ -12,8 +12,8 @@ using Xunit;
 namespace ReaderStartV3.Tests
 {
     /// <summary>
-    /// Connecting (J1) with the reads after connect, the reader search (J2), which stays inside
-    /// the simulator, and a reader without an address (J3).
+    /// Connecting with the reads after connect, the reader search, which stays inside
+    /// the simulator, and a reader without an address.
     /// </summary>
     [Collection("Reader")]
     public class ConnectionTests
