@@ -34,13 +34,13 @@ namespace Glow
             // The path goes through the element's Effect, so the storyboard only has something to
             // animate once a DropShadowEffect has been set on the element.
             Storyboard.SetTargetProperty(animation, new PropertyPath("(Effect).(DropShadowEffect.BlurRadius)"));
-            var storyboardGlow = new Storyboard();
-            storyboardGlow.Children.Add(animation);
+            var storyboardHasError = new Storyboard();
+            storyboardHasError.Children.Add(animation);
 
             // The animation is frozen so the single shared storyboard can be begun on many
             // elements.
             animation.Freeze();
-            return storyboardGlow;
+            return storyboardHasError;
         }
 
         public static bool GetHasError(DependencyObject obj)
@@ -55,9 +55,9 @@ namespace Glow
 
         private static void OnHasErrorChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (sender is FrameworkElement fe && e.NewValue is bool nps)
+            if (sender is FrameworkElement fe && e.NewValue is bool hasError)
             {
-                if (nps)
+                if (hasError)
                 {
                     // The shadow starts with a blur of 0 and a depth of 0, so it shows as a glow
                     // around the element rather than an offset shadow.

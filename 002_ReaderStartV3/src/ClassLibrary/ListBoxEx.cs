@@ -97,8 +97,7 @@ namespace ClassLibrary
         {
             if(d is Selector selector)
             {
-                var newValue = e.NewValue;
-                if((newValue is bool result) && (result == true))
+                if((e.NewValue is bool isEnabled) && (isEnabled == true))
                 {
                     selector.MouseDoubleClick -= OnMouseDoubleClick;
                     selector.MouseDoubleClick += OnMouseDoubleClick;

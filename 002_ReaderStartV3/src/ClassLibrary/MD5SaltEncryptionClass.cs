@@ -63,18 +63,18 @@ namespace ClassLibrary
             }
             else
             {
-                saltValue = salt.PadLeft(8, '0').Substring(0, MD5SaltLength);
+                saltValue = salt.PadLeft(MD5SaltLength, '0').Substring(0, MD5SaltLength);
             }
 
             // Rule 1 
-            var initialString =
+            var digestInput =
                 Encoding.UTF8.GetBytes(password + MD5SaltStringStart + saltValue);
 
-            var md5AlgoMixed = MD5.Create();
+            var md5 = MD5.Create();
 
 
             // Rule 2
-            var pwdSaltPwdHash = md5AlgoMixed.ComputeHash(Encoding.UTF8.GetBytes(password
+            var pwdSaltPwdHash = md5.ComputeHash(Encoding.UTF8.GetBytes(password
                                                                                 + saltValue
                                                                                 + password));
 
@@ -82,7 +82,7 @@ namespace ClassLibrary
             var length = Encoding.UTF8.GetByteCount(password);
             while(length > 0)
             {
-                initialString = ArrayConcat(initialString,
+                digestInput = ArrayConcat(digestInput,
                                             pwdSaltPwdHash,
                                             length > 16 ? pwdSaltPwdHash.Length : length);
                 length        -= 16;
@@ -91,44 +91,44 @@ namespace ClassLibrary
             // Rule 3 b
 
 
-            var passwordRepeat = Encoding.UTF8.GetBytes(password);
+            var passwordBytes = Encoding.UTF8.GetBytes(password);
 
-            length = passwordRepeat.Length;
+            length = passwordBytes.Length;
             while(length > 0)
             {
-                initialString = ArrayConcat(initialString,
+                digestInput = ArrayConcat(digestInput,
                                             (length & 1) == 1
                                                 ? new byte[] {0}
-                                                : new[] {passwordRepeat[0]});
+                                                : new[] {passwordBytes[0]});
                 length        >>= 1;
             }
 
             // Rule 4
-            pwdSaltPwdHash = md5AlgoMixed.ComputeHash(initialString);
+            pwdSaltPwdHash = md5.ComputeHash(digestInput);
 
             // Rule 5
             var saltBytes = Encoding.UTF8.GetBytes(saltValue);
             for(var i = 0; i < 1000; i++)
             {
-                initialString = Array.Empty<byte>();
+                digestInput = Array.Empty<byte>();
 
-                initialString = ArrayConcat(initialString,
-                                            (i & 1) == 1 ? passwordRepeat : pwdSaltPwdHash);
+                digestInput = ArrayConcat(digestInput,
+                                            (i & 1) == 1 ? passwordBytes : pwdSaltPwdHash);
 
                 if(i % 3 != 0)
                 {
-                    initialString = ArrayConcat(initialString, saltBytes);
+                    digestInput = ArrayConcat(digestInput, saltBytes);
                 }
 
                 if(i % 7 != 0)
                 {
-                    initialString = ArrayConcat(initialString, passwordRepeat);
+                    digestInput = ArrayConcat(digestInput, passwordBytes);
                 }
 
-                initialString = ArrayConcat(initialString,
-                                            (i & 1) != 0 ? pwdSaltPwdHash : passwordRepeat);
+                digestInput = ArrayConcat(digestInput,
+                                            (i & 1) != 0 ? pwdSaltPwdHash : passwordBytes);
 
-                pwdSaltPwdHash = md5AlgoMixed.ComputeHash(initialString);
+                pwdSaltPwdHash = md5.ComputeHash(digestInput);
             }
 
             // Rule 6

@@ -569,9 +569,9 @@ namespace RRU4DotNetEventHandlerClass
         /// Internal errors are queued, one entry and one signal per callback, so several errors in
         /// a row are all kept and none overwrites another.
         /// </summary>
-        static private void ResultHandlerInternalError(RRU4DotNet.CRRU4 rru, RRU4DotNet.tInternalError publicError)
+        static private void ResultHandlerInternalError(RRU4DotNet.CRRU4 rru, RRU4DotNet.tInternalError internalError)
         {
-            RRU4DotNetEventHandler.ListInternalError.Add(new InternalErrorClass(rru, publicError));
+            RRU4DotNetEventHandler.ListInternalError.Add(new InternalErrorClass(rru, internalError));
             RRU4DotNetEventHandler.EventInternalError.Release();
         }
 

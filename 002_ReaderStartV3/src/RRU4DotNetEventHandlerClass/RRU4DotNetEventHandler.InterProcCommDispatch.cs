@@ -13,7 +13,7 @@ namespace RRU4DotNetEventHandlerClass
         #region GeneralHandler
         private static void ResultHandlerKBRPTInterProcComm(CRRU4 rru, tResultFlag resultFlag, UInt16 clientID, byte[] data)
         {
-            var rc = new ClassKBRPTInterProcComm(rru, resultFlag, clientID, data);
+            var interProcCommEntry = new ClassKBRPTInterProcComm(rru, resultFlag, clientID, data);
 
             switch ((ReaderFunctionsClass.ReaderFunctions.EnumIPCClients)clientID)
             {
@@ -179,7 +179,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -218,7 +218,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -299,7 +299,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -349,7 +349,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -385,7 +385,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -418,7 +418,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -445,7 +445,7 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
@@ -478,14 +478,14 @@ namespace RRU4DotNetEventHandlerClass
                         }
                         if (!handled)
                         {
-                            ListKBRPTInterProcCommRRU4Configurator.Add(rc);
+                            ListKBRPTInterProcCommRRU4Configurator.Add(interProcCommEntry);
                             EventKBRPTInterProcCommRRU4Configurator.Release();
                         }
                     }
                     break;
 
                 default:
-                    ListKBRPTInterProcCommDefault.Add(rc);
+                    ListKBRPTInterProcCommDefault.Add(interProcCommEntry);
                     EventKBRPTInterProcCommDefault.Release();
                     break;
             }

@@ -521,29 +521,29 @@ namespace RRU4DotNetEventHandlerClass
 		/// ResultFlag, so the Value field is the only outcome the waiter gets. The same holds for
 		/// the Rx power and VSWR handlers.
 		/// </summary>
-		private static void ResultHandlerMeasureTxPower(CRRU4 rru, float udwValue)
+		private static void ResultHandlerMeasureTxPower(CRRU4 rru, float value)
 		{
 			DataMeasureTxPower.RRU = rru;
-			DataMeasureTxPower.Value = udwValue;
+			DataMeasureTxPower.Value = value;
 
 			EventMeasureTxPower.Release();
 		}
 
 
-		private static void ResultHandlerMeasureRxPower(CRRU4 rru, float udwValue)
+		private static void ResultHandlerMeasureRxPower(CRRU4 rru, float value)
 		{
 			DataMeasureRxPower.RRU = rru;
-			DataMeasureRxPower.Value = udwValue;
+			DataMeasureRxPower.Value = value;
 
 			EventMeasureRxPower.Release();
 		}
 
 
 
-		private static void ResultHandlerMeasureVSWR(CRRU4 rru, float udwValue)
+		private static void ResultHandlerMeasureVSWR(CRRU4 rru, float value)
 		{
 			DataMeasureVSWR.RRU = rru;
-			DataMeasureVSWR.Value = udwValue;
+			DataMeasureVSWR.Value = value;
 
 			EventMeasureVSWR.Release();
 		}

@@ -327,7 +327,7 @@ namespace ReaderFunctionsClass
                     }
                     // Channel argument 2 marks this as access-manager traffic. The gateway method
                     // passes 3 with the same frame layout.
-                    result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm(2, accessManagerData));
+                    result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm((ushort)EnumIPCClients.AccessManager, accessManagerData));
                     // The method waits for a reply only if the send succeeded. Otherwise the
                     // result carries the reader error with Timeout false and no result data.
                     if (result.ReaderErrorCode == tReaderErrorCode.NoError)
@@ -525,7 +525,7 @@ namespace ReaderFunctionsClass
                     }
                     // Channel argument 3 is the only difference on the wire from
                     // AccessManagerTask.
-                    result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm(3, torvozoEthernetData));
+                    result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm((ushort)EnumIPCClients.TorvozoEthernet, torvozoEthernetData));
                     if (result.ReaderErrorCode == tReaderErrorCode.NoError)
                     {
                         if (!await semaphoreSlim.WaitAsync(timeout))

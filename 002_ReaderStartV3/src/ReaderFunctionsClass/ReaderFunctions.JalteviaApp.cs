@@ -25,7 +25,7 @@ namespace ReaderFunctionsClass
             {
                 try
                 {
-                    var Semaphore = new SemaphoreSlim(0);
+                    var semaphoreSlim = new SemaphoreSlim(0);
                     // The command code goes first as two bytes, low byte first; for example,
                     // 0x0102 becomes { 0x02, 0x01 }.
                     byte[] JalteviaAppData = new byte[2] { (byte)((ushort)command), (byte)(((ushort)command) >> 8) };
@@ -43,20 +43,20 @@ namespace ReaderFunctionsClass
                     // not lost.
                     switch (command)
                     {
-                        case EnumJalteviaApp.GetVersion    : RRU4DotNetEventHandler.JalteviaAppGetVersion     = new RRU4DotNetEventHandler.AppDelegate((_, ResultFlag, Data2) => { AppResult.ResultFlag = ResultFlag; AppResult.ResultData = CopyArray(Data2); Semaphore.Release(); }); break;
-                        case EnumJalteviaApp.GetConfig     : RRU4DotNetEventHandler.JalteviaAppGetConfig      = new RRU4DotNetEventHandler.AppDelegate((_, ResultFlag, Data2) => { AppResult.ResultFlag = ResultFlag; AppResult.ResultData = CopyArray(Data2); Semaphore.Release(); }); break;
-                        case EnumJalteviaApp.SetConfig     : RRU4DotNetEventHandler.JalteviaAppSetConfig      = new RRU4DotNetEventHandler.AppDelegate((_, ResultFlag, Data2) => { AppResult.ResultFlag = ResultFlag; AppResult.ResultData = CopyArray(Data2); Semaphore.Release(); }); break;
-                        case EnumJalteviaApp.GetLog        : RRU4DotNetEventHandler.JalteviaAppGetLog         = new RRU4DotNetEventHandler.AppDelegate((_, ResultFlag, Data2) => { AppResult.ResultFlag = ResultFlag; AppResult.ResultData = CopyArray(Data2); Semaphore.Release(); }); break;
-                        case EnumJalteviaApp.ClearLog      : RRU4DotNetEventHandler.JalteviaAppClearLog       = new RRU4DotNetEventHandler.AppDelegate((_, ResultFlag, Data2) => { AppResult.ResultFlag = ResultFlag; AppResult.ResultData = CopyArray(Data2); Semaphore.Release(); }); break;
+                        case EnumJalteviaApp.GetVersion    : RRU4DotNetEventHandler.JalteviaAppGetVersion     = new RRU4DotNetEventHandler.AppDelegate((_, resultFlag, resultData) => { AppResult.ResultFlag = resultFlag; AppResult.ResultData = CopyArray(resultData); semaphoreSlim.Release(); }); break;
+                        case EnumJalteviaApp.GetConfig     : RRU4DotNetEventHandler.JalteviaAppGetConfig      = new RRU4DotNetEventHandler.AppDelegate((_, resultFlag, resultData) => { AppResult.ResultFlag = resultFlag; AppResult.ResultData = CopyArray(resultData); semaphoreSlim.Release(); }); break;
+                        case EnumJalteviaApp.SetConfig     : RRU4DotNetEventHandler.JalteviaAppSetConfig      = new RRU4DotNetEventHandler.AppDelegate((_, resultFlag, resultData) => { AppResult.ResultFlag = resultFlag; AppResult.ResultData = CopyArray(resultData); semaphoreSlim.Release(); }); break;
+                        case EnumJalteviaApp.GetLog        : RRU4DotNetEventHandler.JalteviaAppGetLog         = new RRU4DotNetEventHandler.AppDelegate((_, resultFlag, resultData) => { AppResult.ResultFlag = resultFlag; AppResult.ResultData = CopyArray(resultData); semaphoreSlim.Release(); }); break;
+                        case EnumJalteviaApp.ClearLog      : RRU4DotNetEventHandler.JalteviaAppClearLog       = new RRU4DotNetEventHandler.AppDelegate((_, resultFlag, resultData) => { AppResult.ResultFlag = resultFlag; AppResult.ResultData = CopyArray(resultData); semaphoreSlim.Release(); }); break;
                     }
                     AppResult.ReaderErrorCode = await Task.Run(() =>
                     {
-                        return _reader.KBRPTInterProcComm((ushort)10, JalteviaAppData);
+                        return _reader.KBRPTInterProcComm((ushort)EnumIPCClients.JalteviaApp, JalteviaAppData);
                     });
                     // The reply is awaited only when the send succeeded; otherwise no event is
                     // expected and ResultData stays unset.
                     if (AppResult.ReaderErrorCode == tReaderErrorCode.CMD_NoError)
-                        if (!await Semaphore.WaitAsync(timeout))
+                        if (!await semaphoreSlim.WaitAsync(timeout))
                             AppResult.Timeout = true;
                     // The handler is cleared afterwards, so a late reply cannot write into this
                     // result or release a disposed semaphore.
@@ -68,7 +68,7 @@ namespace ReaderFunctionsClass
                         case EnumJalteviaApp.GetLog        : RRU4DotNetEventHandler.JalteviaAppGetLog         = null; break;
                         case EnumJalteviaApp.ClearLog      : RRU4DotNetEventHandler.JalteviaAppClearLog       = null; break;
                     }
-                    Semaphore.Dispose();
+                    semaphoreSlim.Dispose();
                 }
                 finally
                 {

@@ -21,7 +21,7 @@ namespace ReaderFunctionsClass
             // Each command has its own lock, so only one call of a given command is in flight at a
             // time. Different commands are not serialised against each other. If the lock is not
             // free within _timeout, the result reports Timeout with no reader error code set.
-            bool acquiredLock = await _ktaiGetSwVersionLock.WaitAsync(_timeout);
+            bool acquiredLock = await _kraiGetSwVersionLock.WaitAsync(_timeout);
 
             if (acquiredLock)
             {
@@ -61,7 +61,7 @@ namespace ReaderFunctionsClass
                 {
                 // The lock is released only after the reply has been read or the wait has timed
                 // out, so the next caller never consumes this call's event.
-                _ktaiGetSwVersionLock.Release();
+                _kraiGetSwVersionLock.Release();
                 }
             }
             else

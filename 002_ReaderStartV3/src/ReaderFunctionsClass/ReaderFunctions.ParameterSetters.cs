@@ -289,12 +289,12 @@ namespace ReaderFunctionsClass
                     {
                         // Copying the struct keeps the same ChannelList array reference as the
                         // shared reply field.
-                        var TempResult = RRU4DotNetEventHandler.DataGetETSIPortChannelList;
+                        var resultData = RRU4DotNetEventHandler.DataGetETSIPortChannelList;
                         // The array is copied so that a later reply written into the shared field
                         // cannot change the list already handed to the caller.
-                        TempResult.ChannelList = CopyArray(RRU4DotNetEventHandler.DataGetETSIPortChannelList.ChannelList);
+                        resultData.ChannelList = CopyArray(RRU4DotNetEventHandler.DataGetETSIPortChannelList.ChannelList);
 
-                        result.ResultData = TempResult;
+                        result.ResultData = resultData;
                     }
                     else
                     {

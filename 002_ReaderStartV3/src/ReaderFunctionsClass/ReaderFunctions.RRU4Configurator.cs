@@ -474,7 +474,7 @@ namespace ReaderFunctionsClass
 
                 // The send runs on a pool thread, so a blocking call does not hold up the caller's
                 // thread while the callback stays registered.
-                result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm(0x01, rru4ConfiguratorData));
+                result.ReaderErrorCode = await Task.Run(() => _reader.KBRPTInterProcComm((ushort)EnumIPCClients.RRU4Configurator, rru4ConfiguratorData));
                 // The call waits for the reply only when the send returned the default error code.
                 // With any other code, the call returns at once, Timeout is not set here and no
                 // reply data is filled in, so callers must check ReaderErrorCode before ResultFlag

@@ -165,7 +165,7 @@ namespace ReaderFunctionsClass
         private static readonly SemaphoreSlim _kraiInitializePortLock = new SemaphoreSlim(1);
         private static readonly SemaphoreSlim _kraiGetPortInfoLock = new SemaphoreSlim(1);
         private static readonly SemaphoreSlim _kraiSetLEDLock = new SemaphoreSlim(1);
-        private static readonly SemaphoreSlim _ktaiGetSwVersionLock = new SemaphoreSlim(1);
+        private static readonly SemaphoreSlim _kraiGetSwVersionLock = new SemaphoreSlim(1);
         private static readonly SemaphoreSlim _startInventoryLock = new SemaphoreSlim(1);
         private static readonly SemaphoreSlim _openSpecificTagLock = new SemaphoreSlim(1);
         private static readonly SemaphoreSlim _openNoninventoriedTagLock = new SemaphoreSlim(1);

@@ -176,13 +176,13 @@ namespace ReaderFunctionsClass
                 {
                     if (await RRU4DotNetEventHandler.EventHSMGetChallenge.WaitAsync(_timeout))
                     {
-                        RRU4DotNetEventHandler.StructHSMGetChallenge _StructHSMGetChallenge                     = RRU4DotNetEventHandler.DataHSMGetChallenge;
+                        RRU4DotNetEventHandler.StructHSMGetChallenge resultData                     = RRU4DotNetEventHandler.DataHSMGetChallenge;
                                                                     // The event handler's shared DataHSMGetChallenge
                                                                     // array is copied so the returned challenge does not
                                                                     // share that array with later answers stored by the
                                                                     // handler.
-                                                                    _StructHSMGetChallenge.Challenge    = CopyArray(RRU4DotNetEventHandler.DataHSMGetChallenge.Challenge);
-                        Result.ResultData                                                                       = _StructHSMGetChallenge;
+                                                                    resultData.Challenge    = CopyArray(RRU4DotNetEventHandler.DataHSMGetChallenge.Challenge);
+                        Result.ResultData                                                                       = resultData;
                     }
                     else
                         Result.Timeout      = true;

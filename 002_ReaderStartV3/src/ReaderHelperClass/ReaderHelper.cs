@@ -133,7 +133,7 @@ namespace ReaderHelperClass
             {
                 rValue.Reverse();
             }
-            return rValue.ToList();
+            return rValue;
         }
 
         /// <summary>
