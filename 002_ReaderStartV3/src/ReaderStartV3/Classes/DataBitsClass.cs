@@ -20,9 +20,7 @@ namespace ReaderStartV3.Classes
         /// </summary>
         private DataBitsClass(EnumDataBit dataBit)
         {
-            var text = ReaderStartV3.Properties.Resources.ResourceManager.GetString(dataBit.ToString(), ReaderStartV3.Properties.Resources.Culture);
-
-            Key = text;
+            Key = ReaderStartV3.Properties.Resources.ResourceManager.GetString(dataBit.ToString(), ReaderStartV3.Properties.Resources.Culture);
             Value = dataBit;
         }
 

@@ -16,9 +16,7 @@ namespace ReaderStartV3.Classes
     {
         private FlowControlClass(EnumFlowControl flowControl)
         {
-            var text = ReaderStartV3.Properties.Resources.ResourceManager.GetString(flowControl.ToString(), ReaderStartV3.Properties.Resources.Culture);
-
-            Key = text;
+            Key = ReaderStartV3.Properties.Resources.ResourceManager.GetString(flowControl.ToString(), ReaderStartV3.Properties.Resources.Culture);
             Value = flowControl;
         }
 

@@ -36,10 +36,10 @@ namespace ReaderStartV3.Classes
             "C", 2, KRAIAntennaClass.EnumKRAIType.WiRa30CSB);
 
         /// <summary>
-        /// This property sits in the WiRa30CSB group with Value 3, even though its name lacks the
-        /// "_CSB" part that its siblings carry.
+        /// This property sits in the WiRa30CSB group with Value 3, and its name carries the "_CSB"
+        /// part like its siblings.
         /// </summary>
-        public static KRAIAntennaPropertyClass WiRa_30_KRAIAntennaProperty_R { get; } = new KRAIAntennaPropertyClass(
+        public static KRAIAntennaPropertyClass WiRa_30_CSB_KRAIAntennaProperty_R { get; } = new KRAIAntennaPropertyClass(
             "R", 3, KRAIAntennaClass.EnumKRAIType.WiRa30CSB);
                 
         public static KRAIAntennaPropertyClass WRA_7070_KRAIAntennaProperty_All { get; } = new KRAIAntennaPropertyClass(
@@ -120,7 +120,7 @@ namespace ReaderStartV3.Classes
             WiRa_30_CSB_KRAIAntennaProperty_All,
             WiRa_30_CSB_KRAIAntennaProperty_L,
             WiRa_30_CSB_KRAIAntennaProperty_C,
-            WiRa_30_KRAIAntennaProperty_R,
+            WiRa_30_CSB_KRAIAntennaProperty_R,
 
             WRA_7070_KRAIAntennaProperty_All,
             WRA_7070_KRAIAntennaProperty_RHCP,

@@ -1848,7 +1848,7 @@ namespace ReaderStartV3.Classes
 		/// Switches the interface on or off through SetInterfaceStatus. The On attribute receives
 		/// "True" or "False".
 		/// </summary>
-		private async Task SetWLANOnTask(bool on)
+		private async Task SetWLANOnOffTask(bool on)
 		{
 			byte[] parameter;
 
@@ -2070,7 +2070,7 @@ namespace ReaderStartV3.Classes
 		{
 			IsBusy = true;
 
-			await SetWLANOnTask(true);
+			await SetWLANOnOffTask(true);
 
 			await GetWLANStatusTask();
 
@@ -2084,7 +2084,7 @@ namespace ReaderStartV3.Classes
 		{
 			IsBusy = true;
 
-			await SetWLANOnTask(false);
+			await SetWLANOnOffTask(false);
 
 			await GetWLANStatusTask();
 
@@ -2135,7 +2135,7 @@ namespace ReaderStartV3.Classes
 		{
 			IsBusy = true;
 
-			await SetGSMOnTask(true);
+			await SetGSMOnOffTask(true);
 
 			await GetGSMStatusTask();
 
@@ -2149,7 +2149,7 @@ namespace ReaderStartV3.Classes
 		{
 			IsBusy = true;
 
-			await SetGSMOnTask(false);
+			await SetGSMOnOffTask(false);
 
 			await GetGSMStatusTask();
 
@@ -2496,9 +2496,9 @@ namespace ReaderStartV3.Classes
 		}
 
 		/// <summary>
-		/// Switches the modem on or off. The handling matches SetWLANOnTask.
+		/// Switches the modem on or off. The handling matches SetWLANOnOffTask.
 		/// </summary>
-		private async Task SetGSMOnTask(bool on)
+		private async Task SetGSMOnOffTask(bool on)
 		{
 			byte[] parameter;
 
@@ -2954,7 +2954,7 @@ namespace ReaderStartV3.Classes
 		}
 
 		/// <summary>
-		/// Switches Bluetooth on or off. The handling matches SetWLANOnTask.
+		/// Switches Bluetooth on or off. The handling matches SetWLANOnOffTask.
 		/// </summary>
 		private async Task SetBluetoothOnOffTask(bool on)
 		{

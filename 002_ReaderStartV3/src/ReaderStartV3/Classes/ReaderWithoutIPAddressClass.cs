@@ -189,7 +189,7 @@ namespace ReaderStartV3.Classes
                     Cookie = binaryReader.ReadBytes(4);
                     // Everything after the header is the option area, e.g. a 300-byte packet
                     // passes 60 bytes on.
-                    GetOptions(binaryReader.ReadBytes(data.Length - 240));
+                    ParseOptions(binaryReader.ReadBytes(data.Length - 240));
                 }
             }
             catch
@@ -204,7 +204,7 @@ namespace ReaderStartV3.Classes
         /// <summary>
         /// Parses code, length, value triples; a later duplicate code overwrites the earlier value.
         /// </summary>
-        private void GetOptions(byte[] data)
+        private void ParseOptions(byte[] data)
         {
             Options = new Dictionary<EnumDHCPOption, byte[]>();
 
@@ -305,7 +305,7 @@ namespace ReaderStartV3.Classes
                         list.AddRange(option.Value);
                     }
 
-                    list.Add(0xFF); // End option.
+                    list.Add((byte)EnumDHCPOption.EndOption);
                 }
             }
 

@@ -122,13 +122,13 @@ namespace ReaderStartV3.Classes
     /// </summary>
     public Brush BackColor => _colorValue switch
     {
-      6 => GlobalBrushes.BasicReadingViewTagRead6Brush,
+      MaxColorValue => GlobalBrushes.BasicReadingViewTagRead6Brush,
       5 => GlobalBrushes.BasicReadingViewTagRead5Brush,
       4 => GlobalBrushes.BasicReadingViewTagRead4Brush,
       3 => GlobalBrushes.BasicReadingViewTagRead3Brush,
       2 => GlobalBrushes.BasicReadingViewTagRead2Brush,
       1 => GlobalBrushes.BasicReadingViewTagRead1Brush,
-      0 => GlobalBrushes.BasicReadingViewTagRead0Brush,
+      MinColorValue => GlobalBrushes.BasicReadingViewTagRead0Brush,
       _ => null,
     };
     public uint Timestamp { get => _timestamp; set { Set(ref _timestamp, value); } }

@@ -24,7 +24,7 @@ namespace ReaderStartV3.Globals
 
         /// <summary>
         /// Layout values that LoadDefaultLayout writes back through the property setters. The field
-        /// initialisers below repeat the same numbers, so change both places together.
+        /// initialisers below start from them too.
         /// </summary>
         private static class Defaults
         {
@@ -114,11 +114,11 @@ namespace ReaderStartV3.Globals
         /// Used until LoadSettings finds a parseable value in the file. Each value is stored only
         /// after its setter changes it.
         /// </summary>
-        private int _width = 1000;
-        private int _height = 600;
-        private int _left = 50;
-        private int _top = 50;
-        private WindowState _windowState = System.Windows.WindowState.Normal;
+        private int _width = Defaults.Width;
+        private int _height = Defaults.Height;
+        private int _left = Defaults.Left;
+        private int _top = Defaults.Top;
+        private WindowState _windowState = Defaults.WindowState;
 
         private ComPortClass _comPort;
         private BaudRateClass _baudRate = BaudRateClass.BaudRate9600Bps;
@@ -155,8 +155,8 @@ namespace ReaderStartV3.Globals
 
         private EnumConnectionType _connectionType;
 
-        private uint _statusHeightValue = 100;
-        private uint _brSplitViewHeight = 100;
+        private uint _statusHeightValue = Defaults.StatusHeight;
+        private uint _brSplitViewHeight = Defaults.BRSplitViewHeight;
 
         private string _pathToLogFile;
 

@@ -14,7 +14,7 @@ using System.Windows;
 using static ReaderFunctionsClass.ReaderFunctions;
 using static RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler;
 using EnumMessageType = ReaderStartV3.Caliburn.EnumMessageType;
-using Tag = RRU4DotNet.tConfigId;
+using ConfigId = RRU4DotNet.tConfigId;
 
 namespace ReaderStartV3.Globals
 {
@@ -485,29 +485,29 @@ namespace ReaderStartV3.Globals
             // list is trimmed to the final input count just before publishing.
             var inputs = new BindableCollection<GPIOInputClass>
             {
-                new(0, Tag.GPIO0_STATE, Tag.GPIO0_CNTL),
-                new(1, Tag.GPIO1_STATE, Tag.GPIO1_CNTL),
-                new(2, Tag.GPIO2_STATE, Tag.GPIO2_CNTL),
-                new(3, Tag.GPIO3_STATE, Tag.GPIO3_CNTL),
-                new(4, Tag.GPIO4_STATE, Tag.GPIO4_CNTL),
-                new(5, Tag.GPIO5_STATE, Tag.GPIO5_CNTL),
-                new(6, Tag.GPIO6_STATE, Tag.GPIO6_CNTL),
-                new(7, Tag.GPIO7_STATE, Tag.GPIO7_CNTL)
+                new(0, ConfigId.GPIO0_STATE, ConfigId.GPIO0_CNTL),
+                new(1, ConfigId.GPIO1_STATE, ConfigId.GPIO1_CNTL),
+                new(2, ConfigId.GPIO2_STATE, ConfigId.GPIO2_CNTL),
+                new(3, ConfigId.GPIO3_STATE, ConfigId.GPIO3_CNTL),
+                new(4, ConfigId.GPIO4_STATE, ConfigId.GPIO4_CNTL),
+                new(5, ConfigId.GPIO5_STATE, ConfigId.GPIO5_CNTL),
+                new(6, ConfigId.GPIO6_STATE, ConfigId.GPIO6_CNTL),
+                new(7, ConfigId.GPIO7_STATE, ConfigId.GPIO7_CNTL)
             };
 
             // Outputs 0 to 7 use GPIO8 to GPIO15. The three LED tags are computed as base tag plus
             // index. For example, output 3 uses TAG_IDLE_LED + 3, so those tags must stay
-            // consecutive in Tag.
+            // consecutive in ConfigId.
             var outputs = new BindableCollection<GPIOOutputClass>
             {
-                new(0, Tag.GPIO8_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK, Tag.TAG_REQ_TBUSYLED_LINK, Tag.TAG_IDLE_LED, Tag.GPIO8_STATE),
-                new(1, Tag.GPIO9_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 1, Tag.TAG_REQ_TBUSYLED_LINK + 1, Tag.TAG_IDLE_LED + 1, Tag.GPIO9_STATE),
-                new(2, Tag.GPIO10_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 2, Tag.TAG_REQ_TBUSYLED_LINK + 2, Tag.TAG_IDLE_LED + 2, Tag.GPIO10_STATE),
-                new(3, Tag.GPIO11_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 3, Tag.TAG_REQ_TBUSYLED_LINK + 3, Tag.TAG_IDLE_LED + 3, Tag.GPIO11_STATE),
-                new(4, Tag.GPIO12_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 4, Tag.TAG_REQ_TBUSYLED_LINK + 4, Tag.TAG_IDLE_LED + 4, Tag.GPIO12_STATE),
-                new(5, Tag.GPIO13_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 5, Tag.TAG_REQ_TBUSYLED_LINK + 5, Tag.TAG_IDLE_LED + 5, Tag.GPIO13_STATE),
-                new(6, Tag.GPIO14_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 6, Tag.TAG_REQ_TBUSYLED_LINK + 6, Tag.TAG_IDLE_LED + 6, Tag.GPIO14_STATE),
-                new(7, Tag.GPIO15_CNTL, Tag.TAG_REQ_TBUSYLED_NOLINK + 7, Tag.TAG_REQ_TBUSYLED_LINK + 7, Tag.TAG_IDLE_LED + 7, Tag.GPIO15_STATE)
+                new(0, ConfigId.GPIO8_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK, ConfigId.TAG_REQ_TBUSYLED_LINK, ConfigId.TAG_IDLE_LED, ConfigId.GPIO8_STATE),
+                new(1, ConfigId.GPIO9_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 1, ConfigId.TAG_REQ_TBUSYLED_LINK + 1, ConfigId.TAG_IDLE_LED + 1, ConfigId.GPIO9_STATE),
+                new(2, ConfigId.GPIO10_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 2, ConfigId.TAG_REQ_TBUSYLED_LINK + 2, ConfigId.TAG_IDLE_LED + 2, ConfigId.GPIO10_STATE),
+                new(3, ConfigId.GPIO11_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 3, ConfigId.TAG_REQ_TBUSYLED_LINK + 3, ConfigId.TAG_IDLE_LED + 3, ConfigId.GPIO11_STATE),
+                new(4, ConfigId.GPIO12_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 4, ConfigId.TAG_REQ_TBUSYLED_LINK + 4, ConfigId.TAG_IDLE_LED + 4, ConfigId.GPIO12_STATE),
+                new(5, ConfigId.GPIO13_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 5, ConfigId.TAG_REQ_TBUSYLED_LINK + 5, ConfigId.TAG_IDLE_LED + 5, ConfigId.GPIO13_STATE),
+                new(6, ConfigId.GPIO14_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 6, ConfigId.TAG_REQ_TBUSYLED_LINK + 6, ConfigId.TAG_IDLE_LED + 6, ConfigId.GPIO14_STATE),
+                new(7, ConfigId.GPIO15_CNTL, ConfigId.TAG_REQ_TBUSYLED_NOLINK + 7, ConfigId.TAG_REQ_TBUSYLED_LINK + 7, ConfigId.TAG_IDLE_LED + 7, ConfigId.GPIO15_STATE)
             };
 
             BindableCollection<AntennaPortClass> antennaPorts = [];

@@ -9,7 +9,7 @@ namespace ReaderStartV3.Helper
         /// Returns the path only when exactly one existing file is dropped; several files, a
         /// folder, or a non-file drop all give null.
         /// </summary>
-        internal static string IsSingleFile(DragEventArgs args)
+        internal static string GetSingleFilePath(DragEventArgs args)
         {
             string filePath = null;
 

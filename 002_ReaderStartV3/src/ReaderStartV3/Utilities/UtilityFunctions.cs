@@ -27,7 +27,7 @@ namespace ReaderStartV3.Utilities
 
             var systemCulture = CultureInfo.CurrentCulture;
 
-            var enGBCulture = new CultureInfo("en");
+            var englishCulture = new CultureInfo("en");
 
             try
             {
@@ -51,7 +51,7 @@ namespace ReaderStartV3.Utilities
                 // ignored
             }
 
-            var cultures = new List<CultureInfo> { enGBCulture };
+            var cultures = new List<CultureInfo> { englishCulture };
 
             //additional Cultures
             var codeBase = Assembly.GetExecutingAssembly().Location;
@@ -91,7 +91,7 @@ namespace ReaderStartV3.Utilities
 
             // Exact culture match only, so en-US does not match the neutral English entry and
             // falls back to it via the ?? instead.
-            return cultures.FirstOrDefault(c => Equals(c, systemCulture)) ?? enGBCulture;
+            return cultures.FirstOrDefault(c => Equals(c, systemCulture)) ?? englishCulture;
         }
 
         /// <summary>

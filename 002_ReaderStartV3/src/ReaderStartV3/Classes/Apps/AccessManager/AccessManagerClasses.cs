@@ -236,19 +236,19 @@ namespace ReaderStartV3.Classes.Apps.AccessManager
         #endregion
         #region private members
         private string _name;
-        private GPIOCardClass _cardNumber;
-        private IKeyValue _outputNumber;
+        private GPIOCardClass _card;
+        private IKeyValue _output;
         private ushort _duration;
         private uint _color;
         private const string _tableName = "Output";
         #endregion
 
         #region constructors
-        public OutputClass(int id, string name, GPIOCardClass cardNumber, IKeyValue outputNumber, ushort duration, uint color, bool faulty = false)
+        public OutputClass(int id, string name, GPIOCardClass card, IKeyValue output, ushort duration, uint color, bool faulty = false)
         {
             _name = name;
-            _cardNumber = cardNumber;
-            _outputNumber = outputNumber;
+            _card = card;
+            _output = output;
             _duration = duration;
             _color = color;
             ID = id;
@@ -273,16 +273,16 @@ namespace ReaderStartV3.Classes.Apps.AccessManager
 
         public GPIOCardClass Card
         {
-            get => _cardNumber;
-            set => Set(ref _cardNumber, value);
+            get => _card;
+            set => Set(ref _card, value);
         }
 
         public IKeyValue Output
         {
-            get => _outputNumber;
+            get => _output;
             // The change is announced under the table name "Output", which matches this property's
             // name. Keep the two in step or bindings to Output stop updating.
-            set => Set(ref _outputNumber, value, _tableName);
+            set => Set(ref _output, value, _tableName);
         }
 
         public ushort Duration
