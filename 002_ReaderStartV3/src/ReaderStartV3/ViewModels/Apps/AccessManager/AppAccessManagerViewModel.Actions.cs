@@ -27,8 +27,6 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         /// </summary>
         public async void ExportTagUserGroupToXML()
         {
-            String filename = null;
-
             var saveFileDialog = new SaveFileDialog
             {
                 Filter = "XML|*.xml",
@@ -40,9 +38,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 {
                     IsBusy = true;
 
-                    filename = saveFileDialog.FileName;
-
-                    using (System.IO.StreamWriter writer = new System.IO.StreamWriter(filename))
+                    using (System.IO.StreamWriter writer = new System.IO.StreamWriter(saveFileDialog.FileName))
                     {
                         using (XmlWriter xmlWriter = XmlWriter.Create(writer, App.XmlWriterSettingsUser))
                         {
@@ -114,8 +110,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var userGroup = new UserGroupClass(-1, null, false);
 
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(userGroup, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if(dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -141,8 +136,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         public async void DeleteUserGroup()
         {
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(_userGroup, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if(dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -178,8 +172,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var userGroup = new UserGroupClass(_userGroup.ID, _userGroup.Name, false);
 
             var viewModel = new WindowAccessManagerAddEditUserGroupViewModel(userGroup, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -210,8 +203,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(output, GPIOCardsOutput, EnumAddEditDelete.Add, GlobalReader);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -241,9 +233,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(_output, GPIOCardsOutput, EnumAddEditDelete.Delete, GlobalReader);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-
-            if(dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -284,8 +274,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditOutputViewModel(output, GPIOCardsOutput, EnumAddEditDelete.Edit, GlobalReader);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -322,8 +311,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -359,8 +347,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             IsBusy = false;
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(_readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -407,8 +394,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Outputs = await RefreshOutputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointUserGroupOutputViewModel(readPointUserGroupOutput, ReadPoints, UserGroups, Outputs, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -440,8 +426,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var input = new InputClass(-1, null, null, null, false);
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(input, GPIOCardsInput, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -465,8 +450,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             GPIOCardsInput = await RefreshGPIOCardsInputTask();
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(_input, GPIOCardsInput, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -502,8 +486,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             GPIOCardsInput = await RefreshGPIOCardsInputTask();
 
             var viewModel = new WindowAccessManagerAddEditInputViewModel(input, GPIOCardsInput, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -534,8 +517,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -560,8 +542,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(_readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -599,8 +580,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             Inputs = await RefreshInputsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointInputViewModel(readPointInput, ReadPoints, Inputs, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -627,8 +607,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPoint = new ReadPointClass(-1, null, 0, false);
 
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(readPoint, _schemaVersion, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -650,8 +629,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
         public async void DeleteReadPoint()
         {
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(_readPoint, _schemaVersion, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -686,8 +664,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPoint = new ReadPointClass(_readPoint.ID, _readPoint.Name, _readPoint.TimeToRead, false);
 
             var viewModel = new WindowAccessManagerAddEditReadPointViewModel(readPoint, _schemaVersion, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -716,8 +693,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPointAntenna = new ReadPointAntennaClass(-1, null, null, 0);
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Add);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -741,8 +717,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             ReadPoints = await RefreshReadPointsTask();
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(_readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Delete);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 
@@ -779,8 +754,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             var readPointAntenna = new ReadPointAntennaClass(_readPointAntenna.ID, _readPointAntenna.ReadPoint, _readPointAntenna.AntennaPort, _readPointAntenna.AntennaProperty);
 
             var viewModel = new WindowAccessManagerAddEditReadPointAntennaViewModel(readPointAntenna, ReadPoints, _schemaVersion, EnumAddEditDelete.Edit);
-            bool? dialogResult = await _dialogManager.ShowDialogAsync(viewModel);
-            if (dialogResult == true)
+            if (await _dialogManager.ShowDialogAsync(viewModel))
             {
                 IsBusy = true;
 

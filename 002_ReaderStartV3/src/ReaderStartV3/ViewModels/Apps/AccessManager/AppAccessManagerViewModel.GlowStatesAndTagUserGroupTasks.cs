@@ -539,14 +539,14 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                 {
                                     // Rows whose first cell is not an integer are skipped silently
                                     // and the refresh is still reported as successful.
-                                    if (int.TryParse(resultDataStringValues[idx], out int idKeySchemeTableColumnData))
+                                    if (int.TryParse(resultDataStringValues[idx], out int idTagUserGroup))
                                     {
                                         // The cells are read by fixed position, so the first five
                                         // columns are taken as ID, three text fields and the user
                                         // group ID, in that order. Adding or reordering columns
                                         // means changing these offsets together with the column
                                         // check.
-                                        TagUserGroupClass tagUserGroup = new TagUserGroupClass(idKeySchemeTableColumnData, resultDataStringValues[idx + 1], resultDataStringValues[idx + 2], resultDataStringValues[idx + 3], null);
+                                        TagUserGroupClass tagUserGroup = new TagUserGroupClass(idTagUserGroup, resultDataStringValues[idx + 1], resultDataStringValues[idx + 2], resultDataStringValues[idx + 3], null);
 
                                         // A row is added only if its user group cell parses as an
                                         // integer; otherwise the row is dropped without a message.

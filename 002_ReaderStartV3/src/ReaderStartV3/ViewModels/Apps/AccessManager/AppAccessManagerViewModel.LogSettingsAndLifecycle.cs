@@ -36,10 +36,8 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
             SaveFileDialog saveFileDialog = new() { FileName = fileName, Filter = "CSV|*.csv" };
 
-            bool? result = saveFileDialog.ShowDialog(Application.Current.MainWindow);
-
             // A cancelled dialog returns false or null, and then nothing is written or shown.
-            if (result is bool bresult && bresult)
+            if (saveFileDialog.ShowDialog(Application.Current.MainWindow) == true)
             {
                 // One semicolon-separated line per entry, with no header row. When Logs is null,
                 // an empty file is still written and reported as successful.
@@ -78,9 +76,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
             SaveFileDialog saveFileDialog = new() { FileName = fileName, Filter = "XML|*.xml" };
 
-            bool? result = saveFileDialog.ShowDialog(Application.Current.MainWindow);
-
-            if (result is bool bresult && bresult)
+            if (saveFileDialog.ShowDialog(Application.Current.MainWindow) == true)
             {
                 WindowMessageBoxViewModel windowMessageBoxViewModel;
 

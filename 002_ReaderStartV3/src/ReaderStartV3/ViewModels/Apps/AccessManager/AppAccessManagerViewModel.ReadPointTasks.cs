@@ -173,12 +173,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             // The first "columns" entries are the column names and each row
                             // follows in order, so cell (row r, column c) sits at index (r + 1) *
                             // columns + c.
-                            var nstring = Encoding.UTF8.GetString(resultData.Slice(8).ToArray()).Split((Char)0);
+                            var cells = Encoding.UTF8.GetString(resultData.Slice(8).ToArray()).Split((Char)0);
 
                             // An empty table (rows == 0) is accepted without checking the column
                             // names, so the loop below runs no iterations and the result is an
                             // empty list that still counts as a success.
-                            if (rows == 0 || ReadPointInputClass.ColumnsOk(nstring))
+                            if (rows == 0 || ReadPointInputClass.ColumnsOk(cells))
                             {
                                 // Read points and inputs are reloaded before the link rows are
                                 // parsed, so every link resolves against the current lists. These
@@ -196,18 +196,18 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     // A row is added only when all three cells parse as integers.
                                     // Any row with a non-numeric cell is skipped silently and does
                                     // not turn the result into a failure.
-                                    if (int.TryParse(nstring[(int)Offset], out var readPointId))
+                                    if (int.TryParse(cells[(int)Offset], out var readPointInputId))
                                     {
-                                        var readPointInput = new ReadPointInputClass(readPointId);
+                                        var readPointInput = new ReadPointInputClass(readPointInputId);
 
-                                        if (int.TryParse(nstring[(int)Offset + 1], out var readPointRelationId))
+                                        if (int.TryParse(cells[(int)Offset + 1], out var readPointRelationId))
                                         {
                                             // A link whose read point ID is not in the reloaded
                                             // list still gets an entry, labelled "<id> (n/a)", so
                                             // the row stays visible instead of being dropped.
                                             readPointInput.ReadPoint = ReadPoints.FirstOrDefault(c => c.ID == readPointRelationId) ?? (new ReadPointClass(readPointRelationId, $"{readPointRelationId} (n/a)", true));
 
-                                            if (int.TryParse(nstring[(int)Offset + 2], out var inputRelationId))
+                                            if (int.TryParse(cells[(int)Offset + 2], out var inputRelationId))
                                             {
                                                 // Unknown input IDs get the same "(n/a)" entry as
                                                 // unknown read points above.
@@ -385,22 +385,22 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             var rows = BinaryPrimitives.ReadUInt32LittleEndian(resultData.Slice(0, 4));
                             var columns = BinaryPrimitives.ReadUInt32LittleEndian(resultData.Slice(4, 4));
 
-                            var nstring = Encoding.UTF8.GetString(resultData.Slice(8).ToArray()).Split((Char)0);
+                            var cells = Encoding.UTF8.GetString(resultData.Slice(8).ToArray()).Split((Char)0);
 
                             // An empty table skips the column name check and returns an empty list
                             // marked as successful.
-                            if (rows == 0 || ReadPointClass.ColumnsOk(nstring))
+                            if (rows == 0 || ReadPointClass.ColumnsOk(cells))
                             {
                                 for (uint Offset = columns; Offset < (rows + 1) * columns; Offset += columns)
                                 {
                                     // A read point row is kept only when its ID and its
                                     // time-to-read cell both parse as integers. The name cell at
                                     // Offset + 1 is taken as it stands.
-                                    if (int.TryParse(nstring[(int)Offset], out var readPointId))
+                                    if (int.TryParse(cells[(int)Offset], out var readPointId))
                                     {
-                                        var readPoint = new ReadPointClass(readPointId, nstring[(int)Offset + 1]);
+                                        var readPoint = new ReadPointClass(readPointId, cells[(int)Offset + 1]);
 
-                                        if (int.TryParse(nstring[(int)Offset + 2], out var timeToRead))
+                                        if (int.TryParse(cells[(int)Offset + 2], out var timeToRead))
                                         {
                                             readPoint.TimeToRead = timeToRead;
 

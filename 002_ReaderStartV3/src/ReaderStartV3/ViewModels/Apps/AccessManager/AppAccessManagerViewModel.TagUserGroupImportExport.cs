@@ -64,9 +64,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 Filter = "CSV|*.csv"
             };
 
-            bool? result = openFileDialog.ShowDialog(Application.Current.MainWindow);
-
-            if (result == true)
+            if (openFileDialog.ShowDialog(Application.Current.MainWindow) == true)
             {
                 uint tagCount = LicenseDataDemo;
                 uint maxTagCount = LicenseData;
@@ -191,12 +189,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             // create query
                             string SQLCommand_INSERT_TagUserGroup = "BEGIN TRANSACTION;" + validTagUserGroups.Aggregate("", (total, current) => total + TagUserGroupClass.Add(current)) + "END TRANSACTION;";
-                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
-                            if (result2.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
+                            ReaderFunctions.AppResultClass appResult = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
+                            if (appResult.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
                             {
-                                if (!result2.Timeout)
+                                if (!appResult.Timeout)
                                 {
-                                    if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
+                                    if (appResult.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
                                         ImportTagUserGroupFromCSVGlowState = GlowState.OK;
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + Resources.Successful, EnumMessageType.Info));
@@ -204,7 +202,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     else
                                     {
                                         ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateResultFlag.Translate(appResult.ResultFlag) + ((appResult.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                                     }
                                 }
                                 else
@@ -216,7 +214,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             else
                             {
                                 ImportTagUserGroupFromCSVGlowState = GlowState.Error;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromCSV: " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
                             }
 
                             UserGroups = await RefreshUserGroupsTask();
@@ -244,9 +242,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 Filter = "XML|*.xml"
             };
 
-            bool? result = openFileDialog.ShowDialog(Application.Current.MainWindow);
-
-            if (result == true)
+            if (openFileDialog.ShowDialog(Application.Current.MainWindow) == true)
             {
                 uint tagCount = LicenseDataDemo;
                 uint maxTagCount = LicenseData;
@@ -386,12 +382,12 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
                             // create query
                             string SQLCommand_INSERT_TagUserGroup = "BEGIN TRANSACTION;" + validTagUserGroups.Aggregate("", (total, current) => total + TagUserGroupClass.Add(current)) + "END TRANSACTION;";
-                            ReaderFunctions.AppResultClass result2 = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
-                            if (result2.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
+                            ReaderFunctions.AppResultClass appResult = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(SQLCommand_INSERT_TagUserGroup + "\0"), -1, (((validTagUserGroups.Count + 999) / 1000) * _applicationSettings.CommandTimeout));
+                            if (appResult.ReaderErrorCode == tReaderErrorCode.RR_SUCCESS)
                             {
-                                if (!result2.Timeout)
+                                if (!appResult.Timeout)
                                 {
-                                    if (result2.ResultFlag == tResultFlag.RFID_NO_ERROR)
+                                    if (appResult.ResultFlag == tResultFlag.RFID_NO_ERROR)
                                     {
                                         ImportTagUserGroupFromXMLGlowState = GlowState.OK;
                                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + Resources.Successful, EnumMessageType.Info));
@@ -399,7 +395,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                                     else
                                     {
                                         ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateResultFlag.Translate(result2.ResultFlag) + ((result2.ResultData != null) ? (": " + Encoding.UTF8.GetString(result2.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
+                                        await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateResultFlag.Translate(appResult.ResultFlag) + ((appResult.ResultData != null) ? (": " + Encoding.UTF8.GetString(appResult.ResultData).TrimEnd('\0')) : null), EnumMessageType.Error));
                                     }
                                 }
                                 else
@@ -411,7 +407,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                             else
                             {
                                 ImportTagUserGroupFromXMLGlowState = GlowState.Error;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateReaderErrorCode.Translate(result2.ReaderErrorCode), EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": ImportTagUserGroupFromXML: " + TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode), EnumMessageType.Error));
                             }
 
                             UserGroups = await RefreshUserGroupsTask();
@@ -439,9 +435,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 Filter = "CSV|*.csv"
             };
 
-            bool? result = saveFileDialog.ShowDialog(Application.Current.MainWindow);
-
-            if (result == true)
+            if (saveFileDialog.ShowDialog(Application.Current.MainWindow) == true)
             {
                 IsBusy = true;
 

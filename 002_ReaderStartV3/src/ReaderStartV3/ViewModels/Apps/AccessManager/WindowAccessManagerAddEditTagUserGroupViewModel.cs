@@ -24,7 +24,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
     /// </summary>
     internal class WindowAccessManagerAddEditTagUserGroupViewModel : DialogViewModel<bool>
     {
-        private bool _nameAsStringHasError = true;
+        private bool _nameHasError = true;
         private bool _epcAsStringHasError = true;
         private bool _tidAsStringHasError = true;
         private bool _userGroupHasError = true;
@@ -48,8 +48,8 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
 
         public bool NameHasError
         {
-            get => _nameAsStringHasError;
-            set { if (Set(ref _nameAsStringHasError, value, nameof(NameHasError))) NotifyOfPropertyChange(() => CanOk); }
+            get => _nameHasError;
+            set { if (Set(ref _nameHasError, value, nameof(NameHasError))) NotifyOfPropertyChange(() => CanOk); }
         }
 
         public bool EPCAsStringHasError
@@ -94,7 +94,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             set { if (Set(ref _tag, value, nameof(Tag))) NotifyOfPropertyChange(() => CanApplySelectedTag); }
         }
 
-        public bool CanOk => !_nameAsStringHasError && !_epcAsStringHasError && !_tidAsStringHasError && !_userGroupHasError;
+        public bool CanOk => !_nameHasError && !_epcAsStringHasError && !_tidAsStringHasError && !_userGroupHasError;
 
         public void Ok()
         {

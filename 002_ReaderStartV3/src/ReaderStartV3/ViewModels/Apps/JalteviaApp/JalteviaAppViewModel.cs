@@ -261,19 +261,19 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                 {
                                     var xmlDocument = new XmlDocument();
                                     xmlDocument.Load(memoryStream);
-                                    XmlNode configuration = xmlDocument.SelectSingleNode("JalteviaAppConfiguration/Triggers");
-                                    if (configuration != null)
+                                    XmlNode triggersNode = xmlDocument.SelectSingleNode("JalteviaAppConfiguration/Triggers");
+                                    if (triggersNode != null)
                                     {
                                         // Every child node of Triggers is taken as a trigger
                                         // whatever its element name, so any other child node there
                                         // adds a trigger with all fields at 0.
-                                        foreach (XmlNode xmlNodeConfiguration in configuration)
+                                        foreach (XmlNode triggerNode in triggersNode)
                                         {
                                             var trigger = new TriggerClass();
                                             // TryParse fails on a missing node (null text) as well
                                             // as on text outside the byte range, e.g. "256" for
                                             // Input.
-                                            if (byte.TryParse(xmlNodeConfiguration.SelectSingleNode("Input")?.InnerText, out byte input))
+                                            if (byte.TryParse(triggerNode.SelectSingleNode("Input")?.InnerText, out byte input))
                                             {
                                                 trigger.Input = input;
                                             }
@@ -281,7 +281,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                             {
                                                 wrongParameter = true;
                                             }
-                                            if (byte.TryParse(xmlNodeConfiguration.SelectSingleNode("Antenna")?.InnerText, out byte antenna))
+                                            if (byte.TryParse(triggerNode.SelectSingleNode("Antenna")?.InnerText, out byte antenna))
                                             {
                                                 trigger.Antenna = antenna;
                                             }
@@ -291,7 +291,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                             }
                                             // InventoryTime is a ushort, so values from 0 to 65535
                                             // are accepted.
-                                            if (ushort.TryParse(xmlNodeConfiguration.SelectSingleNode("InventoryTime")?.InnerText, out ushort inventoryTime))
+                                            if (ushort.TryParse(triggerNode.SelectSingleNode("InventoryTime")?.InnerText, out ushort inventoryTime))
                                             {
                                                 trigger.InventoryTime = inventoryTime;
                                             }
@@ -299,7 +299,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                             {
                                                 wrongParameter = true;
                                             }
-                                            if (byte.TryParse(xmlNodeConfiguration.SelectSingleNode("Output1")?.InnerText, out byte output1))
+                                            if (byte.TryParse(triggerNode.SelectSingleNode("Output1")?.InnerText, out byte output1))
                                             {
                                                 trigger.Output1 = output1;
                                             }
@@ -307,7 +307,7 @@ namespace ReaderStartV3.ViewModels.Apps.JalteviaApp
                                             {
                                                 wrongParameter = true;
                                             }
-                                            if (byte.TryParse(xmlNodeConfiguration.SelectSingleNode("Output2")?.InnerText, out byte output2))
+                                            if (byte.TryParse(triggerNode.SelectSingleNode("Output2")?.InnerText, out byte output2))
                                             {
                                                 trigger.Output2 = output2;
                                             }

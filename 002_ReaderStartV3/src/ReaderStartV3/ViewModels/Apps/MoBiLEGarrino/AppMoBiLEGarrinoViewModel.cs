@@ -426,14 +426,14 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
 
             // The socket loop blocks, so it runs on a pool thread to keep the UI responsive.
             // TaskBusy stays true until that thread returns.
-            await Task.Run((Action)(() =>
+            await Task.Run(() =>
             {
                 StartListenerGlowState = GlowState.OK;
                 _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.Listener + ": " + Properties.Resources.Start, EnumMessageType.Info));
                 StartListenerTask();
                 StopListenerGlowState = GlowState.OK;
                 _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.Listener + ": " + Properties.Resources.Stop, EnumMessageType.Info));
-            }));
+            });
 
             // StopListenerTask polls for this reset to know that the socket loop has ended.
             TaskBusy = false;
@@ -529,7 +529,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                                     // The default entry is always added first, even when the XML
                                     // has no Default section. It starts as colour 0x0000FF and
                                     // time 500, and its ID is only a display label.
-                                    DeviceClass defaultDevice = new DeviceClass("~~~ DEFAULT ~~~", 0x00_00_00_FF, 500, true);
+                                    DeviceClass defaultDevice = new DeviceClass("~~~ DEFAULT ~~~", Defaults.Color, Defaults.Time, true);
                                     if ((node = doc.SelectSingleNode($"{Strings.moBiLEappConfiguration}/{Strings.Default}/{Strings.Device}")) != null)
                                     {
                                         // Colour is parsed as hex and time as a decimal value from
@@ -553,7 +553,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                                             // example, "AB" is stored as "4142". Unlike import, an
                                             // entry with an empty or missing ID is not skipped
                                             // here.
-                                            DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(device.SelectSingleNode(Strings.ID)?.InnerText).ToArray()), 0x00_00_00_FF, 500);
+                                            DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(device.SelectSingleNode(Strings.ID)?.InnerText).ToArray()), Defaults.Color, Defaults.Time);
                                             if (uint.TryParse(device.SelectSingleNode(Strings.Color)?.InnerText, System.Globalization.NumberStyles.HexNumber,
                                                 System.Globalization.CultureInfo.InvariantCulture, out uint colorValue))
                                                 newDevice.ColorValue = colorValue;
@@ -608,37 +608,37 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
 
             using (MemoryStream stream = new MemoryStream())
             {
-                using (XmlWriter document = XmlWriter.Create(stream, App.XmlWriterSettingsReader))
+                using (XmlWriter xmlWriter = XmlWriter.Create(stream, App.XmlWriterSettingsReader))
                 {
-                    await document.WriteStartElementAsync(null, Strings.moBiLEappConfiguration, null);
+                    await xmlWriter.WriteStartElementAsync(null, Strings.moBiLEappConfiguration, null);
 
-                    await document.WriteStartElementAsync(null, Strings.Default, null);
-                    await document.WriteStartElementAsync(null, Strings.Device, null);
+                    await xmlWriter.WriteStartElementAsync(null, Strings.Default, null);
+                    await xmlWriter.WriteStartElementAsync(null, Strings.Device, null);
                     // When no default entry exists, the constant defaults are written. X6 pads to
                     // at least six hex digits, so 0xFF is written as "0000FF".
-                    await document.WriteElementStringAsync(null, Strings.Color, null, (Devices.FirstOrDefault(c => c.IsDefault)?.ColorValue ?? Defaults.Color).ToString("X6"));
-                    await document.WriteElementStringAsync(null, Strings.Time, null, (Devices.FirstOrDefault(c => c.IsDefault)?.Time ?? Defaults.Time).ToString());
-                    await document.WriteEndElementAsync();
-                    await document.WriteEndElementAsync();
+                    await xmlWriter.WriteElementStringAsync(null, Strings.Color, null, (Devices.FirstOrDefault(c => c.IsDefault)?.ColorValue ?? Defaults.Color).ToString("X6"));
+                    await xmlWriter.WriteElementStringAsync(null, Strings.Time, null, (Devices.FirstOrDefault(c => c.IsDefault)?.Time ?? Defaults.Time).ToString());
+                    await xmlWriter.WriteEndElementAsync();
+                    await xmlWriter.WriteEndElementAsync();
 
-                    await document.WriteStartElementAsync(null, Strings.Devices, null);
+                    await xmlWriter.WriteStartElementAsync(null, Strings.Devices, null);
                     // The default entry is written only in the Default section, and without an ID.
                     foreach (DeviceClass device in Devices.Where(c => !c.IsDefault))
                     {
-                        await document.WriteStartElementAsync(null, Strings.Device, null);
+                        await xmlWriter.WriteStartElementAsync(null, Strings.Device, null);
                         // This is the inverse of the ID parsing on load: each UTF-8 byte becomes
                         // two uppercase hex digits.
-                        await document.WriteElementStringAsync(null, Strings.ID, null, string.Join(null, Encoding.UTF8.GetBytes(device.ID).Select(c => c.ToString("X2"))));
-                        await document.WriteElementStringAsync(null, Strings.Color, null, device.ColorValue.ToString("X6"));
-                        await document.WriteElementStringAsync(null, Strings.Time, null, device.Time.ToString());
-                        await document.WriteEndElementAsync();
+                        await xmlWriter.WriteElementStringAsync(null, Strings.ID, null, string.Join(null, Encoding.UTF8.GetBytes(device.ID).Select(c => c.ToString("X2"))));
+                        await xmlWriter.WriteElementStringAsync(null, Strings.Color, null, device.ColorValue.ToString("X6"));
+                        await xmlWriter.WriteElementStringAsync(null, Strings.Time, null, device.Time.ToString());
+                        await xmlWriter.WriteEndElementAsync();
                     }
-                    await document.WriteEndElementAsync();
+                    await xmlWriter.WriteEndElementAsync();
 
-                    await document.WriteEndElementAsync();
+                    await xmlWriter.WriteEndElementAsync();
                     // The writer must be flushed before the stream is copied, or the buffered
                     // output would be missing from the data.
-                    await document.FlushAsync();
+                    await xmlWriter.FlushAsync();
                 }
                 await stream.FlushAsync();
 
@@ -696,7 +696,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                     doc.Load(openFileDialog.FileName);
 
                     XmlNode node;
-                    DeviceClass defaultDevice = new DeviceClass("~~~ DEFAULT ~~~", 0x00_00_00_FF, 500, true);
+                    DeviceClass defaultDevice = new DeviceClass("~~~ DEFAULT ~~~", Defaults.Color, Defaults.Time, true);
                     if ((node = doc.SelectSingleNode($"{Strings.moBiLEappConfiguration}/{Strings.Default}/{Strings.Device}")) != null)
                     {
                         if (uint.TryParse(node.SelectSingleNode(Strings.Color)?.InnerText, System.Globalization.NumberStyles.HexNumber,
@@ -715,7 +715,7 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                             // Device entries with an empty or missing ID are skipped on import.
                             if ((text?.Length ?? 0) > 0)
                             {
-                                DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(text).ToArray()), 0x00_00_00_FF, 500);
+                                DeviceClass newDevice = new DeviceClass(Encoding.UTF8.GetString(ReaderHelperClass.ReaderHelper.HexToByteList(text).ToArray()), Defaults.Color, Defaults.Time);
                                 if (uint.TryParse(device.SelectSingleNode(Strings.Color)?.InnerText, System.Globalization.NumberStyles.HexNumber,
                                     System.Globalization.CultureInfo.InvariantCulture, out uint colorValue))
                                     newDevice.ColorValue = colorValue;
@@ -758,34 +758,34 @@ namespace ReaderStartV3.ViewModels.Apps.MoBiLEGarrino
                 {
                     // The writer is disposed before its underlying stream, and both are flushed
                     // before the success report.
-                    using (StreamWriter stream = new StreamWriter(saveFileDialog.FileName))
-                    using (XmlWriter doc = XmlWriter.Create(stream, App.XmlWriterSettingsUser))
+                    using (StreamWriter streamWriter = new StreamWriter(saveFileDialog.FileName))
+                    using (XmlWriter xmlWriter = XmlWriter.Create(streamWriter, App.XmlWriterSettingsUser))
                     {
-                        await doc.WriteStartElementAsync(null, Strings.moBiLEappConfiguration, null);
+                        await xmlWriter.WriteStartElementAsync(null, Strings.moBiLEappConfiguration, null);
 
-                        await doc.WriteStartElementAsync(null, Strings.Default, null);
+                        await xmlWriter.WriteStartElementAsync(null, Strings.Default, null);
                         // The export uses the same layout as the data sent to the reader, so an
                         // exported file can be imported again.
-                        await doc.WriteStartElementAsync(null, Strings.Device, null);
-                        await doc.WriteElementStringAsync(null, Strings.Color, null, (Devices.FirstOrDefault(c => c.IsDefault)?.ColorValue ?? Defaults.Color).ToString("X6"));
-                        await doc.WriteElementStringAsync(null, Strings.Time, null, (Devices.FirstOrDefault(c => c.IsDefault)?.Time ?? Defaults.Time).ToString());
-                        await doc.WriteEndElementAsync();
-                        await doc.WriteEndElementAsync();
+                        await xmlWriter.WriteStartElementAsync(null, Strings.Device, null);
+                        await xmlWriter.WriteElementStringAsync(null, Strings.Color, null, (Devices.FirstOrDefault(c => c.IsDefault)?.ColorValue ?? Defaults.Color).ToString("X6"));
+                        await xmlWriter.WriteElementStringAsync(null, Strings.Time, null, (Devices.FirstOrDefault(c => c.IsDefault)?.Time ?? Defaults.Time).ToString());
+                        await xmlWriter.WriteEndElementAsync();
+                        await xmlWriter.WriteEndElementAsync();
 
-                        await doc.WriteStartElementAsync(null, Strings.Devices, null);
+                        await xmlWriter.WriteStartElementAsync(null, Strings.Devices, null);
                         foreach (DeviceClass device in Devices.Where(c => !c.IsDefault))
                         {
-                            await doc.WriteStartElementAsync(null, Strings.Device, null);
-                            await doc.WriteElementStringAsync(null, Strings.ID, null, string.Join(null, Encoding.UTF8.GetBytes(device.ID).Select(c => c.ToString("X2"))));
-                            await doc.WriteElementStringAsync(null, Strings.Color, null, device.ColorValue.ToString("X6"));
-                            await doc.WriteElementStringAsync(null, Strings.Time, null, device.Time.ToString());
-                            await doc.WriteEndElementAsync();
+                            await xmlWriter.WriteStartElementAsync(null, Strings.Device, null);
+                            await xmlWriter.WriteElementStringAsync(null, Strings.ID, null, string.Join(null, Encoding.UTF8.GetBytes(device.ID).Select(c => c.ToString("X2"))));
+                            await xmlWriter.WriteElementStringAsync(null, Strings.Color, null, device.ColorValue.ToString("X6"));
+                            await xmlWriter.WriteElementStringAsync(null, Strings.Time, null, device.Time.ToString());
+                            await xmlWriter.WriteEndElementAsync();
                         }
-                        await doc.WriteEndElementAsync();
+                        await xmlWriter.WriteEndElementAsync();
 
-                        await doc.WriteEndElementAsync();
-                        await doc.FlushAsync();
-                        await stream.FlushAsync();
+                        await xmlWriter.WriteEndElementAsync();
+                        await xmlWriter.FlushAsync();
+                        await streamWriter.FlushAsync();
 
                         ExportConfigGlowState = GlowState.OK;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Name + ": " + Properties.Resources.ExportToXML + ": " + Properties.Resources.Successful, EnumMessageType.Info));

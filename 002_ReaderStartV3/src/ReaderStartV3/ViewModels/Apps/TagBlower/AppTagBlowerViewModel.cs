@@ -809,10 +809,10 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
               {
                 using (MemoryStream memoryStream = new MemoryStream(appResult.ResultData))
                 {
-                  XmlDocument webConfigurationDocument = new XmlDocument();
-                  webConfigurationDocument.Load(memoryStream);
+                  XmlDocument configurationDocument = new XmlDocument();
+                  configurationDocument.Load(memoryStream);
 
-                  XmlNode xmlNodePort = webConfigurationDocument.SelectSingleNode($"{Strings.TagBlowerConfiguration}/{Strings.Port}");
+                  XmlNode xmlNodePort = configurationDocument.SelectSingleNode($"{Strings.TagBlowerConfiguration}/{Strings.Port}");
 
                   // A reply without a Port element leaves the port and its glow state unchanged,
                   // and nothing is reported.
@@ -945,10 +945,10 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
               {
                 using (MemoryStream memoryStream = new MemoryStream(appResult.ResultData))
                 {
-                  XmlDocument webConfigurationDocument = new XmlDocument();
-                  webConfigurationDocument.Load(memoryStream);
+                  XmlDocument configurationDocument = new XmlDocument();
+                  configurationDocument.Load(memoryStream);
 
-                  XmlNode xmlNodeGroups = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Groups}");
+                  XmlNode xmlNodeGroups = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Groups}");
 
                   if (xmlNodeGroups != null)
                   {
@@ -1101,12 +1101,12 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                 {
                   // Whitespace is kept so that spaces and line breaks inside a template reach the
                   // editor unchanged.
-                  XmlDocument webConfigurationDocument = new XmlDocument { PreserveWhitespace = true };
-                  webConfigurationDocument.Load(memoryStream);
+                  XmlDocument configurationDocument = new XmlDocument { PreserveWhitespace = true };
+                  configurationDocument.Load(memoryStream);
 
                   XmlNode xmlNode;
 
-                  if ((xmlNode = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.ComingText}")) != null)
+                  if ((xmlNode = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.ComingText}")) != null)
                   {
                     // A missing or unreadable "On" attribute leaves the flag false.
                     bool.TryParse(xmlNode.Attributes?[Strings.On]?.Value, out comingTextChecked);
@@ -1117,28 +1117,28 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                     comingTextChecked &= !string.IsNullOrEmpty(comingText);
                   }
 
-                  if ((xmlNode = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.GoingText}")) != null)
+                  if ((xmlNode = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.GoingText}")) != null)
                   {
                     bool.TryParse(xmlNode.Attributes?[Strings.On]?.Value, out goingTextChecked);
                     goingText = xmlNode.InnerText;
                     goingTextChecked &= !string.IsNullOrEmpty(goingText);
                   }
 
-                  if ((xmlNode = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.StartText}")) != null)
+                  if ((xmlNode = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.StartText}")) != null)
                   {
                     bool.TryParse(xmlNode.Attributes?[Strings.On]?.Value, out startTextChecked);
                     startText = xmlNode.InnerText;
                     startTextChecked &= !string.IsNullOrEmpty(startText);
                   }
 
-                  if ((xmlNode = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.HeartbeatText}")) != null)
+                  if ((xmlNode = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.HeartbeatText}")) != null)
                   {
                     bool.TryParse(xmlNode.Attributes?[Strings.On]?.Value, out heartbeatTextChecked);
                     heartbeatText = xmlNode.InnerText;
                     heartbeatTextChecked &= !string.IsNullOrEmpty(heartbeatText);
                   }
 
-                  if ((xmlNode = webConfigurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.StopText}")) != null)
+                  if ((xmlNode = configurationDocument.SelectSingleNode($@"{Strings.TagBlowerConfiguration}/{Strings.Datagrams}/{Strings.StopText}")) != null)
                   {
                     bool.TryParse(xmlNode.Attributes?[Strings.On]?.Value, out stopTextChecked);
                     stopText = xmlNode.InnerText;
@@ -1319,7 +1319,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
     public async void StartListener()
     {
       // TaskBusy is raised before the work starts, which disables Start and enables Stop. It is
-      // cleared only after Do returns, and the tab-leave wait depends on that.
+      // cleared only after RunListener returns, and the tab-leave wait depends on that.
       this.TaskBusy = true;
       this.TaskCancelled = false;
 
@@ -1329,9 +1329,9 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
         this._eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{this.Name}: {Resources.Listener}: {Resources.Start}"));
 
-        this.Do();
+        this.RunListener();
 
-        // StopListenerGlowState lights when Do returns, whether it stopped by cancel, by
+        // StopListenerGlowState lights when RunListener returns, whether it stopped by cancel, by
         // disconnect or by a socket error.
         this.StopListenerGlowState = GlowState.OK; // shows that task cancel finished
 
@@ -1361,7 +1361,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
     #region Private Methods
 
-    private void Do()
+    private void RunListener()
     {
       // The connection tab keeps the address as typed, with any port; its address part is used.
       IPAddress ipAddress = IPEndPoint.Parse(this._applicationSettings.IPAddr).Address;
@@ -1460,7 +1460,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
     #endregion
 
-    #region Public AppModuleBaseViewModel Methods
+    #region AppClass overrides
 
     public override Task DoAfterStart()
     {
@@ -1500,7 +1500,7 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
 
     #endregion
 
-    #region Public AppModuleBaseViewModel Methods
+    #region AppClass overrides
 
     /// <summary>
     /// Unsaved templates are prompted for and a running listener is stopped before the module

@@ -112,10 +112,10 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                                                 {
                                                     var magicWordGroup = new AppTagBlowerViewModel.MagicWordGroupClass(@group);
                                                     magicWordGroups.Add(magicWordGroup);
-                                                    XmlNodeList xmlNodeList = groupNode.SelectNodes("MagicWord");
-                                                    if (xmlNodeList != null)
+                                                    XmlNodeList magicWordNodes = groupNode.SelectNodes("MagicWord");
+                                                    if (magicWordNodes != null)
                                                     {
-                                                        foreach (XmlNode node in xmlNodeList)
+                                                        foreach (XmlNode node in magicWordNodes)
                                                         {
                                                             // Convert.ToBoolean and Convert.ToUInt32 turn a
                                                             // missing attribute (null) into false and 0, but
@@ -128,26 +128,26 @@ namespace ReaderStartV3.ViewModels.Apps.TagBlower
                                                                 ValueType = Convert.ToUInt32(node.SelectSingleNode("Values")?.Attributes?["Type"]?.InnerText),
                                                                 Default = node.SelectSingleNode("Values")?.Attributes?["Default"]?.InnerText
                                                             };
-                                                            XmlNode xmlNode = node.SelectSingleNode("Values");
-                                                            if (xmlNode != null)
+                                                            XmlNode valuesNode = node.SelectSingleNode("Values");
+                                                            if (valuesNode != null)
                                                             {
                                                                 // Type 1 holds a Min/Max pair, type 2 a list of
                                                                 // named values; any other type reads no values.
                                                                 switch (magicWord.ValueType)
                                                                 {
                                                                     case 1:
-                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Min\"]")?.InnerText, CultureInfo.InvariantCulture), "Min"));
-                                                                        magicWord.Values.Add((Convert.ToDouble(xmlNode.SelectSingleNode("Value[@Id=\"Max\"]")?.InnerText, CultureInfo.InvariantCulture), "Max"));
+                                                                        magicWord.Values.Add((Convert.ToDouble(valuesNode.SelectSingleNode("Value[@Id=\"Min\"]")?.InnerText, CultureInfo.InvariantCulture), "Min"));
+                                                                        magicWord.Values.Add((Convert.ToDouble(valuesNode.SelectSingleNode("Value[@Id=\"Max\"]")?.InnerText, CultureInfo.InvariantCulture), "Max"));
                                                                         break;
                                                                     case 2:
-                                                                        XmlNodeList xmlNodeList2 = xmlNode.SelectNodes("Value");
-                                                                        if (xmlNodeList2 != null)
+                                                                        XmlNodeList valueNodes = valuesNode.SelectNodes("Value");
+                                                                        if (valueNodes != null)
                                                                         {
-                                                                            foreach (XmlNode xmlNodeSub in xmlNodeList2)
+                                                                            foreach (XmlNode valueNode in valueNodes)
                                                                             {
                                                                                 // Each Value element's text becomes a number and its
                                                                                 // Id attribute its label, which may be null.
-                                                                                magicWord.Values.Add((Convert.ToDouble(xmlNodeSub.InnerText, CultureInfo.InvariantCulture), xmlNodeSub.Attributes?["Id"]?.InnerText));
+                                                                                magicWord.Values.Add((Convert.ToDouble(valueNode.InnerText, CultureInfo.InvariantCulture), valueNode.Attributes?["Id"]?.InnerText));
                                                                             }
                                                                         }
                                                                         break;

@@ -245,16 +245,16 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
                     if (appResult.ResultFlag == tResultFlag.RCU_RESULT_OK) {
                         if (appResult.ResultData != null) {
                             try {
-                                using (MemoryStream byteArray = new MemoryStream(appResult.ResultData)) {
+                                using (MemoryStream memoryStream = new MemoryStream(appResult.ResultData)) {
                                     XmlDocument xmlDocument = new XmlDocument();
-                                    xmlDocument.Load(byteArray);
+                                    xmlDocument.Load(memoryStream);
                                     // A missing Mode element counts as mode 0. A Mode value that
                                     // is present but unknown leaves the mode null, which disables
                                     // CanSetConfiguration.
                                     XmlNode modeNode = xmlDocument.SelectSingleNode(Strings.TorvozoEthernetConfiguration + "/" + Strings.Mode);
                                     if (modeNode != null) {
-                                        if (byte.TryParse(modeNode.InnerText, out byte temp)) {
-                                            mode = ModeClass.Modes.FirstOrDefault(c => ((byte)c.Value) == temp);
+                                        if (byte.TryParse(modeNode.InnerText, out byte modeValue)) {
+                                            mode = ModeClass.Modes.FirstOrDefault(c => ((byte)c.Value) == modeValue);
                                         }
                                         // A missing or non-numeric TimeToRead attribute gives
                                         // zero, because TryParse writes zero when it fails.
@@ -325,41 +325,41 @@ namespace ReaderStartV3.ViewModels.Apps.TorvozoEthernet {
         }
 
         async Task SetConfigurationTask() {
-            byte[] resultData;
+            byte[] configurationData;
             using (MemoryStream memoryStream = new MemoryStream()) {
                 // The writer must be disposed, which closes and flushes it, before ToArray runs.
                 // Otherwise the buffer could be incomplete.
-                using (var stringWriter = XmlWriter.Create(memoryStream, App.XmlWriterSettingsReader)) {
-                    await stringWriter.WriteStartElementAsync(null, Strings.TorvozoEthernetConfiguration, null);
-                    await stringWriter.WriteStartElementAsync(null, Strings.Mode, null);
+                using (var xmlWriter = XmlWriter.Create(memoryStream, App.XmlWriterSettingsReader)) {
+                    await xmlWriter.WriteStartElementAsync(null, Strings.TorvozoEthernetConfiguration, null);
+                    await xmlWriter.WriteStartElementAsync(null, Strings.Mode, null);
                     // The attribute has to be written before the element text. XmlWriter does not
                     // accept an attribute after content has been written.
-                    await stringWriter.WriteAttributeStringAsync(null, Strings.TimeToRead, null, _timeToRead.ToString());
+                    await xmlWriter.WriteAttributeStringAsync(null, Strings.TimeToRead, null, _timeToRead.ToString());
                     // _mode must not be null here. CanSetConfiguration guards the button that
                     // leads here.
-                    await stringWriter.WriteStringAsync(((byte)_mode.Value).ToString());
-                    await stringWriter.WriteEndElementAsync();
-                    await stringWriter.WriteStartElementAsync(null, Strings.FilterEntries, null);
+                    await xmlWriter.WriteStringAsync(((byte)_mode.Value).ToString());
+                    await xmlWriter.WriteEndElementAsync();
+                    await xmlWriter.WriteStartElementAsync(null, Strings.FilterEntries, null);
                     // Entries are written in list order, with CheckForKeyTag as "True" or "False".
                     // That matches what bool.TryParse accepts when the configuration is read back.
                     foreach (PrioTagClass prioTag in _prioTags) {
-                        await stringWriter.WriteStartElementAsync(null, Strings.FilterEntry, null);
-                        await stringWriter.WriteElementStringAsync(null, Strings.BitPointer, null, prioTag.BitPointer.ToString());
-                        await stringWriter.WriteElementStringAsync(null, Strings.MaskLength, null, prioTag.MaskLength.ToString());
-                        await stringWriter.WriteElementStringAsync(null, Strings.MaskData, null, prioTag.MaskData);
-                        await stringWriter.WriteElementStringAsync(null, Strings.Priority, null, prioTag.Priority.ToString());
-                        await stringWriter.WriteElementStringAsync(null, Strings.CheckForKeyTag, null, prioTag.CheckForKeyTag.ToString());
-                        await stringWriter.WriteElementStringAsync(null, Strings.CompanyID, null, prioTag.CompanyID.ToString());
-                        await stringWriter.WriteEndElementAsync();
+                        await xmlWriter.WriteStartElementAsync(null, Strings.FilterEntry, null);
+                        await xmlWriter.WriteElementStringAsync(null, Strings.BitPointer, null, prioTag.BitPointer.ToString());
+                        await xmlWriter.WriteElementStringAsync(null, Strings.MaskLength, null, prioTag.MaskLength.ToString());
+                        await xmlWriter.WriteElementStringAsync(null, Strings.MaskData, null, prioTag.MaskData);
+                        await xmlWriter.WriteElementStringAsync(null, Strings.Priority, null, prioTag.Priority.ToString());
+                        await xmlWriter.WriteElementStringAsync(null, Strings.CheckForKeyTag, null, prioTag.CheckForKeyTag.ToString());
+                        await xmlWriter.WriteElementStringAsync(null, Strings.CompanyID, null, prioTag.CompanyID.ToString());
+                        await xmlWriter.WriteEndElementAsync();
                     }
-                    await stringWriter.WriteEndElementAsync();
-                    await stringWriter.WriteEndElementAsync();
-                    await stringWriter.FlushAsync();
+                    await xmlWriter.WriteEndElementAsync();
+                    await xmlWriter.WriteEndElementAsync();
+                    await xmlWriter.FlushAsync();
                 }
                 await memoryStream.FlushAsync();
-                resultData = memoryStream.ToArray();
+                configurationData = memoryStream.ToArray();
             }
-            ReaderFunctions.AppResultClass appResult = await ReaderFunctions.TorvozoEthernetTask(EnumTorvozoEthernet.SetConfig, resultData);
+            ReaderFunctions.AppResultClass appResult = await ReaderFunctions.TorvozoEthernetTask(EnumTorvozoEthernet.SetConfig, configurationData);
             if (appResult.ReaderErrorCode == tReaderErrorCode.RRU_OK) {
                 if (!appResult.Timeout) {
                     if (appResult.ResultFlag == tResultFlag.RCU_RESULT_OK) {

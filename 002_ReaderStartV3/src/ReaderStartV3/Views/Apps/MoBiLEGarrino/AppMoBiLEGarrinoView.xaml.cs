@@ -31,10 +31,10 @@ namespace ReaderStartV3.Views.Apps.MoBiLEGarrino
                 // An unsorted or descending column flips to ascending, and an ascending one flips
                 // to descending.
                 var direction = (e.Column.SortDirection != ListSortDirection.Ascending) ? ListSortDirection.Ascending : ListSortDirection.Descending;
-                var lcv = System.Windows.Data.CollectionViewSource.GetDefaultView(dataGrid.ItemsSource) as System.Windows.Data.ListCollectionView;
+                var collectionView = System.Windows.Data.CollectionViewSource.GetDefaultView(dataGrid.ItemsSource) as System.Windows.Data.ListCollectionView;
                 // Null when no device is marked default.
-                var defaultDevice = lcv.Cast<AppMoBiLEGarrinoViewModel.DeviceClass>().FirstOrDefault(c => c.IsDefault);
-                lcv.CustomSort = new CustomComparer(direction, e.Column, defaultDevice);
+                var defaultDevice = collectionView.Cast<AppMoBiLEGarrinoViewModel.DeviceClass>().FirstOrDefault(c => c.IsDefault);
+                collectionView.CustomSort = new DefaultDeviceFirstComparer(direction, e.Column, defaultDevice);
                 e.Column.SortDirection = direction;
                 // Marks the event handled so the DataGrid does not apply its own sort descriptions
                 // over CustomSort.
@@ -46,13 +46,13 @@ namespace ReaderStartV3.Views.Apps.MoBiLEGarrino
         /// Orders the device list so the default device always comes first. All other pairs are
         /// ordered by the column's sort member in the chosen direction.
         /// </summary>
-        internal class CustomComparer : IComparer
+        internal class DefaultDeviceFirstComparer : IComparer
         {
             private readonly ListSortDirection _direction;
             private readonly DataGridColumn _column;
             private readonly AppMoBiLEGarrinoViewModel.DeviceClass _defaultDevice;
 
-            internal CustomComparer(
+            internal DefaultDeviceFirstComparer(
                 ListSortDirection direction, DataGridColumn column, AppMoBiLEGarrinoViewModel.DeviceClass defaultDevice)
             {
                 _direction = direction;
