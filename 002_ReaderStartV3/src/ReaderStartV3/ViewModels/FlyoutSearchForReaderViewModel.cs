@@ -159,8 +159,8 @@ namespace ReaderStartV3.ViewModels
 			{
 				if (Set(ref _ipAddressToAssignAsString, value))
 				{
-					var ipAddress = IPAddress.TryParse(_ipAddressToAssignAsString, out var address);
-					IPAddressToAssignAsStringHasError = !ipAddress;
+					var isValid = IPAddress.TryParse(_ipAddressToAssignAsString, out var address);
+					IPAddressToAssignAsStringHasError = !isValid;
 					if (!IPAddressToAssignAsStringHasError)
 					{
 						_ipAddressToAssign = address!.GetAddressBytes();

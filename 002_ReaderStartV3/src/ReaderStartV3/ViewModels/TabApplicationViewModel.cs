@@ -279,7 +279,7 @@ namespace ReaderStartV3.ViewModels
             {
                 // The reader parameter is numeric, so the flag is sent as 1 for true and 0 for
                 // false. The same mapping is used for every boolean setting below.
-                var resultStructByConfigIDPreamp = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_RF_INTERFACE_RX_PREAMP_ENABLE, (bool)ApplicationStage2.Preamp ? 1u : 0u);
+                var resultStructByConfigIDPreamp = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_RF_INTERFACE_RX_PREAMP_ENABLE, ApplicationStage2.Preamp ? 1u : 0u);
                 if (resultStructByConfigIDPreamp.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.RREC_SUCCESS)
                 {
                     if (!resultStructByConfigIDPreamp.Timeout)
@@ -302,7 +302,7 @@ namespace ReaderStartV3.ViewModels
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID(RFInterfaceRxPreampEnable, {ApplicationStage2.Preamp}): {TranslateReaderErrorCode.Translate(resultStructByConfigIDPreamp.ReaderErrorCode)}", EnumMessageType.Error));
                 }
 
-                var resultStructByConfigIDByPass = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_RF_INTERFACE_RX_BYPASS_ENABLE, (bool)ApplicationStage2.Bypass ? 1u : 0u);
+                var resultStructByConfigIDByPass = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_RF_INTERFACE_RX_BYPASS_ENABLE, ApplicationStage2.Bypass ? 1u : 0u);
                 if (resultStructByConfigIDByPass.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.RREC_SUCCESS)
                 {
                     if (!resultStructByConfigIDByPass.Timeout)
@@ -328,7 +328,7 @@ namespace ReaderStartV3.ViewModels
 
             // The filter-related select options are written for every reader generation, unlike
             // the receiver settings above.
-            var resultStructByConfigIDTransmitSelectIfNoFilterIsOn = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_TRANSMIT_SELECT_IF_NO_FILTER_IS_ON, (bool)ApplicationStage2.TransmitSelectIfNoFilterIsOn ? 1u : 0u);
+            var resultStructByConfigIDTransmitSelectIfNoFilterIsOn = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_TRANSMIT_SELECT_IF_NO_FILTER_IS_ON, ApplicationStage2.TransmitSelectIfNoFilterIsOn ? 1u : 0u);
             if (resultStructByConfigIDTransmitSelectIfNoFilterIsOn.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.RREC_SUCCESS)
             {
                 if (!resultStructByConfigIDTransmitSelectIfNoFilterIsOn.Timeout)
@@ -351,7 +351,7 @@ namespace ReaderStartV3.ViewModels
                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID(TagCommTransmitSelectIfNoFilterIsOn, {ApplicationStage2.TransmitSelectIfNoFilterIsOn}): {TranslateReaderErrorCode.Translate(resultStructByConfigIDTransmitSelectIfNoFilterIsOn.ReaderErrorCode)}", EnumMessageType.Error));
             }
 
-            var resultStructByConfigIDTransmitGetEPCsPreSelect = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_TRANSMIT_GET_EPCS_PRE_SELECT, (bool)ApplicationStage2.TransmitGetEPCsPreSelect ? 1u : 0u);
+            var resultStructByConfigIDTransmitGetEPCsPreSelect = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_TRANSMIT_GET_EPCS_PRE_SELECT, ApplicationStage2.TransmitGetEPCsPreSelect ? 1u : 0u);
             if (resultStructByConfigIDTransmitGetEPCsPreSelect.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.RREC_SUCCESS)
             {
                 if (!resultStructByConfigIDTransmitGetEPCsPreSelect.Timeout)
@@ -474,7 +474,7 @@ namespace ReaderStartV3.ViewModels
 
             // Auto Q is written after the initial Q, so the reader receives the starting value and
             // the automatic adjustment flag as separate parameters.
-            var resultStructByConfigIDCommunicationAutoQ = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q, (bool)ApplicationStage2.AutoQ ? 1u : 0u);
+            var resultStructByConfigIDCommunicationAutoQ = await ReaderFunctionsClass.ReaderFunctions.SetParameterByConfigIDTask(RRU4DotNet.tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_AUTO_Q, ApplicationStage2.AutoQ ? 1u : 0u);
             if (resultStructByConfigIDCommunicationAutoQ.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.RREC_SUCCESS)
             {
                 if (!resultStructByConfigIDCommunicationAutoQ.Timeout)

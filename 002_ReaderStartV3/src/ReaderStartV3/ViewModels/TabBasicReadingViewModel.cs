@@ -232,18 +232,18 @@ namespace ReaderStartV3.ViewModels
         /// Runs on a timer thread. It re-arms the one-shot timer only when the reader answered with
         /// success within time; any other answer stops the polling silently.
         /// </summary>
-        private async void TagRateTimerOnElapsed(object b, ElapsedEventArgs __)
+        private async void TagRateTimerOnElapsed(object sender, ElapsedEventArgs __)
         {
-            var x = await ReaderFunctionsClass.ReaderFunctions.ASyncGetTagRateTask();
-            if (x != null)
+            var taskResult = await ReaderFunctionsClass.ReaderFunctions.ASyncGetTagRateTask();
+            if (taskResult != null)
             {
-                if (x.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
+                if (taskResult.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                 {
-                    if (!x.Timeout)
+                    if (!taskResult.Timeout)
                     {
-                        if (x.ResultData.ResultFlag == tResultFlag.RESULT_SUCCESS)
+                        if (taskResult.ResultData.ResultFlag == tResultFlag.RESULT_SUCCESS)
                         {
-                            TagRate = x.ResultData.TagRate;
+                            TagRate = taskResult.ResultData.TagRate;
                             _tagRateTimer.Start();
                         }
                     }
@@ -994,9 +994,7 @@ namespace ReaderStartV3.ViewModels
                         // Restarted just before the command so the next reply measures only that
                         // command.
                         stopwatch.Restart();
-                        var (r, i) = await callReaderCommand.Invoke();
-                        readerErrorCode = r;
-                        info = i;
+                        (readerErrorCode, info) = await callReaderCommand.Invoke();
                         // A rejected command means no further reply will come to chain the next
                         // cycle, so the loop is ended here.
                         if (readerErrorCode != tReaderErrorCode.RRU_SUCCESS)
@@ -1140,7 +1138,7 @@ namespace ReaderStartV3.ViewModels
                                 tagInList.MultipleTag = false;
                                 // 6 is full colour. DecrementColorValue lowers it on each cycle
                                 // without a read, which makes the row fade.
-                                tagInList.ColorValue = 6;
+                                tagInList.ColorValue = TagClass.MaxColorValue;
                                 tagInList.LastRead = DateTime.Now;
                                 tagInList.RSSI = epcListEntry.ubRSSI;
                                 tagInList.RSSIDBM = epcListEntry.swRSSIdBmValue;
@@ -1178,34 +1176,34 @@ namespace ReaderStartV3.ViewModels
                                         // keyed by its words joined as four-digit hex: words 0x12
                                         // and 0xAB give "001200AB".
                                         var dataAsString = string.Join(null, epcListEntry.rguwData.Select(c => c.ToString("X4")));
-                                        var tk = tagInList.Data2.FirstOrDefault(c => c.DataAsString == dataAsString);
-                                        if (tk == null)
+                                        var tagData = tagInList.Data2.FirstOrDefault(c => c.DataAsString == dataAsString);
+                                        if (tagData == null)
                                         {
-                                            tk = new TagDataClass2(new TagClass(tagInList.EPC)
+                                            tagData = new TagDataClass2(new TagClass(tagInList.EPC)
                                             {
                                                 Cycles = 1
                                             }, epcListEntry.rguwData, _memoryBank.Key);
-                                            tagInList.Data2.Add(tk);
+                                            tagInList.Data2.Add(tagData);
                                         }
 
                                         // As with the tag itself, only the first sighting of a
                                         // data content within a list copies the tag's current
                                         // values.
-                                        if (!tk.Metadata.ReadThisCycle)
+                                        if (!tagData.Metadata.ReadThisCycle)
                                         {
-                                            tk.Metadata.ReadThisCycle = true;
+                                            tagData.Metadata.ReadThisCycle = true;
 
-                                            tk.Metadata.ColorValue = tagInList.ColorValue;
-                                            tk.Metadata.LastRead = tagInList.LastRead;
-                                            tk.Metadata.RSSI = tagInList.RSSI;
-                                            tk.Metadata.RSSIDBM = tagInList.RSSIDBM;
-                                            tk.Metadata.Frequency = tagInList.Frequency;
-                                            tk.Metadata.TagPhase = tagInList.TagPhase;
-                                            tk.Metadata.PC = tagInList.PC;
-                                            tk.Metadata.XPCW1 = tagInList.XPCW1;
-                                            tk.Metadata.XPCW2 = tagInList.XPCW2;
-                                            tk.Metadata.IncrementReads();
-                                            tk.Metadata.ClearNonReads();
+                                            tagData.Metadata.ColorValue = tagInList.ColorValue;
+                                            tagData.Metadata.LastRead = tagInList.LastRead;
+                                            tagData.Metadata.RSSI = tagInList.RSSI;
+                                            tagData.Metadata.RSSIDBM = tagInList.RSSIDBM;
+                                            tagData.Metadata.Frequency = tagInList.Frequency;
+                                            tagData.Metadata.TagPhase = tagInList.TagPhase;
+                                            tagData.Metadata.PC = tagInList.PC;
+                                            tagData.Metadata.XPCW1 = tagInList.XPCW1;
+                                            tagData.Metadata.XPCW2 = tagInList.XPCW2;
+                                            tagData.Metadata.IncrementReads();
+                                            tagData.Metadata.ClearNonReads();
                                         }
                                     }
                                 }
@@ -1358,8 +1356,8 @@ namespace ReaderStartV3.ViewModels
                 {
                     c.Cycles = null;
                     c.Reads = null;
-                    c.ColorValue = 0;
-                    c.Data2.Apply(d => { d.Metadata.ColorValue = 0; });
+                    c.ColorValue = TagClass.MinColorValue;
+                    c.Data2.Apply(d => { d.Metadata.ColorValue = TagClass.MinColorValue; });
                 });
             }
             finally
@@ -1505,16 +1503,16 @@ namespace ReaderStartV3.ViewModels
                                             // count the reader collected while the tag was
                                             // present.
                                             case tComingGoingFlag.GOING:
-                                                tagInList.ColorValue = 0;
+                                                tagInList.ColorValue = TagClass.MinColorValue;
                                                 tagInList.Reads = tag.uwReadCount;
                                                 await _eventAggregator.PublishOnCurrentThreadAsync(
                                                     new StatusDataClass(
                                                         $"{Resources.Tag} {tagInList.EPCAsFormattedString}: {Resources.Going}",
                                                         EnumMessageType.Info));
-                                                tagInList.Data2.Apply(c => { c.Metadata.ColorValue = 0; });
+                                                tagInList.Data2.Apply(c => { c.Metadata.ColorValue = TagClass.MinColorValue; });
                                                 break;
                                             case tComingGoingFlag.COMING:
-                                                tagInList.ColorValue = 6;
+                                                tagInList.ColorValue = TagClass.MaxColorValue;
                                                 tagInList.LastRead = DateTime.Now;
                                                 // Reads is cleared on COMING because the count is
                                                 // only known when the tag leaves.
@@ -1538,25 +1536,25 @@ namespace ReaderStartV3.ViewModels
                                                         if (tag.rguwData != null)
                                                         {
                                                             var dataAsString = string.Join(null, tag.rguwData.Select(c => c.ToString("X4")));
-                                                            var tk = tagInList.Data2.FirstOrDefault(c => c.DataAsString == dataAsString);
-                                                            if (tk == null)
+                                                            var tagData = tagInList.Data2.FirstOrDefault(c => c.DataAsString == dataAsString);
+                                                            if (tagData == null)
                                                             {
-                                                                tk = new TagDataClass2(new TagClass(tagInList.EPC)
+                                                                tagData = new TagDataClass2(new TagClass(tagInList.EPC)
                                                                 {
                                                                     Cycles = 1
                                                                 }, tag.rguwData, _memoryBank.Key);
-                                                                tagInList.Data2.Add(tk);
+                                                                tagInList.Data2.Add(tagData);
                                                             }
 
                                                             // Unlike synchronous reading, data content here is
                                                             // refreshed at every COMING and shows no multiple or
                                                             // cycle state.
-                                                            tk.Metadata.ColorValue = 6;
-                                                            tk.Metadata.LastRead = tagInList.LastRead;
-                                                            tk.Metadata.RSSI = tagInList.RSSI;
-                                                            tk.Metadata.RSSIDBM = tagInList.RSSIDBM;
-                                                            tk.Metadata.Frequency = tagInList.Frequency;
-                                                            tk.Metadata.TagPhase = tagInList.TagPhase;
+                                                            tagData.Metadata.ColorValue = TagClass.MaxColorValue;
+                                                            tagData.Metadata.LastRead = tagInList.LastRead;
+                                                            tagData.Metadata.RSSI = tagInList.RSSI;
+                                                            tagData.Metadata.RSSIDBM = tagInList.RSSIDBM;
+                                                            tagData.Metadata.Frequency = tagInList.Frequency;
+                                                            tagData.Metadata.TagPhase = tagInList.TagPhase;
                                                             tagInList.Data.AddRange(
                                                                 tag.rguwData.Select(c => new TagDataClass(_memoryAddressRead, c)));
 
@@ -1574,7 +1572,7 @@ namespace ReaderStartV3.ViewModels
                                                 }
                                                 break;
                                             case tComingGoingFlag.DATACHANGING:
-                                                tagInList.ColorValue = 6;
+                                                tagInList.ColorValue = TagClass.MaxColorValue;
                                                 tagInList.LastRead = DateTime.Now;
                                                 tagInList.RSSI = tag.ubRSSI;
                                                 tagInList.RSSIDBM = tag.swRSSIdBmValue;
@@ -1764,7 +1762,7 @@ namespace ReaderStartV3.ViewModels
                                 {
                                     tagInList.ReadThisCycle = true;
                                     tagInList.MultipleTag = false;
-                                    tagInList.ColorValue = 6;
+                                    tagInList.ColorValue = TagClass.MaxColorValue;
                                     tagInList.LastRead = DateTime.Now;
                                     tagInList.RSSI = epcListEntry.ubRSSI;
                                     tagInList.RSSIDBM = epcListEntry.swRSSIdBmValue;
@@ -1869,7 +1867,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     c.Cycles = null;
                     c.Reads = null;
-                    c.ColorValue = 0;
+                    c.ColorValue = TagClass.MinColorValue;
                 });
             }
             finally
@@ -1924,13 +1922,13 @@ namespace ReaderStartV3.ViewModels
                             switch (epcList.Item1)
                             {
                                 case tComingGoingFlag.GOING:
-                                    tagInList.ColorValue = 0;
+                                    tagInList.ColorValue = TagClass.MinColorValue;
                                     tagInList.Reads = epcListEntry.uwReadCount;
                                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag} {tagInList.EPCAsFormattedString}: {Resources.Going}",
                                         EnumMessageType.Info));
                                     break;
                                 case tComingGoingFlag.COMING:
-                                    tagInList.ColorValue = 6;
+                                    tagInList.ColorValue = TagClass.MaxColorValue;
                                     tagInList.LastRead = DateTime.Now;
                                     tagInList.Reads = null;
                                     tagInList.RSSI = epcListEntry.ubRSSI;
@@ -1943,7 +1941,7 @@ namespace ReaderStartV3.ViewModels
                                         EnumMessageType.Info));
                                     break;
                                 case tComingGoingFlag.DATACHANGING:
-                                    tagInList.ColorValue = 6;
+                                    tagInList.ColorValue = TagClass.MaxColorValue;
                                     tagInList.LastRead = DateTime.Now;
                                     tagInList.RSSI = epcListEntry.ubRSSI;
                                     tagInList.RSSIDBM = epcListEntry.swRSSIdBmValue;

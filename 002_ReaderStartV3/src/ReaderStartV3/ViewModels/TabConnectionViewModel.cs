@@ -284,7 +284,7 @@ namespace ReaderStartV3.ViewModels
         /// </summary>
         private bool IsIPAddressValid()
         {
-            var ipAddress = false;
+            var isValid = false;
 
             if (_connectWithIPAddress)
             {
@@ -328,13 +328,13 @@ namespace ReaderStartV3.ViewModels
                             ApplicationSettings.IPAddr = _ipAddressAsString;
                             ETHPort = portTest;
 
-                            ipAddress = true;
+                            isValid = true;
                         }
                     }
                 }
             }
 
-            return (!_connectWithIPAddress || (_connectWithIPAddress && ipAddress));
+            return (!_connectWithIPAddress || (_connectWithIPAddress && isValid));
         }
 
         private bool _ipAddressAsStringHasError;

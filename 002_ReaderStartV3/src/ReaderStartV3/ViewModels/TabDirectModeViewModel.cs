@@ -855,7 +855,7 @@ namespace ReaderStartV3.ViewModels
 						if (!tagListEntryClass.ReadThisCycle)
 						{
 							tagListEntryClass.ReadThisCycle = true;
-							tagListEntryClass.ColorValue = 6;
+							tagListEntryClass.ColorValue = TagClass.MaxColorValue;
 							tagListEntryClass.RSSI = tag.ubRSSI;
 							// The frequency reported by the reader is divided by 1000 for display;
 							// for example 866500 becomes 866.5.
@@ -1441,7 +1441,7 @@ namespace ReaderStartV3.ViewModels
 								if (!tagListEntryClass.ReadThisCycle)
 								{
 									tagListEntryClass.ReadThisCycle = true;
-									tagListEntryClass.ColorValue = 6;
+									tagListEntryClass.ColorValue = TagClass.MaxColorValue;
 									tagListEntryClass.RSSI = tag.ubRSSI;
 									tagListEntryClass.IncrementReads();
 								}
@@ -1523,7 +1523,7 @@ namespace ReaderStartV3.ViewModels
 									if (!tagListEntryClass.ReadThisCycle)
 									{
 										tagListEntryClass.ReadThisCycle = true;
-										tagListEntryClass.ColorValue = 6;
+										tagListEntryClass.ColorValue = TagClass.MaxColorValue;
 										tagListEntryClass.RSSI = tag.ubRSSI;
 										tagListEntryClass.IncrementReads();
 									}
@@ -1606,7 +1606,7 @@ namespace ReaderStartV3.ViewModels
 										if (!tagListEntryClass.ReadThisCycle)
 										{
 											tagListEntryClass.ReadThisCycle = true;
-											tagListEntryClass.ColorValue = 6;
+											tagListEntryClass.ColorValue = TagClass.MaxColorValue;
 											tagListEntryClass.RSSI = tag.ubRSSI;
 											tagListEntryClass.IncrementReads();
 										}
@@ -1752,7 +1752,7 @@ namespace ReaderStartV3.ViewModels
 							if (!tagListEntryClass.ReadThisCycle)
 							{
 								tagListEntryClass.ReadThisCycle = true;
-								tagListEntryClass.ColorValue = 6;
+								tagListEntryClass.ColorValue = TagClass.MaxColorValue;
 								tagListEntryClass.RSSI = tag.ubRSSI;
 								tagListEntryClass.Frequency = tag.udwFrequency / 1000.0;
 								tagListEntryClass.IncrementReads();

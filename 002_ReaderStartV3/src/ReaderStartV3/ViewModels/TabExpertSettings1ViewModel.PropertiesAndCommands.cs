@@ -303,7 +303,6 @@ namespace ReaderStartV3.ViewModels
             {
                 get
                 {
-                    string value = null;
                     double power = MinPortPowerInternal / 4d;
 
                     if (_powerUnit == EnumPowerUnit.W)
@@ -312,8 +311,7 @@ namespace ReaderStartV3.ViewModels
                         // this point.
                         power = Math.Pow(10, power / 10) * 0.001; // convert dBm to W
                     }
-                    value = string.Format("{0:0.00} {1}", power, _powerUnit);
-                    return value;
+                    return string.Format("{0:0.00} {1}", power, _powerUnit);
                 }
             }
 
@@ -408,7 +406,6 @@ namespace ReaderStartV3.ViewModels
             {
                 get
                 {
-                    string value = null;
                     // 9 quarter steps equal 2.25 dB, matching the EIRP offset in ERPPowerAsString;
                     // the minimum of 24 becomes 33, shown as 8.25 dBm EIRP.
                     int minERPPowerInternal = MinERPPowerInternal + (_radiationUnit == EnumRadiationUnit.EIRP ? 9 : 0);
@@ -418,8 +415,7 @@ namespace ReaderStartV3.ViewModels
                     {
                         power = Math.Pow(10, power / 10) * 0.001; // convert dBm to W
                     }
-                    value = string.Format("{0:0.00} {1}", power, _powerUnit);
-                    return value;
+                    return string.Format("{0:0.00} {1}", power, _powerUnit);
                 }
             }
 

@@ -1000,11 +1000,11 @@ namespace ReaderStartV3.ViewModels
                                             {
                                                 ActiveParameterSet = ParameterSets0To7.FirstOrDefault(c => c.Value == parameterSetTarget);
 
-                                                foreach (KeyValuePair<tConfigId,uint> configID in parameterDictionary
+                                                foreach (KeyValuePair<tConfigId,uint> parameter in parameterDictionary
                                                     .TakeWhile(_ => !_copyParameterSetCancel && !error))
                                                 {
                                                     ResultClass<RRU4DotNetEventHandler.StructSetParameterByConfigID>
-                                                        taskResultSetParameterByConfigID = await ReaderFunctions.SetParameterByConfigIDTask(configID.Key, configID.Value);
+                                                        taskResultSetParameterByConfigID = await ReaderFunctions.SetParameterByConfigIDTask(parameter.Key, parameter.Value);
                                                     if (taskResultSetParameterByConfigID.ReaderErrorCode == tReaderErrorCode.ERR_NO_ERROR)
                                                     {
                                                         if (!taskResultSetParameterByConfigID.Timeout)
@@ -1014,19 +1014,19 @@ namespace ReaderStartV3.ViewModels
                                                             else
                                                             {
                                                                 error = true;
-                                                                info = $"SetParameterByConfigID({configID.Key}, {configID.Value}): {TranslateResultFlag.Translate(taskResultSetParameterByConfigID.ResultData.ResultFlag)}";
+                                                                info = $"SetParameterByConfigID({parameter.Key}, {parameter.Value}): {TranslateResultFlag.Translate(taskResultSetParameterByConfigID.ResultData.ResultFlag)}";
                                                             }
                                                         }
                                                         else
                                                         {
                                                             error = true;
-                                                            info = $"SetParameterByConfigID({configID.Key}, {configID.Value}): {Properties.Resources.Timeout}";
+                                                            info = $"SetParameterByConfigID({parameter.Key}, {parameter.Value}): {Properties.Resources.Timeout}";
                                                         }
                                                     }
                                                     else
                                                     {
                                                         error = true;
-                                                        info = $"SetParameterByConfigID({configID.Key}, {configID.Value}): {TranslateReaderErrorCode.Translate(taskResultSetParameterByConfigID.ReaderErrorCode)}";
+                                                        info = $"SetParameterByConfigID({parameter.Key}, {parameter.Value}): {TranslateReaderErrorCode.Translate(taskResultSetParameterByConfigID.ReaderErrorCode)}";
                                                     }
                                                 }
 
@@ -1184,7 +1184,7 @@ namespace ReaderStartV3.ViewModels
 
         private async Task GetParameterByConfigIDTask()
         {
-            bool strToDInteger = false;
+            bool configIDTextIsHex = false;
             tConfigId? parameterByConfigID = null;
 
             // A selected list entry wins over the typed text. The text is parsed only when nothing
@@ -1207,7 +1207,7 @@ namespace ReaderStartV3.ViewModels
                             // This records that the user typed hex, so an unnamed ID is echoed
                             // back as 0x plus 8 hex digits, for example 0x0000001A. Decimal input
                             // is echoed in decimal.
-                            strToDInteger = true;
+                            configIDTextIsHex = true;
                         }
                         break;
                     case string _ when Regex.IsMatch(_parameterByConfigIDText, "^[0-9]+$"):
@@ -1228,7 +1228,7 @@ namespace ReaderStartV3.ViewModels
                 string statusText;
                 if (Enum.IsDefined(typeof(tConfigId), configID))
                     statusText = $"GetParameterByConfigID({configID})";
-                else statusText = $"GetParameterByConfigID({(strToDInteger ? $"0x{(uint)configID:X8}" : $"{(uint)configID}")})";
+                else statusText = $"GetParameterByConfigID({(configIDTextIsHex ? $"0x{(uint)configID:X8}" : $"{(uint)configID}")})";
 
                 ResultClass<RRU4DotNetEventHandler.StructGetParameterByConfigID>
                     taskResultGetParameterByConfigID = await ReaderFunctions.GetParameterByConfigIDTask(configID);
@@ -1277,7 +1277,7 @@ namespace ReaderStartV3.ViewModels
 
         private async Task SetParameterByConfigIDTask()
         {
-            bool strToDInteger = false;
+            bool configIDTextIsHex = false;
             tConfigId? parameterByConfigID = null;
 
             if (ParameterByConfigID is not null) parameterByConfigID = ParameterByConfigID.Value;
@@ -1289,17 +1289,17 @@ namespace ReaderStartV3.ViewModels
                         if (uint.TryParse(
                             _parameterByConfigIDText.ToLower().Replace("0x", null),
                             NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture,
-                            out uint parameterByConfigID_))
+                            out uint configIDAsUInt))
                         {
-                            parameterByConfigID = (tConfigId)parameterByConfigID_;
-                            strToDInteger = true;
+                            parameterByConfigID = (tConfigId)configIDAsUInt;
+                            configIDTextIsHex = true;
                         }
                         break;
                     case string _ when Regex.IsMatch(_parameterByConfigIDText, "^[0-9]+$"):
                         if (uint.TryParse(
                             _parameterByConfigIDText,
-                            out parameterByConfigID_))
-                            parameterByConfigID = (tConfigId)parameterByConfigID_;
+                            out configIDAsUInt))
+                            parameterByConfigID = (tConfigId)configIDAsUInt;
                         break;
                 }
             }
@@ -1311,7 +1311,7 @@ namespace ReaderStartV3.ViewModels
                 string statusText;
                 if (Enum.IsDefined(typeof(tConfigId), configID))
                     statusText = $"SetParameterByConfigID({configID}, {(_parameterByConfigIDValueAsHex ? $"0x{_parameterByConfigIDValue:X}" : $"{_parameterByConfigIDValue}")})";
-                else statusText = $"SetParameterByConfigID({(strToDInteger ? $"0x{(uint)configID:X8}" : $"{(uint)configID}")}, {(_parameterByConfigIDValueAsHex ? $"0x{_parameterByConfigIDValue:X}" : $"{_parameterByConfigIDValue}")})";
+                else statusText = $"SetParameterByConfigID({(configIDTextIsHex ? $"0x{(uint)configID:X8}" : $"{(uint)configID}")}, {(_parameterByConfigIDValueAsHex ? $"0x{_parameterByConfigIDValue:X}" : $"{_parameterByConfigIDValue}")})";
 
                 ResultClass<RRU4DotNetEventHandler.StructSetParameterByConfigID>
                     taskResultSetParameterByConfigID =
@@ -1419,11 +1419,9 @@ namespace ReaderStartV3.ViewModels
                             (int)c.Value == taskResultGetSelectFilterData.ResultData.Action);
                         SelectTarget = SelectTargets.FirstOrDefault(c =>
                             (int)c.Value == taskResultGetSelectFilterData.ResultData.Target);
-                        RRU4DotNetEventHandler.StructGetSelectFilterData resultGetSelectFilter =
-                            taskResultGetSelectFilterData.ResultData;
                         // The bit pointer is shown as hex, matching the hex parse in
                         // SelectBitPointerAsString and the hex format in the saved file.
-                        SelectBitPointerAsString = resultGetSelectFilter.BitPointer.ToString("X");
+                        SelectBitPointerAsString = taskResultGetSelectFilterData.ResultData.BitPointer.ToString("X");
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(
                             $"GetSelectFilterData({selectFilter}): {Properties.Resources.Successful}",
                             EnumMessageType.Info));

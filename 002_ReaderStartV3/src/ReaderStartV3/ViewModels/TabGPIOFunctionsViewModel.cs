@@ -718,37 +718,37 @@ namespace ReaderStartV3.ViewModels
             {
                 foreach (var output in outputs)
                 {
-                    var configIDLogicalInputInvert = output.ConfigIDLogicalOutputInvert;
-                    if (configIDLogicalInputInvert != null)
+                    var configIDLogicalOutputInvert = output.ConfigIDLogicalOutputInvert;
+                    if (configIDLogicalOutputInvert != null)
                     {
                         var value = output.LogicalOutputInvert;
                         // The output inversion flag uses the same 0xFF / 0x00 encoding as the
                         // input flag.
-                        var taskResult = await ReaderFunctions.SetParameterByConfigIDTask((tConfigId)configIDLogicalInputInvert, (uint)(value ? 0xFF : 0x00));
+                        var taskResult = await ReaderFunctions.SetParameterByConfigIDTask((tConfigId)configIDLogicalOutputInvert, (uint)(value ? 0xFF : 0x00));
                         if (taskResult.ReaderErrorCode == tReaderErrorCode.RC_OK)
                         {
                             if (taskResult.Timeout == false)
                             {
                                 if (taskResult.ResultData.ResultFlag == tResultFlag.FLAG_OK)
                                 {
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalOutputInvert}, {value}): {Properties.Resources.Successful}", EnumMessageType.Info));
                                 }
                                 else
                                 {
                                     ok = false;
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalOutputInvert}, {value}): {TranslateResultFlag.Translate(taskResult.ResultData.ResultFlag)}", EnumMessageType.Error));
                                 }
                             }
                             else
                             {
                                 ok = false;
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalOutputInvert}, {value}): {Properties.Resources.Timeout}", EnumMessageType.Error));
                             }
                         }
                         else
                         {
                             ok = false;
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalInputInvert}, {value}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SetParameterByConfigID({configIDLogicalOutputInvert}, {value}): {TranslateReaderErrorCode.Translate(taskResult.ReaderErrorCode)}", EnumMessageType.Error));
                         }
                     }
                     if (output != null)
@@ -1120,13 +1120,13 @@ namespace ReaderStartV3.ViewModels
             var currentInput = _input;
             if (currentInput != null)
             {
-                var outputNumber = currentInput.Number;
+                var inputNumber = currentInput.Number;
                 var currentActionListAssign = _actionListAssign;
                 if (currentActionListAssign != null)
                 {
                     var value = currentActionListAssign.Value;
                     IsBusy = true;
-                    await GPIOAssignInputToActionListTask(0, (byte)outputNumber, 0, (byte)value);
+                    await GPIOAssignInputToActionListTask(0, (byte)inputNumber, 0, (byte)value);
                     IsBusy = false;
                 }
             }

@@ -648,7 +648,7 @@ namespace ReaderStartV3.ViewModels
                 var str = nn.InnerText;
                 if (!string.IsNullOrEmpty(str))
                 {
-                  queryXY.FlxPointer = (uint)(uint.TryParse(str, out uint val) ? val : 0);
+                  queryXY.FlxPointer = uint.TryParse(str, out uint val) ? val : 0;
                 }
               }
 

@@ -795,16 +795,16 @@ namespace ReaderStartV3.ViewModels
         {
             // Empty placeholders receive the two outputs of the wrap call through ref. Both are
             // then sent unchanged in the same order.
-            byte[] _ = Array.Empty<byte>();
-            byte[] __ = Array.Empty<byte>();
+            byte[] wrappedKey = Array.Empty<byte>();
+            byte[] iv = Array.Empty<byte>();
 
             // The wrap is tied to the current algorithm and key index. The same algorithm is sent
             // with the load, so both sides agree on the wrap format.
-            tResultFlag wresult = CRRU4.HSMWrapAESKey(_wrappingAlgorithm, _hsmKeyIndex, aesKey.ToArray(), wrappingKey.ToArray(), ref _, ref __);
+            tResultFlag wresult = CRRU4.HSMWrapAESKey(_wrappingAlgorithm, _hsmKeyIndex, aesKey.ToArray(), wrappingKey.ToArray(), ref wrappedKey, ref iv);
 
             if(wresult == tResultFlag.SUCCESS)
             {
-                ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetAESKey> rhsmsak = await ReaderFunctions.HSMSetAESKeyTask(_hsmKeyIndex, _, __, _wrappingAlgorithm);
+                ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetAESKey> rhsmsak = await ReaderFunctions.HSMSetAESKeyTask(_hsmKeyIndex, wrappedKey, iv, _wrappingAlgorithm);
 
                 if (rhsmsak.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                 {
@@ -899,16 +899,16 @@ namespace ReaderStartV3.ViewModels
         {
             if (_hsmType == EnumHSMType.SAM_AV3)
             {
-                byte[] _ = Array.Empty<byte>();
-                byte[] __ = Array.Empty<byte>();
+                byte[] wrappedKey = Array.Empty<byte>();
+                byte[] iv = Array.Empty<byte>();
 
                 // The wrap is done on the host. The reader is contacted only if it returns
                 // SUCCESS.
-                tResultFlag wresult = CRRU4.HSMWrapWrappingKey(_wrappingAlgorithm, newWrappingKey.ToArray(), oldWrappingKey.ToArray(), ref _, ref __);
+                tResultFlag wresult = CRRU4.HSMWrapWrappingKey(_wrappingAlgorithm, newWrappingKey.ToArray(), oldWrappingKey.ToArray(), ref wrappedKey, ref iv);
 
                 if (wresult == tResultFlag.SUCCESS)
                 {
-                    ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetWrappingKey> rhsmswk = await ReaderFunctions.HSMSetWrappingKeyTask(_, __, _wrappingAlgorithm);
+                    ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetWrappingKey> rhsmswk = await ReaderFunctions.HSMSetWrappingKeyTask(wrappedKey, iv, _wrappingAlgorithm);
 
                     if (rhsmswk.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                     {
@@ -969,9 +969,9 @@ namespace ReaderStartV3.ViewModels
                                 string privateCertificate = File.ReadAllText(privateCertificateFile);
                                 byte[] signedChallenge = Array.Empty<byte>();
 
-                                tResultFlag wresult = CRRU4.HSMSignChallenge(rhsmgc.ResultData.Challenge, Encoding.UTF8.GetBytes(privateCertificate), ref signedChallenge);
+                                tResultFlag signResult = CRRU4.HSMSignChallenge(rhsmgc.ResultData.Challenge, Encoding.UTF8.GetBytes(privateCertificate), ref signedChallenge);
 
-                                if (wresult == tResultFlag.SUCCESS)
+                                if (signResult == tResultFlag.SUCCESS)
                                 {
                                     // Authentication must succeed before the new wrapping key is
                                     // sent. A failed check ends the run.
@@ -983,16 +983,16 @@ namespace ReaderStartV3.ViewModels
                                         {
                                             if (rhsmauth.ResultData.ResultFlag == tResultFlag.SUCCESS)
                                             {
-                                                byte[] _ = Array.Empty<byte>();
-                                                byte[] __ = Array.Empty<byte>();
+                                                byte[] wrappedKey = Array.Empty<byte>();
+                                                byte[] iv = Array.Empty<byte>();
 
                                                 // This is the same host-side wrap as the SAM_AV3
                                                 // path, done only after authentication.
-                                                tResultFlag wresult2 = CRRU4.HSMWrapWrappingKey(_wrappingAlgorithm, newWrappingKey.ToArray(), oldWrappingKey.ToArray(), ref _, ref __);
+                                                tResultFlag wresult2 = CRRU4.HSMWrapWrappingKey(_wrappingAlgorithm, newWrappingKey.ToArray(), oldWrappingKey.ToArray(), ref wrappedKey, ref iv);
 
                                                 if (wresult2 == tResultFlag.SUCCESS)
                                                 {
-                                                    ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetWrappingKey> rhsmswk = await ReaderFunctions.HSMSetWrappingKeyTask(_, __, _wrappingAlgorithm);
+                                                    ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMSetWrappingKey> rhsmswk = await ReaderFunctions.HSMSetWrappingKeyTask(wrappedKey, iv, _wrappingAlgorithm);
 
                                                     if (rhsmswk.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                                                     {
@@ -1166,9 +1166,9 @@ namespace ReaderStartV3.ViewModels
                             string newPublicCertificate = File.ReadAllText(newPublicCertificateFile);
                             byte[] signedChallenge = Array.Empty<byte>();
 
-                            tResultFlag wresult = CRRU4.HSMSignChallenge(rhsmgc.ResultData.Challenge, Encoding.UTF8.GetBytes(oldPrivateCertificate), ref signedChallenge);
+                            tResultFlag signResult = CRRU4.HSMSignChallenge(rhsmgc.ResultData.Challenge, Encoding.UTF8.GetBytes(oldPrivateCertificate), ref signedChallenge);
 
-                            if (wresult == tResultFlag.SUCCESS)
+                            if (signResult == tResultFlag.SUCCESS)
                             {
                                 ReaderFunctions.ResultClass<RRU4DotNetEventHandler.StructHSMAuthenticate> rhsmauth = await ReaderFunctions.HSMAuthenticateTask(signedChallenge);
 

@@ -1133,7 +1133,7 @@ namespace ReaderStartV3.ViewModels
 
                     configID = _configIDsKRAILEDTimeToSwitchOff[portAndKRAIAntenna.AntennaPort.Port - 1][i];
                     // An LED with no switch-off time is written as 2000.
-                    ushort newValue = portAndKRAIAntenna.KRAIAntenna.LEDConfig[i].TimeToSwitchOff ?? (ushort)2000;
+                    ushort newValue = portAndKRAIAntenna.KRAIAntenna.LEDConfig[i].TimeToSwitchOff ?? KRAIAntennaLEDConfigClass.Default.TimeToSwitchOff;
                     ResultClass<RRU4DotNetEventHandler.StructSetParameterByConfigID> timeTaskResult = await SetParameterByConfigIDTask(configID, newValue);
                     if (timeTaskResult.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                     {

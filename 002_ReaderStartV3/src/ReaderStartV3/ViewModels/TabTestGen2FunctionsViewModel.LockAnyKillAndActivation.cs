@@ -41,7 +41,7 @@ namespace ReaderStartV3.ViewModels
             maskActionBits |= (uint)_lockTIDMemoryBank.Value;
             maskActionBits |= (uint)_lockUserMemoryBank.Value;
             var taskResult = await ReaderFunctions.SyncLockAnyTask(_password,  //password
-                            (uint)maskActionBits              //mask & action bits
+                            maskActionBits              //mask & action bits
                             ).ConfigureAwait(true);
             #region Evaluate Result
             if (taskResult.ReaderErrorCode == tReaderErrorCode.eReaderNoError)

@@ -31,8 +31,8 @@ namespace ReaderStartV3.ViewModels
         /// </summary>
         private async Task ReadDataAnyTask()
         {
-            tEPCListEntry[] a;
-            tEPCListEntry structSyncReadDataAny;
+            tEPCListEntry[] epcList;
+            tEPCListEntry epcListEntry;
             bool successfull = false;
             ResultClass<StructSyncReadDataAny> resultClass;
             TagWithDataAndTypeClass tagWithDataAndType;
@@ -56,26 +56,26 @@ namespace ReaderStartV3.ViewModels
                     {
                         successfull = true;
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataAny: { Resources.Successful }", EnumMessageType.Info));
-                        a = resultClass.ResultData.EPCList;
+                        epcList = resultClass.ResultData.EPCList;
 
-                        for (int i = 0; i < a.Length; i++)
+                        for (int i = 0; i < epcList.Length; i++)
                         {
-                            structSyncReadDataAny = a[i];
-                            tagWithDataAndType = new TagWithDataAndTypeClass(structSyncReadDataAny.pEPC, structSyncReadDataAny.ubPort);
+                            epcListEntry = epcList[i];
+                            tagWithDataAndType = new TagWithDataAndTypeClass(epcListEntry.pEPC, epcListEntry.ubPort);
 
                             // A tag whose EPC is already listed is marked as multiple, and so is
                             // every earlier entry with that EPC. Example: the same EPC on ports 1
                             // and 2 gives two rows, both flagged. The check runs before Add, so
                             // the new entry never matches itself.
-                            foreach (TagWithDataAndTypeClass i1 in Tags.Where(x => x.EPC == tagWithDataAndType.EPC))
+                            foreach (TagWithDataAndTypeClass listedTag in Tags.Where(x => x.EPC == tagWithDataAndType.EPC))
                             {
-                                i1.MultipleTag = true;
+                                listedTag.MultipleTag = true;
                                 tagWithDataAndType.MultipleTag = true;
                             }
 
                             // Failed tags are still added to the list, with no data and no bank
                             // label, so that they show up together with their error.
-                            if (structSyncReadDataAny.enTagErrorCode == tTagErrorCode.RRU_TAG_SUCCESS)
+                            if (epcListEntry.enTagErrorCode == tTagErrorCode.RRU_TAG_SUCCESS)
                             {
                                 tagWithDataAndType.DataMemoryBank = $"{ Resources.Data } ({ Resources.ResourceManager.GetString($"{ _memoryBankRead.Value }", Resources.Culture) })";
 
@@ -83,16 +83,16 @@ namespace ReaderStartV3.ViewModels
                                 // skipped and the tag is listed with an empty Data. Each word's
                                 // address is the start address plus its index. Example: start 2
                                 // with three words gives addresses 2, 3 and 4.
-                                for (uint j = 0; j < structSyncReadDataAny.rguwData?.Length; j++)
+                                for (uint j = 0; j < epcListEntry.rguwData?.Length; j++)
                                 {
-                                    tagWithDataAndType.Data.Add(new TagDataClass(_memoryAddressRead + j, structSyncReadDataAny.rguwData[j]));
+                                    tagWithDataAndType.Data.Add(new TagDataClass(_memoryAddressRead + j, epcListEntry.rguwData[j]));
                                 }
 
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataAny.enTagErrorCode) }", EnumMessageType.Info));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode) }", EnumMessageType.Info));
                             }
                             else
                             {
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataAny.enTagErrorCode) }", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(tagWithDataAndType.EPC) }: { TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode) }", EnumMessageType.Error));
                             }
 
                             Tags.Add(tagWithDataAndType);
@@ -131,7 +131,7 @@ namespace ReaderStartV3.ViewModels
         private async Task ReadDataSpecificTask(CEPC epc)
         {
             ResultClass<StructSyncReadDataSpecific> resultClass;
-            tEPCListEntry structSyncReadDataSpecific;
+            tEPCListEntry epcListEntry;
             bool successfull = false;
 
             resultClass = await ReaderFunctions.SyncReadDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankRead.Value, _memoryAddressRead, _wordCount);
@@ -146,35 +146,35 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncReadDataSpecific: { Resources.Successful }", EnumMessageType.Info));
                         for (int i = 0; i < resultClass.ResultData.EPCList.Length; i++)
                         {
-                            structSyncReadDataSpecific = resultClass.ResultData.EPCList[i];
+                            epcListEntry = resultClass.ResultData.EPCList[i];
 
-                            if (structSyncReadDataSpecific.enTagErrorCode == tTagErrorCode.RRU_TAG_SUCCESS)
+                            if (epcListEntry.enTagErrorCode == tTagErrorCode.RRU_TAG_SUCCESS)
                             {
                                 // Every listed entry with this EPC, which can be more than one
                                 // when multiple ports saw it, gets the same new data. If none
                                 // match, no Info message is published for this tag.
-                                foreach (TagWithDataAndTypeClass i1 in Tags.Where(x => x.EPC == structSyncReadDataSpecific.pEPC))
+                                foreach (TagWithDataAndTypeClass listedTag in Tags.Where(x => x.EPC == epcListEntry.pEPC))
                                 {
-                                    i1.DataMemoryBank = $"{ Resources.Data } ({ Resources.ResourceManager.GetString($"{ _memoryBankRead.Value }", Resources.Culture) })";
+                                    listedTag.DataMemoryBank = $"{ Resources.Data } ({ Resources.ResourceManager.GetString($"{ _memoryBankRead.Value }", Resources.Culture) })";
                                     // The old data is cleared and refilled with notifications held
                                     // back, so each row redraws once.
-                                    i1.Data.IsNotifying = false;
-                                    i1.Data.Clear();
-                                    for (uint j = 0; j < structSyncReadDataSpecific.rguwData?.Length; j++)
+                                    listedTag.Data.IsNotifying = false;
+                                    listedTag.Data.Clear();
+                                    for (uint j = 0; j < epcListEntry.rguwData?.Length; j++)
                                     {
-                                        i1.Data.Add(new TagDataClass(_memoryAddressRead + j, structSyncReadDataSpecific.rguwData[j]));
+                                        listedTag.Data.Add(new TagDataClass(_memoryAddressRead + j, epcListEntry.rguwData[j]));
                                     }
-                                    i1.Data.IsNotifying = true;
-                                    i1.Data.Refresh();
+                                    listedTag.Data.IsNotifying = true;
+                                    listedTag.Data.Refresh();
 
-                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(i1.EPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataSpecific.enTagErrorCode) }", EnumMessageType.Info));
+                                    await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(listedTag.EPC) }: { TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode) }", EnumMessageType.Info));
                                 }
                             }
                             else
                             {
                                 // On a tag error the listed data is kept unchanged. Only the error
                                 // is reported.
-                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(structSyncReadDataSpecific.pEPC) }: { TranslateTagErrorCode.Translate(structSyncReadDataSpecific.enTagErrorCode) }", EnumMessageType.Error));
+                                await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{ Resources.Tag }: { EPCToString.FormatNullEPC(epcListEntry.pEPC) }: { TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode) }", EnumMessageType.Error));
                             }
                         }
                     }

@@ -53,9 +53,7 @@ namespace ReaderStartV3.ViewModels
                             EnumMessageType.Info));
 
 
-                        var lstEPC = result.ResultData.EPCList;
-
-                        foreach (var item in lstEPC)
+                        foreach (var item in result.ResultData.EPCList)
                         {
                             TagWithDataAndTypeClass newTag =
                                 new TagWithDataAndTypeClass(item.pEPC, item.ubPort);
@@ -160,9 +158,7 @@ namespace ReaderStartV3.ViewModels
                             EnumMessageType.Info));
 
 
-                        var lstEPC = result.ResultData.EPCList;
-
-                        foreach (var epcListEntry in lstEPC)
+                        foreach (var epcListEntry in result.ResultData.EPCList)
                         {
                             if (epcListEntry.enTagErrorCode == tTagErrorCode.RRU_SUCCESS)
                             {

@@ -34,35 +34,35 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                 if (result.ResultData.ResultFlag == tResultFlag.RFO_SUCCESS)
                 {
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncReadDataSpecific: " + Properties.Resources.Successful, messageType: EnumMessageType.Info));
-                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
-                    for (int i = 0; i < tEPCListEntrys.Length; i++)
+                    tEPCListEntry[] epcList = result.ResultData.EPCList;
+                    for (int i = 0; i < epcList.Length; i++)
                     {
-                        tEPCListEntry v = tEPCListEntrys[i];
-                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
+                        tEPCListEntry epcListEntry = epcList[i];
+                        if (epcListEntry.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
                         {
                             // rguwData is indexed without a length check, so this relies on the
                             // reader returning both requested words for a tag that reports no
                             // error.
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {v.rguwData[0]:X4} {v.rguwData[1]:X4}" + $": {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(epcListEntry.pEPC)}: {epcListEntry.rguwData[0]:X4} {epcListEntry.rguwData[1]:X4}" + $": {TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode)}", messageType: EnumMessageType.Info));
 
                             // The first two TID words form one 32-bit value, high word first:
                             // words 0xE280 and 0x1234 give 0xE2801234.
-                            var tagTypeValue = ((uint)v.rguwData[0] << 16) | v.rguwData[1];
+                            var tidHeader = ((uint)epcListEntry.rguwData[0] << 16) | epcListEntry.rguwData[1];
                             // A top byte of 0xE2 marks a Gen2 chip ID; any other value is reported
                             // as not a Gen2 tag and the tag's maker and type stay unchanged.
-                            if ((tagTypeValue & 0xFF000000) == 0xE2000000)
+                            if ((tidHeader & 0xFF000000) == 0xE2000000)
                             {
                                 // Bits 12 to 20 hold the 9-bit maker number and the low 12 bits
                                 // the chip type: 0xE2801234 gives maker 0x001 and type 0x234.
-                                var tagManufacturerValue = tagTypeValue >> 12 & 0x1FF;
-                                var tagTypeValue2 = tagTypeValue & 0xFFF;
+                                var tagManufacturerValue = tidHeader >> 12 & 0x1FF;
+                                var tagTypeValue = tidHeader & 0xFFF;
 
                                 var tagIdentification = TagIdentificationClass.TagIdentifications.FirstOrDefault(c => c.TagManufacturer.ID == tagManufacturerValue);
                                 _ = tag.TagManufacturer = tagIdentification?.TagManufacturer.Description ?? $"{Properties.Resources.Unknown} (0x{tagManufacturerValue:X3})";
                                 // Each known type carries a mask, so one entry can stand for a
                                 // range of type numbers; the first entry whose ID equals the
                                 // masked value wins, and no match shows Unknown with the hex type.
-                                tag.TagType = tagIdentification?.TagTypes?.FirstOrDefault(c => c.ID == (tagTypeValue2 & c.Mask))?.Description ?? $"{Properties.Resources.Unknown} (0x{tagTypeValue2:X3})";
+                                tag.TagType = tagIdentification?.TagTypes?.FirstOrDefault(c => c.ID == (tagTypeValue & c.Mask))?.Description ?? $"{Properties.Resources.Unknown} (0x{tagTypeValue:X3})";
                             }
                             else
                             {
@@ -71,7 +71,7 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                         }
                         else
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(v.pEPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(epcListEntry.pEPC)}: {TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode)}", messageType: EnumMessageType.Error));
                         }
                     }
                 }
@@ -116,11 +116,11 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                 {
                     successful = true;
                     await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: "SyncWriteDataAny: " + Properties.Resources.Successful, messageType: EnumMessageType.Info));
-                    tEPCListEntry[] tEPCListEntrys = result.ResultData.EPCList;
-                    for (int i = 0; i < tEPCListEntrys.Length; i++)
+                    tEPCListEntry[] epcList = result.ResultData.EPCList;
+                    for (int i = 0; i < epcList.Length; i++)
                     {
-                        tEPCListEntry v = tEPCListEntrys[i];
-                        TagWithDataAndTypeClass newTag = new(v.pEPC, v.ubPort);
+                        tEPCListEntry epcListEntry = epcList[i];
+                        TagWithDataAndTypeClass newTag = new(epcListEntry.pEPC, epcListEntry.ubPort);
                         // Tags in the list are checked before the new entry is added, so when an
                         // EPC answers more than once every entry with that EPC, the new one
                         // included, is marked as a multiple tag.
@@ -128,13 +128,13 @@ internal sealed partial class TabTestGen2FunctionsViewModel : TabViewModelClass,
                         {
                             existingTag.MultipleTag = newTag.MultipleTag = true;
                         }
-                        if (v.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
+                        if (epcListEntry.enTagErrorCode == tTagErrorCode.TAG_ERR_OK)
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Info));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode)}", messageType: EnumMessageType.Info));
                         }
                         else
                         {
-                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(v.enTagErrorCode)}", messageType: EnumMessageType.Error));
+                            await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(message: $"{Properties.Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(epcListEntry.enTagErrorCode)}", messageType: EnumMessageType.Error));
                         }
                         // Tags that report an error are listed too, so the list shows every tag
                         // that answered.

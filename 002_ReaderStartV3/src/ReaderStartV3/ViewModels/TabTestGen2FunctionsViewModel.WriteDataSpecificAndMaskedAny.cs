@@ -82,7 +82,7 @@ namespace ReaderStartV3.ViewModels
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"SyncWriteMaskedDataAny: {Resources.Successful}", EnumMessageType.Info));
                         foreach (var t in result.ResultData.EPCList)
                         {
-                            var newEpc = new TagWithDataAndTypeClass(t.pEPC, t.ubPort);
+                            var newTag = new TagWithDataAndTypeClass(t.pEPC, t.ubPort);
                             
                             //here we wont have a broadcast anymore so we have to set the MULTIPLETAG flag ourselves
                             //here we should set all incomming new tags to MULTIPLETAGFLAG if there allready exists one with the same EPC in memory
@@ -91,25 +91,24 @@ namespace ReaderStartV3.ViewModels
                             //if so, we have to set the MULTIPLETAGFLAG on all of them
                             //and then do the same for our new tag!
 
-                            var oldEPCs = Tags.Where(p => p.EPC == newEpc.EPC);
                             // Tags was cleared above, so it holds only tags from this response.
                             // The new tag is flagged only inside this loop, so it is marked only
                             // when at least one earlier tag has the same EPC. With two such tags,
                             // both end up flagged.
-                            foreach (var oldEpc in oldEPCs)
+                            foreach (var existingTag in Tags.Where(p => p.EPC == newTag.EPC))
                             {
-                                oldEpc.MultipleTag = true;
-                                newEpc.MultipleTag = true;
+                                existingTag.MultipleTag = true;
+                                newTag.MultipleTag = true;
                             }
 
                             //we do this last so that we have the MULTIPLETAGFLAG on this tag if it was found in our memory
 
-                            if (t.enTagErrorCode == tTagErrorCode.ERR_SUCCESS) await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(newEpc.EPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Info));
-                            else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(newEpc.EPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Error));
+                            if (t.enTagErrorCode == tTagErrorCode.ERR_SUCCESS) await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Info));
+                            else await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"{Resources.Tag}: {EPCToString.FormatNullEPC(newTag.EPC)}: {TranslateTagErrorCode.Translate(t.enTagErrorCode)}", EnumMessageType.Error));
 
                             // Add only after the duplicate check, so the new tag is never compared
                             // with itself.
-                            Tags.Add(newEpc); 
+                            Tags.Add(newTag); 
                         }
                         
                     }

@@ -28,8 +28,7 @@ namespace ReaderStartV3.ViewModels
             // Stays false on any reader, timeout or result-flag failure, so the glow is switched
             // on only when the whole command succeeded.
             var successful = false;
-            var task = ReaderFunctions.SyncWriteMaskedDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
-            var result = await task;
+            var result = await ReaderFunctions.SyncWriteMaskedDataSpecificTask(epc, _password, (tTagMemoryBank)_memoryBankWrite.Value, _memoryAddressWrite, _data.ToArray(), _dataMask.ToArray());
 
             // All three checks must pass before the per-tag list is read; the EPC list is not read
             // when the reader reports an error or a timeout.

@@ -53,8 +53,8 @@ namespace ReaderStartV3.ViewModels
         private GlowState _updateGlowState;
         private GlowState _cancelGlowState;
         private GlowState _rebootGlowState;
-        private System.Windows.Threading.DispatcherTimer _dispatcherTimer1 = new();
-        private System.Windows.Threading.DispatcherTimer _dispatcherTimer2 = new();
+        private System.Windows.Threading.DispatcherTimer _dispatcherTimerFlashTimeout = new();
+        private System.Windows.Threading.DispatcherTimer _dispatcherTimerCountdown = new();
 
         #region Properties
         public IGlobalReader GlobalReader { get; }
@@ -235,13 +235,13 @@ namespace ReaderStartV3.ViewModels
 
                     lastStatus = Resources.Preparing;
                     AddStatus(Resources.Preparing);
-                    ReaderFunctions.AppResultClass eab = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.FirmwareUpdatePrepare, usbPayload);
+                    ReaderFunctions.AppResultClass appResult = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.FirmwareUpdatePrepare, usbPayload);
 
-                    if (eab.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
+                    if (appResult.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                     {
-                        if (!eab.Timeout)
+                        if (!appResult.Timeout)
                         {
-                            if (eab.ResultFlag == tResultFlag.flgSUCCESS)
+                            if (appResult.ResultFlag == tResultFlag.flgSUCCESS)
                             {
                                 lastStatus = Resources.Preparing + ": " + Resources.Done;
                                 EditLastStatus(lastStatus);
@@ -249,7 +249,7 @@ namespace ReaderStartV3.ViewModels
                             }
                             else
                             {
-                                lastStatus = TranslateResultFlag.Translate(eab.ResultFlag);
+                                lastStatus = TranslateResultFlag.Translate(appResult.ResultFlag);
                                 AddStatus(lastStatus);
                                 error = true;
                             }
@@ -263,7 +263,7 @@ namespace ReaderStartV3.ViewModels
                     }
                     else
                     {
-                        lastStatus = TranslateReaderErrorCode.Translate(eab.ReaderErrorCode);
+                        lastStatus = TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode);
                         AddStatus(lastStatus);
                         error = true;
                     }
@@ -328,13 +328,13 @@ namespace ReaderStartV3.ViewModels
                                     bytesSent += bytesToSendLength;
                                     bytesLeft -= bytesToSendLength;
 
-                                    eab = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.FirmwareUpdateTransmitData, bytesToSend);
+                                    appResult = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.FirmwareUpdateTransmitData, bytesToSend);
 
-                                    if (eab.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
+                                    if (appResult.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                                     {
-                                        if (!eab.Timeout)
+                                        if (!appResult.Timeout)
                                         {
-                                            if (eab.ResultFlag == tResultFlag.flgSUCCESS)
+                                            if (appResult.ResultFlag == tResultFlag.flgSUCCESS)
                                             {
                                                 lastStatus = Resources.TransferringData + ": " + string.Format(Resources.BytesSent, bytesSent, fileLength);
                                                 EditLastStatus(lastStatus);
@@ -343,7 +343,7 @@ namespace ReaderStartV3.ViewModels
                                             else
                                             {
                                                 error = true;
-                                                lastStatus = TranslateResultFlag.Translate(eab.ResultFlag);
+                                                lastStatus = TranslateResultFlag.Translate(appResult.ResultFlag);
                                                 AddStatus(lastStatus);
                                             }
                                         }
@@ -357,7 +357,7 @@ namespace ReaderStartV3.ViewModels
                                     else
                                     {
                                         error = true;
-                                        lastStatus = TranslateReaderErrorCode.Translate(eab.ReaderErrorCode);
+                                        lastStatus = TranslateReaderErrorCode.Translate(appResult.ReaderErrorCode);
                                         AddStatus(lastStatus);
                                     }
                                 }
@@ -387,8 +387,8 @@ namespace ReaderStartV3.ViewModels
                         // Fresh timers are created on the same dispatcher for every run. The Tick
                         // handlers below are added with +=, so reusing the old instances would
                         // stack up handlers from earlier runs.
-                        _dispatcherTimer1 = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, _dispatcherTimer1.Dispatcher);
-                        _dispatcherTimer2 = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, _dispatcherTimer2.Dispatcher);
+                        _dispatcherTimerFlashTimeout = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, _dispatcherTimerFlashTimeout.Dispatcher);
+                        _dispatcherTimerCountdown = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, _dispatcherTimerCountdown.Dispatcher);
 
                         // The semaphore starts at zero, so WaitAsync below blocks until the flash
                         // handler reports success or failure, or until the timeout tick releases
@@ -397,18 +397,18 @@ namespace ReaderStartV3.ViewModels
                         // The flash timeout is 3 minutes, which is 180 seconds. The one-second
                         // timer counts the progress bar down from 180, so the bar shows the
                         // seconds left until the timeout.
-                        _dispatcherTimer1.Interval = TimeSpan.FromMinutes(3);
-                        _dispatcherTimer2.Interval = TimeSpan.FromSeconds(1);
-                        _dispatcherTimer1.Tick += (o, e) =>
+                        _dispatcherTimerFlashTimeout.Interval = TimeSpan.FromMinutes(3);
+                        _dispatcherTimerCountdown.Interval = TimeSpan.FromSeconds(1);
+                        _dispatcherTimerFlashTimeout.Tick += (o, e) =>
                         {
                             lastStatus = Resources.Timeout;
                             AddStatus(lastStatus);
                             error = true;
-                            _dispatcherTimer1.Stop();
-                            _dispatcherTimer2.Stop();
+                            _dispatcherTimerFlashTimeout.Stop();
+                            _dispatcherTimerCountdown.Stop();
                             semaphoreSlim.Release();
                         };
-                        _dispatcherTimer2.Tick += (o, e) =>
+                        _dispatcherTimerCountdown.Tick += (o, e) =>
                         {
                             --UpdateProgress;
                         };
@@ -417,13 +417,13 @@ namespace ReaderStartV3.ViewModels
                         CanCancelUpdate = false;
                         lastStatus = Resources.Flashing;
                         AddStatus(lastStatus);
-                        _dispatcherTimer1.Stop();
-                        _dispatcherTimer2.Stop();
+                        _dispatcherTimerFlashTimeout.Stop();
+                        _dispatcherTimerCountdown.Stop();
                         ProgressTimeout = Resources.Timeout;
                         UpdateProgressMaximum = 180;
                         UpdateProgress = 180;
-                        _dispatcherTimer1.Start();
-                        _dispatcherTimer2.Start();
+                        _dispatcherTimerFlashTimeout.Start();
+                        _dispatcherTimerCountdown.Start();
 
                         byte[] updateOptionData = new byte[] { 19, 0 };
 
@@ -439,11 +439,11 @@ namespace ReaderStartV3.ViewModels
                                     // Every data message restarts both timers and resets the
                                     // countdown. This makes the 3 minutes a limit on silence from
                                     // the module, not on the whole flash.
-                                    _dispatcherTimer1.Stop();
-                                    _dispatcherTimer2.Stop();
+                                    _dispatcherTimerFlashTimeout.Stop();
+                                    _dispatcherTimerCountdown.Stop();
                                     UpdateProgress = 180;
-                                    _dispatcherTimer1.Start();
-                                    _dispatcherTimer2.Start();
+                                    _dispatcherTimerFlashTimeout.Start();
+                                    _dispatcherTimerCountdown.Start();
 
                                     string[] splittedData = Encoding.ASCII.GetString(data).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -498,8 +498,8 @@ namespace ReaderStartV3.ViewModels
                         }
                         RRU4DotNetEventHandler.RRU4ConfiguratorFirmwareUpdateFlash = null;
 
-                        _dispatcherTimer1.Stop();
-                        _dispatcherTimer2.Stop();
+                        _dispatcherTimerFlashTimeout.Stop();
+                        _dispatcherTimerCountdown.Stop();
                         ProgressTimeout = Resources.Progress;
                     }
                     else
@@ -600,13 +600,13 @@ namespace ReaderStartV3.ViewModels
             {
                 // The reboot request carries a fixed two-byte payload. The outcome only changes
                 // the reboot glow state and the status log.
-                ReaderFunctions.AppResultClass areab = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.Reboot, new byte[] { 0x5A, 0xA5 });
+                ReaderFunctions.AppResultClass rebootResult = await ReaderFunctions.RRU4ConfiguratorTask(ReaderFunctions.EnumRRU4Configurator.Reboot, new byte[] { 0x5A, 0xA5 });
 
-                if (areab.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
+                if (rebootResult.ReaderErrorCode == tReaderErrorCode.RRU_SUCCESS)
                 {
-                    if (!areab.Timeout)
+                    if (!rebootResult.Timeout)
                     {
-                        if (areab.ResultFlag == tResultFlag.flgSUCCESS)
+                        if (rebootResult.ResultFlag == tResultFlag.flgSUCCESS)
                         {
                             RebootGlowState = GlowState.OK;
                             AddStatus("RRU4Configurator: Reboot: " + Resources.Successful);
@@ -614,7 +614,7 @@ namespace ReaderStartV3.ViewModels
                         else
                         {
                             RebootGlowState = GlowState.Error;
-                            AddStatus("RRU4Configurator: Reboot: " + TranslateResultFlag.Translate(areab.ResultFlag));
+                            AddStatus("RRU4Configurator: Reboot: " + TranslateResultFlag.Translate(rebootResult.ResultFlag));
                         }
                     }
                     else
@@ -626,7 +626,7 @@ namespace ReaderStartV3.ViewModels
                 else
                 {
                     RebootGlowState = GlowState.Error;
-                    AddStatus("RRU4Configurator: Reboot: " + TranslateReaderErrorCode.Translate(areab.ReaderErrorCode));
+                    AddStatus("RRU4Configurator: Reboot: " + TranslateReaderErrorCode.Translate(rebootResult.ReaderErrorCode));
                 }
             }
         }
@@ -656,16 +656,16 @@ namespace ReaderStartV3.ViewModels
         {
             // For an empty path, null is passed. Directory.Exists then returns false, so the file
             // dialog opens with no initial directory.
-            string foo = Path.GetDirectoryName(string.IsNullOrWhiteSpace(_updateFile) ? null : _updateFile);
+            string initialDirectory = Path.GetDirectoryName(string.IsNullOrWhiteSpace(_updateFile) ? null : _updateFile);
 
-            if (!Directory.Exists(foo))
+            if (!Directory.Exists(initialDirectory))
             {
-                foo = string.Empty;
+                initialDirectory = string.Empty;
             }
             OpenFileDialog openFileDialog = new()
             {
                 Filter = Resources.UpdateFile + "|*.upd;*.tar",
-                InitialDirectory = foo
+                InitialDirectory = initialDirectory
             };
             bool? result = openFileDialog.ShowDialog(Application.Current.MainWindow);
 

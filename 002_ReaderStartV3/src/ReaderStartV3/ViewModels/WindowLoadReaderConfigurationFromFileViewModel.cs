@@ -665,13 +665,11 @@ namespace ReaderStartV3.ViewModels
 
                                              if (configIDAsDec.HasValue && configIDValue.HasValue)
                                              {
-                                                uint configIDAsDecValue = configIDAsDec.Value;
-
                                                 // Only the set, save and read calls for the whole
                                                 // set stop the loop. A rejected result flag for a
                                                 // single parameter is listed in Errors, and loading
                                                 // continues with the next parameter.
-                                                ResultClass<StructSetParameterByConfigID> resultSetParameterByConfigID = await SetParameterByConfigIDTask((tConfigId)configIDAsDecValue, configIDValue.Value);
+                                                ResultClass<StructSetParameterByConfigID> resultSetParameterByConfigID = await SetParameterByConfigIDTask((tConfigId)configIDAsDec.Value, configIDValue.Value);
 
                                                 if (resultSetParameterByConfigID.ReaderErrorCode == tReaderErrorCode.RR_ERROR_SUCCESS)
                                                 {

@@ -181,13 +181,13 @@ namespace ReaderStartV3.ViewModels
                                     xDoc.Load(stream);
                                 }
                                 // A missing Log or Enable node, or text other than "True"/"False",
-                                // leaves rs false, so an absent setting reads as disabled rather
+                                // leaves logEnable false, so an absent setting reads as disabled rather
                                 // than raising an error.
-                                bool.TryParse(xDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("Log")?.SelectSingleNode("Enable")?.InnerText, out var rs);
+                                bool.TryParse(xDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("Log")?.SelectSingleNode("Enable")?.InnerText, out var logEnable);
                                 // Assigning through the property runs its setter, so a device
                                 // reply of false also clears GSMLogEnable before line 172 sets it
                                 // from the reply.
-                                LogEnable = rs;
+                                LogEnable = logEnable;
 
                                 // The modem counts as present only when the reply holds a gsm0
                                 // node under Network; this flag also decides whether
@@ -197,8 +197,8 @@ namespace ReaderStartV3.ViewModels
                                 // As with the device flag, a missing gsm0 Log/Enable path yields
                                 // false, so on a reader without a modem GSMLogEnable ends up
                                 // false.
-                                bool.TryParse(xDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("Network")?.SelectSingleNode("gsm0")?.SelectSingleNode("Log")?.SelectSingleNode("Enable")?.InnerText, out var rs2);
-                                GSMLogEnable = rs2;
+                                bool.TryParse(xDoc.SelectSingleNode("RRU4Configuration")?.SelectSingleNode("Network")?.SelectSingleNode("gsm0")?.SelectSingleNode("Log")?.SelectSingleNode("Enable")?.InnerText, out var gsmLogEnable);
+                                GSMLogEnable = gsmLogEnable;
                                 GetLogEnableGlowState = GlowState.OK;
                                 Status = "RRU4Configurator(GetConfig): " + TranslateResultFlag.Translate(r.ResultFlag);
                                 await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass(Status, EnumMessageType.Info));

@@ -187,7 +187,7 @@ namespace ReaderStartV3.ViewModels
 
         private async Task GetUpdatesFromServerTask()
         {
-            var xmlRoot = new[]
+            var updateUrls = new[]
                           {
                                   UpdateClass.RootURL + "Update"
                           };
@@ -196,7 +196,7 @@ namespace ReaderStartV3.ViewModels
             // information at all rather than stale information.
             _updates.Clear();
 
-            foreach (var docPath in xmlRoot)
+            foreach (var docPath in updateUrls)
             {
                 try
                 {

@@ -303,30 +303,30 @@ namespace ReaderStartV3.ViewModels
         private async Task<bool> GetFirmwareUptimeTask()
         {
             bool ok = true;
-            ReaderFunctionsClass.ReaderFunctions.ResultClass<RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler.StructGetUptimeInSeconds> x1 = await ReaderFunctionsClass.ReaderFunctions.GetUptimeInSecondsTask();
+            ReaderFunctionsClass.ReaderFunctions.ResultClass<RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler.StructGetUptimeInSeconds> taskResultGetUptimeInSeconds = await ReaderFunctionsClass.ReaderFunctions.GetUptimeInSecondsTask();
 
-            if (x1.ReaderErrorCode == tReaderErrorCode.RRU4_NO_ERROR)
+            if (taskResultGetUptimeInSeconds.ReaderErrorCode == tReaderErrorCode.RRU4_NO_ERROR)
             {
-                if (!x1.Timeout)
+                if (!taskResultGetUptimeInSeconds.Timeout)
                 {
-                    if (x1.ResultData.ResultFlag == tResultFlag.RRU4_OK)
+                    if (taskResultGetUptimeInSeconds.ResultData.ResultFlag == tResultFlag.RRU4_OK)
                     {
                         // The format is days.hours:minutes:seconds. For example, 90061 s gives
                         // "01.01:01:01". The dd specifier pads to two digits, and days above 99
                         // widen the field.
-                        ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromSeconds(x1.ResultData.Seconds));
+                        ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromSeconds(taskResultGetUptimeInSeconds.ResultData.Seconds));
                         ReaderUptimeGlowState = GlowState.OK;
                     }
                     else
                     {
-                        // On this fallback path the ResultFlag of x2 is not checked.
-                        ReaderFunctionsClass.ReaderFunctions.ResultClass<RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler.StructGetUptimeInMilliseconds> x2 = await ReaderFunctionsClass.ReaderFunctions.GetUptimeInMillisecondsTask();
-                        if (x2.ReaderErrorCode == tReaderErrorCode.RRU4_NO_ERROR)
+                        // On this fallback path the ResultFlag of taskResultGetUptimeInMilliseconds is not checked.
+                        ReaderFunctionsClass.ReaderFunctions.ResultClass<RRU4DotNetEventHandlerClass.RRU4DotNetEventHandler.StructGetUptimeInMilliseconds> taskResultGetUptimeInMilliseconds = await ReaderFunctionsClass.ReaderFunctions.GetUptimeInMillisecondsTask();
+                        if (taskResultGetUptimeInMilliseconds.ReaderErrorCode == tReaderErrorCode.RRU4_NO_ERROR)
                         {
-                            if (!x2.Timeout)
+                            if (!taskResultGetUptimeInMilliseconds.Timeout)
                             {
 #pragma warning disable 618
-                                ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromMilliseconds(x2.ResultData.MilliSeconds));
+                                ReaderUptime = string.Format(@"{0:dd\.hh\:mm\:ss}", TimeSpan.FromMilliseconds(taskResultGetUptimeInMilliseconds.ResultData.MilliSeconds));
 #pragma warning restore 618
                                 ReaderUptimeGlowState = GlowState.OK;
                             }
@@ -339,7 +339,7 @@ namespace ReaderStartV3.ViewModels
                         }
                         else
                         {
-                            ReaderUptime = TranslateReaderErrorCode.Translate(x2.ReaderErrorCode);
+                            ReaderUptime = TranslateReaderErrorCode.Translate(taskResultGetUptimeInMilliseconds.ReaderErrorCode);
                             ReaderUptimeGlowState = GlowState.Error;
                             ok = false;
                         }
@@ -354,7 +354,7 @@ namespace ReaderStartV3.ViewModels
             }
             else
             {
-                ReaderUptime = TranslateReaderErrorCode.Translate(x1.ReaderErrorCode);
+                ReaderUptime = TranslateReaderErrorCode.Translate(taskResultGetUptimeInSeconds.ReaderErrorCode);
                 ReaderUptimeGlowState = GlowState.Error;
                 ok = false;
             }

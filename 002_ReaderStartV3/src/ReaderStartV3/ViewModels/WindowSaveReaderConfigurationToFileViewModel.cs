@@ -202,8 +202,8 @@ namespace ReaderStartV3.ViewModels
         /// </summary>
         public async void Save()
         {
-            string endpos = string.IsNullOrWhiteSpace(_globalReader.SerialNumber) ? "Reader" : _globalReader.SerialNumber;
-            string filename = $"{endpos}_Config".ReplaceInvalidChars('_');
+            string fileNamePrefix = string.IsNullOrWhiteSpace(_globalReader.SerialNumber) ? "Reader" : _globalReader.SerialNumber;
+            string filename = $"{fileNamePrefix}_Config".ReplaceInvalidChars('_');
 
             SaveFileDialog saveFileDialog = new()
             {

@@ -108,7 +108,7 @@ namespace ReaderStartV3.ViewModels
                 // Cleared per run so a cancel from a previous deactivation does not end this one
                 // at once.
                 _isCancelled = false;
-                await Do();
+                await SetReaderToFactoryDefaultsTask();
                 IsBusy = false;
             }
         }
@@ -128,7 +128,7 @@ namespace ReaderStartV3.ViewModels
         #endregion
 
 
-        private async Task Do()
+        private async Task SetReaderToFactoryDefaultsTask()
         {
             IsIndeterminate = true;
             Status.Clear();
