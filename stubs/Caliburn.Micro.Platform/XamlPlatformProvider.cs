@@ -15,7 +15,7 @@ namespace Caliburn.Micro
     {
         static readonly bool designMode = (bool)DesignerProperties.IsInDesignModeProperty.GetMetadata(typeof(DependencyObject)).DefaultValue;
 
-        static Dispatcher Other
+        static Dispatcher OtherThreadDispatcher
         {
             get
             {
@@ -27,9 +27,9 @@ namespace Caliburn.Micro
         public bool InDesignMode => designMode;
         public bool PropertyChangeNotificationsOnUIThread => true;
 
-        public void BeginOnUIThread(Action action) { var d = Other; if (d == null) action(); else d.BeginInvoke(action); }
-        public void OnUIThread(Action action) { var d = Other; if (d == null) action(); else d.Invoke(action); }
-        public Task OnUIThreadAsync(Func<Task> action) { var d = Other; return d == null ? action() : d.InvokeAsync(action).Task.Unwrap(); }
+        public void BeginOnUIThread(Action action) { var d = OtherThreadDispatcher; if (d == null) action(); else d.BeginInvoke(action); }
+        public void OnUIThread(Action action) { var d = OtherThreadDispatcher; if (d == null) action(); else d.Invoke(action); }
+        public Task OnUIThreadAsync(Func<Task> action) { var d = OtherThreadDispatcher; return d == null ? action() : d.InvokeAsync(action).Task.Unwrap(); }
 
         public object GetFirstNonGeneratedView(object view) => view;
 

@@ -43,7 +43,7 @@ namespace RRU4DotNet
             (ReaderAppClientID.TagBlower, 5, "<TagBlowerConfiguration><Datagrams><ComingText On=\"False\" /><GoingText On=\"False\" /><StartText On=\"False\" />" +
                 "<HeartbeatText On=\"False\" /><StopText On=\"False\" /></Datagrams></TagBlowerConfiguration>"),
             (ReaderAppClientID.MoBiLEGarrino, 2, "<moBiLEappConfiguration><Default><Device><Color>0000FF</Color><Time>500</Time></Device></Default><Devices /></moBiLEappConfiguration>"),
-            (ReaderAppClientID.Jaltevia, 2, "<JalteviaAppConfiguration><Triggers /></JalteviaAppConfiguration>"),
+            (ReaderAppClientID.Jaltevia, JalteviaSetConfig, "<JalteviaAppConfiguration><Triggers /></JalteviaAppConfiguration>"),
         ];
 
         // the words TagBlower puts into its datagrams (Values type 1: a range, 2: a list of values, 3: no value)

@@ -53,7 +53,7 @@ namespace RRU4DotNet
             Range1StartFrequency=840000
             Range1StopFrequency=960000
             {string.Concat(new[] { "Tx40k", "Tx80k", "Tx160k", "Tx50k", "Tx66k", "Tx133k" }.Select(s => $"[{s}]\nNumberOfListEntries=1\nEntry1MaxPortPower={MaxPortPower / 4}\n"))}
-            {string.Concat(Enumerable.Range(1, Ports).Select(p => $"[AntennaPort{p}]\nKRAIId={(Modules.TryGetValue((byte)p, out var m) ? m.Id : 0)}\nMaxPortPower={MaxPortPower / 4}\nCableLoss={S.CableLoss[p]}\nAntennaGain={S.Gain[p]}\n"))}
+            {string.Concat(Enumerable.Range(1, Ports).Select(p => $"[AntennaPort{p}]\nKRAIId={(Modules.TryGetValue((byte)p, out var m) ? m.Id : 0)}\nMaxPortPower={MaxPortPower / 4}\nCableLoss={_activeSettings.CableLoss[p]}\nAntennaGain={_activeSettings.Gain[p]}\n"))}
             [Mobile]
             Type=0
             [WLAN]

@@ -116,7 +116,7 @@ namespace RRU4DotNet
         }
 
         // false once the client has closed its end
-        static bool Open(Socket socket) => !(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0);
+        static bool IsOpen(Socket socket) => !(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0);
 
         static async Task Send(Socket socket, byte[] text)
         {
@@ -130,7 +130,7 @@ namespace RRU4DotNet
         {
             var present = new Dictionary<string, Sighting>();
             await Send(socket, text("Start", null));
-            while (!stop.IsCancellationRequested && Open(socket))
+            while (!stop.IsCancellationRequested && IsOpen(socket))
             {
                 Sighting[] seen;
                 lock (_lock) seen = Field().Select(t => new Sighting($"{t.Port}:{t.Epc}", t.Epc.ToString(), t.Port, t.Rssi + Rnd.Next(-2, 3))).ToArray();
@@ -144,7 +144,7 @@ namespace RRU4DotNet
                 await Send(socket, text("Round", null));
                 await Task.Delay(100, stop).ContinueWith(_ => { });
             }
-            if (Open(socket)) await Send(socket, text("Stop", null));
+            if (IsOpen(socket)) await Send(socket, text("Stop", null));
         }
 
         #region TagBlower

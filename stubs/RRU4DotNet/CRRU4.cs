@@ -216,28 +216,28 @@ namespace RRU4DotNet
         record struct Filter(tOnOffFlag OnOff, byte Target, byte Action, tTagMemoryBank Bank, uint BitPointer, byte BitLength, byte[] Mask);
 
         readonly Settings[] _sets = Enumerable.Range(0, ParameterSets).Select(_ => new Settings()).ToArray();
-        Settings S = new();
+        Settings _activeSettings = new();
         byte _activeSet, _defaultSet;
 
-        uint Cfg(tConfigId id) => S.Cfg[id];
+        uint Cfg(tConfigId id) => _activeSettings.Cfg[id];
 
         public tReaderErrorCode GetActiveParameterSet() => Reply(() => _activeSet);
         public tReaderErrorCode GetDefaultParameterSet() => Reply(() => _defaultSet);
         public tReaderErrorCode SetActiveParameterSet(byte parameterSet) => Flag(() =>
         {
             if (parameterSet >= ParameterSets) return OutOfRange;
-            (_activeSet, S) = (parameterSet, _sets[parameterSet].Clone());
+            (_activeSet, _activeSettings) = (parameterSet, _sets[parameterSet].Clone());
             return Done;
         });
         public tReaderErrorCode SetDefaultParameterSet(byte parameterSet) =>
             Flag(() => parameterSet >= ParameterSets ? OutOfRange : Set(ref _defaultSet, parameterSet));
-        public tReaderErrorCode SaveActiveParameterSet() => Flag(() => { _sets[_activeSet] = S.Clone(); return Done; });
+        public tReaderErrorCode SaveActiveParameterSet() => Flag(() => { _sets[_activeSet] = _activeSettings.Clone(); return Done; });
         public tReaderErrorCode LoadFactoryDefaults(bool allParameterSets, byte parameterSet) => Flag(() =>
         {
             if (!allParameterSets && parameterSet >= ParameterSets) return OutOfRange;
             for (var i = 0; i < ParameterSets; i++)
                 if (allParameterSets || i == parameterSet) _sets[i] = new Settings();
-            if (allParameterSets || parameterSet == _activeSet) S = new Settings();
+            if (allParameterSets || parameterSet == _activeSet) _activeSettings = new Settings();
             return Done;
         });
 
@@ -246,11 +246,11 @@ namespace RRU4DotNet
         // any id of a known group is kept, also one without a name
         static bool IsConfigId(tConfigId id) => Enum.IsDefined((tConfigIdGroup)((uint)id & 0xF000)) && (uint)id <= 0xFFFF;
         public tReaderErrorCode GetParameterByConfigId(tConfigId configID) => Reply(() =>
-            IsConfigId(configID) ? (Done, configID, S.Cfg.GetValueOrDefault(configID)) : (OutOfRange, configID, 0u));
+            IsConfigId(configID) ? (Done, configID, _activeSettings.Cfg.GetValueOrDefault(configID)) : (OutOfRange, configID, 0u));
         public tReaderErrorCode SetParameterByConfigId(tConfigId configID, uint value) => Reply(() =>
         {
             if (!IsConfigId(configID)) return (OutOfRange, configID);
-            S.Cfg[configID] = value;
+            _activeSettings.Cfg[configID] = value;
             return (Done, configID);
         });
 
@@ -261,97 +261,97 @@ namespace RRU4DotNet
         public tReaderErrorCode SetProfile(byte profile) => Flag(() =>
         {
             if (Profiles.All(p => p.Profile != profile)) return tResultFlag.RCP_ERR_NO_PROFILE;
-            S.Cfg[tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE] = profile;
+            _activeSettings.Cfg[tConfigId.CONFIG_ID_TAG_COMM_COMMUNICATION_PROFILE] = profile;
             return Done;
         });
         public tReaderErrorCode GetInitialQ() => Reply(() => (byte)Cfg(tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q));
         public tReaderErrorCode SetInitialQ(byte initialQ) => Flag(() =>
         {
             if (initialQ > 15) return OutOfRange;
-            S.Cfg[tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q] = initialQ;
+            _activeSettings.Cfg[tConfigId.CONFIG_ID_TAG_COMM_INITIAL_Q] = initialQ;
             return Done;
         });
-        public tReaderErrorCode GetSelSessionAndTarget() => Reply(() => (S.Sel, S.Session, S.Target));
+        public tReaderErrorCode GetSelSessionAndTarget() => Reply(() => (_activeSettings.Sel, _activeSettings.Session, _activeSettings.Target));
         public tReaderErrorCode SetSelSessionAndTarget(byte sel, byte session, byte target) => Flag(() =>
         {
             if (sel > 3 || session > 3 || target > 1) return OutOfRange;
-            (S.Sel, S.Session, S.Target) = (sel, session, target);
+            (_activeSettings.Sel, _activeSettings.Session, _activeSettings.Target) = (sel, session, target);
             return Done;
         });
 
         public tReaderErrorCode GetSelectFilterData(byte selectFilter) => Cmd<ResultHandler<tResultFlag, byte, tOnOffFlag, byte, byte, tTagMemoryBank, uint, byte, byte[]>>(h =>
         {
             if (selectFilter >= Filters) return () => h(this, OutOfRange, selectFilter, 0, 0, 0, 0, 0, 0, []);
-            var f = S.Filter[selectFilter];
+            var f = _activeSettings.Filter[selectFilter];
             return () => h(this, Done, selectFilter, f.OnOff, f.Target, f.Action, f.Bank, f.BitPointer, f.BitLength, [.. f.Mask ?? []]);
         });
         public tReaderErrorCode SetSelectFilterData(byte selectFilter, tOnOffFlag onOffFlag, byte target, byte action, tTagMemoryBank memoryBank, uint bitPointer, byte maskBitLength, byte[] maskData) =>
             maskData == null || maskData.Length * 8 < maskBitLength ? WrongParameters : Reply(() =>
             {
                 if (selectFilter >= Filters || action > 7 || (byte)memoryBank > 3) return (OutOfRange, selectFilter);
-                S.Filter[selectFilter] = new(onOffFlag, target, action, memoryBank, bitPointer, maskBitLength, [.. maskData]);
+                _activeSettings.Filter[selectFilter] = new(onOffFlag, target, action, memoryBank, bitPointer, maskBitLength, [.. maskData]);
                 return (Done, selectFilter);
             });
         public tReaderErrorCode GetSelectFilterOnOff(byte selectFilter) => Reply(() =>
-            selectFilter < Filters ? (Done, selectFilter, S.Filter[selectFilter].OnOff) : (OutOfRange, selectFilter, tOnOffFlag.OOF_OFF));
+            selectFilter < Filters ? (Done, selectFilter, _activeSettings.Filter[selectFilter].OnOff) : (OutOfRange, selectFilter, tOnOffFlag.OOF_OFF));
         public tReaderErrorCode SetSelectFilterOnOff(byte selectFilter, tOnOffFlag onOffFlag) => Reply(() =>
         {
             if (selectFilter >= Filters) return (OutOfRange, selectFilter);
-            S.Filter[selectFilter].OnOff = onOffFlag;
+            _activeSettings.Filter[selectFilter].OnOff = onOffFlag;
             return (Done, selectFilter);
         });
 
-        public tReaderErrorCode GetQueryXY() => Reply(() => (Done, S.QueryXY.Select(q => q with { rgubFlxMask = [.. q.rgubFlxMask ?? []] }).ToArray()));
+        public tReaderErrorCode GetQueryXY() => Reply(() => (Done, _activeSettings.QueryXY.Select(q => q with { rgubFlxMask = [.. q.rgubFlxMask ?? []] }).ToArray()));
         public tReaderErrorCode SetQueryXY(tQueryXY[] queryXYs) => queryXYs == null ? WrongParameters
-            : Flag(() => Set(ref S.QueryXY, queryXYs.Select(q => q with { rgubFlxMask = [.. q.rgubFlxMask ?? []] }).ToArray()));
+            : Flag(() => Set(ref _activeSettings.QueryXY, queryXYs.Select(q => q with { rgubFlxMask = [.. q.rgubFlxMask ?? []] }).ToArray()));
 
-        public tReaderErrorCode GetLEDMode() => Reply(() => (Done, S.LedMode));
-        public tReaderErrorCode SetLEDMode(tLEDMode ledMode) => Flag(() => Set(ref S.LedMode, ledMode));
-        public tReaderErrorCode GetExtendedResultFlag() => Reply(() => S.ExtendedResultFlag);
+        public tReaderErrorCode GetLEDMode() => Reply(() => (Done, _activeSettings.LedMode));
+        public tReaderErrorCode SetLEDMode(tLEDMode ledMode) => Flag(() => Set(ref _activeSettings.LedMode, ledMode));
+        public tReaderErrorCode GetExtendedResultFlag() => Reply(() => _activeSettings.ExtendedResultFlag);
         public tReaderErrorCode SetExtendedResultFlag(tExtendedResultFlagMask extendedResultFlag) =>
-            Flag(() => Set(ref S.ExtendedResultFlag, extendedResultFlag));
+            Flag(() => Set(ref _activeSettings.ExtendedResultFlag, extendedResultFlag));
 
-        public tReaderErrorCode GetPortMultiplexSequenceAndExposureTime() => Reply(() => S.Multiplex.ToArray());
+        public tReaderErrorCode GetPortMultiplexSequenceAndExposureTime() => Reply(() => _activeSettings.Multiplex.ToArray());
         public tReaderErrorCode SetPortMultiplexSequenceAndExposureTime(tPortMultiplexAndExposureTimeListEntry[] portMultiplexAndExposureTimeList) =>
-            portMultiplexAndExposureTimeList == null ? WrongParameters : Flag(() => Set(ref S.Multiplex, portMultiplexAndExposureTimeList.ToArray()));
+            portMultiplexAndExposureTimeList == null ? WrongParameters : Flag(() => Set(ref _activeSettings.Multiplex, portMultiplexAndExposureTimeList.ToArray()));
 
-        public tReaderErrorCode GetERPPower(byte port) => Reply(() => IsPort(port) ? (Done, port, S.Erp[port]) : (OutOfRange, port, (byte)0));
-        public tReaderErrorCode SetERPPower(byte port, byte power) => Reply(() => IsPort(port) ? (Set(ref S.Erp[port], power), port) : (OutOfRange, port));
+        public tReaderErrorCode GetERPPower(byte port) => Reply(() => IsPort(port) ? (Done, port, _activeSettings.Erp[port]) : (OutOfRange, port, (byte)0));
+        public tReaderErrorCode SetERPPower(byte port, byte power) => Reply(() => IsPort(port) ? (Set(ref _activeSettings.Erp[port], power), port) : (OutOfRange, port));
         public tReaderErrorCode GetCableLossAndAntennaGain(byte port) => Reply(() =>
-            IsPort(port) ? (Done, port, S.CableLoss[port], S.Gain[port]) : (OutOfRange, port, (byte)0, (sbyte)0));
+            IsPort(port) ? (Done, port, _activeSettings.CableLoss[port], _activeSettings.Gain[port]) : (OutOfRange, port, (byte)0, (sbyte)0));
         public tReaderErrorCode SetCableLossAndAntennaGain(byte port, byte cableLoss, sbyte antennaGain) => Reply(() =>
         {
             if (!IsPort(port)) return (OutOfRange, port);
-            (S.CableLoss[port], S.Gain[port]) = (cableLoss, antennaGain);
+            (_activeSettings.CableLoss[port], _activeSettings.Gain[port]) = (cableLoss, antennaGain);
             return (Done, port);
         });
         public tReaderErrorCode GetETSIPortChannelList(byte port) => Reply(() =>
-            IsPort(port) ? (Done, port, S.EtsiChannels.TryGetValue(port, out var c) ? [.. c] : new byte[] { 4, 7, 10, 13 }) : (OutOfRange, port, []));
+            IsPort(port) ? (Done, port, _activeSettings.EtsiChannels.TryGetValue(port, out var c) ? [.. c] : new byte[] { 4, 7, 10, 13 }) : (OutOfRange, port, []));
         public tReaderErrorCode SetETSIPortChannelList(byte port, byte[] channelList) => channelList == null ? WrongParameters : Reply(() =>
-            IsPort(port) && channelList.All(c => c is >= 1 and <= 15) ? (Set(ref S.EtsiChannels, new(S.EtsiChannels) { [port] = [.. channelList] }), port) : (OutOfRange, port));
+            IsPort(port) && channelList.All(c => c is >= 1 and <= 15) ? (Set(ref _activeSettings.EtsiChannels, new(_activeSettings.EtsiChannels) { [port] = [.. channelList] }), port) : (OutOfRange, port));
 
         public tReaderErrorCode GetAntennaList() =>
             Reply(() => (byte)(tAntennaPortMask.ap1 | tAntennaPortMask.ap2 | tAntennaPortMask.ap3 | tAntennaPortMask.ap4));
         // 0: all ports, 1-4: only that port
-        public tReaderErrorCode SetAntenna(byte antenna) => Flag(() => antenna <= Ports ? Set(ref S.Antenna, antenna) : OutOfRange);
+        public tReaderErrorCode SetAntenna(byte antenna) => Flag(() => antenna <= Ports ? Set(ref _activeSettings.Antenna, antenna) : OutOfRange);
         public tReaderErrorCode SetFrequency(uint frequency) =>
-            Flag(() => frequency is 0 or (>= 840000 and <= 960000) ? Set(ref S.Frequency, frequency) : tResultFlag.RCP_ERR_NO_FRQ);
-        uint Frequency => S.Frequency != 0 ? S.Frequency : 865100 + 200u * ((S.EtsiChannels.TryGetValue(1, out var c) && c.Length > 0 ? c[0] : 4u) - 1);
+            Flag(() => frequency is 0 or (>= 840000 and <= 960000) ? Set(ref _activeSettings.Frequency, frequency) : tResultFlag.RCP_ERR_NO_FRQ);
+        uint Frequency => _activeSettings.Frequency != 0 ? _activeSettings.Frequency : 865100 + 200u * ((_activeSettings.EtsiChannels.TryGetValue(1, out var c) && c.Length > 0 ? c[0] : 4u) - 1);
 
         public tReaderErrorCode GPIOSetActionlist(byte actionlist, byte[][] actions) => actions == null || actions.Any(a => a == null) ? WrongParameters
-            : Reply(() => (Set(ref S.ActionLists, new(S.ActionLists) { [actionlist] = actions.Select(a => a.ToArray()).ToArray() }), actionlist));
+            : Reply(() => (Set(ref _activeSettings.ActionLists, new(_activeSettings.ActionLists) { [actionlist] = actions.Select(a => a.ToArray()).ToArray() }), actionlist));
         public tReaderErrorCode GPIOGetActionlist(byte actionlist) => Reply(() =>
-            (Done, actionlist, S.ActionLists.TryGetValue(actionlist, out var a) ? a.Select(x => x.ToArray()).ToArray() : []));
+            (Done, actionlist, _activeSettings.ActionLists.TryGetValue(actionlist, out var a) ? a.Select(x => x.ToArray()).ToArray() : []));
         public tReaderErrorCode GPIOAddActionToActionlist(byte actionlist, byte[] action) => action == null ? WrongParameters : Reply(() =>
-            (Set(ref S.ActionLists, new(S.ActionLists) { [actionlist] = [.. S.ActionLists.GetValueOrDefault(actionlist, []), [.. action]] }), actionlist));
+            (Set(ref _activeSettings.ActionLists, new(_activeSettings.ActionLists) { [actionlist] = [.. _activeSettings.ActionLists.GetValueOrDefault(actionlist, []), [.. action]] }), actionlist));
         public tReaderErrorCode GPIOClearActionlist(byte actionlist) => Reply(() =>
         {
-            S.ActionLists = new(S.ActionLists);
-            S.ActionLists.Remove(actionlist);
+            _activeSettings.ActionLists = new(_activeSettings.ActionLists);
+            _activeSettings.ActionLists.Remove(actionlist);
             return (Done, actionlist);
         });
         public tReaderErrorCode GPIOAssignInputToActionlist(byte ioCard, byte input, byte edge, byte actionlist) => Reply(() =>
-            ioCard != 0 || input >= Inputs ? (tResultFlag.FLAG_INVALID_IO_CONFIGURATION, ioCard, input, edge) : (Set(ref S.InputActionLists, new(S.InputActionLists) { [(ioCard, input, edge)] = actionlist }), ioCard, input, edge));
+            ioCard != 0 || input >= Inputs ? (tResultFlag.FLAG_INVALID_IO_CONFIGURATION, ioCard, input, edge) : (Set(ref _activeSettings.InputActionLists, new(_activeSettings.InputActionLists) { [(ioCard, input, edge)] = actionlist }), ioCard, input, edge));
         #endregion
 
         #region device state
@@ -381,9 +381,9 @@ namespace RRU4DotNet
         public tReaderErrorCode CarrierOnOff(tOnOffFlag onOffFlag) => Flag(() => Set(ref _carrier, onOffFlag == tOnOffFlag.OOF_ON));
         public tReaderErrorCode SelectFrequencyAndSwitchCarrierOn() => Reply(() => { _carrier = true; return (Done, Frequency, (ushort)4000); });
         public tReaderErrorCode GetCommunicationStandardList() => Reply(() => (Done, Standards.ToArray()));
-        public tReaderErrorCode GetCommunicationStandard() => Reply(() => S.Standard);
+        public tReaderErrorCode GetCommunicationStandard() => Reply(() => _activeSettings.Standard);
         public tReaderErrorCode SetCommunicationStandard(tCommunicationStandard communicationStandard) =>
-            Flag(() => Standards.Contains(communicationStandard) ? Set(ref S.Standard, communicationStandard) : tResultFlag.RCP_ERR_NO_STD);
+            Flag(() => Standards.Contains(communicationStandard) ? Set(ref _activeSettings.Standard, communicationStandard) : tResultFlag.RCP_ERR_NO_STD);
 
         public tReaderErrorCode GetTime() => Reply(() => (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() + _timeOffset));
         public tReaderErrorCode SetTime(int time) => Flag(() => Set(ref _timeOffset, time - DateTimeOffset.UtcNow.ToUnixTimeSeconds()));
@@ -393,7 +393,7 @@ namespace RRU4DotNet
         public tReaderErrorCode GetTemperature() => Reply(() => (short)(3400 + Math.Min(800, (DateTime.UtcNow - _boot).TotalMinutes * 10) + Rnd.Next(100)));
         // noise level in hundredths of a dB, a little different on each channel
         public tReaderErrorCode GetNoiseValue() => Reply(() => (Done, (byte)Rnd.Next(2, 6), (short)(-8600 + Frequency / 100 % 5 * 40 + Rnd.Next(-25, 26))));
-        public tReaderErrorCode MeasureTxPower() => Reply(() => _carrier ? S.Erp[Math.Max((byte)1, S.Antenna)] / 4f - 0.05f + (float)Rnd.NextDouble() * 0.1f : 0f);
+        public tReaderErrorCode MeasureTxPower() => Reply(() => _carrier ? _activeSettings.Erp[Math.Max((byte)1, _activeSettings.Antenna)] / 4f - 0.05f + (float)Rnd.NextDouble() * 0.1f : 0f);
         public tReaderErrorCode MeasureRxPower() => Reply(RxPower);
         static float RxPower() => -62f + (float)Rnd.NextDouble();
         public tReaderErrorCode MeasureVSWR() => Reply(() => 1.15f + (float)Rnd.NextDouble() * 0.05f);
@@ -442,7 +442,7 @@ namespace RRU4DotNet
         {
             StopRunning();
             (_boot, _mode, _carrier, _open, _activeSet, _configUnlocked) = (DateTime.UtcNow, tCommandFunctionMode.CFM_BASIC_MODE, false, null, _defaultSet, false);
-            S = _sets[_defaultSet].Clone();
+            _activeSettings = _sets[_defaultSet].Clone();
             return Done;
         }
 

@@ -270,7 +270,7 @@ namespace ReaderStartV3.Tests
                 return (log, answer.SelectSingleNode("RRU4Configuration/Network/gsm0") != null, gsmLog);
             }
             // SetLogEnableTask: Log/Enable, and Network/gsm0/Log/Enable when the last read found gsm0; then it reads back
-            byte[] SetLogEnable(bool on, bool gsmAvailable, bool gsmOn) => Request(w =>
+            byte[] SetLogEnableRequest(bool on, bool gsmAvailable, bool gsmOn) => Request(w =>
             {
                 w.WriteStartElement("Log"); w.WriteElementString("Enable", on.ToString()); w.WriteEndElement();
                 if (gsmAvailable) { w.WriteStartElement("Network"); w.WriteStartElement("gsm0"); w.WriteStartElement("Log"); w.WriteElementString("Enable", gsmOn.ToString()); w.WriteEndElement(); w.WriteEndElement(); w.WriteEndElement(); }
@@ -280,13 +280,13 @@ namespace ReaderStartV3.Tests
             var opened = await GetLogEnable();
             await Answered(EnumRRU4Configurator.ClearOldLogs);
             // unticking LogEnable also unticks GSMLogEnable
-            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(false, opened.GSMAvailable, false));
+            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnableRequest(false, opened.GSMAvailable, false));
             var disabled = await GetLogEnable();
             await Answered(EnumRRU4Configurator.GetTime);
-            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnable(true, disabled.GSMAvailable, true));
+            await Answered(EnumRRU4Configurator.SetConfig, SetLogEnableRequest(true, disabled.GSMAvailable, true));
             var enabled = await GetLogEnable();
-            var archive = new TarReader(new MemoryStream((await Answered(EnumRRU4Configurator.GetLogs)).ResultData)).GetNextEntry();
-            var log = new StreamReader(archive.DataStream).ReadToEnd();
+            var entry = new TarReader(new MemoryStream((await Answered(EnumRRU4Configurator.GetLogs)).ResultData)).GetNextEntry();
+            var log = new StreamReader(entry.DataStream).ReadToEnd();
 
             Assert.Equal((false, true, false), disabled);
             Assert.Equal((true, true, true), enabled);

@@ -64,7 +64,7 @@ namespace ReaderStartV3.Tests
         public async Task SearchListsTheReaderAtAnAddressItConnectsTo()
         {
             var found = new TaskCompletionSource<tFoundReaderIP>(TaskCreationOptions.RunContinuationsAsynchronously);
-            CRRU4.SetResultHandlerFoundReaderIP(reader => found.TrySetResult(reader));
+            CRRU4.SetResultHandlerFoundReaderIP(foundReader => found.TrySetResult(foundReader));
             var reader = new CRRU4();
 
             // FlyoutSearchForReaderViewModel: each found reader becomes a SearchForReaderClass row
