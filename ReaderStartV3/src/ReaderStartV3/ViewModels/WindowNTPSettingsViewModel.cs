@@ -154,7 +154,8 @@ namespace ReaderStartV3.ViewModels
         {
             IsBusy = true;
             await SetNTPServersAsync().ConfigureAwait(true);
-            // Reads the list back only after a successful write, because the device result is what gets shown.
+            // Reads the list back only after a successful write, because the device result is what
+            // gets shown.
             // Empty entries drop out and later entries move up into the free fields.
             if (SetNTPServersGlowState == GlowState.OK)
             {
