@@ -229,7 +229,7 @@ namespace RRU4DotNetEventHandlerClass
 
         static private void ResultHandlerASyncWriteMaskedDataAnyASync(RRU4DotNet.CRRU4 rru, RRU4DotNet.tComingGoingFlag comingGoingFlag, RRU4DotNet.tExtendedResultFlagMask extendedResultFlag, RRU4DotNet.tEPCListEntry[] epcList)
         {
-            RRU4DotNetEventHandler.ListASyncWriteDataAny.Add(new ASyncGetEPCsASyncClass(rru, comingGoingFlag, extendedResultFlag, epcList));
+            RRU4DotNetEventHandler.ListASyncWriteMaskedDataAny.Add(new ASyncGetEPCsASyncClass(rru, comingGoingFlag, extendedResultFlag, epcList));
             RRU4DotNetEventHandler.EventASyncWriteMaskedDataAnyASync.Release();
         }
 

@@ -372,6 +372,8 @@ namespace RRU4DotNetEventHandlerClass
         public static BlockingCollection<ASyncGetRawEPCsASyncClass> ListASyncGetRawEPCs = new BlockingCollection<ASyncGetRawEPCsASyncClass>();
         // ASyncWriteDataAny
         public static BlockingCollection<ASyncGetEPCsASyncClass> ListASyncWriteDataAny = new BlockingCollection<ASyncGetEPCsASyncClass>();
+        // ASyncWriteMaskedDataAny
+        public static BlockingCollection<ASyncGetEPCsASyncClass> ListASyncWriteMaskedDataAny = new BlockingCollection<ASyncGetEPCsASyncClass>();
         // InternalError
         public static BlockingCollection<InternalErrorClass> ListInternalError = new BlockingCollection<InternalErrorClass>();
         // ReaderMessage
