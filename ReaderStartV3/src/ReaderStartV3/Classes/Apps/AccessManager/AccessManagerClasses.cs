@@ -353,11 +353,12 @@ namespace ReaderStartV3.Classes.Apps.AccessManager
                 : $"SELECT {_columnNames[0]}, {_columnNames[1]}, {_columnNames[2]}, {_columnNames[3]}, {_columnNames[4]} FROM Output ORDER BY {_columnNames[0]}";
         }
 
-        internal static string Edit(OutputClass output)
+        internal static string Edit(OutputClass output, int schemaVersion)
         {
             if (output.Card == null || output.Output == null) return null;
+            // As in Add, the Color column is set only from schema version 4 on.
             return $"UPDATE {_tableName} SET {_columnNames[1]} = {SqlText.Quote(output.Name)}, {_columnNames[2]} = {output.Card.CardNumber}, {_columnNames[3]} = {(byte)output.Output.Value}, " +
-                   $"{_columnNames[4]} = {output.Duration}, {_columnNames[5]} = {output.Color} WHERE {_columnNames[0]} = {output.ID}";
+                   $"{_columnNames[4]} = {output.Duration}{(schemaVersion >= 4 ? $", {_columnNames[5]} = {output.Color}" : null)} WHERE {_columnNames[0]} = {output.ID}";
         }
 
         public static bool ColumnsOk(string[] columns, int schemaVersion)

@@ -31,7 +31,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
             // result flag. Only when all three pass is the command counted as successful. Each
             // failure sets the glow state to Fail and publishes an error status message prefixed
             // with the view model name and the operation.
-            ReaderFunctions.AppResultClass appResultClass = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(OutputClass.Edit(output) + "\0"));
+            ReaderFunctions.AppResultClass appResultClass = await ReaderFunctions.AccessManagerTask(ReaderFunctions.EnumAccessManager.SQLTableCommand, Encoding.UTF8.GetBytes(OutputClass.Edit(output, _schemaVersion) + "\0"));
             if (appResultClass.ReaderErrorCode == RRU4DotNet.tReaderErrorCode.PM_readerErrorCode_NoErrors)
             {
                 if (!appResultClass.Timeout)
