@@ -227,6 +227,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 catch (Exception exception)
                 {
+                    IsBusy = false;
                     WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
                     await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
                     ImportTagUserGroupFromCSVGlowState = GlowState.Error;
@@ -420,6 +421,7 @@ namespace ReaderStartV3.ViewModels.Apps.AccessManager
                 }
                 catch (Exception exception)
                 {
+                    IsBusy = false;
                     WindowMessageBoxViewModel windowMessageBoxViewModel = new WindowMessageBoxViewModel(exception);
                     await _dialogManager.ShowDialogAsync(windowMessageBoxViewModel);
                     ImportTagUserGroupFromXMLGlowState = GlowState.Error;
