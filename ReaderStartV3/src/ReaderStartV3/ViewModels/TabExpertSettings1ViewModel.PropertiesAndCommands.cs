@@ -211,9 +211,10 @@ namespace ReaderStartV3.ViewModels
                             // null and then hides the end of cable hint.
                             _maxEndOfCablePowerInternal = _maxEndOfCablePowerInternalBackUp;
                         }
-                        // Setting the gain last triggers CalculatePortPower once the new end of
-                        // cable limit is in place.
+                        // The gain is set last and the port power recalculated once the new end
+                        // of cable limit is in place, also when the gain stays the same.
                         AntennaGainUI = _antennaType.Gain;
+                        CalculatePortPower();
                     }
                 }
             }
