@@ -26,11 +26,10 @@ namespace ReaderStartV3.ViewModels
             _interfaceName = interfaceName;
             _accessPoint = accessPoint;
             // Both values go through the property setters, so the validation runs. IsEnabled is
-            // still false at this point, so these calls never flag an error, even in add or edit
-            // mode.
+            // set first, so an error is flagged in add or edit mode and never in delete mode.
+            IsEnabled = addEditDelete != EnumAddEditDelete.Delete;
             SSID = _accessPoint.SSID;
             Password = _accessPoint.Password;
-            IsEnabled = addEditDelete != EnumAddEditDelete.Delete;
             Title = ReaderStartV3.Properties.Resources.ResourceManager.GetString(addEditDelete.ToString()) ?? addEditDelete.ToString();
             AddEditDeleteButtonText = ReaderStartV3.Properties.Resources.ResourceManager.GetString(addEditDelete.ToString()) ?? addEditDelete.ToString();
         }
