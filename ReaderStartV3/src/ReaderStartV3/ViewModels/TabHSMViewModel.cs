@@ -617,9 +617,10 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (rhsmd.ResultData.ResultFlag == tResultFlag.SUCCESS)
                     {
-                        // The output is formatted as two-digit uppercase hex bytes separated by
-                        // spaces. For example, bytes 0x0A and 0xFF give "0A FF".
-                        plaintext = string.Join(" ", rhsmd.ResultData.Plaintext.Select(c => c.ToString("X2")));
+                        // The output is formatted as two-digit uppercase hex bytes without
+                        // separator, as the input fields take it. For example, bytes 0x0A and 0xFF
+                        // give "0AFF".
+                        plaintext = string.Join("", rhsmd.ResultData.Plaintext.Select(c => c.ToString("X2")));
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMDecrypt: {TranslateResultFlag.Translate(rhsmd.ResultData.ResultFlag)}", EnumMessageType.Info));
                         HSMDecryptGlowState = GlowState.OK;
                     }
@@ -683,7 +684,7 @@ namespace ReaderStartV3.ViewModels
                 {
                     if (rh.ResultData.ResultFlag == tResultFlag.SUCCESS)
                     {
-                        ciphertext = string.Join(" ", rh.ResultData.Ciphertext.Select(c => c.ToString("X2")));
+                        ciphertext = string.Join("", rh.ResultData.Ciphertext.Select(c => c.ToString("X2")));
                         await _eventAggregator.PublishOnCurrentThreadAsync(new StatusDataClass($"HSMEncrypt: {TranslateResultFlag.Translate(rh.ResultData.ResultFlag)}", EnumMessageType.Info));
                         HSMEncryptGlowState = GlowState.OK;
                     }
