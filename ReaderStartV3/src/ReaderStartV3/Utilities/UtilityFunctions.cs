@@ -122,10 +122,9 @@ namespace ReaderStartV3.Utilities
                 }
                 catch
                 {
-                    // ignored
                     if (Debugger.IsAttached) Debugger.Break();
-                    // Any serialization failure yields default(T) rather than an exception.
-                    return default(T);
+                    // A serialization failure reaches the caller rather than a missing copy.
+                    throw;
                 }
             }
         }
